@@ -1,0 +1,20 @@
+using UnityEngine;
+using JsonFx.Json;
+using JsonSerializable;
+
+public class SkipRewardsCommand : TutorialCommand {
+
+	public SkipRewardsCommand() : base()
+	{
+	}
+
+	public override void Serialize( IStreamSerializer s )
+	{
+	}
+
+	public override void Execute(System.Action callback)
+	{
+		RewardsPanel.skipNext = true;
+		callback();
+	}
+}

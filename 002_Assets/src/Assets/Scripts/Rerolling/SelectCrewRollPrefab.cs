@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SelectCrewRollPrefab : MonoBehaviour
+{
+    public Crew crew;
+}

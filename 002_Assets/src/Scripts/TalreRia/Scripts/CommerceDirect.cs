@@ -1,0 +1,64 @@
+using DisruptorUtils;
+using JsonSerializable;
+using System;
+using UnityEngine;
+
+namespace TalreRia
+{
+    public class CommerceDirect : ISerializable
+    {
+        /// <summary>
+        /// Deserialized value correlates to triple in source dictionary.
+        /// Type of the uninstantiated layaway content, one of:
+        /// item, karma, pack, curr
+        /// </summary>
+        public string archetype;
+
+        /// <summary>
+        /// Deserialized value correlates to triple in source dictionary.
+        /// Distinguishing symbol for the item. e.g. "faberge_egg_01"
+        /// </summary>
+        public string symbol;
+
+        /// <summary>
+        /// Deserialized value correlates to triple in source dictionary.
+        /// Quantity of indicated layaway item.
+        /// </summary>
+        public int count;
+
+        /// <summary>
+        /// Deserialized value correlates to pair in source dictionary.
+        /// Name of the layaway item.
+        /// </summary>
+        public string name;
+
+        /// <summary>
+        /// Deserialized value correlates to pair in source dictionary.
+        /// Image for the layaway item.
+        /// </summary>
+        public ImageRef icon;
+
+        public OpenPack openPack;
+
+        #region Serialization
+
+        public void Serialize(IStreamSerializer s)
+        {
+            if (s.Serialize("archetype", ref archetype))
+            {
+                if (archetype == "pack")
+                {
+                    openPack = new OpenPack();
+                    openPack.Serialize(s);
+                }
+            }
+
+            s.Serialize("symbol", ref symbol);
+            s.Serialize("count", ref count);
+            s.Serialize("name", ref name);
+            s.Serialize("icon", ref icon);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,6 @@
+namespace ShipBattle.Stats {
+	public sealed class BattleStatistics {
+		public ShipStats player;
+		public ShipStats enemy;
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TopMenuPanel : UIPanel
+{
+	#region Properties
+	public override UIMgr.LayerNames Layer { get { return UIMgr.LayerNames.HudPanel; } }
+	#endregion
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HUDButtonController : MonoBehaviour {
+    
+    void Start () {
+        
+    }
+    
+    void Update () {
+    }
+}
