@@ -1,0 +1,135 @@
+// Stand-in for the Unity engine: what a scene or prefab file would hold. A null serialized field of an Object type
+// gets a blank placeholder (a child named after the field carrying the field's component type, filled the same way
+// a few levels deep; a blank asset for sprites, materials, clips...); strings, arrays, lists and serializable
+// classes start empty, as Unity's deserialization leaves them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+	internal static class Placeholders
+	{
+		internal const int Depth = 3;
+
+		internal static void Fill(Component component, int depth)
+		{
+			FillObject(component, component, depth);
+		}
+
+		internal static void FillAsset(ScriptableObject asset, int depth)
+		{
+			FillObject(asset, null, depth);
+		}
+
+		static void FillObject(object target, Component owner, int depth)
+		{
+			foreach (var f in Cloner.SerializedFields(target.GetType()))
+			{
+				if (f.DeclaringType.Assembly == typeof(Object).Assembly && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true))
+				{
+					continue;
+				}
+				var value = f.GetValue(target);
+				var type = f.FieldType;
+				if (typeof(Object).IsAssignableFrom(type))
+				{
+					if ((value as Object) == null && depth > 0)
+					{
+						var made = Make(type, f.Name, owner, depth);
+						if (made != null)
+						{
+							f.SetValue(target, made);
+						}
+					}
+				}
+				else if (value == null)
+				{
+					var made = MakeValue(type, owner, depth);
+					if (made != null)
+					{
+						f.SetValue(target, made);
+					}
+				}
+			}
+		}
+
+		static object MakeValue(Type type, Component owner, int depth)
+		{
+			if (type == typeof(string))
+			{
+				return "";
+			}
+			if (type.IsArray)
+			{
+				return Array.CreateInstance(type.GetElementType(), 0);
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				return Activator.CreateInstance(type);
+			}
+			if (typeof(UnityEventBase).IsAssignableFrom(type) && !type.IsAbstract)
+			{
+				return Activator.CreateInstance(type, true);
+			}
+			if (depth > 0 && !type.IsValueType && !type.IsAbstract && type.IsSerializable && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			{
+				var value = Activator.CreateInstance(type, true);
+				FillObject(value, owner, depth - 1);
+				return value;
+			}
+			return null;
+		}
+
+		static Object Make(Type type, string name, Component owner, int depth)
+		{
+			if (type.IsAbstract || type.IsInterface)
+			{
+				return null;
+			}
+			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			{
+				if (owner == null)
+				{
+					return null;
+				}
+				var child = new GameObject(name, owner.gameObject.m_IsAsset);
+				child.m_ActiveSelf = false;
+				child.transform.SetParent(owner.transform, false);
+				Object result = child;
+				if (typeof(Component).IsAssignableFrom(type))
+				{
+					var component = type == typeof(Transform) || type == typeof(RectTransform) ? child.transform : EngineLoop.CreateComponent(child, type);
+					Fill(component, depth - 1);
+					result = component;
+				}
+				child.m_AutoAdd = true;
+				child.SetActive(true);
+				return result;
+			}
+			if (typeof(ScriptableObject).IsAssignableFrom(type))
+			{
+				var so = ScriptableObject.CreateInstance(type);
+				so.name = name;
+				FillAsset(so, depth - 1);
+				return so;
+			}
+			if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+			{
+				return null;
+			}
+			var asset = (Object)Activator.CreateInstance(type, true);
+			asset.name = name;
+			return asset;
+		}
+
+		internal static GameObject MakePrefab(string name)
+		{
+			var prefab = new GameObject(name, true);
+			prefab.m_AutoAdd = true;
+			return prefab;
+		}
+	}
+}

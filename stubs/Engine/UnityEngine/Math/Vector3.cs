@@ -1,0 +1,361 @@
+// Stand-in for the Unity engine: UnityEngine.Vector3.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Vector3 : IEquatable<Vector3>
+	{
+		public const float kEpsilon = 1E-05f;
+		public const float kEpsilonNormalSqrt = 1E-15f;
+
+		public float x;
+		public float y;
+		public float z;
+
+		public Vector3(float x, float y, float z)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
+
+		public Vector3(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+			z = 0f;
+		}
+
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+					case 0: return x;
+					case 1: return y;
+					case 2: return z;
+					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+					case 0: x = value; break;
+					case 1: y = value; break;
+					case 2: z = value; break;
+					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+				}
+			}
+		}
+
+		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
+		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
+		public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
+		public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
+		public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
+		public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+		public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
+		public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
+		public static Vector3 positiveInfinity { get { return new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity); } }
+		public static Vector3 negativeInfinity { get { return new Vector3(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity); } }
+
+		public float magnitude
+		{
+			get { return (float)Math.Sqrt(x * x + y * y + z * z); }
+		}
+
+		public float sqrMagnitude
+		{
+			get { return x * x + y * y + z * z; }
+		}
+
+		public Vector3 normalized
+		{
+			get { return Normalize(this); }
+		}
+
+		public void Set(float newX, float newY, float newZ)
+		{
+			x = newX;
+			y = newY;
+			z = newZ;
+		}
+
+		public void Normalize()
+		{
+			this = Normalize(this);
+		}
+
+		public static Vector3 Normalize(Vector3 value)
+		{
+			float mag = Magnitude(value);
+			if (mag > kEpsilon)
+			{
+				return value / mag;
+			}
+			return zero;
+		}
+
+		public void Scale(Vector3 scale)
+		{
+			x *= scale.x;
+			y *= scale.y;
+			z *= scale.z;
+		}
+
+		public static Vector3 Scale(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+		}
+
+		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+		}
+
+		public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
+		{
+			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+		}
+
+		public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
+		{
+			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
+		}
+
+		// Direction turns on the great circle, length goes linearly, as in Unity.
+		public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
+		{
+			float lenA = a.magnitude;
+			float lenB = b.magnitude;
+			if (lenA < kEpsilon || lenB < kEpsilon)
+			{
+				return LerpUnclamped(a, b, t);
+			}
+			Vector3 na = a / lenA;
+			Vector3 nb = b / lenB;
+			float dot = Mathf.Clamp(Dot(na, nb), -1f, 1f);
+			float length = lenA + (lenB - lenA) * t;
+			if (dot > 0.9999f)
+			{
+				return LerpUnclamped(na, nb, t).normalized * length;
+			}
+			Vector3 ortho;
+			if (dot < -0.9999f)
+			{
+				ortho = Cross(na, Math.Abs(na.x) < 0.9f ? right : up).normalized;
+			}
+			else
+			{
+				ortho = (nb - na * dot).normalized;
+			}
+			float theta = (float)Math.Acos(dot) * t;
+			Vector3 dir = na * (float)Math.Cos(theta) + ortho * (float)Math.Sin(theta);
+			return dir * length;
+		}
+
+		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+		{
+			float toX = target.x - current.x;
+			float toY = target.y - current.y;
+			float toZ = target.z - current.z;
+			float sqDist = toX * toX + toY * toY + toZ * toZ;
+			if (sqDist == 0f || (maxDistanceDelta >= 0f && sqDist <= maxDistanceDelta * maxDistanceDelta))
+			{
+				return target;
+			}
+			float dist = (float)Math.Sqrt(sqDist);
+			return new Vector3(current.x + toX / dist * maxDistanceDelta, current.y + toY / dist * maxDistanceDelta, current.z + toZ / dist * maxDistanceDelta);
+		}
+
+		public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+		{
+			smoothTime = Mathf.Max(0.0001f, smoothTime);
+			float omega = 2f / smoothTime;
+			float x = omega * deltaTime;
+			float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+			Vector3 change = current - target;
+			Vector3 originalTo = target;
+			float maxChange = maxSpeed * smoothTime;
+			change = ClampMagnitude(change, maxChange);
+			target = current - change;
+			Vector3 temp = (currentVelocity + omega * change) * deltaTime;
+			currentVelocity = (currentVelocity - omega * temp) * exp;
+			Vector3 output = target + (change + temp) * exp;
+			if (Dot(originalTo - current, output - originalTo) > 0f)
+			{
+				output = originalTo;
+				currentVelocity = (output - originalTo) / deltaTime;
+			}
+			return output;
+		}
+
+		public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
+		{
+			return new Vector3(lhs.y * rhs.z - lhs.z * rhs.y, lhs.z * rhs.x - lhs.x * rhs.z, lhs.x * rhs.y - lhs.y * rhs.x);
+		}
+
+		public static float Dot(Vector3 lhs, Vector3 rhs)
+		{
+			return lhs.x * rhs.x + lhs.y * rhs.y + lhs.z * rhs.z;
+		}
+
+		public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
+		{
+			float factor = -2f * Dot(inNormal, inDirection);
+			return new Vector3(factor * inNormal.x + inDirection.x, factor * inNormal.y + inDirection.y, factor * inNormal.z + inDirection.z);
+		}
+
+		public static Vector3 Project(Vector3 vector, Vector3 onNormal)
+		{
+			float sqrMag = Dot(onNormal, onNormal);
+			if (sqrMag < Mathf.Epsilon)
+			{
+				return zero;
+			}
+			float dot = Dot(vector, onNormal);
+			return new Vector3(onNormal.x * dot / sqrMag, onNormal.y * dot / sqrMag, onNormal.z * dot / sqrMag);
+		}
+
+		public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
+		{
+			float sqrMag = Dot(planeNormal, planeNormal);
+			if (sqrMag < Mathf.Epsilon)
+			{
+				return vector;
+			}
+			float dot = Dot(vector, planeNormal);
+			return new Vector3(vector.x - planeNormal.x * dot / sqrMag, vector.y - planeNormal.y * dot / sqrMag, vector.z - planeNormal.z * dot / sqrMag);
+		}
+
+		public static float Angle(Vector3 from, Vector3 to)
+		{
+			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
+			if (denominator < kEpsilonNormalSqrt)
+			{
+				return 0f;
+			}
+			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
+			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+		}
+
+		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
+		{
+			float unsigned = Angle(from, to);
+			float sign = Mathf.Sign(Dot(axis, Cross(from, to)));
+			return unsigned * sign;
+		}
+
+		public static float Distance(Vector3 a, Vector3 b)
+		{
+			float dx = a.x - b.x;
+			float dy = a.y - b.y;
+			float dz = a.z - b.z;
+			return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
+		}
+
+		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+		{
+			float sqrMag = vector.sqrMagnitude;
+			if (sqrMag > maxLength * maxLength)
+			{
+				float mag = (float)Math.Sqrt(sqrMag);
+				return new Vector3(vector.x / mag * maxLength, vector.y / mag * maxLength, vector.z / mag * maxLength);
+			}
+			return vector;
+		}
+
+		public static float Magnitude(Vector3 vector)
+		{
+			return (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y + vector.z * vector.z);
+		}
+
+		public static float SqrMagnitude(Vector3 vector)
+		{
+			return vector.x * vector.x + vector.y * vector.y + vector.z * vector.z;
+		}
+
+		public static Vector3 Min(Vector3 lhs, Vector3 rhs)
+		{
+			return new Vector3(Mathf.Min(lhs.x, rhs.x), Mathf.Min(lhs.y, rhs.y), Mathf.Min(lhs.z, rhs.z));
+		}
+
+		public static Vector3 Max(Vector3 lhs, Vector3 rhs)
+		{
+			return new Vector3(Mathf.Max(lhs.x, rhs.x), Mathf.Max(lhs.y, rhs.y), Mathf.Max(lhs.z, rhs.z));
+		}
+
+		public static Vector3 operator +(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+		}
+
+		public static Vector3 operator -(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
+		}
+
+		public static Vector3 operator -(Vector3 a)
+		{
+			return new Vector3(-a.x, -a.y, -a.z);
+		}
+
+		public static Vector3 operator *(Vector3 a, float d)
+		{
+			return new Vector3(a.x * d, a.y * d, a.z * d);
+		}
+
+		public static Vector3 operator *(float d, Vector3 a)
+		{
+			return new Vector3(a.x * d, a.y * d, a.z * d);
+		}
+
+		public static Vector3 operator /(Vector3 a, float d)
+		{
+			return new Vector3(a.x / d, a.y / d, a.z / d);
+		}
+
+		public static bool operator ==(Vector3 lhs, Vector3 rhs)
+		{
+			float dx = lhs.x - rhs.x;
+			float dy = lhs.y - rhs.y;
+			float dz = lhs.z - rhs.z;
+			return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+		}
+
+		public static bool operator !=(Vector3 lhs, Vector3 rhs)
+		{
+			return !(lhs == rhs);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Vector3 && Equals((Vector3)other);
+		}
+
+		public bool Equals(Vector3 other)
+		{
+			return x == other.x && y == other.y && z == other.z;
+		}
+
+		public override int GetHashCode()
+		{
+			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+		}
+
+		public override string ToString()
+		{
+			return ToString("F1");
+		}
+
+		public string ToString(string format)
+		{
+			return string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})", MathFormat.Format(x, format), MathFormat.Format(y, format), MathFormat.Format(z, format));
+		}
+	}
+}
