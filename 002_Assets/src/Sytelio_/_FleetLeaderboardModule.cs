@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-using JsonSerializable = MiniJSON.JsonSerializable;
+using static JsonSerializable;
 
 /************************************/
 public class FleetLeaderboardModule : MonoBehaviour

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 
 namespace Conflict

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace Conflict
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 /// <summary>
 /// Represent a recipe tree at the archetype level.<br/>

@@ -1,5 +1,5 @@
 using System;
-using JsonSerializable;
+using static JsonSerializable;
 
 public sealed class CurrencyExchange : ISerializable
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class DaboWheel : ISerializable  {
 

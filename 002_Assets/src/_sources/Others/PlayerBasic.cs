@@ -1,6 +1,6 @@
 using System;
 using TMPro;
-using JsonSerializable;
+using static JsonSerializable;
 using UnityEngine;
 
 using ColorCat = UIConfig.UIColor;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TalreRia;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace TalreRia
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DisruptorUtils;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace TalreRia
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 using System.Text;
 public class QualityManager : SingletonMonoBehaviour<QualityManager, CreateOnRequest>
 {

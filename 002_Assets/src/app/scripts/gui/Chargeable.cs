@@ -1,5 +1,5 @@
 using DisruptorUtils;
-using JsonSerializable;
+using static JsonSerializable;
 using System;
 using UnityEngine;
 

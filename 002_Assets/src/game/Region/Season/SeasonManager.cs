@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TalreRia;
 using ZentaLor.Payments.CommerceService;
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace Game.Season
 {

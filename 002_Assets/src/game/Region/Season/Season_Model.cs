@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZentaLor.Payments.CommerceService;
 using TalreRia;
-using JsonSerializable;
+using static JsonSerializable;
 using Game.Season;
 
 namespace Game.Season

@@ -1,5 +1,5 @@
 using System;
-using JsonSerializable;
+using static JsonSerializable;
 using System.Collections.Generic;
 
 public class SkillValue : JsonSerializable.ISerializable {

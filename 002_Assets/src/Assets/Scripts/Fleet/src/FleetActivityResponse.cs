@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class FleetActivity : ISerializable 
 {

@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 using System.Collections.Generic;
 
 

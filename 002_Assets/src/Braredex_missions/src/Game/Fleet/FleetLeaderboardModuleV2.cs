@@ -6,7 +6,7 @@ using Core.Platform.SDK;
 using Core.Platform.SDK.Leaderboard;
 using Core.Platform.SDK.Social;
 using Core.Service;
-using JsonSerializable;
+using static JsonSerializable;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

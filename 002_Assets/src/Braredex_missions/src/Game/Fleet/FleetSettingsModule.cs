@@ -1,7 +1,7 @@
 using Core.LanguageModule;
 using Core.NetworkModule.Responses;
 using Fleet;
-using JsonSerializable;
+using static JsonSerializable;
 using UnityEngine;
 using UnityEngine.UI;
 

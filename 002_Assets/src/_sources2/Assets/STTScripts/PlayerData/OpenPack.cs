@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 using System;
 public sealed class OpenPack : JsonSerializable.ISerializable
 {

@@ -1,5 +1,5 @@
 using System;
-using JsonSerializable;
+using static JsonSerializable;
 using AssetBundles;
 
 public static class CurrencyUtils

@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 using System.Collections.Generic;
 
 public class ShuttleAdventure : NetMsg.RootObject, JsonSerializable.ISerializable {

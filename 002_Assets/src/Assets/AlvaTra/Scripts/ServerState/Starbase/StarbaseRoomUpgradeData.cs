@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace Assets.AlvaTra.Scripts.ServerState.Starbase {
 	public class DonationCost : JsonSerializable.ISerializable {

@@ -1,6 +1,6 @@
 using JsonFx.Json;
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class ShowStorefrontCommand : TutorialCommand
 {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using JsonFx.Json;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class SoundCommand : TutorialCommand {
 	public string bundle;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using JsonFx.Json;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class TutorialInitializer : ITutorialStateStorage, ISerializable
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using JsonFx.Json;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class TutorialProgress : ISerializable {
 	private string _tutorial = null;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using JsonFx.Json;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class TutorialState : ITutorialState, ISerializable
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TalreRia.Analytics;
 using JsonFx.Json;
-using JsonSerializable;
+using static JsonSerializable;
 using UnityEngine;
 
 public class TutorialStateMachine : ITutorialStateMachine, ISerializable

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using JsonFx.Json;
-using JsonSerializable;
+using static JsonSerializable;
 
 public abstract class UITargetedCommand : TutorialCommand
 {

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class WaitForLoadCompleteCommand : TutorialCommand {
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class WaitForPanelCommand : TutorialCommand
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class ZoomMapCommand : TutorialCommand
 {

@@ -4,7 +4,7 @@ using System.Collections;
 
 namespace TalreRia
 {
-	using JsonSerializable;
+	using static JsonSerializable;
 
 //*****************************************************
 	public sealed class GlobalGameTimerResponse : ISerializable

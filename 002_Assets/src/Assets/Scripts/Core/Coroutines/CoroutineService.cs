@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Core.Coroutines
+{
+	public class CoroutineService : MonoBehaviour
+	{
+	}
+}
