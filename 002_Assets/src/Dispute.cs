@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using NetMsg;
+using static NetMsg;
 
 public class Dispute : RootObject, JsonSerializable.ISerializable {
     public event Action Changed;

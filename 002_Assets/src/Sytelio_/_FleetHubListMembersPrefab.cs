@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Fleet = Game.Fleet;
 
 
 using TMPro;
@@ -32,7 +31,7 @@ public class FleetHubListMembersPrefab : MonoBehaviour
     private FleetMemberModule _parentFleetPanel;
     private FleetSquadModuleManage _parentSquadPanel;
 
-    public void Set(Game.Fleet.FleetMember member, bool isLeaderOrOfficer, FleetMemberModule parentFleetPanel, FleetSquadModuleManage parentSquadPanel)
+    public void Set(Fleet.FleetMember member, bool isLeaderOrOfficer, FleetMemberModule parentFleetPanel, FleetSquadModuleManage parentSquadPanel)
     {
         _playerID = member.playerId;
         _memberDBID = member.dbid;
@@ -360,7 +359,7 @@ public class FleetHubListMembersPrefab : MonoBehaviour
                     UIMgr.Instance.IsUILocked = false;
 
 
-					Game.Fleet.GuildLeaderResponse resp = new Game.Fleet.GuildLeaderResponse();
+					Fleet.GuildLeaderResponse resp = new Fleet.GuildLeaderResponse();
 					response.DeserializeInto( "squad", resp );
 
                     if (_parentFleetPanel != null)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using MiniJSON;
-using Fleet = Game.Fleet;
 using TMPro;
 
 
@@ -32,7 +31,7 @@ public class FleetHubListPlayerPrefab : MonoBehaviour
 
         lastEventRankTxt.text = player.GetRankString();
 
-        if (Game.Fleet.BasicFleetInfo.InvitedList.Contains(player.dbid) == false)
+        if (Fleet.BasicFleetInfo.InvitedList.Contains(player.dbid) == false)
         {
             inviteBtn.onClick.RemoveAllListeners();
             inviteBtn.onClick.AddListener(ConfirmInvite);
@@ -65,13 +64,13 @@ public class FleetHubListPlayerPrefab : MonoBehaviour
 
     public void _doInvite()
     {
-        if (Game.Fleet.BasicFleetInfo.InvitedList.Contains(playerDbid) == true)
+        if (Fleet.BasicFleetInfo.InvitedList.Contains(playerDbid) == true)
         {
             SetToInvitedState(Color.green, LanguageManager.Get("FleetPlayerInvited"));
             return;
         }
 
-        Game.Fleet.BasicFleetInfo.InvitedList.Add(playerDbid);
+        Fleet.BasicFleetInfo.InvitedList.Add(playerDbid);
 
         FleetMessages.InviteByDbid(Account.Instance.fleetInfo.fleetID, playerDbid, (NetMsg.Response response) =>
         {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using Fleet = Game.Fleet;
 using MiniJSON;
 using TMPro;
 
@@ -13,7 +12,7 @@ public class FleetHubSquadronListInvitePrefab : MonoBehaviour
     public long _memberID;
 
 
-    public void Set(Game.Fleet.FleetMember member)
+    public void Set(Fleet.FleetMember member)
     {
         memberImage.crewAvatar = member.crewAvatar;
         memberNameText.text = member.displayName;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Fleet = Game.Fleet;
 
 public class FleetIngsigniaButtonPrefab : MonoBehaviour 
 {

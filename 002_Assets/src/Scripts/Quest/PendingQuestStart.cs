@@ -1,5 +1,5 @@
 using System;
-using NetMsg;
+using static NetMsg;
 
 internal sealed class PendingQuestStart
 {

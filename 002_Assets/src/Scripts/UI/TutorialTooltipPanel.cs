@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using NetMsg;
+using static NetMsg;
 using System;
 using TalreRia;
 

@@ -1,4 +1,4 @@
-using UIConfig;
+using static UIConfig;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
-using Mailbox;
+using static Mailbox;
 
 public class MailItemPrefab : MonoBehaviour
 {

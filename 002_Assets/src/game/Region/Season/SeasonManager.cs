@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TalreRia;
-using ZentaLor.Payments.CommerceService;
+using static ZentaLor.Payments.CommerceService;
 using UnityEngine;
 using static JsonSerializable;
 

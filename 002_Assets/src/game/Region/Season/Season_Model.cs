@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ZentaLor.Payments.CommerceService;
+using static ZentaLor.Payments.CommerceService;
 using TalreRia;
 using static JsonSerializable;
 using Game.Season;

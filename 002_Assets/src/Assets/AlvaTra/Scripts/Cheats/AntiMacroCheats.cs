@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Wenzil.Console;
-using NetMsg;
+using static NetMsg;
 
 namespace Utility.Cheats
 {

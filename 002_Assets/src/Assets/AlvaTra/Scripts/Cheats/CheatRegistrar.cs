@@ -1,5 +1,5 @@
 using System.Text;
-using NetMsg;
+using static NetMsg;
 using UnityEngine;
 using Wenzil.Console;
 

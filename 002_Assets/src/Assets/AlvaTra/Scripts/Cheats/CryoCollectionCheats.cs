@@ -1,4 +1,4 @@
-using NetMsg;
+using static NetMsg;
 
 using TrilleonAutomation;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using Wenzil.Console;
-using NetMsg;
+using static NetMsg;
 using ShipBattle;
 using Utility.Extensions;
 namespace Utility.Cheats

@@ -1,4 +1,4 @@
-using NetMsg;
+using static NetMsg;
 using System;
 using UnityEngine;
 using Wenzil.Console;

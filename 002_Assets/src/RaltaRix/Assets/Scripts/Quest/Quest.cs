@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using static JsonSerializable;
-using NetMsg;
+using static NetMsg;
 using Conflict;
 using TelveVia;
 using Pvp;

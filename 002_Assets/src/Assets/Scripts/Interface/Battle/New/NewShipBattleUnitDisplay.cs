@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static ShipBattle;
+using ShipBattle;
 
 public class NewShipBattleUnitDisplay : MonoBehaviour {
     const float ANIMATE_TIME = 0.75f;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using JalvoLio.Uogd;
 using DG.Tweening;
 using Coroutine = System.Collections.IEnumerator;
-using UIConfig = Game.UI.Configuration;
 using Game.UI;
 
 namespace Game.Activities {

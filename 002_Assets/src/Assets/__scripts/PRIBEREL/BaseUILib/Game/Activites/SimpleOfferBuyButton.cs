@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using ZentaLor.Payments;
+using static ZentaLor.Payments.CommerceService;
 using TMPro;
 
 namespace Game.Activities {

@@ -9,6 +9,7 @@ using TalreRia.Logic.Maps;
 using Game;
 using Game.Activities;
 using Game.MarketingPopups;
+using DBUtils;
 
 public class HUD : UIPanel
 {

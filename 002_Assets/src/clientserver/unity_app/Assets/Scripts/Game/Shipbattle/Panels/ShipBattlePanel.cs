@@ -11,8 +11,7 @@ using UnityEngine.UI;
 using TMPro;
 using TelveVia;
 using ElsaTo;
-using Quest;
-using Rewards;
+using static Quest;
 using DG.Tweening;
 
 public class ShipBattlePanel : UIPanel {
