@@ -171,7 +171,7 @@ public class ActionPreviewPopup : UIPanel
             builder.Append( chargeTime.ToString() );
             builder.Append("s");
         }
-        if (chargePhase.bonusAmount != null) {
+        if (chargePhase.bonusAmount.HasValue) {
             int amount = chargePhase.bonusAmount.GetOr(0);
             amount -= this.currentAction.bonusAmount;
 
@@ -184,14 +184,14 @@ public class ActionPreviewPopup : UIPanel
             builder.Append(" ");
             builder.Append( this.currentAction.bonusType.ToString() );
         }
-        if (chargePhase.abilityAmount != null) {
+        if (chargePhase.abilityAmount.HasValue) {
             int amount = chargePhase.abilityAmount.GetOr(0);
             builder.Append(", ");
 
             string abilityName = ShipBattleAbilityItem.GetAbilityText(this.currentAction, amount);
             builder.Append( abilityName );
         }
-        if (chargePhase.cooldown != null) {
+        if (chargePhase.cooldown.HasValue) {
             float amount = chargePhase.cooldown.GetOr(0f);
             amount -= this.currentAction.cooldown;
 
@@ -205,7 +205,7 @@ public class ActionPreviewPopup : UIPanel
             builder.Append( LanguageManager.Get("PvpPreviewCooldown") );
         }
 
-        if (chargePhase.duration != null) {
+        if (chargePhase.duration.HasValue) {
             float amount = chargePhase.duration.GetOr(0f);
             amount -= this.currentAction.duration;
 
@@ -219,7 +219,7 @@ public class ActionPreviewPopup : UIPanel
             builder.Append( LanguageManager.Get("PvpPreviewDuration") );
         }
 
-        if (chargePhase.penaltyAmount != null) {
+        if (chargePhase.penaltyAmount.HasValue) {
             int amount = chargePhase.penaltyAmount.GetOr(0);
             amount -= this.currentAction.penalty.amount;
 

@@ -642,7 +642,7 @@ namespace TrilleonAutomation
         // GET CREW TO TEST FROM AUTOMATION SERVER
         public IEnumerator GetCrewSymbolFromURL()
         {
-            WWW myWww = new WWW("http://203.0.113.10:8000");
+            WWW myWww = new WWW(Config.GetString("automation_server"));
             yield return StartCoroutine(Q.driver.WaitRealTime(6f));
             crewSymbol = myWww.text;
             if (crewSymbol == null || crewSymbol == string.Empty)

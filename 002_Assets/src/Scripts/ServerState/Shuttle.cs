@@ -23,6 +23,8 @@ public class Shuttle : NetMsg.RootObject, IComparable, JsonSerializable.ISeriali
 
     public enum State {
       Revealed,
+      Available = Revealed,
+      Queued = Revealed,
       InProcess,
       Completed,
       Expired

@@ -4,7 +4,7 @@ using TMPro;
 using UI.Extensions;
 using UI.Lib;
 using UnityEngine.UI;
-using static Notification;
+using static TalreRia.Notification;
 
 public class PlanetHUDItem : MonoBehaviour
 {

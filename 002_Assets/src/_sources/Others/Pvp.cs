@@ -297,7 +297,7 @@ namespace Pvp
 		}
 	}
 	
-	public sealed class LeaderboardEntry : ISerializable
+	public class LeaderboardEntry : ISerializable
 	{
 		public int id;
 		public int playerId;

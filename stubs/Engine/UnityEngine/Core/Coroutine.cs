@@ -89,6 +89,11 @@ namespace UnityEngine
 					Stop();
 					return;
 				}
+				if (m_Done)
+				{
+					// stopped from inside its own step (StopCoroutine/StopAllCoroutines on its owner)
+					return;
+				}
 				if (!moved)
 				{
 					m_Stack.Pop();

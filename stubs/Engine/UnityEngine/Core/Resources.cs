@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.Resources and TextAsset. Text files are read from the game's
-// Resources/ folders (copied to the output's Resources/); a prefab loaded by path is a blank placeholder that
-// answers GetComponent<T>() by adding T; missing art is a blank asset.
+// Resources/ folders (copied to the output's Resources/), and a data asset (ScriptableObject) from its JSON file there;
+// a prefab loaded by path is a blank placeholder that answers GetComponent<T>() by adding T; missing art is a blank asset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,6 +60,23 @@ namespace UnityEngine
 			return null;
 		}
 
+		internal static string FindFileByName(string name)
+		{
+			var root = Path.Combine(AppContext.BaseDirectory, "Resources");
+			if (!Directory.Exists(root))
+			{
+				return null;
+			}
+			foreach (var file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+			{
+				if (Path.GetFileNameWithoutExtension(file) == name)
+				{
+					return file;
+				}
+			}
+			return null;
+		}
+
 		public static Object Load(string path)
 		{
 			return Load(path, typeof(Object));
@@ -95,6 +112,10 @@ namespace UnityEngine
 			else if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
 			{
 				loaded = ScriptableObject.CreateInstance(systemTypeInstance);
+				if (file != null)
+				{
+					JsonUtility.FromJsonOverwrite(File.ReadAllText(file), loaded);
+				}
 				Placeholders.FillAsset((ScriptableObject)loaded, Placeholders.Depth);
 			}
 			else if (systemTypeInstance != typeof(TextAsset) && !systemTypeInstance.IsAbstract)

@@ -106,10 +106,20 @@ namespace UnityEngine
 
 		public void LookAt(Vector3 worldPosition)
 		{
+			LookAt(worldPosition, Vector3.up);
+		}
+
+		public void LookAt(Transform target, Vector3 worldUp)
+		{
+			LookAt(target.position, worldUp);
+		}
+
+		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+		{
 			var dir = worldPosition - position;
 			if (dir != Vector3.zero)
 			{
-				rotation = Quaternion.LookRotation(dir);
+				rotation = Quaternion.LookRotation(dir, worldUp);
 			}
 		}
 

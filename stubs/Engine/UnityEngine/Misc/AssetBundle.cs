@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: AssetBundle, AssetBundleRequest, AssetBundleManifest, Hash128 and Caching. No bundle
-// file is on this machine: a bundle holds blank placeholder assets, its manifest lists no dependencies.
+// file is on this machine: a bundle holds blank placeholder assets (a data asset whose JSON file ships under Resources/
+// reads its data from it), its manifest lists no dependencies.
 using System;
 using System.Collections.Generic;
 
@@ -265,6 +266,11 @@ namespace UnityEngine
 			else if (typeof(ScriptableObject).IsAssignableFrom(type))
 			{
 				asset = ScriptableObject.CreateInstance(type);
+				var file = Resources.FindFileByName(name);
+				if (file != null)
+				{
+					JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(file), asset);
+				}
 			}
 			else if (!type.IsAbstract && type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{

@@ -514,6 +514,13 @@ public class NetMsg {
     MakeBuilder(url, isPost).OnSuccess(success).OnError(error).Params(kvp).Send();
   }
 
+  // a POST; an error goes to onError, else to the standard error panel, unless skipErrors
+  public static void Send(string url, CallbackDelegate onComplete = null, CallbackDelegate onError = null,
+                          bool skipErrors = false, params string[] args) {
+    CallbackDelegate error = skipErrors ? null : (onError ?? new CallbackDelegate(ErrorPanel.DoStandardError));
+    MakeBuilder(url, true).OnSuccess(onComplete).OnError(error).Params(args).Send();
+  }
+
   public static void SendAndGetLast(string url, bool isPost,
                                     CallbackDelegate success, CallbackDelegate error, params string[] kvp) {
     int counter = sSerialCounter++;

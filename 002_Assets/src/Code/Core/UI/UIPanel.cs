@@ -23,7 +23,7 @@ public class UIPanelQueue {
 
     public void                     Enqueue(Type panelType)
     {
-        Enqueue(() => UIMgr.Instance.GotoPanel(panelType));
+        Enqueue(() => { UIMgr.Instance.GotoPanel(panelType); return UIMgr.Instance.FindPanel(panelType); });
     }
 
     public void                     Enqueue (PanelOpener panelOpener)

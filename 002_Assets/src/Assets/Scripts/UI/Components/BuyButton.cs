@@ -64,7 +64,7 @@ public class BuyButton : MonoBehaviour {
         }; 
     }
 
-    public void Set(string actionTitle, Cost cost) {
+    public void Set(string actionTitle, Cost cost = null) {
         RestoreColors();
         if(actionTxt != null) {
             actionTxt.text = actionTitle;

@@ -7,7 +7,7 @@ public class CompositeUICommand : UICommand
 	private UICommand[] commands;
 	private int commandsRunning; // storing this globally is safe do to how ui commands work
 
-	public CompositeUICommand(MonoBehaviour monoBehaviour, UICommand[] commands){
+	public CompositeUICommand(MonoBehaviour monoBehaviour, params UICommand[] commands){
 		this.monoBehaviour = monoBehaviour;
 		this.commands = commands;
 	}

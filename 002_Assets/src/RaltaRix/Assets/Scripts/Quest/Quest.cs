@@ -26,6 +26,8 @@ public class Quest : RootObject, ISerializable
 	public enum QuestType
 	{
 		ConflictQuest,
+		Conflict = ConflictQuest,
+		MissionQuest = ConflictQuest,
 		NarrativeQuest,
 		ShipBattleQuest,
 		AnimationQuest,
@@ -35,8 +37,15 @@ public class Quest : RootObject, ISerializable
 	public enum Status
 	{
 		Unstarted,
+		NotStarted = Unstarted,
 		Started,
 		Completed
+	}
+
+	public static class State
+	{
+		public const Status Started = Status.Started;
+		public const Status Completed = Status.Completed;
 	}
 
 	public static Quest QuestFactory(IDictionary<string, object> dict)
@@ -388,6 +397,31 @@ public class Quest : RootObject, ISerializable
 
 	}
 
+	public class GatherQuest : Quest
+	{
+		public sealed class Demand : ISerializable
+		{
+			public int archetypeId;
+			public int count;
+			public string prompt;
+
+			public void Serialize(IStreamSerializer s)
+			{
+				s.Serialize("archetype_id", ref archetypeId);
+				s.Serialize("count", ref count);
+				s.Serialize("prompt", ref prompt);
+			}
+		}
+
+		public List<Demand> demands = new List<Demand>();
+
+		public override void Serialize(IStreamSerializer s)
+		{
+			base.Serialize(s);
+			s.SerializeList("demands", ref demands);
+		}
+	}
+
 	public class ShipBattleQuest : Quest
 	{
 		public class Mastery : QuestMastery
@@ -479,6 +513,7 @@ public class Quest : RootObject, ISerializable
 	public enum MasteryLevel
 	{
 		Invalid = -1,
+		UNKNOWN = Invalid,
 		Standard = 0,
 		Elite = 1,
 		Epic = 2

@@ -1,6 +1,6 @@
 using System;
 
-namespace NewShipBattle
+namespace ShipBattle
 {
 	/// <summary>
 	/// Specification of a battle unit (ship or station).
@@ -12,6 +12,9 @@ namespace NewShipBattle
 		public int maxShields;
 		public int maxHull;
 		public int seed;
+		public int shields;
+		public int hull;
+		public ImageRef icon;
 
 		/// <summary>
 		/// Raw (unscaled) stats, before penalties and caps have been applied.
@@ -34,6 +37,9 @@ namespace NewShipBattle
 			s.Serialize( "max_shields", ref maxShields );
 			s.Serialize( "max_hull", ref maxHull );
 			s.Serialize( "seed", ref seed );
+			s.Serialize( "shields", ref shields );
+			s.Serialize( "hull", ref hull );
+			s.Serialize( "icon", ref icon );
 
 			s.SerializeInline( "stats", ref stats );
 			s.SerializeInline( "bonuses", ref bonuses );
@@ -51,6 +57,38 @@ namespace NewShipBattle
 		public int attack;
 		public int evasion;
 		public int accuracy;
+
+		public int Get( CondensedStatType type )
+		{
+			switch ( type )
+			{
+				case CondensedStatType.Attack: return attack;
+				case CondensedStatType.Evasion: return evasion;
+				case CondensedStatType.Accuracy: return accuracy;
+			}
+
+			return 0;
+		}
+
+		public void AddPenalty( CondensedStatType type, Int32 amount )
+		{
+			switch ( type )
+			{
+				case CondensedStatType.Attack: attack = Math.Max( 0, attack - amount ); break;
+				case CondensedStatType.Evasion: evasion = Math.Max( 0, evasion - amount ); break;
+				case CondensedStatType.Accuracy: accuracy = Math.Max( 0, accuracy - amount ); break;
+			}
+		}
+
+		public static bool operator == ( CondensedStats a, CondensedStats b )
+		{
+			return a.attack == b.attack && a.evasion == b.evasion && a.accuracy == b.accuracy;
+		}
+
+		public static bool operator != ( CondensedStats a, CondensedStats b )
+		{
+			return !( a == b );
+		}
 
 		public CondensedStats WithBonus( CondensedStatType type, Int32 amount )
 		{
@@ -98,6 +136,21 @@ namespace NewShipBattle
 		public Int32 critDamage;
 		public Int32 accuracy;
 		public Int32 evasion;
+		public Int32 reduceDamage;
+		public Int32 reflectDamage;
+		public Int32 boardingBonus;
+
+		public Int32 Get( CondensedStatType type )
+		{
+			switch ( type )
+			{
+				case CondensedStatType.Attack: return attack;
+				case CondensedStatType.Evasion: return evasion;
+				case CondensedStatType.Accuracy: return accuracy;
+			}
+
+			return 0;
+		}
 
 		public void Serialize( JsonSerializable.IStreamSerializer s )
 		{
@@ -131,6 +184,9 @@ namespace NewShipBattle
 				critDamage = a.critDamage + b.critDamage,
 				accuracy = a.accuracy + b.accuracy,
 				evasion = a.evasion + b.evasion,
+				reduceDamage = a.reduceDamage + b.reduceDamage,
+				reflectDamage = a.reflectDamage + b.reflectDamage,
+				boardingBonus = a.boardingBonus + b.boardingBonus,
 			};
 		}
 
@@ -145,54 +201,10 @@ namespace NewShipBattle
 				critDamage = a.critDamage - b.critDamage,
 				accuracy = a.accuracy - b.accuracy,
 				evasion = a.evasion - b.evasion,
+				reduceDamage = a.reduceDamage - b.reduceDamage,
+				reflectDamage = a.reflectDamage - b.reflectDamage,
+				boardingBonus = a.boardingBonus - b.boardingBonus,
 			};
-		}
-	}
-
-
-	/// <summary>
-	/// Player action abilities, such as shield boost or scanner.
-	/// </summary>
-	[SerializedName( "UnitAction" )]
-	public sealed class UnitAction : JsonSerializable.ISerializable
-	{
-		public string name;
-		public string symbol;
-		public float cooldown;
-		public float initialCooldown;
-		public float duration;
-
-		/// <summary>
-		/// What this unit action affects.  We use the condensed stats for balance purposes.
-		/// </summary>
-		public CondensedStatType bonusType;
-
-		/// <summary>
-		/// The amount to increase the action's bonus type by.
-		/// </summary>
-		public Int32 bonusAmount;
-
-		public ImageRef icon;
-
-		/// <summary>
-		/// Non-zero if this action is from a crew member. We don't really care which,
-		/// just want to know if it is or not.
-		/// </summary>
-		public Int32 crewId;
-
-		public bool isCrew { get { return crewId > 0; } }
-
-		public void Serialize( JsonSerializable.IStreamSerializer s )
-		{
-			s.Serialize( "name", ref name );
-			s.Serialize( "symbol", ref symbol );
-			s.Serialize( "cooldown", ref cooldown );
-			s.Serialize( "initial_cooldown", ref initialCooldown );
-			s.Serialize( "duration", ref duration );
-			s.SerializeEnum( "bonus_type", ref bonusType );
-			s.Serialize( "bonus_amount", ref bonusAmount );
-			s.Serialize( "icon", ref icon );
-			s.Serialize( "crew", ref crewId );
 		}
 	}
 }

@@ -174,7 +174,7 @@ public class NewShipBattleUnitDisplay : MonoBehaviour {
         if (display == null) {
             return;
         }
-        display.Set(stat, _stats.Get(stat), predicted: true);
+        display.Set(stat, _stats.Get(stat), showCombined: true);
         if (animate) {
             AnimateStatUpdate(display, stat);
         }

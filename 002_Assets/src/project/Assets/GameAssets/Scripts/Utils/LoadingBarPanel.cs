@@ -53,7 +53,7 @@ public class LoadingBarPanel : MonoBehaviour
         }
     }
 
-    public static void StartTask(string id, string key, bool showProgress, bool enforceLocalization = true)
+    public static void StartTask(string id, string key, bool showProgress = true, bool enforceLocalization = true)
     {
         var task = new LoadingTask();
         task.id = id;

@@ -6,9 +6,12 @@ using LannoMex;
 public enum GauntletState
 {
     NOT_STARTED,
+    UNSTARTED = NOT_STARTED,
     STARTED,
     ENDED,
     ENDED_WITH_REWARDS,
+    UNAVAILABLE,
+    WAITING_FOR_PERMISSION,
 }
 
 public class Gauntlet : JsonSerializable.ISerializable {

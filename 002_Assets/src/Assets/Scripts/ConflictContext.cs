@@ -1,0 +1,5 @@
+public interface ConflictContext
+{
+	void Resume();
+	void OnCancel();
+}

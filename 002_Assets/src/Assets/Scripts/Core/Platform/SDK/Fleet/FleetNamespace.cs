@@ -1,0 +1,6 @@
+namespace Core.Platform.SDK.Fleet
+{
+	internal static class FleetNamespace
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Core.Platform.SDK.Social
+{
+	internal static class SocialNamespace
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public enum CrewPassiveStatus
+{
+	None = 0,
+	Normal = None,
+	InBattleStation = 1
+}

@@ -1,0 +1,9 @@
+namespace Fleet
+{
+	public enum FleetType
+	{
+		RESTRICTED,
+		OPEN,
+		CLOSED
+	}
+}

@@ -1,0 +1,6 @@
+using System;
+
+public interface IAdvertisingIdentifierProvider
+{
+	void GetIdentifier(Action<AdvertisingIdentifier> onComplete);
+}

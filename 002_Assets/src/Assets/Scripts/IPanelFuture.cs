@@ -1,0 +1,8 @@
+using System;
+
+public interface IPanelFuture
+{
+	bool IsLoaded { get; }
+
+	void Then(Action<UIPanel> onReady);
+}

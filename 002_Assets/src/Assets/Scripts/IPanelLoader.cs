@@ -1,0 +1,10 @@
+using System;
+
+public interface IPanelLoader
+{
+	bool IsLoading(Type panelType);
+
+	bool CanLoad(Type panelType);
+
+	IPanelFuture LoadPanel(Type panelType);
+}

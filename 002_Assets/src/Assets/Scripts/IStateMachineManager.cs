@@ -1,0 +1,5 @@
+public interface IStateMachineManager
+{
+	void Register(ITutorialStateMachine stateMachine);
+	void RemoveActiveStateMachine(ITutorialStateMachine stateMachine);
+}

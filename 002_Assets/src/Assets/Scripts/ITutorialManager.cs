@@ -1,0 +1,4 @@
+public interface ITutorialManager
+{
+	void QueueCommand(TutorialCommand command);
+}

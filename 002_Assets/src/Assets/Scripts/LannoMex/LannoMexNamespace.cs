@@ -1,0 +1,6 @@
+namespace LannoMex
+{
+	internal static class LannoMexNamespace
+	{
+	}
+}

@@ -1,0 +1,8 @@
+public enum MapBtnState
+{
+	NoVoyage,
+	Complete,
+	Dilemma,
+	Dying,
+	Death
+}

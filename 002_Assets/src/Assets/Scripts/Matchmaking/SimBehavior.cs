@@ -1,0 +1,78 @@
+using System;
+using SimLog;
+using UnityEngine;
+
+namespace Matchmaking
+{
+	// A MonoBehaviour that lives in a lockstep simulation: spawned and destroyed through its SimClient, it hears the events
+	// that the client of its own SimId sends and is ticked with every simulation step.
+	public class SimBehavior : MonoBehaviour
+	{
+		private SimClient _client;
+		private string _simId = string.Empty;
+		private bool _simDestroyed;
+
+		public string SimId
+		{
+			get { return _simId; }
+		}
+
+		public SimClient SimClient
+		{
+			get { return _client; }
+		}
+
+		public bool IsSimDestroyed
+		{
+			get { return _simDestroyed; }
+		}
+
+		public virtual void SimEnter()
+		{
+		}
+
+		public virtual void SimExit()
+		{
+		}
+
+		public T Spawn<T>(T prefab, string id) where T : SimBehavior
+		{
+			return _client.Spawn(prefab, id);
+		}
+
+		// Leaves the simulation at the end of the current step.
+		public void Destroy()
+		{
+			if (_client != null)
+			{
+				_client.Destroy(this);
+			}
+		}
+
+		protected void On<T>(Action<T> handler)
+		{
+			_client.On(this, handler);
+		}
+
+		protected void OnTick(Action<long> handler)
+		{
+			_client.OnTick(this, handler);
+		}
+
+		protected int RandomInt()
+		{
+			return _client.RandomInt();
+		}
+
+		internal void Attach(SimClient client, string simId)
+		{
+			_client = client;
+			_simId = simId ?? string.Empty;
+		}
+
+		internal void MarkSimDestroyed()
+		{
+			_simDestroyed = true;
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+public class NarrativeEventArgs : EventArgs
+{
+	public NarrativeEventArgs(NarrativeLog narrativeEvent)
+	{
+		NarrativeEvent = narrativeEvent;
+	}
+
+	public NarrativeLog NarrativeEvent { get; private set; }
+}

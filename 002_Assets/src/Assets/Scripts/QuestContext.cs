@@ -1,0 +1,5 @@
+public interface QuestContext
+{
+	void Resume();
+	void OnCancel();
+}

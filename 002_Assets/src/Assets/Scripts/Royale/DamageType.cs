@@ -1,0 +1,8 @@
+namespace Royale
+{
+	public enum DamageType
+	{
+		Single,
+		AreaOfEffect
+	}
+}

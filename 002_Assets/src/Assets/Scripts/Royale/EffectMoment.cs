@@ -1,0 +1,10 @@
+namespace Royale
+{
+	public enum EffectMoment
+	{
+		None,
+		OnTick,
+		OnTargetReached,
+		OnDamage
+	}
+}

@@ -1,0 +1,11 @@
+namespace Royale
+{
+	public enum LifeType
+	{
+		HitPoints,
+		Lifespan,
+		HitPointsOrLifespan,
+		ReachTarget,
+		ReachTargetOrHitPoints
+	}
+}

@@ -1,0 +1,12 @@
+namespace Royale
+{
+	public enum MoveType
+	{
+		None,
+		Straight,
+		Hunt,
+		RandomX,
+		RandomXY,
+		CurveToPoint
+	}
+}

@@ -1,0 +1,12 @@
+namespace ShipBattle
+{
+	public enum ActionMode
+	{
+		CoolingDown,
+		Charging,
+		Ready,
+		Active,
+		AbilityActive,
+		UsedUp
+	}
+}

@@ -1,0 +1,11 @@
+namespace ShipBattle
+{
+	public enum BattleType
+	{
+		Quest,
+		Event,
+		Pvp,
+		Skirmish,
+		ClientTest
+	}
+}

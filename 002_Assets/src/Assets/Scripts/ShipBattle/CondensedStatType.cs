@@ -1,0 +1,9 @@
+namespace ShipBattle
+{
+	public enum CondensedStatType
+	{
+		Attack,
+		Evasion,
+		Accuracy
+	}
+}

@@ -1,0 +1,7 @@
+namespace ShipBattle
+{
+	public interface IStatBase
+	{
+		int CondensedWithBonus(CondensedStatType type, int bonus);
+	}
+}

@@ -1,0 +1,8 @@
+namespace ShipBattle.Log
+{
+	public enum ActorType
+	{
+		Player,
+		Enemy
+	}
+}

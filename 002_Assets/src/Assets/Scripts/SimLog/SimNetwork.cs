@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+
+namespace SimLog
+{
+	// What a SimClient talks to: a room's event log, which it joins, sends to and reads from.
+	public abstract class SimNetwork
+	{
+		protected SimRoom room;
+
+		private int _received;
+
+		public string Seed
+		{
+			get { return room.seed; }
+		}
+
+		public long ConfirmedTick
+		{
+			get { return room.CurrentTick; }
+		}
+
+		public virtual string Join(int ticksPerSecond, int inputDelay)
+		{
+			return room.Join(ticksPerSecond, inputDelay);
+		}
+
+		public virtual void Send(string clientId, string type, string json)
+		{
+			room.Post(clientId, type, json);
+		}
+
+		public virtual void Heard(string clientId)
+		{
+			room.Heard(clientId);
+		}
+
+		// The log's entries that this network has not handed out yet.
+		public List<SimEvent> Receive()
+		{
+			List<SimEvent> result = room.events.GetRange(_received, room.events.Count - _received);
+			_received = room.events.Count;
+			return result;
+		}
+
+		public virtual void Restore(Snapshot snapshot)
+		{
+			room.Restore(snapshot);
+			_received = 0;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+public static class SkillExtensions
+{
+	public static string ToLocalizedName(this Skill skill)
+	{
+		return SkillUtil.ToLocalizedName(skill);
+	}
+}

@@ -1,0 +1,6 @@
+public enum Stat
+{
+	core,
+	range_min,
+	range_max
+}

@@ -1,0 +1,7 @@
+namespace TalreRia.Analytics
+{
+	public interface IAnalyticsTracker
+	{
+		void TrackEvent(long playerId, TutorialEvent analyticsEvent, bool flush);
+	}
+}

@@ -1,0 +1,9 @@
+namespace TalreRia.Analytics
+{
+	public interface IPanelAnalytic
+	{
+		void Opened();
+
+		void Closed();
+	}
+}

@@ -1,0 +1,7 @@
+namespace TalreRia
+{
+	public enum GameSystem
+	{
+		GAME_CLIENT = 1
+	}
+}

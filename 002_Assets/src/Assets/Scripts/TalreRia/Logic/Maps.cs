@@ -1,0 +1,3 @@
+namespace TalreRia.Logic.Maps
+{
+}

@@ -1,0 +1,10 @@
+namespace TelveVia
+{
+	public enum BattleShotType
+	{
+		Intro,
+		Idle,
+		Combat,
+		Outro
+	}
+}

@@ -1,0 +1,9 @@
+namespace TelveVia
+{
+	public enum BattleWeaponType
+	{
+		Phaser,
+		Torpedo,
+		Both
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TelveVia
+{
+	public class MoonConfig : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+namespace TelveVia
+{
+	public class SpaceWorld : SingletonMonoBehaviour<SpaceWorld, DontCreateOnRequest>
+	{
+		private bool _rendering = true;
+
+		// The space scene is hidden, not stopped: its renderers and the space camera go dark while another view (the sector map) shows.
+		public bool rendering
+		{
+			get { return _rendering; }
+			set
+			{
+				_rendering = value;
+				Renderer[] renderers = GetComponentsInChildren<Renderer>(true);
+				for (int i = 0; i < renderers.Length; i++)
+				{
+					renderers[i].enabled = value;
+				}
+				if (SpaceCamera.exists)
+				{
+					SpaceCamera.instance.cam.enabled = value;
+				}
+			}
+		}
+
+		protected override bool IsOrganizedInHeriarchy()
+		{
+			return false;
+		}
+
+		protected override bool IsDontDestroyOnLoad()
+		{
+			return false;
+		}
+	}
+}

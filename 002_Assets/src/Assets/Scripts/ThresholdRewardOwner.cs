@@ -1,0 +1,5 @@
+public interface ThresholdRewardOwner
+{
+	long VictoryPoints { get; }
+	long ClaimedVictoryPoints { get; }
+}

@@ -1,0 +1,267 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using TalreRia;
+using TalreRia.Payments;
+using TMPro;
+using Unibill;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class PlatformTests : EngineTest
+	{
+		// A platform server on this machine for one test: it records each request and answers with the test's function.
+		sealed class PlatformStandIn : IDisposable
+		{
+			public sealed class Request
+			{
+				public string method;
+				public string path;
+				public NameValueCollection headers;
+				public string body;
+			}
+
+			readonly HttpListener m_Listener = new HttpListener();
+			readonly Func<Request, Tuple<int, string>> m_Answer;
+			public readonly List<Request> received = new List<Request>();
+			public readonly string host;
+
+			public PlatformStandIn(Func<Request, Tuple<int, string>> answer)
+			{
+				m_Answer = answer;
+				var probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+				probe.Stop();
+				host = "http://127.0.0.1:" + port + "/platform/";
+				m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+				m_Listener.Start();
+				m_Listener.BeginGetContext(OnContext, null);
+			}
+
+			void OnContext(IAsyncResult result)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = m_Listener.EndGetContext(result);
+					m_Listener.BeginGetContext(OnContext, null);
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				var request = new Request
+				{
+					method = context.Request.HttpMethod,
+					path = context.Request.Url.AbsolutePath,
+					headers = context.Request.Headers,
+					body = new StreamReader(context.Request.InputStream).ReadToEnd()
+				};
+				Tuple<int, string> answer;
+				lock (received)
+				{
+					received.Add(request);
+					answer = m_Answer(request);
+				}
+				context.Response.StatusCode = answer.Item1;
+				var bytes = System.Text.Encoding.UTF8.GetBytes(answer.Item2);
+				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				context.Response.Close();
+			}
+
+			public void Dispose()
+			{
+				m_Listener.Close();
+			}
+		}
+
+		class CoroutineHost : MonoBehaviour
+		{
+		}
+
+		static Tuple<int, string> Answer(int status, string body)
+		{
+			return Tuple.Create(status, body);
+		}
+
+		static AccessToken Token(string value)
+		{
+			var token = new AccessToken();
+			JsonSerializable.Deserialize(token, new Dictionary<string, object> { { "access_token", value } });
+			return token;
+		}
+
+		[Fact]
+		public void PlatformTokenRequestsCarryTheTokenAndTheirAnswerIsRead()
+		{
+			using (var platform = new PlatformStandIn(r => r.path == "/platform/api/user/update"
+				? Answer(200, "{\"id\": 42, \"username\": \"kim\"}")
+				: Answer(404, "{\"error\": \"no such friend\"}")))
+			{
+				var host = new GameObject("host").AddComponent<CoroutineHost>();
+				var update = new NameValueCollection { { "email", "kim@example.com" }, { "password.password1", "a b" } };
+				Dictionary<string, object> user = null;
+				host.StartCoroutine(new UserUpdateRequest(update).Perform(platform.host, Token("tok-1"), r => user = r, null));
+				EngineLoop.RunUntilIdle(10f);
+
+				Assert.Equal(42L, Convert.ToInt64(user["id"]));
+				Assert.Equal("POST", platform.received[0].method);
+				Assert.Equal("Bearer tok-1", platform.received[0].headers["Authorization"]);
+				Assert.Equal("email=kim%40example.com&password.password1=a+b", platform.received[0].body);
+
+				WWW failed = null;
+				host.StartCoroutine(new FriendDestroyRequest("spock").Perform(platform.host, Token("tok-1"), r => user = null, w => failed = w));
+				EngineLoop.RunUntilIdle(10f);
+
+				Assert.Equal("/platform/friend/spock", platform.received[1].path);
+				Assert.Equal("DELETE", platform.received[1].headers["X-HTTP-Method-Override"]);
+				Assert.NotNull(failed);
+				Assert.Contains("404", failed.error);
+				Assert.NotNull(user);
+			}
+		}
+
+		[Fact]
+		public void ConfigReadsItsResourcesFileAndASettingPointsTheServerElsewhere()
+		{
+			try
+			{
+				Config.Init("config-defaults-production");
+				Assert.Equal("production", Config.GetString("env"));
+				Assert.Equal("http://127.0.0.1:8000/", Config.GetString("server"));
+				Assert.Equal(1, Config.GetInt("dbid_enabled"));
+				Assert.False(Config.GetBool("LogPlay"));
+				AppsFlyerDelegate.Initialize();
+				Assert.True(AppsFlyerDelegate.initComplete);
+
+				Config.SetString("server", "http://127.0.0.1:5555/");
+				Config.SetFloat("volume", 0.25f);
+				Config.Init();
+				Assert.Equal("development", Config.GetString("env"));
+				Assert.Equal("http://127.0.0.1:5555/", Config.GetString("server"));
+				Assert.Equal(0.25f, Config.GetFloat("volume"));
+			}
+			finally
+			{
+				Config.SetString("server", null);
+				Config.SetString("volume", null);
+			}
+			Assert.Equal("http://127.0.0.1:8000/", Config.GetString("server"));
+			Assert.Equal(1f, Config.GetFloat("volume"));
+		}
+
+		[Fact]
+		public void AdvertisingIdServiceAsksThisPlatformsProvider()
+		{
+			var service = AdvertisingIdentifierService.instance;
+			Assert.Equal(string.Empty, service.Identifier);
+
+			AdvertisingIdentifier received = null;
+			service.GetIdentifier(id => received = id);
+
+			Assert.Equal("Editor", received.Provider);
+			Assert.Equal(SystemInfo.deviceUniqueIdentifier, service.Identifier);
+		}
+
+		[Fact]
+		public void UnpaidStorePurchaseIsCancelledAndAPaidOneWaitsOnTheDeviceUntilDelivered()
+		{
+			bool serverDown = true;
+			using (var platform = new PlatformStandIn(r =>
+			{
+				if (r.path.EndsWith("/transaction/begin"))
+				{
+					return Answer(200, "{\"txid\": 7}");
+				}
+				if (r.path.EndsWith("/fulfill") && serverDown)
+				{
+					return Answer(503, "{}");
+				}
+				return Answer(200, "{\"success\": true}");
+			}))
+			{
+				var manager = TransactionManager.instance;
+				manager.Initialize(platform.host, 1, "game");
+				var delivered = new List<long>();
+				var failed = new List<long>();
+				Action<CompletedTransaction> onDelivered = t => delivered.Add(t.Txid);
+				Action<ErrorCode, CompletedTransaction> onFailed = (e, t) => failed.Add(t.Txid);
+				Action<PurchaseEvent> onPaid = e =>
+				{
+					var pending = manager.PopFromPendingPurchases(e.PurchasedItem.Id);
+					manager.AddToPendingFulfillment(new CompletedTransaction(pending.Txid, e.Receipt, "4.99", "USD", pending.ListingSymbol, e.PurchasedItem.Id, false));
+				};
+				Action<PurchaseFailedEvent> onRefused = e =>
+				{
+					var pending = manager.PopFromPendingPurchases(e.PurchasedItem.Id);
+					Assert.Equal(PurchaseFailureReason.UserCancelled, e.Reason);
+					manager.CancelPurchase(pending.Txid, () => { }, error => { });
+				};
+				manager.OnFulfillmentComplete += onDelivered;
+				manager.OnFulfillmentFailed += onFailed;
+				Unibiller.onPurchaseCompleteEvent += onPaid;
+				Unibiller.onPurchaseFailed += onRefused;
+				try
+				{
+					Unibiller.Initialise(new List<ProductDefinition> { new ProductDefinition("dilithium_small", "dilithium_small", PurchaseType.Consumable) });
+					long txid = 0;
+					manager.BeginPurchase("offer_small", id => txid = id, error => { });
+					EngineLoop.RunUntilIdle(10f);
+					Assert.Equal(7L, txid);
+
+					manager.AddToPendingPurchases(txid, "offer_small", "dilithium_small");
+					Unibiller.initiatePurchase("dilithium_small", txid.ToString());
+					EngineLoop.RunUntilIdle(10f);
+					Assert.EndsWith("/transaction/7/cancel", platform.received[platform.received.Count - 1].path);
+					Assert.Empty(delivered);
+
+					manager.AddToPendingPurchases(txid, "offer_small", "dilithium_small");
+					Unibiller.PayNextPurchase("dilithium_small", "receipt-7");
+					Unibiller.initiatePurchase("dilithium_small", txid.ToString());
+					EngineLoop.RunUntilIdle(10f);
+					Assert.Equal(new[] { 7L }, failed);
+					Assert.Contains("receipt-7", PlayerPrefs.GetString("payments.unfulfilled"));
+
+					serverDown = false;
+					manager.Initialize(platform.host, 1, "game");
+					EngineLoop.RunUntilIdle(10f);
+					Assert.Equal(new[] { 7L }, delivered);
+					Assert.Contains("receipt=receipt-7", platform.received[platform.received.Count - 1].body);
+					Assert.DoesNotContain("receipt-7", PlayerPrefs.GetString("payments.unfulfilled"));
+				}
+				finally
+				{
+					manager.OnFulfillmentComplete -= onDelivered;
+					manager.OnFulfillmentFailed -= onFailed;
+					Unibiller.onPurchaseCompleteEvent -= onPaid;
+					Unibiller.onPurchaseFailed -= onRefused;
+				}
+			}
+		}
+
+		[Fact]
+		public void LanguageManagerLooksUpAndFormatsKeysAndLocalizedTextShowsThem()
+		{
+			Assert.Equal("Logged in as Kim", LanguageManager.Get("LoggedInName", "Kim"));
+			Assert.Equal("Phase 2 of 3 ends in", LanguageManager.Get("EventPhaseTimer", 2, 3));
+			Assert.Equal(string.Empty, LanguageManager.Get("NoSuchKey"));
+			Assert.Equal(string.Empty, LanguageManager.Get("NoSuchKey", "x"));
+			Assert.False(LanguageManager.instance.KeyExists("NoSuchKey"));
+
+			var label = new GameObject("label");
+			label.AddComponent<TextMeshProUGUI>();
+			label.AddComponent<LocalizedText>().Key = "Dismiss";
+			EngineLoop.Frame();
+			Assert.Equal("Dismiss", label.GetComponent<TextMeshProUGUI>().text);
+
+			label.GetComponent<LocalizedText>().SetKey("ErrorTitle");
+			Assert.Equal("Error", label.GetComponent<TextMeshProUGUI>().text);
+		}
+	}
+}

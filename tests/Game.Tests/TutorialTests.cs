@@ -1,0 +1,180 @@
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class TutorialTests : EngineTest
+	{
+		private static TutorialState ReadState(string json)
+		{
+			var state = new TutorialState();
+			state.Tutorial = "npe";
+			JsonSerializable.Deserialize(state, (IDictionary<string, object>)SmallerJSON.Json.Deserialize(Encoding.UTF8.GetBytes(json)));
+			return state;
+		}
+
+		private static CanvasGroup Target(string tutorialId, bool register = true)
+		{
+			var button = new GameObject(tutorialId);
+			var glow = new GameObject("glow");
+			glow.transform.SetParent(button.transform, false);
+			var highlight = glow.AddComponent<TutorialHighlight>();
+			highlight.glow = glow.AddComponent<CanvasGroup>();
+			glow.SetActive(false);
+			if (register)
+			{
+				TutorialManager.instance.RegisterTutorialID(tutorialId, button);
+			}
+			return highlight.glow;
+		}
+
+		[Fact]
+		public void StateReadFromJsonEntersOnItsEventAndPollsItsCondition()
+		{
+			var state = ReadState("{\"state_id\": \"after_intro\", \"order\": 2, \"enter_condition\": {\"event\": \"CommandQueueEmptied\", \"slot\": 3}, \"on_enter_commands\": []}");
+
+			Assert.Equal("after_intro", state.Id);
+			Assert.Equal(2, state.Order);
+			Assert.True(state.ShouldEnter(new Dictionary<string, string> { { "event", "CommandQueueEmptied" }, { "slot", "3" }, { "extra", "x" } }));
+			Assert.False(state.ShouldEnter(new Dictionary<string, string> { { "event", "CommandQueueEmptied" }, { "slot", "4" } }));
+			Assert.False(state.ShouldEnter(new Dictionary<string, string> { { "event", "CommandQueueEmptied" } }));
+			Assert.False(state.ShouldEnter(null));
+
+			bool? entered = null;
+			state.ShouldAlreadyBeEntered(result => entered = result);
+			Assert.True(entered);
+
+			var unknown = ReadState("{\"state_id\": \"voyage\", \"order\": 3, \"enter_condition\": {\"event\": \"enter_voyage_select\"}}");
+			unknown.ShouldAlreadyBeEntered(result => entered = result);
+			Assert.False(entered);
+		}
+
+		[Fact]
+		public void EnterCommandsWaitForTheirUiTargetAndUnknownCommandsAreSkipped()
+		{
+			var state = ReadState("{\"state_id\": \"s1\", \"order\": 1, \"on_enter_commands\": [" +
+				"{\"type\": \"no_such_command\"}, {\"type\": \"highlight\", \"target\": \"btn_crew\"}, {\"type\": \"HighlightCommand\", \"targets\": [\"btn_map\"]}]}");
+			var crew = Target("btn_crew", false);
+			var map = Target("btn_map");
+			map.transform.parent.gameObject.SetActive(false);
+
+			state.EnteredState();
+			Assert.Equal(0, TutorialManager.instance.QueueSize());
+			Assert.False(crew.gameObject.activeSelf);
+			Assert.False(map.gameObject.activeSelf);
+
+			TutorialManager.instance.RegisterTutorialID("btn_crew", crew.transform.parent.gameObject);
+			Assert.True(crew.gameObject.activeSelf);
+
+			map.transform.parent.gameObject.SetActive(true);
+			EngineLoop.Frame();
+			Assert.True(map.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void RestoreRunsTheEnterCommandsWhereDoEnterStateStands()
+		{
+			var state = ReadState("{\"state_id\": \"s1\", \"order\": 1," +
+				"\"on_enter_commands\": [{\"type\": \"highlight\", \"target\": \"b\"}]," +
+				"\"on_restore_commands\": [{\"type\": \"highlight\", \"target\": \"a\"}, {\"type\": \"do_enter_state\"}, {\"type\": \"highlight\", \"target\": \"b\", \"hide\": true}]}");
+			var a = Target("a");
+			var b = Target("b");
+
+			state.RestoreState();
+			Assert.True(a.gameObject.activeSelf);
+			Assert.False(b.gameObject.activeSelf);
+
+			state.EnteredState();
+			Assert.True(b.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void ClearingATutorialDropsItsCommandsStillWaitingForTargets()
+		{
+			var state = ReadState("{\"state_id\": \"s1\", \"order\": 1, \"on_enter_commands\": [{\"type\": \"highlight\", \"target\": \"btn\"}]}");
+			var other = ReadState("{\"state_id\": \"t1\", \"order\": 1, \"on_enter_commands\": [{\"type\": \"highlight\", \"target\": \"btn\"}]}");
+			other.Tutorial = "voyages";
+			var glow = Target("btn", false);
+
+			state.EnteredState();
+			TutorialManager.instance.ClearQueuedCommands("npe");
+			TutorialManager.instance.RegisterTutorialID("btn", glow.transform.parent.gameObject);
+			Assert.False(glow.gameObject.activeSelf);
+
+			other.EnteredState();
+			Assert.True(glow.gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void QueueWaitsForAPanelBeforeItsNextCommandAndThenCountsAsEmptied()
+		{
+			var panel = new GameObject("subtitles").AddComponent<NPESubtitlesPanel>();
+			var state = ReadState("{\"state_id\": \"s1\", \"order\": 1, \"on_enter_commands\": [" +
+				"{\"type\": \"wait_for_panel\", \"panel\": \"NPESubtitlesPanel\", \"operation\": \"Entered\"}, {\"type\": \"highlight\", \"target\": \"btn\"}]}");
+			var next = ReadState("{\"state_id\": \"s2\", \"order\": 2, \"enter_condition\": {\"event\": \"CommandQueueEmptied\"}}");
+			var glow = Target("btn");
+			bool? emptied = null;
+
+			state.EnteredState();
+			EngineLoop.Frames(3);
+			Assert.Equal(2, TutorialManager.instance.QueueSize());
+			Assert.False(glow.gameObject.activeSelf);
+			next.ShouldAlreadyBeEntered(result => emptied = result);
+			Assert.False(emptied);
+
+			panel.Open();
+			EngineLoop.Frames(2);
+			Assert.True(glow.gameObject.activeSelf);
+			Assert.Equal(0, TutorialManager.instance.QueueSize());
+			next.ShouldAlreadyBeEntered(result => emptied = result);
+			Assert.True(emptied);
+		}
+
+		[Fact]
+		public void MaskLeavesAHoleOverItsTargetAndFollowsIt()
+		{
+			var canvas = new GameObject("canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
+			canvas.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution = new Vector2(Screen.width, Screen.height);
+			var mask = new GameObject("mask");
+			mask.transform.SetParent(canvas.transform, false);
+			var panel = mask.AddComponent<TutorialMaskPanel>();
+			panel.topLeft = Part(mask, "topLeft");
+			panel.topRight = Part(mask, "topRight");
+			panel.bottomLeft = Part(mask, "bottomLeft");
+			panel.bottomRight = Part(mask, "bottomRight");
+			var button = new GameObject("btn_crew");
+			button.transform.SetParent(canvas.transform, false);
+			var rect = (RectTransform)button.transform;
+			rect.sizeDelta = new Vector2(100, 50);
+			rect.position = new Vector3(500, 300, 0);
+			TutorialManager.instance.RegisterTutorialID("btn_crew", button);
+			EngineLoop.Frame();
+
+			var state = ReadState("{\"state_id\": \"s1\", \"order\": 1, \"on_enter_commands\": [{\"type\": \"mask\", \"target\": \"btn_crew\"}]}");
+			state.EnteredState();
+			EngineLoop.Frame();
+			Assert.True(panel.Entered);
+			Assert.Equal(new Vector2(450, 325), panel.bottomLeft.sizeDelta);
+			Assert.Equal(new Vector3(550, 275, 0), panel.topRight.position);
+
+			rect.position = new Vector3(700, 300, 0);
+			EngineLoop.Frame();
+			Assert.Equal(new Vector2(650, 325), panel.bottomLeft.sizeDelta);
+
+			ReadState("{\"state_id\": \"s2\", \"order\": 2, \"on_enter_commands\": [{\"type\": \"mask\"}]}").EnteredState();
+			Assert.Equal(new Vector2(Screen.width, Screen.height), panel.bottomLeft.sizeDelta);
+			ReadState("{\"state_id\": \"s3\", \"order\": 3, \"on_enter_commands\": [{\"type\": \"mask\", \"hide\": true}]}").EnteredState();
+			EngineLoop.Frame();
+			Assert.False(panel.Entered);
+		}
+
+		private static RectTransform Part(GameObject mask, string name)
+		{
+			var part = new GameObject(name);
+			part.transform.SetParent(mask.transform, false);
+			return (RectTransform)part.transform;
+		}
+	}
+}
