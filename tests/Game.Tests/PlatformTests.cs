@@ -246,6 +246,41 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void EmbeddedFacebookLoginKeepsTheTokenOfTheSuccessPage()
+		{
+			var page = new GameObject("browser");
+			var login = page.AddComponent<EmbeddedFBLoginController>();
+			login.urlInput = new GameObject("url").AddComponent<UnityEngine.UI.InputField>();
+			EngineLoop.Frame();
+
+			login.urlInput.text = "https://www.facebook.com/connect/login_success.html#state=s1&access_token=fb-token&expires_in=5183";
+			login.GoToURL();
+			EngineLoop.Frame();
+
+			Assert.Equal("fb-token", PlayerPrefs.GetString("fbAccessToken"));
+			Assert.Equal("5183", PlayerPrefs.GetString("fbExpires"));
+		}
+
+		[Fact]
+		public void InGameNotificationsFireOnceWhenDueAndAReScheduleReplacesTheOld()
+		{
+			var fired = new List<string>();
+			var notification = Notification.instance;
+			notification.ScheduleInGameNotification("energy", "full", TimeSpan.FromSeconds(2), (key, message) => fired.Add(key + ":" + message));
+			notification.ScheduleInGameNotification("scan", "ready", TimeSpan.FromSeconds(1), (key, message) => fired.Add(key + ":" + message));
+			notification.ScheduleInGameNotification("scan", "ready again", TimeSpan.FromSeconds(3), (key, message) => fired.Add(key + ":" + message));
+			notification.ScheduleInGameNotification("event", "boundary", TimeSpan.FromSeconds(1), (key, message) => fired.Add(key));
+			notification.CancelInGameNotification("event");
+
+			EngineLoop.Run(1.5f);
+			Assert.Empty(fired);
+			EngineLoop.Run(1f);
+			Assert.Equal(new[] { "energy:full" }, fired);
+			EngineLoop.Run(5f);
+			Assert.Equal(new[] { "energy:full", "scan:ready again" }, fired);
+		}
+
+		[Fact]
 		public void LanguageManagerLooksUpAndFormatsKeysAndLocalizedTextShowsThem()
 		{
 			Assert.Equal("Logged in as Kim", LanguageManager.Get("LoggedInName", "Kim"));
@@ -262,6 +297,15 @@ namespace Game.Tests
 
 			label.GetComponent<LocalizedText>().SetKey("ErrorTitle");
 			Assert.Equal("Error", label.GetComponent<TextMeshProUGUI>().text);
+
+			// a language loaded again comes from its asset bundle, and the labels on screen follow it
+			label.GetComponent<TextMeshProUGUI>().text = "stale";
+			Assert.NotNull(AssetBundleManager.instance);
+			new LanguageManager();
+			EngineLoop.RunUntilIdle(5f);
+			Assert.Null(GameObject.Find("language_loader"));
+			Assert.Equal("Error", label.GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal("Logged in as Kim", LanguageManager.Get("LoggedInName", "Kim"));
 		}
 	}
 }

@@ -87,6 +87,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ActionsWithStatusesAbilitiesOrPenaltiesThisClientDoesNotKnowLoseThem()
+		{
+			UnitSpec spec = Spec(Ship("{'name': 'New', 'status': 64, 'ability': {'type': 99, 'amount': 5}, 'penalty': {'type': 42, 'amount': 1}}," +
+				"{'name': 'Old', 'status': 'cloak', 'ability': {'type': 'overcharge', 'condition': 'cloak', 'amount': 2}, 'penalty': {'type': 'shield_regen', 'amount': 3}}"));
+			Assert.Equal(UnitStatus.None, spec.actions[0].status);
+			Assert.Null(spec.actions[0].ability);
+			Assert.Null(spec.actions[0].penalty);
+			Assert.Equal(UnitStatus.Cloak, spec.actions[1].status);
+			Assert.Equal(AbilityType.Overcharge, spec.actions[1].ability.type);
+			Assert.Equal(PenaltyType.ShieldRegen, spec.actions[1].penalty.type);
+		}
+
+		[Fact]
 		public void ChargePhasesRaiseTheBonusAndThePenaltyHoldsOnlyWhileActive()
 		{
 			var fight = new Fight(Ship("{'name': 'Evasive', 'initial_cooldown': 2, 'cooldown': 10, 'duration': 4, 'bonus_type': 'evasion', 'bonus_amount': 2," +

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ShipBattle.Log;
+using ShipBattle.Stats;
 using UnityEngine;
 using Xunit;
 using EventType = ShipBattle.Log.EventType;
@@ -54,6 +55,27 @@ namespace Game.Tests
 			Assert.Equal(2, code(4, "p"));
 			Assert.Equal((int)EventType.ActionEnd, code(5, "e"));
 			Assert.False(events[5].ContainsKey("p"));
+		}
+
+		[Fact]
+		public void BattleStatisticsCountHitsAndCritsAndNeverGoBelowZero()
+		{
+			var reporter = new ShipStats.Reporter();
+			reporter.ReportAttack(new FireEvent { hitTarget = 5000, hitRoll = 100, critTarget = 1000, critRoll = 50, damage = 300 });
+			reporter.ReportAttack(new FireEvent { hitTarget = 5000, hitRoll = 9000 });
+			reporter.ReportAttack(new FireEvent { hitTarget = 5000, hitRoll = 10, critTarget = 1000, critRoll = 5000, damage = 200 });
+			reporter.ReportDamageDealt(-1000);
+			reporter.ReportShieldsRecovered(-5);
+			reporter.ReportShieldsRecovered(40);
+			reporter.ReportFinalHull(333, 1000);
+
+			ShipStats stats = reporter.Collect();
+			Assert.Equal(67, stats.HitPercentage);
+			Assert.Equal(1, stats.Criticals);
+			Assert.Equal(50, stats.CriticalPercentage);
+			Assert.Equal(0, stats.DamageDealt);
+			Assert.Equal(40, stats.ShieldsRecovered);
+			Assert.Equal(33, stats.PercentHullRemaining);
 		}
 	}
 }

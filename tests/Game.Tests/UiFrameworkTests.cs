@@ -91,9 +91,17 @@ namespace Game.Tests
 			}
 		}
 
+		sealed class FullscreenPanel : UIPanel
+		{
+			public override UIMgr.LayerNames Layer
+			{
+				get { return UIMgr.LayerNames.Fullscreen; }
+			}
+		}
+
 		public UiFrameworkTests()
 		{
-			foreach (var type in new[] { typeof(STTCreditsPanel), typeof(ConflictOverlay), typeof(DeployShuttlePanel), typeof(LoadingServerPanel), typeof(HUDHideable) })
+			foreach (var type in new[] { typeof(STTCreditsPanel), typeof(ConflictOverlay), typeof(DeployShuttlePanel), typeof(LoadingServerPanel), typeof(HUDHideable), typeof(ConfirmationPopupPanel), typeof(FullscreenPanel) })
 			{
 				SceneTable.Register(type.Name, type);
 			}
@@ -119,7 +127,7 @@ namespace Game.Tests
 			var credits = UIMgr.Instance.FindPanel<STTCreditsPanel>();
 			Assert.True(credits.Entered);
 			Assert.True(UIMgr.Instance.IsPanelOpen<STTCreditsPanel>());
-			Assert.True(credits.closeBtn.gameObject.activeInHierarchy);
+			Assert.True(credits.closeBtn.gameObject.IsVisibleInHierarchy());
 			Assert.False(UIMgr.Instance.IsAnyUILocked);
 
 			int exits = 0;
@@ -127,7 +135,7 @@ namespace Game.Tests
 			credits.closeBtn.onClick.Invoke();
 			Assert.False(credits.Entered);
 			Assert.Equal(1, exits);
-			Assert.False(credits.closeBtn.gameObject.activeInHierarchy);
+			Assert.False(credits.closeBtn.gameObject.IsVisibleInHierarchy());
 
 			UIMgr.Instance.TogglePanel(typeof(STTCreditsPanel));
 			Assert.True(credits.Entered);
@@ -155,7 +163,7 @@ namespace Game.Tests
 			});
 			EngineLoop.Frame();
 			Assert.False(overlay.Entered);
-			Assert.True(deploy.deployShuttleGB.activeInHierarchy);
+			Assert.True(deploy.deployShuttleGB.IsVisibleInHierarchy());
 			EngineLoop.Frames(2);
 			Assert.Equal(1, deployExits);
 			Assert.True(credits.Entered);
@@ -163,6 +171,59 @@ namespace Game.Tests
 			UIMgr.Instance.CloseLayer(UIMgr.LayerNames.PopupInner);
 			Assert.False(credits.Entered);
 			Assert.False(UIMgr.Instance.IsPanelOpen<STTCreditsPanel>());
+		}
+
+		[Fact]
+		public void AFullscreenPanelHidesTheHudUntilItCloses()
+		{
+			var hideable = Goto<HUDHideable>();
+			var covered = new List<bool>();
+			UIMgr.Instance.OnCoveredChanged += covered.Add;
+
+			var fullscreen = Goto<FullscreenPanel>();
+			Assert.True(UIMgr.Instance.isCoveringWorld);
+			Assert.True(UIMgr.Instance.IsWorldBlocked());
+			Assert.True(hideable.Entered);
+			Assert.False(hideable.Active);
+			Assert.False(hideable.gameObject.IsVisibleInHierarchy());
+			Assert.False(UIMgr.Instance.IsPanelHighestShown(hideable));
+
+			fullscreen.Close();
+			Assert.False(UIMgr.Instance.isCoveringWorld);
+			Assert.True(hideable.Active);
+			Assert.Equal(new[] { true, false }, covered);
+
+			fullscreen.Resumer()();
+			Assert.True(fullscreen.Entered);
+			UIMgr.Instance.ReturnToHUD();
+			Assert.False(fullscreen.Entered);
+			Assert.True(hideable.Active);
+		}
+
+		[Fact]
+		public void AConfirmationRunsOnlyTheChosenCallbackAndClosesFirst()
+		{
+			var chosen = new List<string>();
+			ConfirmationPopupPanel.Build()
+				.Title("Reset")
+				.Message("Are you sure?")
+				.OnConfirm(() => chosen.Add("confirm " + UIMgr.Instance.IsPanelOpen<ConfirmationPopupPanel>()))
+				.OnCancel(() => chosen.Add("cancel"))
+				.Show();
+			EngineLoop.Frames(3);
+			var popup = UIMgr.Instance.FindPanel<ConfirmationPopupPanel>();
+			Assert.Equal("Are you sure?", popup.messageTxt.text);
+			Assert.True(popup.normalConfirm.confirmBtn.gameObject.IsVisibleInHierarchy());
+			Assert.False(popup.bigConfirm.confirmBtn.gameObject.IsVisibleInHierarchy());
+
+			popup.normalConfirm.confirmBtn.onClick.Invoke();
+			Assert.Equal(new[] { "confirm False" }, chosen);
+
+			ConfirmationPopupPanel.Build().UseBigConfirm().OnConfirm(() => chosen.Add("second confirm")).OnCancel(() => chosen.Add("cancel")).Show();
+			Assert.True(popup.bigConfirm.confirmBtn.gameObject.IsVisibleInHierarchy());
+			UIMgr.Instance.OnEscapeKeyPressed();
+			Assert.Equal(new[] { "confirm False", "cancel" }, chosen);
+			Assert.False(popup.Entered);
 		}
 
 		[Fact]

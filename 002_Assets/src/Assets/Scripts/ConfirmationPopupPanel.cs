@@ -13,6 +13,13 @@ public partial class ConfirmationPopupPanel : UIPanel
 		public Button cancelBtn;
 		public TextMeshProUGUI confirmTxt;
 		public TextMeshProUGUI cancelTxt;
+
+		internal void Show(bool shown)
+		{
+			root.SetActive(shown);
+			confirmBtn.gameObject.SetActive(shown);
+			cancelBtn.gameObject.SetActive(shown);
+		}
 	}
 
 	public TextMeshProUGUI titleTxt;
@@ -79,8 +86,8 @@ public partial class ConfirmationPopupPanel : UIPanel
 		messageTxt.text = builder._message;
 		_onConfirm = builder._onConfirm;
 		_onCancel = builder._onCancel;
-		normalConfirm.root.SetActive(!builder._useBigConfirm);
-		bigConfirm.root.SetActive(builder._useBigConfirm);
+		normalConfirm.Show(!builder._useBigConfirm);
+		bigConfirm.Show(builder._useBigConfirm);
 		ButtonGroup shown = builder._useBigConfirm ? bigConfirm : normalConfirm;
 		shown.confirmTxt.text = builder._confirmText;
 		shown.cancelTxt.text = builder._cancelText;

@@ -3,8 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The time portal's boosts and kits: the store layout of consumables, with tabs to the honor hall, the currency store and
-// the main store front.
 public class ConsumableStorePanel : UIPanel
 {
 	public string layoutName = "consumables";

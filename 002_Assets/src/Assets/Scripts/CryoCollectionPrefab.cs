@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// One crew collection of the stasis vault: its name, the progress toward its current milestone, and claiming it.
 public class CryoCollectionPrefab : MonoBehaviour
 {
 	public TextMeshProUGUI nameTxt;

@@ -910,7 +910,7 @@ public class GameEvent : NetMsg.RootObject, ISerializable, ThresholdRewardOwner
 		return winning_faction_id != 0;
 	}
 
-	public Reward[] AllUnclaimedRewards()
+	public IList<Reward> AllUnclaimedRewards()
 	{
 		return unclaimed_threshold_rewards ?? new Reward[0];
 	}

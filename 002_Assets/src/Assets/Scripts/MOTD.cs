@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DisruptorUnity3d;
 using static JsonSerializable;
 
-// The message of the day that the server sends with the player: a main message and further ones, each with a link.
 public class MOTD : ISerializable
 {
 	public string title;

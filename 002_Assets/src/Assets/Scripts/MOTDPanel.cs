@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The message of the day: the main message, with its link, and the further messages below it.
 public class MOTDPanel : UIPanel
 {
 	public TextMeshProUGUI titleTxt;

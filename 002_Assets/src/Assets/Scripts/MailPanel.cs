@@ -3,8 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The player's mailbox: the received messages, newest first; opening one shows it, and confirming accepts what it offers
-// (a gift's rewards, an invitation) and takes it out of the box.
 public class MailPanel : UIPanel
 {
 	public Button closeButton;

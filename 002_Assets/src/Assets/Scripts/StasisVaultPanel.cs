@@ -5,8 +5,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The stasis vault: the player's crew collections, those with a milestone to claim first, each claimable from here.
-// Opened from a panel that it gives the way back to when it closes.
 public class StasisVaultPanel : UIPanel
 {
 	public Button closeButton;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
+using TMPro;
 using UnityEngine;
 
 public static class UIExtensions
@@ -30,33 +31,33 @@ public static class UIExtensions
 		return tween;
 	}
 
+	// Visible: active, under no canvas that is off and no canvas group faded out (up to one that ignores its parents).
 	public static bool IsVisibleInHierarchy(this GameObject gameObject)
 	{
 		if (!gameObject.activeInHierarchy)
 		{
 			return false;
 		}
+		bool groupsCount = true;
 		for (Transform t = gameObject.transform; t != null; t = t.parent)
 		{
-			CanvasGroup group = t.GetComponent<CanvasGroup>();
-			if (group != null && group.enabled)
+			foreach (Canvas canvas in t.GetComponents<Canvas>())
 			{
-				if (group.alpha <= 0f)
+				if (!canvas.enabled)
 				{
 					return false;
 				}
-				if (group.ignoreParentGroups)
-				{
-					break;
-				}
 			}
-		}
-		for (Transform t = gameObject.transform; t != null; t = t.parent)
-		{
-			Canvas canvas = t.GetComponent<Canvas>();
-			if (canvas != null)
+			foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
 			{
-				return canvas.enabled;
+				if (groupsCount && group.enabled)
+				{
+					if (group.alpha <= 0f)
+					{
+						return false;
+					}
+					groupsCount = !group.ignoreParentGroups;
+				}
 			}
 		}
 		return true;
@@ -70,6 +71,11 @@ public static class UIExtensions
 			found = component.gameObject.AddComponent<T>();
 		}
 		return found;
+	}
+
+	public static void SetTextLocalized(this TMP_Text text, string key, params object[] args)
+	{
+		text.text = args.Length == 0 ? LanguageManager.Get(key) : LanguageManager.Get(key, args);
 	}
 
 	public static T SelectRandom<T>(this IList<T> list)

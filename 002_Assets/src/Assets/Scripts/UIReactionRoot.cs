@@ -6,6 +6,7 @@ public class UIReactionRoot : MonoBehaviour
 	bool mHidden;
 	bool mActive;
 	UIReaction mReaction;
+	Canvas mCanvas;
 
 	public bool Entered
 	{
@@ -18,13 +19,16 @@ public class UIReactionRoot : MonoBehaviour
 		get { return mEntered && !mHidden; }
 	}
 
+	// A root draws through its own canvas: closed or covered, the canvas is off and its objects keep their state.
 	protected virtual void Awake()
 	{
 		mReaction = GetComponent<UIReaction>();
-		if (!mEntered)
+		mCanvas = GetComponent<Canvas>();
+		if (mCanvas == null)
 		{
-			SetContentActive(false);
+			mCanvas = gameObject.AddComponent<Canvas>();
 		}
+		mCanvas.enabled = Shown;
 	}
 
 	protected virtual void SetEntered(bool entered)
@@ -70,7 +74,6 @@ public class UIReactionRoot : MonoBehaviour
 		mEntered = entered;
 		if (entered)
 		{
-			SetContentActive(true);
 			SetCanvasVisible(!mHidden);
 			OnEnter();
 			React(UIReaction.UIEventType.Enter);
@@ -81,10 +84,7 @@ public class UIReactionRoot : MonoBehaviour
 			UpdateActive();
 			OnExit();
 			React(UIReaction.UIEventType.Exit);
-			if (!FadesOut())
-			{
-				SetContentActive(false);
-			}
+			SetCanvasVisible(false);
 		}
 	}
 
@@ -142,27 +142,11 @@ public class UIReactionRoot : MonoBehaviour
 		}
 	}
 
-	// A panel's reaction that fades the content out deactivates it itself when the fade ends.
-	bool FadesOut()
-	{
-		return mReaction != null && mReaction.panel != null && mReaction.reactionSet != null && mReaction.reactionSet.exitTransition != null &&
-			mReaction.reactionSet.exitTransition.fade != UITransition.FadeType.NoFade;
-	}
-
-	void SetContentActive(bool active)
-	{
-		for (int i = 0; i < transform.childCount; i++)
-		{
-			transform.GetChild(i).gameObject.SetActive(active);
-		}
-	}
-
 	void SetCanvasVisible(bool visible)
 	{
-		Canvas canvas = GetComponent<Canvas>();
-		if (canvas != null)
+		if (mCanvas != null)
 		{
-			canvas.enabled = visible;
+			mCanvas.enabled = visible;
 		}
 	}
 }

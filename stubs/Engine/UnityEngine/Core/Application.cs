@@ -114,11 +114,11 @@ namespace UnityEngine
 				}
 				return sPersistentDataPath;
 			}
-			internal set
-			{
-				sPersistentDataPath = value;
-				Directory.CreateDirectory(value);
-			}
+		}
+
+		internal static void ForgetPersistentDataPath()
+		{
+			sPersistentDataPath = null;
 		}
 
 		public static void OpenURL(string url)

@@ -156,6 +156,7 @@ namespace UnityEngine
 			openedUrls.Clear();
 			quitRequested = false;
 			SceneManager.ResetScenes();
+			Application.ForgetPersistentDataPath();
 			PlayerPrefs.Reload();
 			if (onReset != null)
 			{

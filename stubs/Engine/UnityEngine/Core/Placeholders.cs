@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: what a scene or prefab file would hold. A null serialized field of an Object type
 // gets a blank placeholder (a child named after the field carrying the field's component type, filled the same way
 // a few levels deep; a blank asset for sprites, materials, clips...); strings, arrays, lists and serializable
-// classes start empty, as Unity's deserialization leaves them.
+// classes start empty, as Unity's deserialization leaves them. Fields a designer could not have set in the inspector
+// ([HideInInspector], or a reference to another object of the owner's own kind) stay null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,7 +37,9 @@ namespace UnityEngine
 				var type = f.FieldType;
 				if (typeof(Object).IsAssignableFrom(type))
 				{
-					if ((value as Object) == null && depth > 0)
+					// a field the inspector hides, or one naming another object of the owner's own kind, is run-time state
+					bool designed = !f.IsDefined(typeof(HideInInspector), true) && (owner == null || !type.IsAssignableFrom(owner.GetType()));
+					if ((value as Object) == null && depth > 0 && designed)
 					{
 						var made = Make(type, f.Name, owner, depth);
 						if (made != null)

@@ -109,14 +109,15 @@ namespace UnityEngine
 			{
 				loaded = Placeholders.MakePrefab(name).GetComponent(systemTypeInstance);
 			}
-			else if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
+			else if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && file != null)
 			{
 				loaded = ScriptableObject.CreateInstance(systemTypeInstance);
-				if (file != null)
-				{
-					JsonUtility.FromJsonOverwrite(File.ReadAllText(file), loaded);
-				}
+				JsonUtility.FromJsonOverwrite(File.ReadAllText(file), loaded);
 				Placeholders.FillAsset((ScriptableObject)loaded, Placeholders.Depth);
+			}
+			else if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
+			{
+				return null;
 			}
 			else if (systemTypeInstance != typeof(TextAsset) && !systemTypeInstance.IsAbstract)
 			{

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.SceneManagement. A scene is made from the scene table that the
 // Player fills at start-up (SceneTable.Register: scene name -> the game's component types at its root); each
-// root gets its own object, its null serialized fields filled with placeholders, then Awake/OnEnable.
+// root gets its own object, its null serialized fields filled with placeholders, then Awake/OnEnable; like a
+// placeholder, a root answers GetComponent<T>() for a component the scene file would have held by adding it.
 using System;
 using System.Collections.Generic;
 
@@ -225,6 +226,7 @@ namespace UnityEngine.SceneManagement
 				go.m_ActiveSelf = false;
 				var component = EngineLoop.CreateComponent(go, type);
 				Placeholders.Fill(component, Placeholders.Depth);
+				go.m_AutoAdd = true;
 				roots.Add(go);
 			}
 			foreach (var go in roots)

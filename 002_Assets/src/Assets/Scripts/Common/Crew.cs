@@ -169,11 +169,15 @@ public struct SkillEntry : IComparable<SkillEntry>
 {
     public readonly Skill skill;
     public readonly float value;
+    public readonly bool isCoreSkill;
+    public readonly float proficiencyModifier;
 
     internal SkillEntry( Skill skill, float value )
     {
         this.skill = skill;
         this.value = value;
+        this.isCoreSkill = false;
+        this.proficiencyModifier = 0f;
     }
 
     public int CompareTo( SkillEntry other )

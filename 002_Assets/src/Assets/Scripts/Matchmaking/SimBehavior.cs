@@ -4,8 +4,7 @@ using UnityEngine;
 
 namespace Matchmaking
 {
-	// A MonoBehaviour that lives in a lockstep simulation: spawned and destroyed through its SimClient, it hears the events
-	// that the client of its own SimId sends and is ticked with every simulation step.
+	// Hears only the events that the client of its own SimId sends.
 	public class SimBehavior : MonoBehaviour
 	{
 		private SimClient _client;
@@ -40,7 +39,6 @@ namespace Matchmaking
 			return _client.Spawn(prefab, id);
 		}
 
-		// Leaves the simulation at the end of the current step.
 		public void Destroy()
 		{
 			if (_client != null)

@@ -2,7 +2,6 @@ using Royale;
 
 namespace Matchmaking
 {
-	// A player's base on the battle map: a ship that does not move; when it is destroyed its player loses the game.
 	public class Station : Royale.Ship
 	{
 		public override void SimExit()

@@ -13,7 +13,6 @@ namespace Royale
 			public int endRate;
 		}
 
-		// The area that random destinations fall in, in grid units either side of the map's middle.
 		public const int RandomRangeX = 8;
 		public const int RandomRangeY = 5;
 
@@ -22,7 +21,6 @@ namespace Royale
 		[NonSerialized]
 		public int bonusSpeed;
 
-		// Map units per tick after moving for the given number of ticks.
 		public int Speed(int accelerationTicks)
 		{
 			if (gears == null || gears.Length == 0)

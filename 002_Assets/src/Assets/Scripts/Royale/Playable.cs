@@ -3,8 +3,7 @@ using UnityEngine;
 
 namespace Royale
 {
-	// What a card puts on the battle map: it lives in the lockstep simulation, moves in whole map units and, once its
-	// card's activation ticks have passed, acts every tick. A ghost is the player's own preview until the spawn comes back.
+	// A ghost is the player's own preview of a spawn until the spawn comes back from the room; it takes no part in the game.
 	public abstract class Playable : SimBehavior
 	{
 		[HideInInspector]
@@ -123,7 +122,6 @@ namespace Royale
 			}
 		}
 
-		// Moves toward the destination at the movement's speed for the ticks moved so far; never past it.
 		protected void DoMovement(Movement movement, MapVector from, MapVector to)
 		{
 			currentSpeed = movement.Speed(accelerationTicks);
@@ -146,7 +144,7 @@ namespace Royale
 			}
 		}
 
-		// Moves as above toward a point, while the model flies an arc over the ground that lands there.
+		// The model flies an arc over the ground path, landing on the destination.
 		protected void DoMovement(Movement movement, MapVector destination, Vector3 destinationWorldSpace, float totalFlightDistance)
 		{
 			DoMovement(movement, _position, destination);

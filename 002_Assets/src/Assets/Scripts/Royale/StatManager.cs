@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace Royale
 {
-	// The stat changes that ships' effects put on other ships, each taken off again once its duration in ticks has passed.
 	public class StatManager
 	{
 		public class StatRecord

@@ -5,9 +5,7 @@ using UnityEngine;
 
 namespace SimLog
 {
-	// A lockstep simulation client: it joins a room through its network, and steps its SimBehaviours ticksPerSecond times a
-	// second up to the room's tick, applying the room's events at the ticks they were stamped for. Every client of a room
-	// (and every replay of its log) thus runs the same steps with the same inputs and the same random numbers.
+	// Steps up to the room's tick, applying each event at the tick the room stamped it for: every client of a room runs the same steps.
 	public class SimClient
 	{
 		private class Subscription
@@ -80,7 +78,6 @@ namespace SimLog
 			_onDisconnect.Add(handler);
 		}
 
-		// A handler for the steps themselves, after the behaviours' own.
 		public void OnTick(Action<long> handler)
 		{
 			_tickHandlers.Add(new TickHandler { handler = handler });
@@ -138,7 +135,7 @@ namespace SimLog
 			return instance;
 		}
 
-		// Takes the behaviour out of the simulation at the end of the step under way (at once between steps).
+		// At the end of the step under way, so that no list changes while the step goes through it.
 		public void Destroy(SimBehavior behaviour)
 		{
 			if (behaviour == null || behaviour.IsSimDestroyed || !_behaviours.Contains(behaviour))
@@ -153,7 +150,6 @@ namespace SimLog
 			}
 		}
 
-		// A non-negative number from the room's seed; the same sequence on every client of the room.
 		public int RandomInt()
 		{
 			_random ^= _random << 13;

@@ -2,7 +2,6 @@ using System;
 
 namespace SimLog
 {
-	// One entry of a room's event log: what a client sent (or that it came or went), and the tick it acts on.
 	[Serializable]
 	public class SimEvent
 	{

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 namespace SimLog
 {
-	// What a SimClient talks to: a room's event log, which it joins, sends to and reads from.
 	public abstract class SimNetwork
 	{
 		protected SimRoom room;
@@ -34,7 +33,6 @@ namespace SimLog
 			room.Heard(clientId);
 		}
 
-		// The log's entries that this network has not handed out yet.
 		public List<SimEvent> Receive()
 		{
 			List<SimEvent> result = room.events.GetRange(_received, room.events.Count - _received);

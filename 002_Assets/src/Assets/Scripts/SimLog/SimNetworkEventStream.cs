@@ -1,6 +1,5 @@
 namespace SimLog
 {
-	// The networked room of the given id, shared by every client that joins it.
 	public class SimNetworkEventStream : SimNetwork
 	{
 		public SimNetworkEventStream(string roomId)

@@ -1,6 +1,6 @@
 namespace SimLog
 {
-	// A room of this client alone. For a replay, the client watches a restored log: it neither joins the room's game nor sends.
+	// A replay watches a restored log: it neither joins the room's game nor sends.
 	public class SimNetworkLocal : SimNetwork
 	{
 		private readonly bool _replay;

@@ -3,9 +3,7 @@ using UnityEngine;
 
 namespace SimLog
 {
-	// The lockstep room that a network stream joins, kept in this process (no room service runs on this machine). It owns
-	// the shared seed and the event log, stamps every event with the tick it acts on (its clock's tick plus the input
-	// delay, so no client has simulated that tick yet), and drops a client that has not been heard from for a while.
+	// The room service, kept in this process (none runs on this machine): an event acts at the clock's tick plus the input delay.
 	public class SimRoom
 	{
 		public const float ClientTimeout = 10f;
@@ -50,7 +48,6 @@ namespace SimLog
 			get { return _ticksPerSecond; }
 		}
 
-		// The last tick that every client may simulate: the clock's, since the room was opened by its first client.
 		public long CurrentTick
 		{
 			get

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace SimLog
 {
-	// A recorded game: the room's seed and its whole event log up to the tick taken, enough to play it again.
 	[Serializable]
 	public class Snapshot
 	{

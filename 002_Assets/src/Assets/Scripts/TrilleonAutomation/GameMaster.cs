@@ -5,8 +5,6 @@ using UnityEngine;
 
 namespace TrilleonAutomation
 {
-	// The game's side of the automation: the player's balances, waiting for a panel, and the commands that set the game up
-	// for a test through the server's admin calls.
 	public class GameMaster
 	{
 		public const float CommandTimeout = 30f;
@@ -57,7 +55,7 @@ namespace TrilleonAutomation
 				yield return Admin("end the gauntlet", AdminMessages.EndPlayersGauntlet);
 			}
 
-			// Sends an admin call and waits for its answer; a refused or unanswered call fails the test.
+			// A refused or unanswered admin call fails the test.
 			static IEnumerator Admin(string what, Action<NetMsg.CallbackDelegate, NetMsg.CallbackDelegate> call)
 			{
 				bool answered = false;
@@ -115,7 +113,6 @@ namespace TrilleonAutomation
 			get { return Account.Instance.vipLevel; }
 		}
 
-		// Waits until the panel is loaded and shown; a panel that does not come fails the test.
 		public IEnumerator WaitForPanel(Type panelType, float timeout = 15f)
 		{
 			float started = Time.realtimeSinceStartup;

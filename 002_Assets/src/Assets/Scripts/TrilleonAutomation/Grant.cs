@@ -1,6 +1,5 @@
 namespace TrilleonAutomation
 {
-	// What a test has the game master give the player before it starts.
 	public class Grant
 	{
 		public int Dilithium;

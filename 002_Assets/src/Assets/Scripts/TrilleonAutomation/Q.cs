@@ -1,6 +1,5 @@
 namespace TrilleonAutomation
 {
-	// Where tests reach the automation framework's driver and asserts and the game's own helpers and game master.
 	public static class Q
 	{
 		static Driver sDriver;

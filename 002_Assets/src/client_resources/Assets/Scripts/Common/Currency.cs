@@ -192,6 +192,11 @@ public static class CurrencyUtils
 
 public class Cost : ISerializable
 {
+	public static class CurrencyTypeEnum
+	{
+		public const Currency Premium = Currency.PremiumPurchasable;
+	}
+
 	private Currency currency;
 	private int amount;
 

@@ -1,0 +1,8 @@
+namespace CrashLUA
+{
+	public enum CacheBundle
+	{
+		Always,
+		AsNeeded
+	}
+}

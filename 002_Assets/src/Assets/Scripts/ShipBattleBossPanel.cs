@@ -1,0 +1,7 @@
+public class ShipBattleBossPanel : UIPanel
+{
+	public override UIMgr.LayerNames Layer
+	{
+		get { return UIMgr.LayerNames.Fullscreen; }
+	}
+}
