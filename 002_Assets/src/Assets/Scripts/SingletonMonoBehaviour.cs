@@ -34,6 +34,15 @@ public class SingletonMonoBehaviour<T, TPolicy> : MonoBehaviour where T : MonoBe
 		}
 	}
 
+	public static void EnsureDestroyed()
+	{
+		if (sInstance != null)
+		{
+			Destroy(sInstance.gameObject);
+			sInstance = null;
+		}
+	}
+
 	public virtual void Awake()
 	{
 		if (sInstance != null && sInstance != this)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using TMPro;
 using UnityEngine;
 
 public static class UIExtensions
@@ -71,11 +70,6 @@ public static class UIExtensions
 			found = component.gameObject.AddComponent<T>();
 		}
 		return found;
-	}
-
-	public static void SetTextLocalized(this TMP_Text text, string key, params object[] args)
-	{
-		text.text = args.Length == 0 ? LanguageManager.Get(key) : LanguageManager.Get(key, args);
 	}
 
 	public static T SelectRandom<T>(this IList<T> list)

@@ -233,6 +233,7 @@ public partial class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
 
 	public void CloseLayer(LayerNames layer)
 	{
+		PruneDestroyed();
 		foreach (UIPanel panel in mOpen.ToArray())
 		{
 			if (panel.Layer == layer)
@@ -273,6 +274,7 @@ public partial class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
 
 	public bool IsWorldBlocked()
 	{
+		PruneDestroyed();
 		if (mCovering || mLocked)
 		{
 			return true;
@@ -345,6 +347,7 @@ public partial class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
 	// The open panel drawn on top, from the given layer up: the highest layer, the latest opened within it.
 	UIPanel TopPanel(LayerNames lowest)
 	{
+		PruneDestroyed();
 		UIPanel top = null;
 		foreach (UIPanel panel in mOpen)
 		{
@@ -378,8 +381,15 @@ public partial class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
 		return false;
 	}
 
+	// A panel destroyed while open (its scene unloaded) no longer counts as open.
+	void PruneDestroyed()
+	{
+		mOpen.RemoveAll(panel => panel == null);
+	}
+
 	void RefreshCover()
 	{
+		PruneDestroyed();
 		bool covering = false;
 		foreach (UIPanel panel in mOpen.ToArray())
 		{
