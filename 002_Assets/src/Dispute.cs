@@ -4,6 +4,13 @@ using System.Collections.Generic;
 using static NetMsg;
 
 public class Dispute : RootObject, JsonSerializable.ISerializable {
+    public enum MilestoneEventType {
+        mission_complete,
+        quest_complete,
+        faction_leader,
+        faction_influence_percent
+    }
+
     public event Action Changed;
     public event Action<FactionData> LeaderChanged;
     public event Action Completed;

@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
+	using Ship = Royale.Ship;
+
 	// The Royale card battler's ships, through the first commit's Player and Ship on the lockstep simulation.
 	public class RoyaleShipTests : EngineTest
 	{

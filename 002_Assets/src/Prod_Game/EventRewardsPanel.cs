@@ -84,7 +84,7 @@ public class EventRewardsPanel : UIPanel
 
 	private List<Reward> _skimishRewards;
 
-	public static void Open(Reward[] rewards, Action resumer, bool fromSeason)
+	public static void Open(Reward[] rewards, Action resumer, bool fromSeason = false)
 	{
 		UIMgr.Instance.EnsurePanel<EventRewardsPanel>((EventRewardsPanel panel) => {
 			panel._rewards = rewards;

@@ -54,7 +54,7 @@ public class EventsGoalCompletePanel : UIPanel
 		phaseSplashImage.ImageRef = phase.splash_image;
 		
 		var rewardMap = new System.Collections.Generic.Dictionary<Reward, int>();
-		var flattenedRewards = Reward.FlattenAndSort(_reward.rewards, out rewardMap);
+		var flattenedRewards = Reward.FlattenAndSort(_reward.rewards, ref rewardMap);
 		
 		Reward reward = flattenedRewards[0];
 		oneRewardItem.Set(reward, true);

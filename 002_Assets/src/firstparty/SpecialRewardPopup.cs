@@ -344,7 +344,7 @@ public class SpecialRewardPopup : UIPanel
 		Open ();
 	}
 
-	public void ShowReward(Reward r, Vector3 startPos, Vector3 exitPos, float displayTime, string smallTextKeyOverride = null, bool playJackpot = false)
+	public void ShowReward(Reward r, Vector3 startPos = default(Vector3), Vector3 exitPos = default(Vector3), float displayTime = 2f, string smallTextKeyOverride = null, bool playJackpot = false)
 	{
 		Init (startPos, exitPos, displayTime);
 

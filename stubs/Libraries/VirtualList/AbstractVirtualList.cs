@@ -158,7 +158,12 @@ namespace VirtualList
 			IPrefabSource prefabs = m_Source as IPrefabSource;
 			if (prefabs != null && m_Source.Count > index)
 			{
-				return prefabs.PrefabAt(index);
+				// a source that has no special prefab for an item answers null: the list's own prefab shows it
+				GameObject special = prefabs.PrefabAt(index);
+				if (special != null)
+				{
+					return special;
+				}
 			}
 			return prefab;
 		}

@@ -27,7 +27,7 @@ public static class CharacterMessages
 		NetMsg.Post("character/skip_npe_content", success, error);
 	}
 
-	public static void RefreshFaction(int factionId, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error) {
+	public static void RefreshFaction(int factionId, NetMsg.CallbackDelegate success = null, NetMsg.CallbackDelegate error = null) {
 		NetMsg.Get("character/refresh_faction", success, error, "faction_id", factionId.ToString());
 	}
 

@@ -1,5 +1,4 @@
-public interface ConflictContext
+// the older name of a quest context: a conflict context resumes what led to the conflict
+public interface ConflictContext : QuestContext
 {
-	void Resume();
-	void OnCancel();
 }

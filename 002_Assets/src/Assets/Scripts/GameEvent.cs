@@ -336,7 +336,7 @@ public class GameEvent : NetMsg.RootObject, ISerializable, ThresholdRewardOwner
 		}
 	}
 
-	public sealed class ExpeditionContent : EventContent
+	public sealed class ExpeditionContent : EventContent, Conflict.ICrewSkillModifierSource
 	{
 		public sealed class CompletedPhase : ISerializable
 		{

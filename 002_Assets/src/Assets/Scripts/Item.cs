@@ -36,7 +36,7 @@ public class Item : ISerializable
 	public Dictionary<string, float> craftingBonuses = new Dictionary<string, float>();
 	public float time_modifier;
 	public float cr_modifier;
-	public float reward_modifier;
+	public int reward_modifier;
 
 	private ItemType _type;
 	private int _archetypeId;

@@ -140,6 +140,15 @@ public class Mission : NetMsg.RootObject, ISerializable
 		}
 	}
 
+	// once the ship reaches the current quest's place, the quest starts or resumes there
+	public void AfterTravelToQuest()
+	{
+		if (current_quest != null && current_quest.status != Quest.Status.Completed)
+		{
+			current_quest.Resume(null);
+		}
+	}
+
 	public T FindEventContentStrict<T>() where T : GameEvent.EventContent
 	{
 		GameEvent gameEvent = event_id != 0 ? Account.Instance.character.FindEvent(event_id) : null;

@@ -23,6 +23,7 @@ public class Reward : JsonSerializable.ISerializable {
 		useful_loot,
 		pvp_reward,
 		entitlement,
+		choice,
 	}
 
 	public class Instance : JsonSerializable.ISerializable {

@@ -43,6 +43,15 @@ public class SingletonMonoBehaviour<T, TPolicy> : MonoBehaviour where T : MonoBe
 		}
 	}
 
+	public void DestroySelf()
+	{
+		if (sInstance == this)
+		{
+			sInstance = null;
+		}
+		Destroy(gameObject);
+	}
+
 	public virtual void Awake()
 	{
 		if (sInstance != null && sInstance != this)

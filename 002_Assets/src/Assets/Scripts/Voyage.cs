@@ -63,14 +63,10 @@ public class Voyage : NetMsg.RootObject, ISerializable
 	public Rewards pendingRewards = new Rewards();
 	public Cost speedupCost = new Cost();
 	public Cost reviveCost = new Cost();
+	// seconds until a recalled voyage is home; the voyage panel counts it down
+	public float recallTimeLeft;
 
-	private Timestamp _recallEndsAt;
 	private Timestamp _nextEventAt;
-
-	public float recallTimeLeft
-	{
-		get { return _recallEndsAt.SecondsFromNow; }
-	}
 
 	public float SecondsTilNextEvent
 	{
@@ -103,7 +99,7 @@ public class Voyage : NetMsg.RootObject, ISerializable
 		s.Serialize("pending_rewards", ref pendingRewards);
 		s.Serialize("speedup_cost", ref speedupCost);
 		s.Serialize("revive_cost", ref reviveCost);
-		s.SerializeTimestamp("recall_time_left", ref _recallEndsAt);
+		s.Serialize("recall_time_left", ref recallTimeLeft);
 		s.SerializeTimestamp("seconds_till_next_event", ref _nextEventAt);
 		if (s.isLoading)
 		{

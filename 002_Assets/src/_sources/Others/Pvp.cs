@@ -306,7 +306,7 @@ namespace Pvp
 		public string name;
 		public ImageRef icon;
 		
-		public void Serialize(IStreamSerializer s)
+		public virtual void Serialize(IStreamSerializer s)
 		{
 			s.Serialize("id", ref id);
 			s.Serialize("player_id", ref playerId);

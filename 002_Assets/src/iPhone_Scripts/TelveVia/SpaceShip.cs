@@ -324,7 +324,7 @@ namespace TelveVia {
 			//  or if any of the GUI is also being manipulated
 			//  ignore Input
 			if(nextCam == null && GUIUtility.hotControl == 0){
-				if(GameInit.instance == null || GameInit.instance.currentViewMode == ViewMode.Default)
+				if(GameInit.instance == null || GameInit.instance.currentViewMode == GameInit.ViewMode.Space)
 				{
 					if(!UIMgr.Instance.IsWorldBlocked()){
 						if(currentCam == backShot) {

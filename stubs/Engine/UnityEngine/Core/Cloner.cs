@@ -129,6 +129,7 @@ namespace UnityEngine
 			var clone = new GameObject(source.name);
 			clone.m_ActiveSelf = source.m_ActiveSelf;
 			clone.m_AutoAdd = source.m_AutoAdd;
+			clone.m_FillDepth = source.m_FillDepth;
 			clone.tag = source.tag;
 			clone.layer = source.layer;
 			map[source] = clone;

@@ -12,6 +12,7 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_ActiveSelf = true;
 		[NonSerialized] internal bool m_IsAsset;
 		[NonSerialized] internal bool m_AutoAdd;
+		[NonSerialized] internal int m_FillDepth = Placeholders.Depth;
 		[NonSerialized] internal Scene m_Scene;
 
 		public string tag = "Untagged";
@@ -130,7 +131,7 @@ namespace UnityEngine
 			var component = EngineLoop.CreateComponent(this, componentType);
 			if (m_AutoAdd)
 			{
-				Placeholders.Fill(component, Placeholders.Depth);
+				Placeholders.Fill(component, m_FillDepth);
 			}
 			if (activeInHierarchy)
 			{

@@ -13,7 +13,7 @@ namespace UnityEngine
 {
 	internal static class Placeholders
 	{
-		internal const int Depth = 3;
+		internal const int Depth = 4;
 
 		internal static void Fill(Component component, int depth)
 		{
@@ -86,8 +86,27 @@ namespace UnityEngine
 			return null;
 		}
 
+		static Type Concrete(Type type)
+		{
+			if (!type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+			{
+				return type;
+			}
+			Type found = null;
+			foreach (var t in type.Assembly.GetTypes())
+			{
+				if (!t.IsAbstract && !t.ContainsGenericParameters && type.IsAssignableFrom(t) && (found == null || string.CompareOrdinal(t.Name, found.Name) < 0))
+				{
+					found = t;
+				}
+			}
+			return found ?? type;
+		}
+
 		static Object Make(Type type, string name, Component owner, int depth)
 		{
+			// a field of an abstract component type holds one of its kinds in the scene file: the first by name
+			type = Concrete(type);
 			if (type.IsAbstract || type.IsInterface)
 			{
 				return null;
@@ -109,6 +128,7 @@ namespace UnityEngine
 					result = component;
 				}
 				child.m_AutoAdd = true;
+				child.m_FillDepth = depth - 1;
 				child.SetActive(true);
 				return result;
 			}

@@ -175,6 +175,11 @@ namespace UnityEngine
 			{
 				return;
 			}
+			if (newParent != null && newParent.IsChildOf(this))
+			{
+				Debug.LogError("Cannot make " + name + " a child of its own child " + newParent.name + ".");
+				return;
+			}
 			var go = gameObject;
 			bool wasActive = go.activeInHierarchy;
 			var worldPosition = position;

@@ -45,6 +45,11 @@ namespace UnityEngine.EventSystems
 		void OnEndDrag(PointerEventData eventData);
 	}
 
+	public interface IDropHandler : IEventSystemHandler
+	{
+		void OnDrop(PointerEventData eventData);
+	}
+
 	public interface IDeselectHandler : IEventSystemHandler
 	{
 		void OnDeselect(BaseEventData eventData);

@@ -98,5 +98,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		public InputButton button { get; set; }
+		public GameObject pointerDrag { get; set; }
 	}
 }

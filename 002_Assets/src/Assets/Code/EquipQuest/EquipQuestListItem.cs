@@ -14,6 +14,7 @@ public class EquipQuestListItem : MonoBehaviour {
     public WebSprite questRewardIcon;
     public TextMeshProUGUI questEpisodeTxt;
     public TextMeshProUGUI actionTxt;
+    public TextMeshProUGUI lockedTxt;
     public StarDisplay[] starDisplay;
     public GameObject starsObj;
     QuestContext _context;
@@ -54,6 +55,17 @@ public class EquipQuestListItem : MonoBehaviour {
         SetRewardIcon (display.source.type);
        
         actionBtn.onClick.AddListener(PopulateDetailsGroup);
+    }
+
+    public void SetSource(ItemSource source, ItemSourceContext sourceContext) {
+        OnFollow += sourceContext.Close;
+        ItemSource.PrepareSourceListForDisplay(new System.Collections.Generic.List<ItemSource> { source }, displays => {
+            SetSource(null, displays[0], sourceContext.CreateConflictContext(), null);
+            actionTxt.text = _goText;
+            if (lockedTxt != null) {
+                lockedTxt.text = _lockedText;
+            }
+        });
     }
 
     public void SetRewardIcon(ItemSource.Type type) {

@@ -106,7 +106,7 @@ public class EventGoalProgressPoller : MonoBehaviour
                     nextRewardItem.itemCanvas.SetVisible(true);
 
                     Dictionary<Reward, int> countMap = new Dictionary<Reward, int>();
-                    nextRewards = Reward.FlattenAndSort(nextRewards, out countMap);
+                    nextRewards = Reward.FlattenAndSort(nextRewards, ref countMap);
                     nextRewardItem.Set(nextRewards[0], true);
                     claimedGroup.SetVisible(false);
                 }

@@ -155,7 +155,7 @@ public class FleetListMembersPrefab : MonoBehaviour
           PlayerPublic playerInfo = new PlayerPublic();
           success.DeserializeInto("player", playerInfo);
 
-          UIMgr.Instance.FindPanel<PlayerInspectorPanel>().Set(playerInfo);
+          PlayerInspectorPanel.Open(playerInfo);
         }, delegate(NetMsg.Response error) {
         });
       }

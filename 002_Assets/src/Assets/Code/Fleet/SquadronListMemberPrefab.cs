@@ -68,7 +68,7 @@ public class SquadronListMemberPrefab : MonoBehaviour {
           PlayerPublic playerInfo = new PlayerPublic();
           success.DeserializeInto("player", playerInfo);
 
-          UIMgr.Instance.FindPanel<PlayerInspectorPanel>().Set(playerInfo);
+          PlayerInspectorPanel.Open(playerInfo);
         }, delegate(NetMsg.Response error) {
         });
       }

@@ -299,6 +299,7 @@ public class VoyageSelectPanel : UIPanel {
 	}
 
 	public void UpdateAntimatterTotal() {
+		if (lastShipIndex == null) return; // no ship picked yet
 		int total = 0;
 		VoyageDescription voyageDescription = VoyageService.Instance.GetVoyageDescription();
 

@@ -64,6 +64,11 @@ public class CraftingPanel : UIReactionRoot
 		}
 	}
 
+	public void Open(EquipPanelContext context, EquipmentArchetype archetype)
+	{
+		Open(context.CreateCraftPanelContext(archetype));
+	}
+
 	public void Open(CraftPanelContext context)
 	{
 		_context = context;

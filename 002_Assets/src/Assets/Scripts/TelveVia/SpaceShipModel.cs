@@ -39,6 +39,8 @@ namespace TelveVia
 		public StatusFX[] statusFX;
 		public GameObject hullRepairFX;
 		public GameObject shieldRepairFX;
+		public GameObject scanFX;
+		public float scanFXDuration = 3f;
 		public GameObject[] rooms;
 		public GameObject[] bodies;
 
@@ -156,6 +158,11 @@ namespace TelveVia
 		public void RepairShieldsFor(float seconds)
 		{
 			ShowFor(shieldRepairFX, seconds);
+		}
+
+		public void PlayScanFX()
+		{
+			ShowFor(scanFX, scanFXDuration);
 		}
 
 		public void Death(float delay)

@@ -104,7 +104,7 @@ public class SelectCrewPanel : UIReactionRoot, VirtualList.IListSource, VirtualL
 			return this;
 		}
 
-		public Builder ForceSortByToggle(bool useDefaultSort)
+		public Builder ForceSortByToggle(bool useDefaultSort = true)
 		{
 			_forceSortbyToggleSkill = useDefaultSort;
 			return this;

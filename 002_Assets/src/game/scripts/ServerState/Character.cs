@@ -307,6 +307,11 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
             DispatchEvent(NavMapChanged);
         }
 
+        if (s.SerializeList("nav_map_calls_to_action", ref navMapCallsToAction))
+        {
+            DispatchEvent(NavMapCallsToActionChanged);
+        }
+
 		bool performingReload = s.isLoading && everRead;
 		if (performingReload)
 		{

@@ -727,7 +727,7 @@ public class SectorMapPanel : MonoBehaviour
 
 	public void CreateShuttleMarkers()
 	{
-		CharacterDetails character = Account.Instance.character;
+		Character character = Account.Instance.character;
 		for ( int i = 0; i < character.shuttle_adventures.Count; ++i )
 		{
 			ShuttleAdventure adventure = character.shuttle_adventures[i];

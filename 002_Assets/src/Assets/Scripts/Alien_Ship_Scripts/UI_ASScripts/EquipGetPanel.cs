@@ -80,7 +80,7 @@ public class EquipGetPanel : UIReactionRoot
 		
 		var sources = _archetype.sources;
 		var sourceContext = new EquipSourceContext( _context );
-		for( int i = 0; i < sources.Length; i++ )
+		for( int i = 0; i < sources.Count; i++ )
 		{
 			AddSource( sources[i], sourceContext );
 		}

@@ -92,6 +92,19 @@ public class BuyButton : MonoBehaviour {
         }
     }
 
+    public void SetManual(string actionTitle) {
+        RestoreColors();
+        if(actionTxt != null) {
+            actionTxt.text = actionTitle;
+        }
+        if(costTxt != null) {
+            costTxt.gameObject.SetActive(false);
+        }
+        if(costImage != null) {
+            costImage.ImageRef = null;
+        }
+    }
+
     public void SetManual(string actionTitle, int amount, ImageRef icon, string currencyName) {
         RestoreColors();
         if(actionTxt != null) {

@@ -210,6 +210,11 @@ public class Quest : RootObject, ISerializable
 		}
 	}
 
+	public void TravelAndResume()
+	{
+		TravelAndResume(null);
+	}
+
 	public void Continue()
 	{
 		if (mission != null)

@@ -52,7 +52,7 @@ public class QuestMastery : ISerializable
 		get
 		{
 			if (jackpots == null)
-				return rewards;
+				return this.rewards;
 			
 			var rewards = new Reward[jackpots.Count + this.rewards.Length];
 			for (int i = 0; i < jackpots.Count; ++i)

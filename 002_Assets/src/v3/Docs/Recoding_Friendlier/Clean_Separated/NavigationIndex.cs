@@ -60,6 +60,7 @@ namespace TelveVia
             AddUIPanelDef(Batch.UIMainGUI, typeof(RewardsPanel), "Panels/RewardsPanel.unity", CacheBundle.Always );
             AddUIPanelDef(Batch.UIMainGUI, typeof(FusionPanel), "Panels/FusionPanel.unity", CacheBundle.Always );
             AddUIPanelDef(Batch.UIMainGUI, typeof(CrewDetailsPanel), "Panels/CrewDetailsPanel.unity", CacheBundle.Always  );
+            AddUIPanelDef(Batch.UIMainGUI, typeof(CrewRerollPanel), "Panels/CrewRerollPanel.unity", CacheBundle.Always  );
             AddUIPanelDef(Batch.UIMainGUI, typeof(ShipBattlePanel), "Panels/ShipBattlePanel.unity", CacheBundle.Always );
             AddUIPanelDef(Batch.UIMainGUI, typeof(DisputePanel), "Panels/DisputePanel.unity", CacheBundle.Always  );
             AddUIPanelDef(Batch.UIMainGUI, typeof(FleetHubPanel), "Panels/FleetHubPanel.unity", CacheBundle.Always  );

@@ -144,7 +144,7 @@ public class FuelTankPanel : MonoBehaviour, VirtualList.IListSource
 
         SpecialRewardPopup popup = SpecialRewardPopup.Get();
         popup.PopupAnimationsComplete += AfterReplicateAnimation;
-        popup.ShowItem(replicatorTargetArchetype, Vector3.one / 2, Vector3.one / 2, duration: 2f);
+        popup.ShowItem(replicatorTargetArchetype, Vector3.one / 2, Vector3.one / 2, displayTime: 2f);
     }
 
     void AfterReplicateAnimation()

@@ -84,6 +84,7 @@ public class CrewDetailsPanel : UIPanel {
     public SelectCrewPanel selectCrewPanel;
     public EquipItemPanel equipItemPanel;
     public ItemGetPanel itemGetPanel;
+    public EquipGetPanel equipGetPanel;
     public CraftingPanel craftingPanel;
     public TrainingPopUpPanel applyExpTrainingsPanel;
 

@@ -143,11 +143,14 @@ public class ItemDisplay : MonoBehaviour {
 	#endregion
 
 	#region Item UI
-	public void Set(Item item, bool useDefaultClickHandler = true, UnityEngine.Events.UnityAction onClick = null, int quantityDisplayLowerBound = 1) {
+	public void Set(Item item, bool useDefaultClickHandler = true, UnityEngine.Events.UnityAction onClick = null, int quantityDisplayLowerBound = 1, bool showLockedIfNotOwned = false) {
 		source = item;
 		btn.onClick.RemoveAllListeners();
 		if (item != null) {
 			SetUI(item.name, item.icon, item.rarity, item.rarity, item.Quantity, null, quantityDisplayLowerBound);
+			if (showLockedIfNotOwned && itemCanvas != null) {
+				itemCanvas.alpha = item.Quantity > 0 ? 1f : 0.5f;
+			}
 			if (onClick != null) {
 				btn.onClick.AddListener(onClick);
 			} else if (useDefaultClickHandler) {
@@ -374,7 +377,7 @@ public class ItemDisplay : MonoBehaviour {
 		rarity = maxR;
 	}
 
-	public void EnableBadge(Reward r, bool ifAcquired) {
+	public void EnableBadge(Reward r, bool ifAcquired = true) {
 		if ((itemBadgeObject == null || itemCraftBadgeObject == null)) {
 			return;
 		}
@@ -473,7 +476,7 @@ public class ItemDisplay : MonoBehaviour {
 		display.AnimateIn(0.33f * index, 0.33f);
 	}
 
-	public Tweener AnimateClaimed(float duration) {
+	public Tweener AnimateClaimed(float duration = 0.5f) {
 		if (claimedObj != null) {
 			return claimedObj.DOVisible(true, duration);
 		}

@@ -267,6 +267,6 @@ public class EquipItemPanel : UIReactionRoot
 			UIMgr.Instance.IsUILocked = false;
             _context.equippedArchetype = _archetype.id;
 			PopulateEquipItems();
-		}, new TalreRia.Net.NetMsg.CallbackDelegate(ErrorPanel.DoStandardErrorUnlockUI));
+		}, new NetMsg.CallbackDelegate(ErrorPanel.DoStandardErrorUnlockUI));
     }
 }

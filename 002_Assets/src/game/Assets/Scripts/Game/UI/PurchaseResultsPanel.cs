@@ -185,7 +185,7 @@ public class PurchaseResultsPanel : UIPanel
 
 	private void ShowInfo(CrewChoice choice)
 	{
-		tooltipInfo.battleAction.Set(choice.action, isPowerUp: false);
+		tooltipInfo.battleAction.Set(choice.action, false);
 		ImageRef i = tooltipInfo.battleAction.stat.ImageRefForType(choice.action.bonusType);
 		tooltipInfo.abilityItem.SetAbility(choice.action, i);
 		for (int j = 0; j < tooltipInfo.skills.Length; j++)
@@ -212,7 +212,7 @@ public class PurchaseResultsPanel : UIPanel
 			sb.Append(instance.NameForTrait(choice.traits[k]));
 		}
 		tooltipInfo.traits.text = sb.ToString();
-		tooltipInfo.tooltip.SetPosition(choice.crewImage.GetComponent<RectTransform>(), tooltipInfo.infoRect, null, rotate: false);
+		tooltipInfo.tooltip.SetPosition(choice.crewImage.GetComponent<RectTransform>(), tooltipInfo.infoRect, null, false);
 		tooltipInfo.infoCanvas.DOFade(1f, 0.2f).SetDelay(0.1f).SetEase(Ease.InSine);
 	}
 
@@ -421,7 +421,7 @@ public class PurchaseResultsPanel : UIPanel
 			fastForward.gameObject.SetActive(value: true);
 			yield return Yielders.Seconds(1.8f);
 		}
-		rewardList[i].Set(purchaseResults[j], showKB: true, null, showAd: true, delegate(Reward newDisplayReward)
+		rewardList[i].Set(purchaseResults[j], true, null, true, delegate(Reward newDisplayReward)
 		{
 			purchaseResults[j] = newDisplayReward;
 			OnItemDisplayChanged(i);

@@ -126,7 +126,7 @@ public class StarbaseMainPanel : UIPanel
         backBtn.onClick.AddListener(ToFleetHub);
         ShowRooms();
         UpdateRefreshTimer();
-        CreateOnRequest.instance.EverySecond += UpdateRefreshTimer;
+        Notification.instance.EverySecond += UpdateRefreshTimer;
     }
 
     protected override void OnExit()
@@ -139,7 +139,7 @@ public class StarbaseMainPanel : UIPanel
         showStarbase.onClick.RemoveAllListeners();
         showRoomsBtn.onClick.RemoveAllListeners();
         refreshLimitBtn.onClick.RemoveAllListeners();
-        CreateOnRequest.instance.EverySecond -= UpdateRefreshTimer;
+        Notification.instance.EverySecond -= UpdateRefreshTimer;
     }
 
     public void ShowRooms()
@@ -325,12 +325,12 @@ public class StarbaseMainPanel : UIPanel
         if (Account.Instance.character.nextStarbaseDonationReset.SecondsFromNow <= 0)
         {
             UIMgr.Instance.IsUILocked = true;
-            CreateOnRequest.instance.EverySecond -= UpdateRefreshTimer;
+            Notification.instance.EverySecond -= UpdateRefreshTimer;
             StarbaseMessages.RefreshTimer(r =>
             {
                 UIMgr.Instance.IsUILocked = false;
                 StarbaseMessages.Status(Success, ErrorPanel.DoStandardErrorUnlockUI);
-                CreateOnRequest.instance.EverySecond += UpdateRefreshTimer;
+                Notification.instance.EverySecond += UpdateRefreshTimer;
             }, ErrorPanel.DoStandardErrorUnlockUI); 
         }
 
@@ -371,7 +371,7 @@ public class StarbaseMainPanel : UIPanel
         for (int i = 0; i < buffs.Count; i++)
         {
             Buff buff = buffs[i];
-            GameObject item = Instantiate(bonusPrefab);
+            GameObject item = Instantiate(this.bonusPrefab);
             item.transform.SetParent(bonusRoot.transform, false);
             bool viewed = BuffsViewed.Contains(buff.symbol);
             BonusPrefab bonusPrefab = item.GetComponent<BonusPrefab>();

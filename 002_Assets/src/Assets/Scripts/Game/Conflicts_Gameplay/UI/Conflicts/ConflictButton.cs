@@ -74,7 +74,7 @@ public class ConflictButton : MonoBehaviour
         rewardsHolder.SetVisible(challenge.HasRewards());
         if(challenge.HasRewards())
         {
-            rewardItem.Set(challenge.critical.GetIconicReward(), pressShowPopup: false, OnRewardsPreview);
+            rewardItem.Set(challenge.critical.GetIconicReward(), useDefaultClickHandler: false, OnRewardsPreview);
         }
         anyCrewCanDoIt = GetAnyCrewCanDoIt();
         crewCard.GetComponent<CanvasGroup>().SetVisible(false);

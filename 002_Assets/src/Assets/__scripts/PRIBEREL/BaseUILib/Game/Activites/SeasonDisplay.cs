@@ -76,6 +76,7 @@ namespace Game.Activities
 
         public void Hide()
         {
+            _seasonProgressDisplay.Hide();
             _tierRoot.SetSource(null);
             if (_listSource != null)
             {

@@ -345,7 +345,7 @@ public class HUD : UIPanel
             bool boostWindowActive = false;
             int boostWindowExtraMinutes = -1;
             Character.ReplayEnergy replayEnergy = Account.Instance.character.energy;
-            replayEnergy.NextBoostWindow(out boostWindow, out boostWindowActive, out boostWindowExtraMinutes);
+            replayEnergy.NextBoostWindow(ref boostWindow, ref boostWindowActive, ref boostWindowExtraMinutes);
             if (!boostWindowActive && boostWindowExtraMinutes > 0)
             {
                 // check reward exists

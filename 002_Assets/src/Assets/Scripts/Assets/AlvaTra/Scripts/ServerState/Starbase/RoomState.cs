@@ -1,0 +1,12 @@
+namespace Assets.AlvaTra.Scripts.ServerState.Starbase
+{
+	public enum RoomState
+	{
+		Donating,
+		ReadyForUpgradeMember,
+		ReadyForUpgradeOfficer,
+		ReadyForUpgradeBlocked,
+		Upgrading,
+		MaxLevel
+	}
+}

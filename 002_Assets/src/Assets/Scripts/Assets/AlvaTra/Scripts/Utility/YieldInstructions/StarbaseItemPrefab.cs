@@ -1,0 +1,11 @@
+using TMPro;
+using UnityEngine;
+
+namespace Assets.AlvaTra.Scripts.Utility.YieldInstructions
+{
+	public class StarbaseItemPrefab : MonoBehaviour
+	{
+		public WebSprite imageSprite;
+		public TextMeshProUGUI qtyTxt;
+	}
+}

@@ -1,0 +1,6 @@
+public enum BonusType
+{
+	Skill,
+	Trait,
+	Ship
+}

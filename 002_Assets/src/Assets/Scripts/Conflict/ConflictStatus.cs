@@ -1,0 +1,11 @@
+namespace Conflict
+{
+	public enum ConflictStatus
+	{
+		NotStarted,
+		Started,
+		Succeeded,
+		Failed,
+		Completed
+	}
+}

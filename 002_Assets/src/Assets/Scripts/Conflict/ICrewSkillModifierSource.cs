@@ -1,0 +1,7 @@
+namespace Conflict
+{
+	public interface ICrewSkillModifierSource
+	{
+		float GetCrewSkillModifier(Crew crew);
+	}
+}

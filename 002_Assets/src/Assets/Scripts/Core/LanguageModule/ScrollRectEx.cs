@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+namespace Core.LanguageModule
+{
+	public class ScrollRectEx : ScrollRect
+	{
+	}
+}

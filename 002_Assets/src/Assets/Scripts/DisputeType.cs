@@ -1,0 +1,6 @@
+public enum DisputeType
+{
+	Faction,
+	Story,
+	Cadet
+}

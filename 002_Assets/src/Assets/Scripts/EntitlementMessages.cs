@@ -1,0 +1,7 @@
+public static class EntitlementMessages
+{
+	public static void RefreshEntitlements()
+	{
+		NetMsg.Get("entitlement/refresh", null, null);
+	}
+}

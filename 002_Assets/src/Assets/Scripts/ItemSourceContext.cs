@@ -1,0 +1,5 @@
+public interface ItemSourceContext
+{
+	void Close();
+	ConflictContext CreateConflictContext();
+}

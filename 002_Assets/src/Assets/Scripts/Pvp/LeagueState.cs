@@ -1,0 +1,8 @@
+namespace Pvp
+{
+	public enum LeagueState
+	{
+		Active,
+		Relegating
+	}
+}

@@ -1,0 +1,8 @@
+public enum Rarity
+{
+	COMMON,
+	UNCOMMON,
+	RARE,
+	SUPER_RARE,
+	LEGENDARY
+}

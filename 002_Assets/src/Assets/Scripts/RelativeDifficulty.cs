@@ -1,0 +1,6 @@
+public enum RelativeDifficulty
+{
+	Easy,
+	Moderate,
+	Hard
+}

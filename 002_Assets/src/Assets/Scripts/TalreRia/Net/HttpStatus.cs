@@ -1,0 +1,12 @@
+namespace TalreRia.Net
+{
+	public enum HttpStatus
+	{
+		Unknown,
+		Informational,
+		Success,
+		Redirection,
+		ClientError,
+		ServerError
+	}
+}

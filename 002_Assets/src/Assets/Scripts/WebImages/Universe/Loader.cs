@@ -1,0 +1,3 @@
+namespace WebImages.Universe.Loader
+{
+}
