@@ -250,7 +250,7 @@ namespace Game.Tests
 			run(15);
 			sims[1].SendEvent(new Player.EvtSpawnPlayable(0, new Vector3(-3f, 0f, 3f)));
 			sims[0].SendEvent(new Player.EvtSpawnPlayable(2, new Vector3(4f, 0f, -2f)));
-			run(150);
+			run(10);
 
 			Func<Dictionary<string, Player>, List<string>> state = players =>
 			{
@@ -264,9 +264,26 @@ namespace Game.Tests
 				}
 				return lines;
 			};
+			Func<Dictionary<string, Player>, int> hitPoints = players =>
+			{
+				int sum = 0;
+				foreach (var player in players.Values)
+				{
+					player.myPlayables.ForEach(p => sum += p.currentHitPoints);
+				}
+				return sum;
+			};
+			// each client's spawns land on its own player, in both clients
+			Assert.Equal(3, sessions[0][sims[0].ClientId].myPlayables.Count);
+			Assert.Equal(3, sessions[1][sims[1].ClientId].myPlayables.Count);
+			Assert.Equal(state(sessions[0]), state(sessions[1]));
+			int before = hitPoints(sessions[0]);
+
+			// the fighters' lanes cross, so whatever the room's seed sends the hunters to, the ships fight: both clients see the same fight
+			run(140);
 			Assert.Equal(sims[0].Tick, sims[1].Tick);
 			Assert.Equal(state(sessions[0]), state(sessions[1]));
-			Assert.Equal(3, sessions[0][sims[0].ClientId].myPlayables.Count);
+			Assert.True(hitPoints(sessions[0]) < before);
 			Assert.True(sessions[0][sims[0].ClientId].isSelf);
 			Assert.False(sessions[0][sims[1].ClientId].isSelf);
 		}

@@ -47,9 +47,10 @@ namespace Game.Tests
 			Receive("{\"action\": \"update\", \"config\": {\"id\": 1, \"stats_config\": {\"stat_descriptions\": {" +
 				"\"2\": {\"symbol\": \"command_skill_core\", \"skill\": \"command_skill\", \"stat\": \"core\"}," +
 				"\"4\": {\"symbol\": \"command_skill_range_max\", \"skill\": \"command_skill\", \"stat\": \"range_max\"}}}}}");
-			Assert.True(ConfigFromServer.Loaded);
 
+			// like Account, the config counts as loaded once the game has taken its instance (SkillValue does)
 			var bonuses = SkillValue.FromIds(new Dictionary<string, int> { { "2", 50 }, { "4", 10 }, { "99", 7 } });
+			Assert.True(ConfigFromServer.Loaded);
 			Assert.Single(bonuses);
 			Assert.Equal(50, bonuses[Skill.command_skill].core);
 			Assert.Equal(10, bonuses[Skill.command_skill].range_max);

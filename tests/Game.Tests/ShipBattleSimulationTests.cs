@@ -300,7 +300,9 @@ namespace Game.Tests
 			{
 				Assert.True(Code(fire, "hr") < Code(fire, "ht"));
 				int target = 1 - Code(fire, "a");
-				Assert.Contains(events, e => Code(e, "e") == (int)EventType.Hit && Code(e, "s") == Code(fire, "s") && Code(e, "a") == target && Code(e, "d") == Code(fire, "d"));
+				var hit = events.Find(e => Code(e, "e") == (int)EventType.Hit && Code(e, "s") == Code(fire, "s") && Code(e, "a") == target && Code(e, "d") == Code(fire, "d"));
+				// the shot's model delivers the hit on arrival, before the unit's two-second deadline would
+				Assert.InRange(Convert.ToDouble(hit["t"]) - Convert.ToDouble(fire["t"]), 0.2, 1.5);
 			}
 
 			var quiet = fires.FindAll(e => e.ContainsKey("n"));

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
+using TalreRia;
 using UnityEngine;
 using Xunit;
 
@@ -168,6 +169,103 @@ namespace Game.Tests
 			ReadState("{\"state_id\": \"s3\", \"order\": 3, \"on_enter_commands\": [{\"type\": \"mask\", \"hide\": true}]}").EnteredState();
 			EngineLoop.Frame();
 			Assert.False(panel.Entered);
+		}
+
+		// the reply of tutorial/list/: one tutorial, intro -> crew (on getting kirk) -> completed (on starting the game), and the events the server replays
+		private static string TutorialList(string events = "")
+		{
+			return "{\"action\": \"ephemeral\", \"events\": [" + events + "], \"tutorials\": [{\"symbol\": \"npe\", \"is_npe\": true, \"states\": [" +
+				"{\"state_id\": \"intro\", \"order\": 1}," +
+				"{\"state_id\": \"crew\", \"order\": 2, \"enter_condition\": {\"event\": \"CrewObtained\", \"symbol\": \"kirk_crew\"}, \"on_enter_commands\": [{\"type\": \"highlight\", \"target\": \"btn_crew\"}]}," +
+				"{\"state_id\": \"completed\", \"order\": 3, \"enter_condition\": {\"event\": \"GameStarted\"}}]}]}";
+		}
+
+		// a signed-in player whose tutorial "npe" stands at "intro"
+		private static void SignedIn(LocalServer server, string crew = "")
+		{
+			NetMsg.Reset();
+			Account.FullReset();
+			TutorialStateMachineManager.Instance.Reset();
+			Config.SetString("server", server.host);
+			var token = new AccessToken();
+			JsonSerializable.Deserialize(token, new Dictionary<string, object> { { "access_token", "tok" } });
+			AccessToken.SaveInstance(token);
+			Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"character\": {\"id\": 2, \"crew\": [" + crew + "], \"tutorials\": [{\"symbol\": \"npe\", \"state\": \"intro\"}]}}}");
+		}
+
+		private static void Receive(string json)
+		{
+			NetMsg.ProcessResponse((IDictionary<string, object>)SmallerJSON.Json.Deserialize(Encoding.UTF8.GetBytes(json)), new NetMsg.Response(null));
+		}
+
+		[Fact]
+		public void ServedTutorialEntersItsNextStateOnItsEventRunsItsCommandsAndSavesTheState()
+		{
+			using (var server = new LocalServer(r => LocalServer.Answer(200, r.path == "tutorial/list/" ? TutorialList() : "[]")))
+			{
+				SignedIn(server);
+				var glow = Target("btn_crew");
+				bool initialized = false;
+
+				new TutorialInitializer().Initialize(() => initialized = true);
+				EngineLoop.RunUntilIdle(5f);
+				Assert.True(initialized);
+				Assert.Single(server.Received("tutorial/list/"));
+
+				TutorialStateMachineManager.Instance.FireEvent(new Dictionary<string, string> { { "event", "GameStarted" } });
+				Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"character\": {\"id\": 2, \"crew\": [{\"id\": 5, \"symbol\": \"spock_crew\"}]}}}");
+				EngineLoop.RunUntilIdle(5f);
+				Assert.Empty(server.Received("tutorial/set_state/"));
+				Assert.False(glow.gameObject.activeSelf);
+
+				Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"character\": {\"id\": 2, \"crew\": [{\"id\": 6, \"symbol\": \"kirk_crew\"}]}}}");
+				EngineLoop.RunUntilIdle(5f);
+				Assert.True(glow.gameObject.activeSelf);
+				var saved = Assert.Single(server.Received("tutorial/set_state/"));
+				Assert.Equal("npe", saved.args["symbol"]);
+				Assert.Equal("crew", saved.args["state"]);
+				Assert.Equal("13", saved.args["client_api"]);
+			}
+		}
+
+		[Fact]
+		public void ALoadedTutorialCatchesUpWithAStateItsConditionMeetsAndWithTheEventsTheServerReplays()
+		{
+			string list = TutorialList("{\"args\": {\"event\": \"GameStarted\"}}");
+			using (var server = new LocalServer(r => LocalServer.Answer(200, r.path == "tutorial/list/" ? list : "[]")))
+			{
+				SignedIn(server, "{\"id\": 6, \"symbol\": \"kirk_crew\"}");
+
+				new TutorialInitializer().Initialize(() => { });
+				EngineLoop.RunUntilIdle(5f);
+				var states = server.Received("tutorial/set_state/").ConvertAll(r => r.args["state"]);
+				states.Sort();
+				Assert.Equal(new[] { "completed", "crew" }, states);
+			}
+		}
+
+		[Fact]
+		public void AFailedTutorialListShowsTheErrorAndItsButtonAsksAgain()
+		{
+			int lists = 0;
+			using (var server = new LocalServer(r => ++lists == 1
+				? LocalServer.Answer(500, "{\"message\": \"tutorials unavailable\"}")
+				: LocalServer.Answer(200, TutorialList())))
+			{
+				SignedIn(server);
+				bool initialized = false;
+
+				new TutorialInitializer().Initialize(() => initialized = true);
+				EngineLoop.RunUntilIdle(5f);
+				Assert.False(initialized);
+				var error = Object.FindObjectOfType<ErrorPanel>();
+				Assert.Contains("tutorials unavailable", error.ErrorText);
+
+				error.ExitButton.onClick.Invoke();
+				EngineLoop.RunUntilIdle(5f);
+				Assert.Equal(2, server.Received("tutorial/list/").Count);
+				Assert.True(initialized);
+			}
 		}
 
 		private static RectTransform Part(GameObject mask, string name)

@@ -156,6 +156,7 @@ namespace UnityEngine
 			openedUrls.Clear();
 			quitRequested = false;
 			SceneManager.ResetScenes();
+			Random.InitState(0);
 			Application.ForgetPersistentDataPath();
 			PlayerPrefs.Reload();
 			if (onReset != null)

@@ -39,7 +39,13 @@ namespace UnityEngine
 				{
 					// a field the inspector hides, or one naming another object of the owner's own kind, is run-time state
 					bool designed = !f.IsDefined(typeof(HideInInspector), true) && (owner == null || !type.IsAssignableFrom(owner.GetType()));
-					if ((value as Object) == null && depth > 0 && designed)
+					// a field of an abstract kind that the owner's own object already carries points at that component
+					var own = type.IsAbstract && owner != null && (value as Object) == null ? owner.gameObject.FindComponent(type) : null;
+					if (own != null && designed)
+					{
+						f.SetValue(target, own);
+					}
+					else if ((value as Object) == null && depth > 0 && designed)
 					{
 						var made = Make(type, f.Name, owner, depth);
 						if (made != null)

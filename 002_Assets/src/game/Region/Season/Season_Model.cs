@@ -7,7 +7,7 @@ using Game.Season;
 
 namespace Game.Season
 {
-	public class Season : NetMsg.RootObject, IDeletable
+	public class Season : NetMsg.RootObject, IDeletable, JsonSerializable.ISerializable
 	{
 		public int id;
 		public string title;
