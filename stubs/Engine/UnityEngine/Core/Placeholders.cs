@@ -39,8 +39,8 @@ namespace UnityEngine
 				{
 					// a field the inspector hides, or one naming another object of the owner's own kind, is run-time state
 					bool designed = !f.IsDefined(typeof(HideInInspector), true) && (owner == null || !type.IsAssignableFrom(owner.GetType()));
-					// a field of an abstract kind that the owner's own object already carries points at that component
-					var own = type.IsAbstract && owner != null && (value as Object) == null ? owner.gameObject.FindComponent(type) : null;
+					// a field of an abstract kind that the owner's object or a parent already carries points at that component
+					var own = type.IsAbstract && owner != null && (value as Object) == null ? FindInParents(owner, type) : null;
 					if (own != null && designed)
 					{
 						f.SetValue(target, own);
@@ -63,6 +63,19 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		static Component FindInParents(Component owner, Type type)
+		{
+			for (var t = owner.transform; t != null; t = t.parent)
+			{
+				var found = t.gameObject.FindComponent(type);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
 		}
 
 		static object MakeValue(Type type, Component owner, int depth)

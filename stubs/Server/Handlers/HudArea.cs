@@ -1,0 +1,74 @@
+// Stand-in for the game server: what the main HUD asks for on its way in (store layouts for its offers, the adaptive
+// offer, ship schematics, the active voyage's state, the fleet-invite count).
+using System.Text.Json.Nodes;
+
+namespace Stubs.Server.Handlers
+{
+	public sealed class HudArea : IArea
+	{
+		public void Register(GameServer server)
+		{
+			server.Router.Game("GET", "commerce/store_layout", StoreLayout);
+			server.Router.Game("GET", "adaptive_offers/get_offer", AdaptiveOffer);
+			server.Router.Game("GET", "ship_schematic/list", ShipSchematics);
+			server.Router.Game("GET", "voyage/refresh", VoyageRefresh);
+			server.Router.Game("GET", "mailbox/fleet_invite_count", FleetInviteCount);
+		}
+
+		// eph symbol, grids: the world's store_layout of that symbol.
+		static Reply StoreLayout(Request request)
+		{
+			var symbol = request.Get("layout");
+			var layout = request.Server.World.Find("store_layout", l => JsonData.Str(l, "symbol") == symbol);
+			if (layout == null)
+			{
+				return Reply.Message(404, "There is no store layout '" + symbol + "'.");
+			}
+			return new Actions()
+				.Ephemeral("symbol", symbol)
+				.Ephemeral("grids", JsonData.Arr(layout, "grids") ?? new JsonArray())
+				.Reply();
+		}
+
+		// upd player.adaptive_offer, as the player's data holds it (none: no purchases remaining).
+		static Reply AdaptiveOffer(Request request)
+		{
+			var player = request.Player.Player;
+			var offer = JsonData.Obj(player, "adaptive_offer") ?? JsonData.Object("purchases_remaining", 0);
+			return new Actions().Update("player", JsonData.Object("id", JsonData.Long(player, "id"), "adaptive_offer", offer)).Reply();
+		}
+
+		static Reply ShipSchematics(Request request)
+		{
+			return new Actions().Ephemeral("schematics", JsonData.Array(request.Server.World.All("ship_schematic"))).Reply();
+		}
+
+		// upd voyage; eph voyage_narrative: the voyage's log (new_only: from log_index on).
+		static Reply VoyageRefresh(Request request)
+		{
+			long id = request.Long("voyage_status_id");
+			var voyage = request.Player.Store.Get("voyage", id);
+			if (voyage == null)
+			{
+				return Reply.Error(404, "voyage_status_id", "There is no voyage " + id + ".");
+			}
+			int from = request.Bool("new_only") ? request.Int("log_index") : 0;
+			var narrative = request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id && JsonData.Int(e, "index") >= from);
+			narrative.Sort((a, b) => JsonData.Int(a, "index").CompareTo(JsonData.Int(b, "index")));
+			return new Actions()
+				.Update("voyage", voyage)
+				.Ephemeral("voyage_narrative", JsonData.Array(narrative))
+				.Reply();
+		}
+
+		// upd player.fleet_invite: the fleet invitations in the player's mail ("mail" objects of reason fleet_invite).
+		static Reply FleetInviteCount(Request request)
+		{
+			var player = request.Player.Player;
+			int received = request.Player.Store.FindAll("mail", m => JsonData.Str(m, "reason") == "fleet_invite" && !JsonData.Bool(m, "answered")).Count;
+			var counts = JsonData.Object("received", received);
+			player["fleet_invite"] = counts;
+			return new Actions().Update("player", JsonData.Object("id", JsonData.Long(player, "id"), "fleet_invite", counts)).Reply();
+		}
+	}
+}

@@ -1,0 +1,50 @@
+using Stubs.Player;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The start, as a user sees it: the game signs in against the server stand-in and reaches the main HUD.
+	public class StartTests : EngineTest
+	{
+		[Fact]
+		public void StartSignsInAsAGuestAndPlayReachesTheMainHud()
+		{
+			using (var host = new Host())
+			{
+				host.Start();
+				string signIn = host.Screen();
+				Assert.Contains("AutoSignInPanel [panel Fullscreen]", signIn);
+				Assert.Contains("playBtn [button]", signIn);
+
+				Assert.Null(host.Click("playBtn"));
+
+				string hud = host.Screen();
+				Assert.Contains("HUD [panel Hud]", hud);
+				Assert.DoesNotContain("AutoSignInPanel", hud);
+				Assert.DoesNotContain("ErrorPanel", hud);
+				Assert.Contains("txtPlayerName \"Guest ", hud);
+				Assert.Contains("creditsTxt \"25000\"", hud);
+				Assert.Contains("txtOrbitalName \"ShiKahr\"", hud);
+			}
+		}
+
+		[Fact]
+		public void SigningInWithAWrongPasswordIsRefused()
+		{
+			using (var host = new Host())
+			{
+				host.Start();
+				host.Click("playBtn");
+				host.Click("HUD/btnTutorialMenu");
+				Assert.Null(host.Type("SwitchAccountPanel(Clone)/emailField", "captain@example.com"));
+				Assert.Null(host.Type("SwitchAccountPanel(Clone)/passwordField", "not-the-password"));
+
+				host.Click("SwitchAccountPanel(Clone)/submitBtn");
+
+				string screen = host.Screen();
+				Assert.Contains("Title \"Invalid Credentials\"", screen);
+				Assert.Contains("txtPlayerName \"Guest ", screen);
+			}
+		}
+	}
+}
