@@ -2,7 +2,8 @@
 // gets a blank placeholder (a child named after the field carrying the field's component type, filled the same way
 // a few levels deep; a blank asset for sprites, materials, clips...); strings, arrays, lists and serializable
 // classes start empty, as Unity's deserialization leaves them. Fields a designer could not have set in the inspector
-// ([HideInInspector], or a reference to another object of the owner's own kind) stay null.
+// ([HideInInspector], or a reference to another object of the owner's own kind) stay null, and so does a field
+// whose kind is already being filled further up, which a designer's scene would not nest inside itself.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,11 +14,14 @@ namespace UnityEngine
 {
 	internal static class Placeholders
 	{
-		internal const int Depth = 4;
+		internal const int Depth = 10;
+		static readonly List<Type> sFilling = new List<Type>();
 
 		internal static void Fill(Component component, int depth)
 		{
+			sFilling.Add(component.GetType());
 			FillObject(component, component, depth);
+			sFilling.RemoveAt(sFilling.Count - 1);
 		}
 
 		internal static void FillAsset(ScriptableObject asset, int depth)
@@ -126,7 +130,7 @@ namespace UnityEngine
 		{
 			// a field of an abstract component type holds one of its kinds in the scene file: the first by name
 			type = Concrete(type);
-			if (type.IsAbstract || type.IsInterface)
+			if (type.IsAbstract || type.IsInterface || sFilling.Contains(type))
 			{
 				return null;
 			}
