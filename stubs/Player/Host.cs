@@ -36,6 +36,13 @@ namespace Stubs.Player
 			_server.Start(port);
 			Config.SetString("server", _server.GameUrl);
 			Config.SetString("platform", _server.PlatformUrl);
+			// a new process starts with the game's static view state fresh, as a restart (GameInit.ForceRestart) resets it
+			RenderingStack.Reset();
+			CallToActionManager.Reset();
+			// and with no account yet: the server objects NetMsg keeps (the Account, its Character and the panels'
+			// handlers on their events) are gone with the old process
+			NetMsg.Reset();
+			Account.FullReset();
 			Scenes.Register();
 			SceneManager.LoadScene(StartScene);
 			Settle();
@@ -170,10 +177,11 @@ namespace Stubs.Player
 			return null;
 		}
 
-		// A line of the in-game console (Wenzil.Console), as a player with the console open would type it.
+		// A line of the in-game console (Wenzil.Console), as a player with the console open would type it; an argument
+		// with spaces goes in double quotes.
 		public string Command(string line)
 		{
-			var words = new List<string>(line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+			var words = Words(line);
 			if (words.Count == 0)
 			{
 				return null;
@@ -184,6 +192,41 @@ namespace Stubs.Player
 			Send(() => result = Wenzil.Console.ConsoleCommandsDatabase.ExecuteCommand(command, words.ToArray()));
 			Settle();
 			return result;
+		}
+
+		static List<string> Words(string line)
+		{
+			var words = new List<string>();
+			var word = new StringBuilder();
+			bool quoted = false;
+			bool any = false;
+			foreach (char c in line.Trim())
+			{
+				if (c == '"')
+				{
+					quoted = !quoted;
+					any = true;
+				}
+				else if (c == ' ' && !quoted)
+				{
+					if (any)
+					{
+						words.Add(word.ToString());
+					}
+					word.Clear();
+					any = false;
+				}
+				else
+				{
+					word.Append(c);
+					any = true;
+				}
+			}
+			if (any)
+			{
+				words.Add(word.ToString());
+			}
+			return words;
 		}
 
 		public bool QuitRequested
@@ -245,13 +288,54 @@ namespace Stubs.Player
 		{
 			for (int i = wanted.Length - 1; i >= 0; i--)
 			{
-				if (t == null || t.name != wanted[i])
+				if (t == null || !NameMatches(t, wanted[i]))
 				{
 					return false;
 				}
 				t = t.parent;
 			}
 			return true;
+		}
+
+		// "name[text]" names the object of that name that shows that text, itself or below it (one row of a list).
+		static bool NameMatches(Transform t, string wanted)
+		{
+			// "name#n" names the n-th object of that name among its siblings (a row of a list that shows no text)
+			int hash = wanted.LastIndexOf('#');
+			int nth;
+			if (hash > 0 && t.name != wanted && int.TryParse(wanted.Substring(hash + 1), out nth) && t.name == wanted.Substring(0, hash) && t.parent != null)
+			{
+				int count = 0;
+				foreach (Transform sibling in t.parent)
+				{
+					if (sibling.name == t.name && ++count == nth)
+					{
+						return sibling == t;
+					}
+				}
+				return false;
+			}
+			int open = wanted.IndexOf('[');
+			if (t.name == wanted || open <= 0 || !wanted.EndsWith("]", StringComparison.Ordinal) || t.name != wanted.Substring(0, open))
+			{
+				return t.name == wanted;
+			}
+			var text = wanted.Substring(open + 1, wanted.Length - open - 2);
+			foreach (var shown in t.GetComponentsInChildren<Text>())
+			{
+				if (shown.enabled && shown.text == text)
+				{
+					return true;
+				}
+			}
+			foreach (var shown in t.GetComponentsInChildren<TMP_Text>())
+			{
+				if (shown.enabled && shown.text == text)
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		static List<GameObject> Roots()

@@ -1,7 +1,8 @@
 // Stand-in for Unity's player: the program. It starts the game against the server stand-in, then reads lines from
 // standard input (typed, or a file given with <): click <path>, type <path> <text>, screen, wait <seconds>, quit;
 // any other line goes to the game's console. A path with spaces goes in double quotes.
-// GAME_SERVER_PORT sets the server stand-in's port (0 or unset: a free one).
+// GAME_SERVER_PORT sets the server stand-in's port (0 or unset: a free one); TUTORIAL_RUNNER=1 turns on the game's
+// tutorial auto-runner (TutorialRunner), which presses the buttons the game state calls for.
 using System;
 using System.Globalization;
 
@@ -16,6 +17,11 @@ namespace Stubs.Player
 			bool echo = Console.IsInputRedirected;
 			using (var host = new Host())
 			{
+				Wenzil.Console.Console.OnConsoleLog += text => Console.WriteLine("[console] " + text);
+				if (Environment.GetEnvironmentVariable("TUTORIAL_RUNNER") == "1")
+				{
+					TutorialRunner.Enable(true);
+				}
 				host.Start(port);
 				Console.WriteLine("(game started; server stand-in at " + host.Server.GameUrl + ")");
 				string line;

@@ -118,6 +118,11 @@ namespace Stubs.Server
 			{
 				return l;
 			}
+			// a number set from an int or a float (obj[key] = 3) holds that type
+			if (value.GetValueKind() == JsonValueKind.Number && double.TryParse(value.ToJsonString(), NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+			{
+				return d;
+			}
 			string s;
 			if (value.TryGetValue(out s) && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
 			{

@@ -272,7 +272,8 @@ public class AssetBundleManager : MonoBehaviour
 	public void UnloadAssetBundle(string assetBundleName)
 	{
 		LoadedAssetBundle bundle;
-		if (!m_LoadedAssetBundles.TryGetValue(assetBundleName, out bundle))
+		// no name (a scene that came with its level, not from a bundle): nothing to unload
+		if (assetBundleName == null || !m_LoadedAssetBundles.TryGetValue(assetBundleName, out bundle))
 		{
 			return;
 		}

@@ -42,14 +42,15 @@ namespace TrilleonAutomation
 		}
 
 		// Lists and arrays (more specific than System.Linq's sequences, so the two never clash where both are imported).
+		// A missing list has nothing in it (the game's tests ask Any() of lists they pass as null).
 		public static bool Any<T>(this List<T> items)
 		{
-			return Count(items) > 0;
+			return items != null && items.Count > 0;
 		}
 
 		public static bool Any<T>(this T[] items)
 		{
-			return Count(items) > 0;
+			return items != null && items.Length > 0;
 		}
 
 		public static T First<T>(this List<T> items)

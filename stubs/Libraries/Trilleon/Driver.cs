@@ -17,6 +17,8 @@ namespace TrilleonAutomation
 	{
 		public const float DefaultTimeout = 15f;
 		public const float PollInterval = 0.25f;
+		// after a press the driver gives the game a moment to answer it (a panel to load), and the server its reply
+		public const float AfterInteraction = 0.5f;
 
 		public GameObject Find(By by, string value, bool partialMatch = true)
 		{
@@ -436,7 +438,11 @@ namespace TrilleonAutomation
 			{
 				click.OnPointerClick(pointer);
 			}
-			yield return null;
+			float pressed = Time.realtimeSinceStartup;
+			while (Time.realtimeSinceStartup - pressed < AfterInteraction || (EngineLoop.PendingRequests > 0 && Time.realtimeSinceStartup - pressed < timeout))
+			{
+				yield return null;
+			}
 		}
 
 		// As ExecuteEvents.ExecuteHierarchy: the first object from the target up that handles the event.

@@ -20,6 +20,24 @@ namespace Unibill
 
 		public static bool Initialised { get; private set; }
 
+		// a new run starts with a biller not yet initialised, as a restarted app does
+		static Unibiller()
+		{
+			UnityEngine.EngineLoop.onReset += () =>
+			{
+				sItems.Clear();
+				sPaidByTest.Clear();
+				Initialised = false;
+				onBillerReady = null;
+				onTransactionsRestored = null;
+				onPurchaseFailed = null;
+				onPurchaseCompleteEvent = null;
+				onPurchaseDeferred = null;
+				onPurchaseRefunded = null;
+				onPurchaseBegun = null;
+			};
+		}
+
 		public static PurchasableItem[] AllPurchasableItems
 		{
 			get { return sItems.ToArray(); }

@@ -21,6 +21,7 @@ namespace VirtualList
 		int m_End;
 		int m_Count;
 		float m_Offset = -1f;
+		bool m_NoViewport;
 
 		public int StartIndex
 		{
@@ -38,10 +39,25 @@ namespace VirtualList
 			{
 				prefab.SetActive(false);
 			}
+			// a template or scroll rect standing inside the list (as a placeholder does) moves beside it, so that the
+			// game's clearing of the list's own children (the editor's sample rows) keeps them
+			KeepBeside(prefab);
+			// such a scroll rect has no designed viewport: every row shows
+			m_NoViewport = KeepBeside(scrollRect != null ? scrollRect.gameObject : null);
 			if (scrollRect != null)
 			{
 				scrollRect.onValueChanged.AddListener(OnScrolled);
 			}
+		}
+
+		bool KeepBeside(GameObject go)
+		{
+			if (go == null || go == gameObject || !go.transform.IsChildOf(transform))
+			{
+				return false;
+			}
+			go.transform.SetParent(transform.parent, false);
+			return true;
 		}
 
 		protected virtual void LateUpdate()
@@ -108,7 +124,7 @@ namespace VirtualList
 
 		protected Vector2 ViewportSize()
 		{
-			return scrollRect != null ? ((RectTransform)scrollRect.transform).rect.size : Vector2.zero;
+			return scrollRect != null && !m_NoViewport ? ((RectTransform)scrollRect.transform).rect.size : Vector2.zero;
 		}
 
 		protected Vector2 CellSize()

@@ -61,11 +61,11 @@ namespace Stubs.Server.Handlers
 				.Reply();
 		}
 
-		// upd player.fleet_invite: the fleet invitations in the player's mail ("mail" objects of reason fleet_invite).
+		// upd player.fleet_invite: the fleet invitations in the player's mail ("mail" objects of reason SOCIAL.FLEET.INVITE).
 		static Reply FleetInviteCount(Request request)
 		{
 			var player = request.Player.Player;
-			int received = request.Player.Store.FindAll("mail", m => JsonData.Str(m, "reason") == "fleet_invite" && !JsonData.Bool(m, "answered")).Count;
+			int received = request.Player.Store.FindAll("mail", m => JsonData.Str(m, "reason") == "SOCIAL.FLEET.INVITE" && !JsonData.Bool(m, "answered")).Count;
 			var counts = JsonData.Object("received", received);
 			player["fleet_invite"] = counts;
 			return new Actions().Update("player", JsonData.Object("id", JsonData.Long(player, "id"), "fleet_invite", counts)).Reply();

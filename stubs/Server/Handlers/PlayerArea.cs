@@ -28,7 +28,8 @@ namespace Stubs.Server.Handlers
 			{ "pvp_division", "pvp_divisions" },
 			{ "gauntlet", "gauntlets" },
 			{ "boss_fight", "boss_fights" },
-			{ "cryo_collection", "cryo_collections" }
+			{ "cryo_collection", "cryo_collections" },
+			{ "season", "seasons" }
 		};
 
 		public void Register(GameServer server)

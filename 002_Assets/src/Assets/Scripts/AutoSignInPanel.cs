@@ -68,6 +68,7 @@ public class AutoSignInPanel : UIPanel
 
 	private void OnPlayerLoaded(NetMsg.Response response)
 	{
+		PlatformUser.LoadCurrentUser(this, null, null);
 		new TutorialInitializer().Initialize(OnLoadComplete);
 	}
 

@@ -56,6 +56,7 @@ public class Item : ISerializable
 
 	public void Serialize(IStreamSerializer s)
 	{
+		int oldQuantity = _quantity;
 		s.Serialize("id", ref id);
 		s.SerializeEnum("type", ref _type);
 		s.Serialize("symbol", ref symbol);
@@ -70,6 +71,10 @@ public class Item : ISerializable
 		s.Serialize("cr_modifier", ref cr_modifier);
 		s.Serialize("reward_modifier", ref reward_modifier);
 		s.SerializeDictionary("crafting_bonuses", ref craftingBonuses);
+		if (s.isLoading && _quantity != oldQuantity && NetMsg.ProcessingResponse)
+		{
+			NetMsg.AfterDeserialize(response => Character.DispatchInventoryCountChanged());
+		}
 		if (s.isLoading)
 		{
 			Dictionary<string, int> rawBonuses = null;

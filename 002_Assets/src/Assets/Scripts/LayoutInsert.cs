@@ -60,6 +60,11 @@ public class LayoutInsert : MonoBehaviour
 			return;
 		}
 		int request = ++_request;
+		// a layout's real-money bundles are priced by the biller, which the first store to open starts
+		if (!Unibill.Unibiller.Initialised)
+		{
+			TalreRia.Payments.PaymentDelegate.InitPurchasableItems(0);
+		}
 		CommerceMessages.GetStoreLayout(_layoutName, response =>
 		{
 			if (request == _request)
@@ -105,7 +110,7 @@ public class LayoutInsert : MonoBehaviour
 	{
 		if (allowedPrefabs == null || allowedPrefabs.Length == 0)
 		{
-			return null;
+			return CellPrefab(grid.format);
 		}
 		foreach (StoreContentPrefab prefab in allowedPrefabs)
 		{
@@ -115,6 +120,39 @@ public class LayoutInsert : MonoBehaviour
 			}
 		}
 		return allowedPrefabs[0];
+	}
+
+	// Where the scene names no prefabs: the store's cell prefab of that format (named after it; a StoreContentPrefab kind
+	// of that name), with the two buy buttons the prefab holds (the Dabo cell's first one spins the wheel).
+	static StoreContentPrefab CellPrefab(string format)
+	{
+		Type kind = typeof(StoreContentPrefab);
+		foreach (Type type in kind.Assembly.GetTypes())
+		{
+			if (type.Name == format && kind.IsAssignableFrom(type))
+			{
+				kind = type;
+			}
+		}
+		StoreContentPrefab cell = (StoreContentPrefab)Resources.Load("Store/" + format, kind);
+		if (cell.storeButtons == null || cell.storeButtons.Length == 0)
+		{
+			cell.titleTxt.name = "title_text";
+			string[] names = { kind == typeof(DaboStorePrefab) ? "spin_button" : "primary_button", "secondary_button" };
+			cell.storeButtons = new StoreContentPrefab.StoreButton[names.Length];
+			for (int i = 0; i < names.Length; i++)
+			{
+				BuyButton buyBtn = Instantiate(Resources.Load<BuyButton>("Store/buyBtn"), cell.transform, false);
+				buyBtn.name = names[i];
+				// the cell's buy button is itself the button it presses
+				DestroyImmediate(buyBtn.button.gameObject);
+				buyBtn.button = buyBtn.gameObject.AddComponent<UnityEngine.UI.Button>();
+				NotificationIcon notificationIcon = Instantiate(Resources.Load<NotificationIcon>("Store/notificationIcon"), buyBtn.transform, false);
+				notificationIcon.name = "notificationIcon";
+				cell.storeButtons[i] = new StoreContentPrefab.StoreButton { buyBtn = buyBtn, notificationIcon = notificationIcon };
+			}
+		}
+		return cell;
 	}
 
 	RectTransform Root

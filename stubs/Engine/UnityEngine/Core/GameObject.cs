@@ -197,7 +197,18 @@ namespace UnityEngine
 			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
 		}
 
+		// A placeholder that holds none answers as GetComponent does (a scene file's button holds its label).
 		public Component GetComponentInChildren(Type type, bool includeInactive)
+		{
+			var found = FindInChildren(type, includeInactive);
+			if (found == null && m_AutoAdd && (includeInactive || activeInHierarchy))
+			{
+				found = GetComponent(type);
+			}
+			return found;
+		}
+
+		Component FindInChildren(Type type, bool includeInactive)
 		{
 			if (!includeInactive && !activeInHierarchy)
 			{
@@ -210,7 +221,7 @@ namespace UnityEngine
 			}
 			foreach (var child in m_Transform.m_Children)
 			{
-				found = child.gameObject.GetComponentInChildren(type, includeInactive);
+				found = child.gameObject.FindInChildren(type, includeInactive);
 				if (found != null)
 				{
 					return found;

@@ -194,9 +194,16 @@ namespace UnityEngine
 			return found.Count > 0 ? found[0] : null;
 		}
 
+		// As Unity does, an array of the kind asked for (callers cast it: `as Animation[]`).
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			return EngineLoop.FindObjects(type, true).ToArray();
+			var found = EngineLoop.FindObjects(type, true);
+			var result = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Count);
+			for (int i = 0; i < found.Count; i++)
+			{
+				result[i] = found[i];
+			}
+			return result;
 		}
 	}
 

@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: what a scene or prefab file would hold. A null serialized field of an Object type
 // gets a blank placeholder (a child named after the field carrying the field's component type, filled the same way
 // a few levels deep; a blank asset for sprites, materials, clips...); strings, arrays, lists and serializable
-// classes start empty, as Unity's deserialization leaves them. Fields a designer could not have set in the inspector
+// classes start empty, as Unity's deserialization leaves them, but a list of objects that the scene table says the
+// file fills (SceneTable.ListLength) holds that many placeholders; a field the table says the file points at the
+// owner's own object (SceneTable.OnOwnObject) or leaves empty (SceneTable.LeftEmpty) is so. Fields a designer could not have set in the inspector
 // ([HideInInspector], or a reference to another object of the owner's own kind) stay null, and so does a field
 // whose kind is already being filled further up, which a designer's scene would not nest inside itself.
 using System;
@@ -22,6 +24,7 @@ namespace UnityEngine
 			sFilling.Add(component.GetType());
 			FillObject(component, component, depth);
 			sFilling.RemoveAt(sFilling.Count - 1);
+			SceneManagement.SceneTable.ApplySets(component);
 		}
 
 		internal static void FillAsset(ScriptableObject asset, int depth)
@@ -42,9 +45,21 @@ namespace UnityEngine
 				if (typeof(Object).IsAssignableFrom(type))
 				{
 					// a field the inspector hides, or one naming another object of the owner's own kind, is run-time state
-					bool designed = !f.IsDefined(typeof(HideInInspector), true) && (owner == null || !type.IsAssignableFrom(owner.GetType()));
+					bool designed = !f.IsDefined(typeof(HideInInspector), true) && (owner == null || !type.IsAssignableFrom(owner.GetType()))
+						&& !SceneManagement.SceneTable.IsLeftEmpty(target.GetType(), f.Name);
 					// a field of an abstract kind that the owner's object or a parent already carries points at that component
 					var own = type.IsAbstract && owner != null && (value as Object) == null ? FindInParents(owner, type) : null;
+					// a component the scene table says stands on the owner's own object (SceneTable.OnOwnObject)
+					if (own == null && owner != null && (value as Object) == null && depth > 0 && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract
+						&& SceneManagement.SceneTable.IsOnOwnObject(target.GetType(), f.Name))
+					{
+						own = owner.gameObject.FindComponent(type);
+						if (own == null)
+						{
+							own = EngineLoop.CreateComponent(owner.gameObject, type);
+							Fill((Component)own, depth - 1);
+						}
+					}
 					if (own != null && designed)
 					{
 						f.SetValue(target, own);
@@ -58,15 +73,26 @@ namespace UnityEngine
 						}
 					}
 				}
-				else if (value == null)
+				else if (value == null || AllNull(value) || Empty(value))
 				{
-					var made = MakeValue(type, owner, depth);
+					var made = MakeList(type, target.GetType(), f.Name, owner, depth) ?? (value == null ? MakeValue(type, owner, depth) : null);
 					if (made != null)
 					{
 						f.SetValue(target, made);
 					}
 				}
+				else if (depth > 0 && IsSerializableClass(type) && IsSerializableClass(value.GetType()))
+				{
+					// a serializable class the field starts with is read from the file as well, its own fields included
+					FillObject(value, owner, depth - 1);
+				}
 			}
+		}
+
+		static bool IsSerializableClass(Type type)
+		{
+			return type.IsClass && type.IsSerializable && type != typeof(string) && !type.IsArray && !typeof(Delegate).IsAssignableFrom(type)
+				&& !typeof(UnityEventBase).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type) && !typeof(Object).IsAssignableFrom(type);
 		}
 
 		static Component FindInParents(Component owner, Type type)
@@ -80,6 +106,78 @@ namespace UnityEngine
 				}
 			}
 			return null;
+		}
+
+		// An array the code sizes (new T[n]) and the scene file fills.
+		// an empty list that the code starts a field with: the scene file's list replaces it (SceneTable.ListLength)
+		static bool Empty(object value)
+		{
+			var list = value as ICollection;
+			return list != null && list.Count == 0;
+		}
+
+		static bool AllNull(object value)
+		{
+			var array = value as Array;
+			if (array == null || array.Length == 0)
+			{
+				return false;
+			}
+			foreach (var item in array)
+			{
+				if (item != null)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		// A list of objects the scene file fills (SceneTable.ListLength): placeholders named after the field and their index
+		// (of a serializable class: entries filled the same way).
+		static object MakeList(Type type, Type targetType, string field, Component owner, int depth)
+		{
+			bool isList = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+			var element = type.IsArray ? type.GetElementType() : (isList ? type.GetGenericArguments()[0] : null);
+			bool entries = element != null && !typeof(Object).IsAssignableFrom(element) && !element.IsValueType && element.IsSerializable && element != typeof(string);
+			int count = element == null ? 0 : SceneManagement.SceneTable.ListLengthOf(targetType, field);
+			if (count > 0 && element.IsValueType && type.IsArray)
+			{
+				// values the designer set (colours, numbers): that many, each the type's default
+				return Array.CreateInstance(element, count);
+			}
+			if (element == null || (!entries && !typeof(Object).IsAssignableFrom(element)) || owner == null || depth <= 0)
+			{
+				return null;
+			}
+			if (count <= 0)
+			{
+				return null;
+			}
+			var items = new List<object>();
+			for (int i = 0; i < count; i++)
+			{
+				var made = entries ? MakeValue(element, owner, depth) : Make(element, field + i, owner, depth);
+				if (made != null)
+				{
+					items.Add(made);
+				}
+			}
+			var array = Array.CreateInstance(element, items.Count);
+			for (int i = 0; i < items.Count; i++)
+			{
+				array.SetValue(items[i], i);
+			}
+			if (!isList)
+			{
+				return array;
+			}
+			var list = (IList)Activator.CreateInstance(type);
+			foreach (var item in array)
+			{
+				list.Add(item);
+			}
+			return list;
 		}
 
 		static object MakeValue(Type type, Component owner, int depth)
@@ -171,7 +269,12 @@ namespace UnityEngine
 			return asset;
 		}
 
-		internal static GameObject MakePrefab(string name)
+		internal static GameObject MakeChild(Transform parent, string name)
+		{
+			return (GameObject)Make(typeof(GameObject), name, parent, parent.gameObject.m_FillDepth);
+		}
+
+				internal static GameObject MakePrefab(string name)
 		{
 			var prefab = new GameObject(name, true);
 			prefab.m_AutoAdd = true;

@@ -41,6 +41,12 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Object> sLoaded = new Dictionary<string, Object>();
 
+		// a new run loads afresh what the last one loaded
+		static Resources()
+		{
+			EngineLoop.onReset += () => sLoaded.Clear();
+		}
+
 		static string FindFile(string path)
 		{
 			var root = Path.Combine(AppContext.BaseDirectory, "Resources");

@@ -212,8 +212,13 @@ namespace UnityEngine
 			}
 		}
 
+		// A placeholder holds the children its scene file would: blank ones, made as the code asks for them.
 		public Transform GetChild(int index)
 		{
+			while (index >= m_Children.Count && m_GameObject.m_AutoAdd && m_GameObject.m_FillDepth > 0)
+			{
+				Placeholders.MakeChild(this, "child" + m_Children.Count);
+			}
 			return m_Children[index];
 		}
 

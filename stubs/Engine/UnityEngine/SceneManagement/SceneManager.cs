@@ -73,6 +73,146 @@ namespace UnityEngine.SceneManagement
 		{
 			return sScenes.ContainsKey(sceneName);
 		}
+
+		// What a scene file holds beyond its roots and their placeholders (objects below a root, a camera in its rig):
+		// run once the roots are made and filled, before they wake; MakeObject makes the objects it adds.
+		internal static readonly Dictionary<string, Action<GameObject[]>> sArrangements = new Dictionary<string, Action<GameObject[]>>();
+
+		public static void Arrange(string sceneName, Action<GameObject[]> arrange)
+		{
+			sArrangements[sceneName] = arrange;
+		}
+
+		// An object as the scene being made holds it, under that parent (null: one more root of the scene), carrying
+		// those components with their serialized fields filled with placeholders; it wakes with the scene.
+		public static GameObject MakeObject(string name, Transform parent, params Type[] components)
+		{
+			var go = new GameObject(name);
+			go.m_ActiveSelf = false;
+			go.m_AutoAdd = true;
+			if (parent != null)
+			{
+				go.transform.SetParent(parent, false);
+			}
+			else
+			{
+				SceneManager.AddRoot(go);
+			}
+			foreach (var type in components)
+			{
+				go.AddComponent(type);
+			}
+			if (parent != null)
+			{
+				go.SetActive(true);
+			}
+			return go;
+		}
+
+		// A field that the scene file points at a prefab file, not at an object of the scene: its placeholder child gives
+		// way to a prefab placeholder of the field's kind (a clone of it starts active, whatever the scene does).
+		public static void PrefabField(Component owner, string field)
+		{
+			var f = owner.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+			var old = f.GetValue(owner) as Object;
+			var oldObject = old is Component ? ((Component)old).gameObject : old as GameObject;
+			if (oldObject != null && oldObject.transform.parent == owner.transform)
+			{
+				Object.DestroyImmediate(oldObject);
+			}
+			var prefab = Placeholders.MakePrefab(field);
+			Object value = prefab;
+			if (f.FieldType == typeof(Transform) || f.FieldType == typeof(RectTransform))
+			{
+				value = prefab.transform;
+			}
+			else if (typeof(Component).IsAssignableFrom(f.FieldType))
+			{
+				value = prefab.GetComponent(f.FieldType);
+			}
+			f.SetValue(owner, value);
+		}
+
+		// What a scene or prefab file sets in a component of that kind beyond its placeholders (values made in the editor,
+		// such as a list its editor script builds): run when such a component is made and filled.
+		internal static readonly Dictionary<Type, Action<Component>> sSets = new Dictionary<Type, Action<Component>>();
+
+		public static void Sets(Type owner, Action<Component> set)
+		{
+			sSets[owner] = set;
+		}
+
+		internal static void ApplySets(Component component)
+		{
+			for (var t = component.GetType(); t != null; t = t.BaseType)
+			{
+				Action<Component> set;
+				if (sSets.TryGetValue(t, out set))
+				{
+					set(component);
+					return;
+				}
+			}
+		}
+
+		// A component field that points at a component on the owner's own object in the scene or prefab file, not on a child.
+		internal static readonly HashSet<string> sOwnObjectFields = new HashSet<string>();
+
+		public static void OnOwnObject(Type owner, string field)
+		{
+			sOwnObjectFields.Add(owner.FullName + "." + field);
+		}
+
+		internal static bool IsOnOwnObject(Type owner, string field)
+		{
+			return Holds(sOwnObjectFields, owner, field);
+		}
+
+		// A component field that the scene or prefab file leaves empty (the code sets it at run time).
+		internal static readonly HashSet<string> sEmptyFields = new HashSet<string>();
+
+		public static void LeftEmpty(Type owner, string field)
+		{
+			sEmptyFields.Add(owner.FullName + "." + field);
+		}
+
+		internal static bool IsLeftEmpty(Type owner, string field)
+		{
+			return Holds(sEmptyFields, owner, field);
+		}
+
+		static bool Holds(HashSet<string> fields, Type owner, string field)
+		{
+			for (var t = owner; t != null; t = t.BaseType)
+			{
+				if (fields.Contains(t.FullName + "." + field))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		// A list field (array or List) of objects that a scene or prefab file fills: that kind's field holds that many placeholders.
+		internal static readonly Dictionary<string, int> sListLengths = new Dictionary<string, int>();
+
+		public static void ListLength(Type owner, string field, int count)
+		{
+			sListLengths[owner.FullName + "." + field] = count;
+		}
+
+		internal static int ListLengthOf(Type owner, string field)
+		{
+			for (var t = owner; t != null; t = t.BaseType)
+			{
+				int count;
+				if (sListLengths.TryGetValue(t.FullName + "." + field, out count))
+				{
+					return count;
+				}
+			}
+			return 0;
+		}
 	}
 
 	public static class SceneManager
@@ -229,10 +369,38 @@ namespace UnityEngine.SceneManagement
 				go.m_AutoAdd = true;
 				roots.Add(go);
 			}
+			Action<GameObject[]> arrange;
+			if (SceneTable.sArrangements.TryGetValue(sceneName, out arrange))
+			{
+				sMaking = loaded;
+				sMadeRoots = roots;
+				try
+				{
+					arrange(roots.ToArray());
+				}
+				finally
+				{
+					sMadeRoots = null;
+				}
+			}
 			foreach (var go in roots)
 			{
 				go.SetActive(true);
 			}
+		}
+
+		static Scene sMaking;
+		static List<GameObject> sMadeRoots;
+
+		// A root that a scene's arrangement adds: it belongs to the scene being made and wakes with its roots.
+		internal static void AddRoot(GameObject go)
+		{
+			if (sMadeRoots == null)
+			{
+				throw new InvalidOperationException("SceneTable.MakeObject makes a root only while a scene is being made.");
+			}
+			go.m_Scene = sMaking;
+			sMadeRoots.Add(go);
 		}
 	}
 }

@@ -25,6 +25,15 @@ namespace TelveVia
 			}
 		}
 
+		// The player's ship waits in the space that loads; one without its model yet (a new game) loads it here, as after a battle.
+		void Start()
+		{
+			if (SpaceShip.instance != null && SpaceShip.instance.model == null)
+			{
+				SpaceShip.instance.LoadModelAsync();
+			}
+		}
+
 		protected override bool IsOrganizedInHeriarchy()
 		{
 			return false;

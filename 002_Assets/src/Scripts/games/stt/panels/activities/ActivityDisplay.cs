@@ -147,8 +147,9 @@ namespace Game.Activities {
 
     protected virtual void OnActionClick() {
       var currentView = _parent.Panel.CurrentView;
+      var area = _activity.area;
       _parent.Panel.Close();
-      NavigationHelper.NavigateToArea(_activity.area, () => {
+      NavigationHelper.NavigateToArea(area, () => {
         ActivitiesPanel.OpenTo(currentView, false);
       });
     }

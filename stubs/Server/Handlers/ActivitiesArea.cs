@@ -1,0 +1,364 @@
+// Stand-in for the game server: daily activities (type daily_activity), the daily login rewards (the Character's
+// daily_rewards_state) and seasons (type season, the Character's "seasons"), with what claiming each hands out.
+using System;
+using System.Text.Json.Nodes;
+
+namespace Stubs.Server.Handlers
+{
+	public sealed class ActivitiesArea : IArea
+	{
+		const double Day = 86400;
+
+		public void Register(GameServer server)
+		{
+			server.Router.Game("GET", "daily_activity/refresh", ActivityRefresh);
+			server.Router.Game("POST", "daily_activity/complete", ActivityComplete);
+			server.Router.Game("POST", "daily_activity/progress_one_time", ActivityProgressOneTime);
+			server.Router.Game("POST", "daily_activity/boost_chronitons_with_ad", BoostChronitonsWithAd);
+			server.Router.Game("GET", "daily_rewards/update_all", DailyRewardsUpdateAll);
+			server.Router.Game("POST", "daily_rewards/claim_today", DailyRewardsClaimToday);
+			server.Router.Game("GET", "season/refresh", SeasonRefresh);
+			server.Router.Game("POST", "season/claim_tier_rewards", SeasonClaimTierRewards);
+			server.Router.Game("POST", "season/acknowledge", SeasonAcknowledge);
+			server.Router.Game("POST", "season/conclude", SeasonConclude);
+			server.Router.Game("POST", "season/purchase_through_tier", SeasonPurchaseThroughTier);
+		}
+
+		static JsonObject CharacterUpdate(PlayerState player, params object[] pairs)
+		{
+			var update = JsonData.Object(pairs);
+			update["id"] = JsonData.Long(player.Character, "id");
+			return update;
+		}
+
+		// Once the daily reset has passed, the daily activities start over (progress 0, their rewards back) and the next
+		// reset is a day on.
+		static void ResetIfDue(Request request)
+		{
+			var character = request.Player.Character;
+			if (JsonData.SecondsLeft(character, "next_daily_activity_reset", request.Clock) > 0)
+			{
+				return;
+			}
+			character["next_daily_activity_reset"] = JsonData.Timer(request.Clock, Day);
+			foreach (var activity in request.Player.Store.All("daily_activity"))
+			{
+				if (JsonData.Str(activity, "lifetime") != "daily")
+				{
+					continue;
+				}
+				activity["progress"] = 0;
+				activity["status"] = "in_progress";
+				var claimed = JsonData.Arr(activity, "claimed_rewards");
+				if (claimed != null)
+				{
+					activity["rewards"] = claimed.DeepClone();
+					activity.Remove("claimed_rewards");
+				}
+			}
+		}
+
+		// upd character: its daily activities and the time of the next reset.
+		static Reply ActivityRefresh(Request request)
+		{
+			ResetIfDue(request);
+			var update = CharacterUpdate(request.Player,
+				"daily_activities", JsonData.Array(request.Player.Store.All("daily_activity")),
+				"next_daily_activity_reset", request.Player.Character["next_daily_activity_reset"]);
+			return new Actions().Update("character", update).Reply();
+		}
+
+		static JsonObject FindActivity(Request request, out Reply refusal)
+		{
+			long id = request.Long("id");
+			var activity = request.Player.Store.Get("daily_activity", id);
+			refusal = activity == null ? Reply.Error(404, "id", "There is no daily activity " + id + ".") : null;
+			return activity;
+		}
+
+		// Hands out the rewards of an activity whose goal is reached; its rewards are then claimed (an empty list).
+		static Reply ActivityComplete(Request request)
+		{
+			Reply refusal;
+			var activity = FindActivity(request, out refusal);
+			if (activity == null)
+			{
+				return refusal;
+			}
+			var rewards = JsonData.Arr(activity, "rewards");
+			if (rewards == null || rewards.Count == 0)
+			{
+				return Reply.Error(400, "id", "The rewards of this activity are claimed already.");
+			}
+			if (JsonData.Double(activity, "progress") < JsonData.Double(activity, "goal"))
+			{
+				return Reply.Error(400, "id", "This activity is not complete yet.");
+			}
+			var grants = new Grants(request.Player);
+			grants.GiveAll(rewards);
+			activity["claimed_rewards"] = rewards.DeepClone();
+			activity["rewards"] = new JsonArray();
+			activity["status"] = "claimed";
+			var actions = grants.AddTo(new Actions());
+			actions.Replace("daily_activity", Shown(activity));
+			return grants.AddLoot(actions).Reply();
+		}
+
+		// A one-time activity (an achievement) moves one step toward its goal.
+		static Reply ActivityProgressOneTime(Request request)
+		{
+			Reply refusal;
+			var activity = FindActivity(request, out refusal);
+			if (activity == null)
+			{
+				return refusal;
+			}
+			if (JsonData.Str(activity, "lifetime") != "one_time")
+			{
+				return Reply.Error(400, "id", "Only a one-time activity moves this way.");
+			}
+			activity["progress"] = Math.Min(JsonData.Double(activity, "goal"), JsonData.Double(activity, "progress") + 1);
+			if (JsonData.Double(activity, "progress") >= JsonData.Double(activity, "goal"))
+			{
+				activity["status"] = "completed";
+			}
+			return new Actions().Update("daily_activity", Shown(activity)).Reply();
+		}
+
+		// The activity as the client reads it (without what the server keeps for the next reset).
+		static JsonObject Shown(JsonObject activity)
+		{
+			var shown = (JsonObject)activity.DeepClone();
+			shown.Remove("claimed_rewards");
+			return shown;
+		}
+
+		// After a watched ad: the chroniton boost reward the Character names, and the claim's time (now).
+		static Reply BoostChronitonsWithAd(Request request)
+		{
+			var character = request.Player.Character;
+			var reward = JsonData.Obj(character, "video_ad_chroniton_boost_reward");
+			if (reward == null || JsonData.Int(reward, "quantity") <= 0)
+			{
+				return Reply.Error(400, "boost", "There is no chroniton boost to claim.");
+			}
+			if (JsonData.Obj(character, "last_boost_claim") != null && JsonData.SecondsLeft(character, "last_boost_claim", request.Clock) > 0)
+			{
+				return Reply.Error(400, "boost", "The chroniton boost is claimed for today.");
+			}
+			var grants = new Grants(request.Player);
+			grants.Give(reward, 1);
+			character["last_boost_claim"] = JsonData.Timer(request.Clock, Day);
+			var actions = grants.AddTo(new Actions());
+			actions.Update("character", CharacterUpdate(request.Player,
+				"replay_energy_overflow", JsonData.Long(character, "replay_energy_overflow"),
+				"seconds_from_last_boost_claim", 0));
+			return grants.AddLoot(actions).Reply();
+		}
+
+		static JsonObject DailyRewardsState(Request request)
+		{
+			return JsonData.Obj(request.Player.Character, "daily_rewards_state");
+		}
+
+		static Reply DailyRewardsUpdateAll(Request request)
+		{
+			var state = DailyRewardsState(request);
+			if (state == null)
+			{
+				return Reply.System(404, "There are no daily rewards.");
+			}
+			return new Actions().Update("character", CharacterUpdate(request.Player, "daily_rewards_state", state)).Reply();
+		}
+
+		// Today's reward (doubled from the VIP level the day names), then the next day's is waiting from the next midnight.
+		static Reply DailyRewardsClaimToday(Request request)
+		{
+			var state = DailyRewardsState(request);
+			var days = JsonData.Arr(state, "reward_days");
+			if (state == null || days == null || days.Count == 0)
+			{
+				return Reply.System(404, "There are no daily rewards.");
+			}
+			if (JsonData.SecondsLeft(state, "seconds_until_next_reward", request.Clock) > 0)
+			{
+				return Reply.Error(400, "daily_rewards", "Today's reward is claimed already.");
+			}
+			int index = JsonData.Int(state, "today_reward_day_index");
+			if (index < 0 || index >= days.Count)
+			{
+				index = 0;
+			}
+			var day = (JsonObject)days[index];
+			int doubleAtVip = JsonData.Int(day, "double_at_vip");
+			int factor = doubleAtVip > 0 && JsonData.Int(request.Player.Player, "vip_level") >= doubleAtVip ? 2 : 1;
+			var grants = new Grants(request.Player);
+			var rewards = JsonData.Arr(day, "rewards");
+			if (rewards != null && rewards.Count > 0)
+			{
+				grants.Give((JsonObject)rewards[0], factor);
+			}
+			state["today_reward_day_index"] = (index + 1) % days.Count;
+			var now = request.Clock.Now;
+			state["seconds_until_next_reward"] = JsonData.Timer(request.Clock, (now.Date.AddDays(1) - now).TotalSeconds);
+			var actions = grants.AddTo(new Actions());
+			actions.Update("character", CharacterUpdate(request.Player, "daily_rewards_state", state));
+			return grants.AddLoot(actions).Reply();
+		}
+
+		static Reply SeasonRefresh(Request request)
+		{
+			return new Actions().Update("character", CharacterUpdate(request.Player, "seasons", JsonData.Array(request.Player.Store.All("season")))).Reply();
+		}
+
+		static JsonObject FindSeason(Request request, out Reply refusal)
+		{
+			long id = request.Long("id");
+			var season = request.Player.Store.Get("season", id);
+			refusal = season == null ? Reply.Error(404, "id", "There is no season " + id + ".") : null;
+			return season;
+		}
+
+		static bool HasPremium(Request request, JsonObject season)
+		{
+			var symbol = JsonData.Str(season, "premium_tier_entitlement_symbol");
+			var claimed = JsonData.Arr(JsonData.Obj(request.Player.Player, "entitlements"), "claimed");
+			if (string.IsNullOrEmpty(symbol) || claimed == null)
+			{
+				return false;
+			}
+			foreach (var entitlement in claimed)
+			{
+				var obj = entitlement as JsonObject;
+				var name = obj != null ? JsonData.Str(obj, "symbol") : entitlement.GetValue<string>();
+				if (name == symbol)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		// Hands out the rewards of every tier the season's points reach and that are not yet claimed (the premium ones
+		// with the premium entitlement); the claimed points move up to the last tier reached.
+		static void ClaimTiers(Request request, JsonObject season, Grants grants)
+		{
+			int points = JsonData.Int(season, "points");
+			int redeemed = JsonData.Int(season, "redeemed_points");
+			int redeemedPremium = JsonData.Int(season, "redeemed_premium");
+			bool premium = HasPremium(request, season);
+			var tiers = JsonData.Arr(season, "tiers") ?? new JsonArray();
+			foreach (var node in tiers)
+			{
+				var tier = (JsonObject)node;
+				int at = JsonData.Int(tier, "points");
+				if (at > points)
+				{
+					break;
+				}
+				if (at > redeemed)
+				{
+					grants.GiveAll(JsonData.Arr(tier, "rewards"));
+					season["redeemed_points"] = at;
+				}
+				if (premium && at > redeemedPremium)
+				{
+					grants.GiveAll(JsonData.Arr(tier, "premium_rewards"));
+					season["redeemed_premium"] = at;
+				}
+			}
+		}
+
+		static Reply SeasonReply(Request request, JsonObject season, Grants grants)
+		{
+			var actions = grants.AddTo(new Actions());
+			actions.Update("character", CharacterUpdate(request.Player, "seasons", JsonData.Array(new[] { season })));
+			return grants.AddLoot(actions).Reply();
+		}
+
+		static Reply SeasonClaimTierRewards(Request request)
+		{
+			Reply refusal;
+			var season = FindSeason(request, out refusal);
+			if (season == null)
+			{
+				return refusal;
+			}
+			var grants = new Grants(request.Player);
+			ClaimTiers(request, season, grants);
+			if (grants.Loot.Count == 0)
+			{
+				return Reply.Error(400, "id", "There are no tier rewards to claim.");
+			}
+			return SeasonReply(request, season, grants);
+		}
+
+		static Reply SeasonAcknowledge(Request request)
+		{
+			Reply refusal;
+			var season = FindSeason(request, out refusal);
+			if (season == null)
+			{
+				return refusal;
+			}
+			season["acknowledged"] = true;
+			return SeasonReply(request, season, new Grants(request.Player));
+		}
+
+		static Reply SeasonConclude(Request request)
+		{
+			Reply refusal;
+			var season = FindSeason(request, out refusal);
+			if (season == null)
+			{
+				return refusal;
+			}
+			if (JsonData.SecondsLeft(season, "end_at", request.Clock) > 0)
+			{
+				return Reply.Error(400, "id", "This season has not ended yet.");
+			}
+			season["concluded"] = true;
+			return SeasonReply(request, season, new Grants(request.Player));
+		}
+
+		// Buys the season's points up to that tier (tier_dilithium_cost dilithium for each tier not yet reached) and
+		// claims what they reach.
+		static Reply SeasonPurchaseThroughTier(Request request)
+		{
+			Reply refusal;
+			var season = FindSeason(request, out refusal);
+			if (season == null)
+			{
+				return refusal;
+			}
+			var tiers = JsonData.Arr(season, "tiers") ?? new JsonArray();
+			int index = request.Int("tier", -1);
+			if (index < 0 || index >= tiers.Count)
+			{
+				return Reply.Error(400, "tier", "There is no tier " + request.Get("tier") + ".");
+			}
+			int points = JsonData.Int(season, "points");
+			int met = 0;
+			foreach (var tier in tiers)
+			{
+				if (JsonData.Int((JsonObject)tier, "points") <= points)
+				{
+					met++;
+				}
+			}
+			int toBuy = 1 + index - met;
+			if (toBuy <= 0)
+			{
+				return Reply.Error(400, "tier", "That tier is reached already.");
+			}
+			var grants = new Grants(request.Player);
+			if (!grants.Pay("premium_purchasable", JsonData.Int(season, "tier_dilithium_cost") * toBuy))
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			season["points"] = JsonData.Int((JsonObject)tiers[index], "points");
+			ClaimTiers(request, season, grants);
+			return SeasonReply(request, season, grants);
+		}
+	}
+}

@@ -1,0 +1,743 @@
+// Stand-in for the game server: events (type event, the Character's "events", found by instance_id): victory points,
+// threshold and rank rewards, the leaderboards (the event's own board of other players, with the player placed by
+// score), the resolution once it has ended, and what its content type offers: skirmish battles, expeditions, gather pools.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace Stubs.Server.Handlers
+{
+	public sealed class EventsArea : IArea
+	{
+		// Reward.Type.Event: victory points of the event
+		const int EventPoints = 11;
+
+		public void Register(GameServer server)
+		{
+			server.Router.Game("GET", "event/refresh", Refresh);
+			server.Router.Game("GET", "event/refresh_current_phase", RefreshCurrentPhase);
+			server.Router.Game("GET", "event/refresh_victory_points", RefreshVictoryPoints);
+			server.Router.Game("GET", "event/leaderboard", Leaderboard);
+			server.Router.Game("GET", "event/squadron_leaderboard", SquadronLeaderboard);
+			server.Router.Game("POST", "event/claim_threshold_rewards", ClaimThresholdRewards);
+			server.Router.Game("POST", "event/claim_rank_rewards", ClaimRankRewards);
+			server.Router.Game("POST", "event/prepare_for_resolution", PrepareForResolution);
+			server.Router.Game("POST", "event/start_expedition", StartExpedition);
+			server.Router.Game("POST", "event/speedup_expedition_attempt", SpeedupExpeditionAttempt);
+			server.Router.Game("POST", "event/skirmish_difficulty", SkirmishDifficulty);
+			server.Router.Game("POST", "event/skirmish_claim_loot", SkirmishClaimLoot);
+			server.Router.Game("POST", "event/skirmish_reroll_loot", SkirmishRerollLoot);
+			server.Router.Game("POST", "event/skirmish_hull_repair", SkirmishHullRepair);
+			server.Router.Game("POST", "event/reset_skirmish_progression", ResetSkirmishProgression);
+			server.Router.Game("GET", "gather/refresh", GatherRefresh);
+			server.Router.Game("POST", "gather/complete", GatherComplete);
+			server.Router.Game("*", "admin/start_event_now", StartEventNow);
+			server.Router.Game("*", "admin/end_event_now", EndEventNow);
+			server.Router.Game("*", "admin/give_event_victory_points", GiveEventVictoryPoints);
+		}
+
+		static JsonObject FindEvent(Request request, out Reply refusal)
+		{
+			long instance = request.Long("instance_id");
+			var found = request.Player.Store.Find("event", e => JsonData.Long(e, "instance_id") == instance);
+			refusal = found == null ? Reply.Error(404, "instance_id", "There is no event " + instance + ".") : null;
+			return found;
+		}
+
+		static bool HasEnded(Request request, JsonObject gameEvent)
+		{
+			return JsonData.SecondsLeft(gameEvent, "seconds_to_end", request.Clock) <= 0;
+		}
+
+		// The threshold fields the client shows, from the victory points and the points claimed up to.
+		public static void UpdateThresholds(JsonObject gameEvent)
+		{
+			long points = JsonData.Long(gameEvent, "victory_points");
+			long claimed = JsonData.Long(gameEvent, "claimed_threshold_reward_points");
+			long last = 0;
+			long next = -1;
+			var nextRewards = new JsonArray();
+			var unclaimed = new JsonArray();
+			foreach (var node in JsonData.Arr(gameEvent, "threshold_rewards") ?? new JsonArray())
+			{
+				var threshold = (JsonObject)node;
+				long at = JsonData.Long(threshold, "points");
+				var rewards = JsonData.Arr(threshold, "rewards") ?? new JsonArray();
+				if (at <= points)
+				{
+					last = Math.Max(last, at);
+					if (at > claimed)
+					{
+						foreach (var reward in rewards)
+						{
+							unclaimed.Add(reward.DeepClone());
+						}
+					}
+				}
+				else if (next < 0)
+				{
+					next = at;
+					foreach (var reward in rewards)
+					{
+						nextRewards.Add(reward.DeepClone());
+					}
+				}
+			}
+			gameEvent["last_threshold_points"] = last;
+			gameEvent["next_threshold_points"] = next < 0 ? last : next;
+			gameEvent["next_threshold_rewards"] = nextRewards;
+			gameEvent["unclaimed_threshold_rewards"] = unclaimed;
+		}
+
+		// The event as the client reads it (without the board and loot the server keeps).
+		static JsonObject Shown(JsonObject gameEvent)
+		{
+			UpdateThresholds(gameEvent);
+			var shown = (JsonObject)gameEvent.DeepClone();
+			shown.Remove("leaderboard");
+			shown.Remove("squadron_leaderboard");
+			shown.Remove("rank_rewards_claimed");
+			var content = JsonData.Obj(shown, "content");
+			if (content != null)
+			{
+				content.Remove("loot");
+				content.Remove("loot_options");
+				content.Remove("completed_adventures");
+			}
+			return shown;
+		}
+
+		// The event merges into the client's; replace: it replaces the client's lists (a claim or a done adventure
+		// leaves them shorter).
+		static Actions EventUpdate(Actions actions, JsonObject gameEvent, bool replace = false)
+		{
+			return replace ? actions.Replace("event", Shown(gameEvent)) : actions.Update("event", Shown(gameEvent));
+		}
+
+		static Reply Refresh(Request request)
+		{
+			var events = new List<JsonObject>();
+			foreach (var gameEvent in request.Player.Store.All("event"))
+			{
+				events.Add(Shown(gameEvent));
+			}
+			var update = JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "events", JsonData.Array(events));
+			return new Actions().Update("character", update).Reply();
+		}
+
+		static Reply RefreshCurrentPhase(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			return gameEvent == null ? refusal : EventUpdate(new Actions(), gameEvent).Reply();
+		}
+
+		static Reply RefreshVictoryPoints(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			UpdateThresholds(gameEvent);
+			var update = JsonData.Object("id", JsonData.Long(gameEvent, "id"));
+			foreach (var key in new[] { "victory_points", "bonus_victory_points", "claimed_threshold_reward_points", "last_threshold_points", "next_threshold_points", "next_threshold_rewards", "unclaimed_threshold_rewards" })
+			{
+				if (gameEvent[key] != null)
+				{
+					update[key] = gameEvent[key].DeepClone();
+				}
+			}
+			return new Actions().Update("event", update).Reply();
+		}
+
+		// The board: the event's other entries and the player (its victory points), best score first, ranked 1..n.
+		static List<JsonObject> SoloBoard(Request request, JsonObject gameEvent)
+		{
+			var board = new List<JsonObject>();
+			foreach (var node in JsonData.Arr(gameEvent, "leaderboard") ?? new JsonArray())
+			{
+				board.Add((JsonObject)node.DeepClone());
+			}
+			var character = request.Player.Character;
+			board.Add(JsonData.Object("dbid", request.Player.Dbid, "display_name", JsonData.Str(character, "display_name"),
+				"level", JsonData.Int(character, "level"), "score", JsonData.Long(gameEvent, "victory_points"),
+				"squad_id", JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id")));
+			return Ranked(board);
+		}
+
+		// The squadrons' board: the event's squadron entries and the player's squadron (its members' points: the player's).
+		static List<JsonObject> SquadronBoard(Request request, JsonObject gameEvent)
+		{
+			var board = new List<JsonObject>();
+			foreach (var node in JsonData.Arr(gameEvent, "squadron_leaderboard") ?? new JsonArray())
+			{
+				board.Add((JsonObject)node.DeepClone());
+			}
+			var squad = JsonData.Obj(request.Player.Player, "squad");
+			long squadId = JsonData.Long(squad, "id");
+			if (squadId != 0 && !board.Exists(e => JsonData.Long(e, "squad_id") == squadId))
+			{
+				board.Add(JsonData.Object("squad_id", squadId, "name", JsonData.Str(squad, "name") ?? "Squadron " + squadId, "score", JsonData.Long(gameEvent, "victory_points")));
+			}
+			return Ranked(board);
+		}
+
+		static List<JsonObject> Ranked(List<JsonObject> board)
+		{
+			board.Sort((a, b) => JsonData.Long(b, "score").CompareTo(JsonData.Long(a, "score")));
+			for (int i = 0; i < board.Count; i++)
+			{
+				board[i]["rank"] = i + 1;
+			}
+			return board;
+		}
+
+		// type top: the first max entries; centered: max entries around the one that is ours.
+		static List<JsonObject> Window(List<JsonObject> board, Predicate<JsonObject> ours, int max, string type)
+		{
+			if (max <= 0)
+			{
+				max = board.Count;
+			}
+			int start = 0;
+			if (type == "centered")
+			{
+				int at = board.FindIndex(ours);
+				if (at < 0)
+				{
+					return new List<JsonObject>();
+				}
+				start = Math.Max(0, Math.Min(at - max / 2, board.Count - max));
+			}
+			return board.GetRange(start, Math.Min(max, board.Count - start));
+		}
+
+		static Reply Leaderboard(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			long dbid = request.Player.Dbid;
+			var entries = Window(SoloBoard(request, gameEvent), e => JsonData.Long(e, "dbid") == dbid, request.Int("max"), request.Get("type"));
+			return new Actions().Ephemeral("leaderboard", JsonData.Array(entries)).Reply();
+		}
+
+		static Reply SquadronLeaderboard(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			long squadId = JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id");
+			var entries = Window(SquadronBoard(request, gameEvent), e => squadId != 0 && JsonData.Long(e, "squad_id") == squadId, request.Int("max"), request.Get("type"));
+			return new Actions().Ephemeral("leaderboard", JsonData.Array(entries)).Reply();
+		}
+
+		// Hands out the rewards of every threshold the victory points reach that is not yet claimed.
+		static Reply ClaimThresholdRewards(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			long points = JsonData.Long(gameEvent, "victory_points");
+			long claimed = JsonData.Long(gameEvent, "claimed_threshold_reward_points");
+			var grants = new Grants(request.Player);
+			foreach (var node in JsonData.Arr(gameEvent, "threshold_rewards") ?? new JsonArray())
+			{
+				long at = JsonData.Long((JsonObject)node, "points");
+				if (at > claimed && at <= points)
+				{
+					grants.GiveAll(JsonData.Arr((JsonObject)node, "rewards"));
+					gameEvent["claimed_threshold_reward_points"] = Math.Max(JsonData.Long(gameEvent, "claimed_threshold_reward_points"), at);
+				}
+			}
+			if (grants.Loot.Count == 0)
+			{
+				return Reply.Error(400, "instance_id", "There are no threshold rewards to claim.");
+			}
+			var actions = grants.AddTo(new Actions());
+			return grants.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
+		}
+
+		static int SoloRank(Request request, JsonObject gameEvent)
+		{
+			long dbid = request.Player.Dbid;
+			var own = SoloBoard(request, gameEvent).Find(e => JsonData.Long(e, "dbid") == dbid);
+			return own == null ? 0 : JsonData.Int(own, "rank");
+		}
+
+		static int SquadRank(Request request, JsonObject gameEvent)
+		{
+			long squadId = JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id");
+			if (squadId == 0)
+			{
+				return 0;
+			}
+			var own = SquadronBoard(request, gameEvent).Find(e => JsonData.Long(e, "squad_id") == squadId);
+			return own == null ? 0 : JsonData.Int(own, "rank");
+		}
+
+		static JsonArray BracketRewards(JsonObject gameEvent, string key, int rank)
+		{
+			foreach (var node in JsonData.Arr(gameEvent, key) ?? new JsonArray())
+			{
+				var bracket = (JsonObject)node;
+				int last = JsonData.Int(bracket, "last");
+				if (rank > 0 && rank >= JsonData.Int(bracket, "first") && (last == -1 || rank <= last))
+				{
+					return JsonData.Arr(bracket, "rewards");
+				}
+			}
+			return null;
+		}
+
+		// Once the event has ended: the rewards of the player's rank and of its squadron's, once.
+		static Reply ClaimRankRewards(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			if (!HasEnded(request, gameEvent))
+			{
+				return Reply.Error(400, "instance_id", "The event has not ended yet.");
+			}
+			if (JsonData.Bool(gameEvent, "rank_rewards_claimed"))
+			{
+				return Reply.Error(400, "instance_id", "The rank rewards are claimed already.");
+			}
+			var grants = new Grants(request.Player);
+			grants.GiveAll(BracketRewards(gameEvent, "ranked_brackets", SoloRank(request, gameEvent)));
+			grants.GiveAll(BracketRewards(gameEvent, "squadron_ranked_brackets", SquadRank(request, gameEvent)));
+			gameEvent["rank_rewards_claimed"] = true;
+			return grants.AddLoot(grants.AddTo(new Actions())).Reply();
+		}
+
+		// eph final_rank, final_squad_rank, no_squad_reason, winning_faction_id: where the ended event left the player.
+		static Reply PrepareForResolution(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			if (!HasEnded(request, gameEvent))
+			{
+				return Reply.Error(400, "instance_id", "The event has not ended yet.");
+			}
+			int squadRank = SquadRank(request, gameEvent);
+			return new Actions()
+				.Ephemeral("final_rank", SoloRank(request, gameEvent))
+				.Ephemeral("final_squad_rank", squadRank)
+				.Ephemeral("no_squad_reason", squadRank == 0 ? "not_in_squad" : null)
+				.Ephemeral("winning_faction_id", JsonData.Int(gameEvent, "winning_faction_id"))
+				.Reply();
+		}
+
+		// The content of a running event of that content type, in the phase the client names.
+		static JsonObject Content(Request request, string type, out JsonObject gameEvent, out Reply refusal)
+		{
+			gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return null;
+			}
+			var content = JsonData.Obj(gameEvent, "content");
+			if (content == null || JsonData.Str(content, "content_type") != type)
+			{
+				refusal = Reply.Error(400, "instance_id", "This event has no " + type + ".");
+				return null;
+			}
+			if (HasEnded(request, gameEvent) || JsonData.SecondsLeft(gameEvent, "seconds_to_start", request.Clock) > 0)
+			{
+				refusal = Reply.Error(400, "instance_id", "This event is not running.");
+				return null;
+			}
+			if (request.Has("phase") && request.Int("phase") != JsonData.Int(gameEvent, "opened_phase"))
+			{
+				refusal = Reply.Error(400, "phase", "That phase is not open.");
+				return null;
+			}
+			return content;
+		}
+
+		// An attempt of the expedition starts (one event ticket): it runs for the content's attempt_seconds.
+		static Reply StartExpedition(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "expedition", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			var character = request.Player.Character;
+			var tickets = JsonData.Obj(character, "event_tickets");
+			if (JsonData.Int(tickets, "current") < 1)
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			tickets["current"] = JsonData.Int(tickets, "current") - 1;
+			content["attempt_ends_in"] = JsonData.Timer(request.Clock, Math.Max(1, JsonData.Double(content, "attempt_seconds")));
+			var actions = new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "event_tickets", tickets));
+			return EventUpdate(actions, gameEvent).Reply();
+		}
+
+		// The running attempt ends now, for the content's speedup cost.
+		static Reply SpeedupExpeditionAttempt(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "expedition", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			if (JsonData.SecondsLeft(content, "attempt_ends_in", request.Clock) <= 0)
+			{
+				return Reply.Error(400, "instance_id", "No attempt is running.");
+			}
+			var grants = new Grants(request.Player);
+			if (!grants.Pay(JsonData.Obj(content, "speedup_cost")))
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			content["attempt_ends_in"] = 0;
+			return EventUpdate(grants.AddTo(new Actions()), gameEvent).Reply();
+		}
+
+		// The event's intel (a Chargeable: the part above its max is its overflow, which is what a run's start spends here).
+		static JsonObject SkirmishCurrency(JsonObject content)
+		{
+			var currency = JsonData.Obj(content, "currency");
+			if (currency == null)
+			{
+				currency = JsonData.Object("currency", "intel", "overflow", 0);
+				content["currency"] = currency;
+			}
+			return currency;
+		}
+
+		// A run at that difficulty starts (its start_cost in the event's intel), from the first battle with a whole hull.
+		static Reply SkirmishDifficulty(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			var difficulty = request.Get("difficulty");
+			var configs = JsonData.Obj(content, "configs");
+			if (string.IsNullOrEmpty(difficulty) || configs == null || !configs.ContainsKey(difficulty))
+			{
+				return Reply.Error(400, "difficulty", "There is no difficulty '" + difficulty + "'.");
+			}
+			var intel = SkirmishCurrency(content);
+			int cost = JsonData.Int(content, "start_cost");
+			if (JsonData.Int(intel, "overflow") < cost)
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			intel["overflow"] = JsonData.Int(intel, "overflow") - cost;
+			content["current_difficulty"] = difficulty;
+			content["progress"] = "started";
+			content["battle_index"] = 0;
+			content["hull"] = JsonData.Int(content, "max_hull");
+			content.Remove("loot");
+			return EventUpdate(new Actions(), gameEvent).Reply();
+		}
+
+		static JsonArray PendingLoot(JsonObject content, out Reply refusal)
+		{
+			var loot = JsonData.Arr(content, "loot");
+			refusal = loot == null || loot.Count == 0 ? Reply.Error(400, "instance_id", "There is no battle loot to take.") : null;
+			return refusal == null ? loot : null;
+		}
+
+		// After a won battle: its loot is handed out and the run moves on to the next battle.
+		static Reply SkirmishClaimLoot(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			var loot = PendingLoot(content, out refusal);
+			if (loot == null)
+			{
+				return refusal;
+			}
+			var grants = new Grants(request.Player);
+			grants.GiveAll(loot);
+			content.Remove("loot");
+			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
+			return grants.AddLoot(EventUpdate(grants.AddTo(new Actions()), gameEvent)).Reply();
+		}
+
+		// The battle's loot is swapped for the next of its loot_options (reroll_cost dilithium, one of rerolls_available).
+		static Reply SkirmishRerollLoot(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			var loot = PendingLoot(content, out refusal);
+			if (loot == null)
+			{
+				return refusal;
+			}
+			var options = JsonData.Arr(content, "loot_options");
+			if (JsonData.Int(content, "rerolls_available") <= 0 || options == null || options.Count == 0)
+			{
+				return Reply.Error(400, "instance_id", "No reroll is left.");
+			}
+			var grants = new Grants(request.Player);
+			if (!grants.Pay("premium_purchasable", JsonData.Int(content, "reroll_cost")))
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			var next = options[0].DeepClone();
+			options.RemoveAt(0);
+			options.Add(loot.DeepClone());
+			content["loot"] = next;
+			content["rerolls_available"] = JsonData.Int(content, "rerolls_available") - 1;
+			var actions = grants.AddTo(new Actions());
+			actions.Ephemeral("rewards", JsonData.Object("loot", next.DeepClone()));
+			return EventUpdate(actions, gameEvent).Reply();
+		}
+
+		// After a won battle, instead of its loot: the hull gets back exp_hull_repair, and the run moves on.
+		static Reply SkirmishHullRepair(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			if (PendingLoot(content, out refusal) == null)
+			{
+				return refusal;
+			}
+			content["hull"] = Math.Min(JsonData.Int(content, "max_hull"), JsonData.Int(content, "hull") + JsonData.Int(content, "exp_hull_repair"));
+			content.Remove("loot");
+			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
+			return EventUpdate(new Actions(), gameEvent).Reply();
+		}
+
+		static Reply ResetSkirmishProgression(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			content["current_difficulty"] = null;
+			content["progress"] = null;
+			content["battle_index"] = 0;
+			content["hull"] = JsonData.Int(content, "max_hull");
+			content.Remove("loot");
+			return EventUpdate(new Actions(), gameEvent).Reply();
+		}
+
+		static JsonObject Pool(JsonObject content, long poolId)
+		{
+			foreach (var node in JsonData.Arr(content, "gather_pools") ?? new JsonArray())
+			{
+				if (JsonData.Long((JsonObject)node, "id") == poolId)
+				{
+					return (JsonObject)node;
+				}
+			}
+			return null;
+		}
+
+		// The pool's completed adventures are offered again (for the content's refresh_cost).
+		static Reply GatherRefresh(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "gather", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			var pool = Pool(content, request.Long("pool_id"));
+			if (pool == null)
+			{
+				return Reply.Error(404, "pool_id", "There is no pool " + request.Get("pool_id") + ".");
+			}
+			var grants = new Grants(request.Player);
+			if (!grants.Pay(JsonData.Obj(content, "refresh_cost")))
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			var done = JsonData.Arr(pool, "completed_adventures");
+			var adventures = JsonData.Arr(pool, "adventures");
+			if (done != null && adventures != null)
+			{
+				foreach (var node in done)
+				{
+					adventures.Add(node.DeepClone());
+				}
+				pool.Remove("completed_adventures");
+			}
+			return EventUpdate(grants.AddTo(new Actions()), gameEvent, true).Reply();
+		}
+
+		// An adventure whose demands the player's items meet: they are used up, the pool's rewards (its golden ones for a
+		// golden adventure) are handed out, victory points to the event, and the adventure leaves the pool.
+		static Reply GatherComplete(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "gather", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			var pool = Pool(content, request.Long("pool_id"));
+			var adventures = JsonData.Arr(pool, "adventures");
+			JsonObject adventure = null;
+			foreach (var node in adventures ?? new JsonArray())
+			{
+				if (JsonData.Long((JsonObject)node, "id") == request.Long("adventure_id"))
+				{
+					adventure = (JsonObject)node;
+				}
+			}
+			if (adventure == null)
+			{
+				return Reply.Error(404, "adventure_id", "There is no adventure " + request.Get("adventure_id") + " in that pool.");
+			}
+			var store = request.Player.Store;
+			var used = new List<JsonObject>();
+			foreach (var node in JsonData.Arr(adventure, "demands") ?? new JsonArray())
+			{
+				var demand = (JsonObject)node;
+				long archetype = JsonData.Long(demand, "archetype_id");
+				var item = store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype);
+				if (item == null || JsonData.Long(item, "quantity") < JsonData.Long(demand, "count"))
+				{
+					return Reply.Error(400, "adventure_id", "The items this adventure needs are missing.");
+				}
+			}
+			foreach (var node in JsonData.Arr(adventure, "demands") ?? new JsonArray())
+			{
+				var demand = (JsonObject)node;
+				long archetype = JsonData.Long(demand, "archetype_id");
+				var item = store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype);
+				item["quantity"] = JsonData.Long(item, "quantity") - JsonData.Long(demand, "count");
+				used.Add(item);
+			}
+			var grants = new Grants(request.Player);
+			var rewards = JsonData.Arr(pool, JsonData.Bool(adventure, "golden_octopus") ? "golden_octopus_rewards" : "rewards") ?? new JsonArray();
+			foreach (var node in rewards)
+			{
+				var reward = (JsonObject)node;
+				if (JsonData.Int(reward, "type") == EventPoints)
+				{
+					AddVictoryPoints(gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
+					grants.Loot.Add(reward.DeepClone());
+				}
+				else
+				{
+					grants.Give(reward, 1);
+				}
+			}
+			adventures.Remove(adventure);
+			var done = JsonData.Arr(pool, "completed_adventures");
+			if (done == null)
+			{
+				done = new JsonArray();
+				pool["completed_adventures"] = done;
+			}
+			done.Add(adventure);
+			var actions = grants.AddTo(new Actions());
+			if (used.Count > 0)
+			{
+				actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "items", JsonData.Array(used)));
+			}
+			return grants.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
+		}
+
+		// Victory points count for the event and for that goal of its open phase.
+		static void AddVictoryPoints(JsonObject gameEvent, int goalIndex, long points)
+		{
+			gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + points;
+			var phases = JsonData.Arr(gameEvent, "phases");
+			int opened = JsonData.Int(gameEvent, "opened_phase");
+			var phase = phases != null && opened >= 0 && opened < phases.Count ? (JsonObject)phases[opened] : null;
+			var goals = JsonData.Arr(phase, "goals");
+			if (phase == null)
+			{
+				return;
+			}
+			phase["victory_points"] = JsonData.Long(phase, "victory_points") + points;
+			if (goals != null && goalIndex >= 0 && goalIndex < goals.Count)
+			{
+				var goal = (JsonObject)goals[goalIndex];
+				goal["victory_points"] = JsonData.Long(goal, "victory_points") + points;
+			}
+		}
+
+		static Reply StartEventNow(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			gameEvent["seconds_to_start"] = 0;
+			return EventUpdate(new Actions(), gameEvent).Reply();
+		}
+
+		static Reply EndEventNow(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			gameEvent["seconds_to_end"] = 0;
+			return EventUpdate(new Actions(), gameEvent).Reply();
+		}
+
+		static Reply GiveEventVictoryPoints(Request request)
+		{
+			Reply refusal;
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent == null)
+			{
+				return refusal;
+			}
+			AddVictoryPoints(gameEvent, -1, request.Long("points"));
+			return EventUpdate(new Actions(), gameEvent).Reply();
+		}
+	}
+}

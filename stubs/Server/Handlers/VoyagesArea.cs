@@ -1,0 +1,498 @@
+// Stand-in for the game server: voyages (type voyage, the Character's "voyage"; their logs are voyage_narrative by
+// voyage_id and index) and the voyage on offer (voyage_description). A voyage is started, then recalled (home after as
+// long as it has been out) or failed (hp 0, revived or abandoned), completed, and claimed, which frees its crew.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace Stubs.Server.Handlers
+{
+	public sealed class VoyagesArea : IArea
+	{
+		const int OnVoyage = 3;
+
+		public void Register(GameServer server)
+		{
+			server.Router.Game("GET", "voyage/describe", Describe);
+			server.Router.Game("POST", "voyage/create", Create);
+			server.Router.Game("GET", "voyage/summary", Summary);
+			server.Router.Game("POST", "voyage/recall", Recall);
+			server.Router.Game("POST", "voyage/complete", Complete);
+			server.Router.Game("POST", "voyage/abandon", Abandon);
+			server.Router.Game("POST", "voyage/speedup", Speedup);
+			server.Router.Game("POST", "voyage/claim_rewards", ClaimRewards);
+			server.Router.Game("POST", "voyage/claim_as_failed", ClaimAsFailed);
+			server.Router.Game("POST", "voyage/revive", Revive);
+			server.Router.Game("POST", "voyage/revive_with_item", ReviveWithItem);
+			server.Router.Game("POST", "voyage/resolve_dilemma", ResolveDilemma);
+			server.Router.Game("POST", "voyage/update_first_leave", UpdateFirstLeave);
+		}
+
+		static JsonObject CharacterUpdate(PlayerState player, string key, JsonObject obj)
+		{
+			return JsonData.Object("id", JsonData.Long(player.Character, "id"), key, JsonData.Array(new[] { obj }));
+		}
+
+		// upd voyage_description: the description of that symbol.
+		static Reply Describe(Request request)
+		{
+			var symbol = request.Get("voyage_symbol");
+			var description = request.Player.Store.Find("voyage_description", d => JsonData.Str(d, "symbol") == symbol);
+			if (description == null)
+			{
+				return Reply.Error(404, "voyage_symbol", "There is no voyage '" + symbol + "'.");
+			}
+			return new Actions().Update("voyage_description", description).Reply();
+		}
+
+		static bool HasTrait(JsonObject obj, string trait)
+		{
+			if (string.IsNullOrEmpty(trait))
+			{
+				return false;
+			}
+			foreach (var key in new[] { "traits", "traits_hidden" })
+			{
+				foreach (var node in JsonData.Arr(obj, key) ?? new JsonArray())
+				{
+					if (node != null && node.GetValue<string>() == trait)
+					{
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		// The voyage of that description: the ship, one idle crew member per slot (each copied into its slot); its
+		// antimatter (hp) is the ship's, with the config's bonus for the ship trait and for each crew trait matched.
+		static Reply Create(Request request)
+		{
+			var player = request.Player;
+			var symbol = request.Get("voyage_symbol");
+			var description = player.Store.Find("voyage_description", d => JsonData.Str(d, "symbol") == symbol);
+			if (description == null)
+			{
+				return Reply.Error(404, "voyage_symbol", "There is no voyage '" + symbol + "'.");
+			}
+			if (player.Store.All("voyage").Count > 0)
+			{
+				return Reply.Error(400, "voyage_symbol", "A voyage is under way already.");
+			}
+			long shipId = request.Long("ship_id");
+			var ship = player.Store.Get("ship", shipId);
+			if (ship == null)
+			{
+				return Reply.Error(400, "ship_id", "There is no ship " + shipId + ".");
+			}
+			var slots = JsonData.Arr(description, "crew_slots") ?? new JsonArray();
+			var ids = request.Longs("crew_ids");
+			if (ids.Count != slots.Count)
+			{
+				return Reply.Error(400, "crew_ids", "Each crew slot needs a crew member.");
+			}
+			var config = request.Server.World.First("config");
+			var crew = new List<JsonObject>();
+			int hp = JsonData.Int(ship, "antimatter");
+			if (HasTrait(ship, JsonData.Str(description, "ship_trait")))
+			{
+				hp += JsonData.Int(config, "voyages_matched_ship_trait_bonus");
+			}
+			var voyageSlots = new JsonArray();
+			var aggregates = new JsonObject();
+			foreach (var skill in new[] { "command_skill", "diplomacy_skill", "engineering_skill", "security_skill", "medicine_skill", "science_skill" })
+			{
+				aggregates[skill] = JsonData.Object("core", 0, "range_min", 0, "range_max", 0);
+			}
+			for (int i = 0; i < ids.Count; i++)
+			{
+				var member = player.Store.Get("crew", ids[i]);
+				if (member == null)
+				{
+					return Reply.Error(400, "crew_ids", "There is no crew " + ids[i] + ".");
+				}
+				if (JsonData.Int(member, "active_status") != 0 || crew.Contains(member))
+				{
+					return Reply.Error(400, "crew_ids", JsonData.Str(member, "name") + " is busy.");
+				}
+				crew.Add(member);
+				var slot = (JsonObject)slots[i].DeepClone();
+				slot["crew"] = member.DeepClone();
+				voyageSlots.Add(slot);
+				if (HasTrait(member, JsonData.Str(slot, "trait")))
+				{
+					hp += JsonData.Int(config, "voyages_matched_crew_trait_bonus");
+				}
+				var skills = JsonData.Obj(member, "skills");
+				if (skills != null)
+				{
+					foreach (var pair in skills)
+					{
+						var total = JsonData.Obj(aggregates, pair.Key);
+						var value = pair.Value as JsonObject;
+						if (total == null || value == null)
+						{
+							continue;
+						}
+						foreach (var part in new[] { "core", "range_min", "range_max" })
+						{
+							total[part] = JsonData.Long(total, part) + JsonData.Long(value, part);
+						}
+					}
+				}
+			}
+			var voyage = JsonData.Object("symbol", symbol,
+				"name", string.IsNullOrEmpty(request.Get("voyage_name")) ? JsonData.Str(ship, "name") : request.Get("voyage_name"),
+				"state", "started", "hp", hp, "max_hp", hp, "ship_id", shipId, "log_index", 0, "first_leave", false,
+				"voyage_duration", 0, "seconds_since_last_dilemma", 0,
+				"seconds_between_dilemmas", Math.Max(1, JsonData.Int(description, "seconds_between_dilemmas")),
+				"skills", JsonData.Obj(description, "skills"), "skill_aggregates", aggregates, "crew_slots", voyageSlots,
+				"pending_rewards", JsonData.Object("loot", new JsonArray()),
+				"speedup_cost", JsonData.Obj(description, "speedup_cost"), "revive_cost", JsonData.Obj(description, "revive_cost"),
+				"recall_time_left", 0, "started_at", JsonData.Timer(request.Clock, 0));
+			player.Store.Put("voyage", voyage);
+			long id = JsonData.Long(voyage, "id");
+			player.Store.Put("voyage_narrative", JsonData.Object("voyage_id", id, "index", 0, "encounter_type", "flavor", "event_time", 0,
+				"text", JsonData.Str(voyage, "name") + " leaves on " + JsonData.Str(description, "name") + "."));
+			var actions = new Actions();
+			for (int i = 0; i < crew.Count; i++)
+			{
+				crew[i]["active_status"] = OnVoyage;
+				crew[i]["active_id"] = id;
+				crew[i]["active_index"] = i;
+				actions.Update("crew", JsonData.Object("id", JsonData.Long(crew[i], "id"), "active_status", OnVoyage, "active_id", id, "active_index", i));
+			}
+			actions.Update("character", CharacterUpdate(player, "voyage", Shown(request, voyage)));
+			return actions.Reply();
+		}
+
+		// The voyage as the client reads it: how long it has been out (from when it started, while it is out).
+		static JsonObject Shown(Request request, JsonObject voyage)
+		{
+			var shown = (JsonObject)voyage.DeepClone();
+			if (JsonData.Obj(voyage, "started_at") != null && JsonData.Str(voyage, "state") == "started")
+			{
+				shown["voyage_duration"] = Math.Floor(-request.Clock.SecondsUntil(JsonData.Double(JsonData.Obj(voyage, "started_at"), "$at")));
+			}
+			shown.Remove("started_at");
+			return shown;
+		}
+
+		static JsonObject FindVoyage(Request request, out Reply refusal)
+		{
+			long id = request.Long("voyage_status_id");
+			var voyage = request.Player.Store.Get("voyage", id);
+			refusal = voyage == null ? Reply.Error(404, "voyage_status_id", "There is no voyage " + id + ".") : null;
+			return voyage;
+		}
+
+		static Reply Refuse(string message)
+		{
+			return Reply.Error(400, "voyage_status_id", message);
+		}
+
+		static bool IsState(JsonObject voyage, string state)
+		{
+			return JsonData.Str(voyage, "state") == state;
+		}
+
+		static Reply VoyageReply(Request request, JsonObject voyage, Actions actions)
+		{
+			return actions.Update("voyage", Shown(request, voyage)).Reply();
+		}
+
+		// eph voyage_summary: the rewards found, and the skill checks of the log, counted and passed by skill.
+		static Reply Summary(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			long id = JsonData.Long(voyage, "id");
+			var checks = new JsonObject();
+			foreach (var entry in request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id))
+			{
+				var check = JsonData.Obj(entry, "skill_check");
+				var skill = JsonData.Str(check, "skill");
+				if (skill == null)
+				{
+					continue;
+				}
+				var counted = JsonData.Obj(checks, skill) ?? JsonData.Object("count", 0, "passed", 0);
+				counted["count"] = JsonData.Int(counted, "count") + 1;
+				counted["passed"] = JsonData.Int(counted, "passed") + (JsonData.Bool(check, "passed") ? 1 : 0);
+				checks[skill] = counted;
+			}
+			var rewards = JsonData.Obj(voyage, "pending_rewards") ?? JsonData.Object("loot", new JsonArray());
+			return new Actions().Ephemeral("voyage_summary", JsonData.Object("rewards", rewards, "skill_checks", checks)).Reply();
+		}
+
+		// Turns a voyage that is out for home: it is back after as long as it has been out.
+		static Reply Recall(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "started") && !(IsState(voyage, "failed") && JsonData.Int(voyage, "hp") > 0))
+			{
+				return Refuse("Only a voyage under way can be recalled.");
+			}
+			voyage["voyage_duration"] = JsonData.Double(Shown(request, voyage), "voyage_duration");
+			voyage["state"] = "recalled";
+			voyage["recall_time_left"] = JsonData.Timer(request.Clock, JsonData.Double(voyage, "voyage_duration"));
+			voyage.Remove("started_at");
+			return VoyageReply(request, voyage, new Actions());
+		}
+
+		static Reply Complete(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "recalled"))
+			{
+				return Refuse("Only a recalled voyage completes.");
+			}
+			if (JsonData.SecondsLeft(voyage, "recall_time_left", request.Clock) > 0)
+			{
+				return Refuse("The voyage is not home yet.");
+			}
+			voyage["state"] = "completed";
+			voyage["recall_time_left"] = 0;
+			return VoyageReply(request, voyage, new Actions());
+		}
+
+		// A recalled voyage is home at once, for its speed-up cost.
+		static Reply Speedup(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "recalled"))
+			{
+				return Refuse("Only a recalled voyage can be sped up.");
+			}
+			var grants = new Grants(request.Player);
+			if (JsonData.SecondsLeft(voyage, "recall_time_left", request.Clock) > 0 && !grants.Pay(JsonData.Obj(voyage, "speedup_cost")))
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			voyage["state"] = "completed";
+			voyage["recall_time_left"] = 0;
+			return VoyageReply(request, voyage, grants.AddTo(new Actions()));
+		}
+
+		// A failed voyage (no antimatter left) is given up: it ends without its rewards.
+		static Reply Abandon(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "failed"))
+			{
+				return Refuse("Only a failed voyage can be abandoned.");
+			}
+			voyage["state"] = "completed";
+			voyage["hp"] = 0;
+			voyage.Remove("started_at");
+			return VoyageReply(request, voyage, new Actions());
+		}
+
+		// Ends the voyage: its crew are back (idle), it and its log are gone.
+		static Actions End(Request request, JsonObject voyage, Actions actions)
+		{
+			var player = request.Player;
+			long id = JsonData.Long(voyage, "id");
+			foreach (var member in player.Store.FindAll("crew", c => JsonData.Int(c, "active_status") == OnVoyage && JsonData.Long(c, "active_id") == id))
+			{
+				member["active_status"] = 0;
+				member["active_id"] = 0;
+				member["active_index"] = 0;
+				actions.Update("crew", JsonData.Object("id", JsonData.Long(member, "id"), "active_status", 0, "active_id", 0, "active_index", 0));
+			}
+			foreach (var entry in player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id))
+			{
+				player.Store.Remove("voyage_narrative", JsonData.Long(entry, "id"));
+			}
+			player.Store.Remove("voyage", id);
+			var part = JsonData.Object("id", JsonData.Long(player.Character, "id"), "voyage", new JsonArray { JsonData.Object("id", id) });
+			return actions.DeletePart("character", part);
+		}
+
+		// A voyage home: its rewards are handed out.
+		static Reply ClaimRewards(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "completed") || JsonData.Int(voyage, "hp") <= 0)
+			{
+				return Refuse("Only a voyage that came home has rewards to claim.");
+			}
+			var grants = new Grants(request.Player);
+			grants.GiveAll(JsonData.Arr(JsonData.Obj(voyage, "pending_rewards"), "loot"));
+			var actions = grants.AddTo(new Actions());
+			End(request, voyage, actions);
+			return grants.AddLoot(actions).Reply();
+		}
+
+		static Reply ClaimAsFailed(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "completed") || JsonData.Int(voyage, "hp") > 0)
+			{
+				return Refuse("Only a voyage that failed ends this way.");
+			}
+			return End(request, voyage, new Actions()).Reply();
+		}
+
+		static Reply Revived(Request request, JsonObject voyage, Grants grants, Actions actions)
+		{
+			voyage["state"] = "started";
+			voyage["hp"] = JsonData.Int(voyage, "max_hp");
+			voyage["started_at"] = JsonData.Timer(request.Clock, -JsonData.Double(voyage, "voyage_duration"));
+			return VoyageReply(request, voyage, grants.AddTo(actions));
+		}
+
+		// A failed voyage goes on with its antimatter full again, for its revive cost.
+		static Reply Revive(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "failed"))
+			{
+				return Refuse("Only a failed voyage can be revived.");
+			}
+			var grants = new Grants(request.Player);
+			if (!grants.Pay(JsonData.Obj(voyage, "revive_cost")))
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			return Revived(request, voyage, grants, new Actions());
+		}
+
+		// As revive, using one item of that archetype instead of the cost.
+		static Reply ReviveWithItem(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			if (!IsState(voyage, "failed"))
+			{
+				return Refuse("Only a failed voyage can be revived.");
+			}
+			long archetype = request.Long("archetype_id");
+			var item = request.Player.Store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype && JsonData.Long(i, "quantity") > 0);
+			if (item == null)
+			{
+				return Reply.Error(400, "archetype_id", "There is no item " + archetype + " to revive with.");
+			}
+			item["quantity"] = JsonData.Long(item, "quantity") - 1;
+			var actions = new Actions().Update("character", CharacterUpdate(request.Player, "items", item));
+			return Revived(request, voyage, new Grants(request.Player), actions);
+		}
+
+		// The present dilemma is resolved by that option: its outro goes into the log and its rewards join the voyage's.
+		static Reply ResolveDilemma(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			var dilemma = JsonData.Obj(voyage, "dilemma");
+			if (dilemma == null || JsonData.Long(dilemma, "id") != request.Long("dilemma_id") || JsonData.Str(dilemma, "state") != "present")
+			{
+				return Reply.Error(400, "dilemma_id", "There is no dilemma " + request.Get("dilemma_id") + " to resolve.");
+			}
+			var resolutions = JsonData.Arr(dilemma, "resolutions") ?? new JsonArray();
+			int index = request.Int("resolution_index", -1);
+			if (index < 0 || index >= resolutions.Count || JsonData.Bool((JsonObject)resolutions[index], "locked"))
+			{
+				return Reply.Error(400, "resolution_index", "That option cannot be chosen.");
+			}
+			var resolution = (JsonObject)resolutions[index];
+			dilemma["state"] = "resolved";
+			var pending = JsonData.Obj(voyage, "pending_rewards");
+			if (pending == null)
+			{
+				pending = JsonData.Object("loot", new JsonArray());
+				voyage["pending_rewards"] = pending;
+			}
+			var loot = JsonData.Arr(pending, "loot");
+			if (loot == null)
+			{
+				loot = new JsonArray();
+				pending["loot"] = loot;
+			}
+			foreach (var node in JsonData.Arr(JsonData.Obj(dilemma, "rewards"), "loot") ?? new JsonArray())
+			{
+				AddLoot(loot, (JsonObject)node);
+			}
+			long id = JsonData.Long(voyage, "id");
+			int next = request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id).Count;
+			var shown = Shown(request, voyage);
+			request.Player.Store.Put("voyage_narrative", JsonData.Object("voyage_id", id, "index", next, "encounter_type", "flavor",
+				"event_time", JsonData.Int(shown, "voyage_duration"), "text", JsonData.Str(resolution, "outro"), "crew", JsonData.Arr(resolution, "outro_crew") ?? new JsonArray()));
+			voyage["seconds_since_last_dilemma"] = 0;
+			return VoyageReply(request, voyage, new Actions());
+		}
+
+		// A reward joins the voyage's pending loot: the same reward adds to its quantity.
+		static void AddLoot(JsonArray loot, JsonObject reward)
+		{
+			foreach (var node in loot)
+			{
+				var have = (JsonObject)node;
+				if (JsonData.Str(have, "type") == JsonData.Str(reward, "type") && JsonData.Long(have, "id") == JsonData.Long(reward, "id") && JsonData.Str(have, "symbol") == JsonData.Str(reward, "symbol"))
+				{
+					have["quantity"] = JsonData.Long(have, "quantity") + JsonData.Long(reward, "quantity");
+					return;
+				}
+			}
+			loot.Add(reward.DeepClone());
+		}
+
+		static Reply UpdateFirstLeave(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			voyage["first_leave"] = true;
+			return VoyageReply(request, voyage, new Actions());
+		}
+	}
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Stubs.Player;
+using Stubs.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Start, sign-in and account state (area 1), the account's server paths (area 2), and the menu and settings
+	// (area 5), as a user does them through the Player against the server stand-in.
+	public class AccountJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		static Host Started()
+		{
+			var host = new Host();
+			host.Start();
+			Assert.Null(host.Click("playBtn"));
+			return host;
+		}
+
+		static void OpenSettings(Host host)
+		{
+			Assert.Null(host.Click("HUD/btnMenu"));
+			Assert.Null(host.Click("MenuPanel/settingsButton"));
+		}
+
+		[Fact]
+		public void ALaunchMessageIsShownBeforeSignIn()
+		{
+			var data = Path.Combine(Path.GetTempPath(), "game-tests-data-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			try
+			{
+				foreach (var file in Directory.GetFiles(GameServer.DefaultDataPath(), "*.json"))
+				{
+					File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+				}
+				File.WriteAllText(Path.Combine(data, "zz_launch.json"), "{\"scope\": \"world\", \"launch_message\": [{\"id\": 1, \"title\": \"Scheduled maintenance\", \"text\": \"The servers go down at noon.\"}]}");
+				using (var host = new Host())
+				{
+					host.Start(0, data);
+
+					string screen = host.Screen();
+					Assert.Contains("\"Scheduled maintenance\"", screen);
+					Assert.Contains("\"The servers go down at noon.\"", screen);
+				}
+			}
+			finally
+			{
+				Directory.Delete(data, true);
+			}
+		}
+
+		[Fact]
+		public void SigningInToAnAccountWithAGameSwitchesToThatGame()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnTutorialMenu"));
+				Assert.Null(host.Type("SwitchAccountPanel(Clone)/emailField", "captain@example.com"));
+				Assert.Null(host.Type("SwitchAccountPanel(Clone)/passwordField", "enterprise"));
+				Assert.Null(host.Click("SwitchAccountPanel(Clone)/submitBtn"));
+				Assert.Contains("\"Starforge Account\"", host.Screen());
+
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+
+				string screen = host.Screen();
+				Assert.Contains("\"Account Switched\"", screen);
+				Assert.Contains("txtPlayerName \"Captain Reyes\"", screen);
+				Assert.Equal(1001, Account.Instance.dbid);
+			}
+		}
+
+		[Fact]
+		public void CreatingAnAccountFromTheSettingsMakesTheGuestThatAccount()
+		{
+			using (var host = Started())
+			{
+				long guest = Account.Instance.dbid;
+				OpenSettings(host);
+				Assert.Null(host.Click("SettingsPanel/createAccountBtn"));
+				Assert.Null(host.Type("UpdateAccountPanel(Clone)/emailField", "newcaptain@example.com"));
+				Assert.Null(host.Type("UpdateAccountPanel(Clone)/passwordField", "warp9"));
+
+				Assert.Null(host.Click("UpdateAccountPanel(Clone)/submitBtn"));
+
+				Assert.Contains("ConfirmationPopupPanel", host.Screen());
+				var identity = host.Server.Platform.FindByLogin("newcaptain@example.com");
+				Assert.NotNull(identity);
+				Assert.Equal(guest, identity.dbid);
+				Assert.Equal("warp9", identity.password);
+			}
+		}
+
+		[Fact]
+		public void ChangingTheLanguageTellsTheServerAndRestartsTheGame()
+		{
+			using (var host = Started())
+			{
+				OpenSettings(host);
+				Assert.Null(host.Click("SettingsPanel/germanToggle"));
+				Assert.Contains("messageTxt \"Change the language to German?\"", host.Screen());
+				var game = Game(host);
+
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+
+				Assert.Equal("de", JsonData.Str(game.Player, "lang"));
+				string screen = host.Screen();
+				Assert.Contains("AutoSignInPanel [panel Fullscreen]", screen);
+				Assert.DoesNotContain("HUD [panel Hud]", screen);
+			}
+		}
+
+		[Fact]
+		public void TheCreditsOpenFromTheSettings()
+		{
+			using (var host = Started())
+			{
+				OpenSettings(host);
+
+				Assert.Null(host.Click("SettingsPanel/gameCreditsBtn"));
+
+				string screen = host.Screen();
+				Assert.Contains("STTCreditsPanel [panel", screen);
+				Assert.DoesNotContain("SettingsPanel [panel", screen);
+			}
+		}
+
+		[Fact]
+		public void RenamingTheCaptainOnTheCaptainsPageShowsTheNewName()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("playerContainer/btnCharPanel"));
+				Assert.Null(host.Type("CharacterPanel/characterNameInput", "Captain Sisko"));
+
+				Assert.Null(host.Click("CharacterPanel/nameSubmitBtn"));
+
+				Assert.Equal("Captain Sisko", JsonData.Str(Game(host).Character, "display_name"));
+				string screen = host.Screen();
+				Assert.Contains("captainName \"Captain Sisko\"", screen);
+				Assert.Contains("txtPlayerName \"Captain Sisko\"", screen);
+			}
+		}
+
+		[Fact]
+		public void TheMessageOfTheDayOpensFromACampaignsDeepLink()
+		{
+			using (var host = Started())
+			{
+				Assert.Equal("Custom action handled", host.Command("swrve customaction \"goto MOTDPanel\""));
+
+				string screen = host.Screen();
+				Assert.Contains("MOTDPanel [panel Popup]", screen);
+				Assert.Contains("titleTxt \"Welcome back, Captain\"", screen);
+				Assert.Contains("bodyTxt \"The stand-in server is standing by.\"", screen);
+			}
+		}
+
+		[Fact]
+		public void AttributionDataGoesToTheServerWithThePlayerLoaded()
+		{
+			using (var host = Started())
+			{
+				GameInit.instance.OnReceivedAttribution("{\"media_source\": \"organic\"}");
+				host.Settle();
+
+				Assert.Equal("{\"media_source\": \"organic\"}", JsonData.Str(Game(host).Player, "attribution_data"));
+			}
+		}
+	}
+}

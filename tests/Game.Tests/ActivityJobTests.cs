@@ -1,0 +1,113 @@
+using System;
+using System.Text.Json.Nodes;
+using Stubs.Player;
+using Stubs.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Daily activities, daily login rewards and seasons (area 19), as a user does them through the Player against the
+	// server stand-in; then the rules they rest on.
+	public class ActivityJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		// Started against the server's data files, or a changed copy of them.
+		static Host Started(ServerDataCopy data = null)
+		{
+			var host = new Host();
+			host.Start(0, data == null ? null : data.Folder);
+			Assert.Null(host.Click("playBtn"));
+			return host;
+		}
+
+		[Fact]
+		public void ClaimingACompletedDailyActivityPaysItsReward()
+		{
+			// the first activities panel, which the HUD opens when the server does not ask for the second
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => JsonData.Obj(JsonData.Obj(root, "player"), "environment")["use_v2_activities_panel"] = false);
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("HUD/btnActivities"));
+					Assert.Contains("DailyActivityPanel [panel Panel]", host.Screen());
+
+					Assert.Null(host.Click("activityItemPrefab(Clone)[Send out 2 shuttles.]/actionBtn"));
+					host.Wait(2);
+
+					string screen = host.Screen();
+					Assert.Contains("creditsTxt \"25500\"", screen);
+					Assert.Contains("status \"claimed\"", screen);
+					Assert.Equal(0, JsonData.Arr(Game(host).Store.Get("daily_activity", 2), "rewards").Count);
+				}
+			}
+		}
+
+		[Fact]
+		public void TodaysLoginRewardIsClaimedFromTheDailyRewardsPanel()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Null(host.Click("dailyReward(Clone)/_claimButton"));
+				Assert.Contains("DailyRewardsPanel [panel Panel]", host.Screen());
+
+				Assert.Null(host.Click("DailyRewardsPanel/claimBtn"));
+
+				string screen = host.Screen();
+				Assert.Contains("ItemInfoPopup [panel", screen);
+				Assert.Contains("dilithiumTxt \"130\"", screen);
+				var state = JsonData.Obj(Game(host).Character, "daily_rewards_state");
+				Assert.Equal(3, JsonData.Int(state, "today_reward_day_index"));
+			}
+		}
+
+		[Fact]
+		public void ClaimingASeasonsTierRewardsHandsOutTheTierReached()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Null(host.Click("ActivitiesPanel/_seasonTab"));
+				string season = host.Screen();
+				Assert.Contains("_headerLabel \"Season of the Borg\"", season);
+				Assert.Contains("_tierClaimCount \"1 rewards to claim\"", season);
+
+				Assert.Null(host.Click("_seasonProgressDisplay/_claimButton"));
+				host.Wait(1);
+
+				var game = Game(host);
+				Assert.Equal(200, JsonData.Int(game.Store.Get("season", 1), "redeemed_points"));
+				Assert.Equal(17, JsonData.Int(game.Store.Find("item", i => JsonData.Long(i, "archetype_id") == 301), "quantity"));
+				Assert.Contains("_tierClaimCount \"0 rewards to claim\"", host.Screen());
+			}
+		}
+
+		[Fact]
+		public void TodaysLoginRewardIsTheDayAtTheIndexUntilTheDaysRunOut()
+		{
+			var state = new DailyRewardsState();
+			var day = new System.Collections.Generic.Dictionary<string, object>
+			{
+				{ "id", 1L },
+				{ "rewards", new System.Collections.Generic.List<object> { new System.Collections.Generic.Dictionary<string, object> { { "type", "currency" }, { "symbol", "honor" }, { "quantity", 5L } } } }
+			};
+			JsonSerializable.Deserialize(state, new System.Collections.Generic.Dictionary<string, object>
+			{
+				{ "today_reward_day_index", 0L },
+				{ "reward_days", new System.Collections.Generic.List<object> { day } }
+			});
+			Assert.True(state.HasNextReward());
+			Assert.Equal(5, state.RewardForToday().quantity);
+			Assert.Null(state.SeasonPointsRewardForToday());
+
+			state.nextRewardDayIndex = 1;
+			Assert.False(state.HasNextReward());
+			Assert.Null(state.RewardForToday());
+		}
+	}
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Text.Json.Nodes;
+using Stubs.Player;
+using Stubs.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The gauntlet (area 14) as a user plays it from the HUD's gauntlet marker through the Player against the server
+	// stand-in: join with five crew, contest an opponent, claim the rank rewards when it ends; then the rules they rest on.
+	public class GauntletJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		static JsonObject Gauntlet(Host host)
+		{
+			return Game(host).Store.First("gauntlet");
+		}
+
+		// Opens the gauntlet, fills the five crew slots with the first crew the list offers, joins and closes the join moment.
+		static Host Joined(ServerDataCopy data = null)
+		{
+			var host = new Host();
+			host.Start(0, data == null ? null : data.Folder);
+			Assert.Null(host.Click("playBtn"));
+			Assert.Null(host.Click("gauntletMarker/button"));
+			Assert.Null(host.Click("btnSelectCrew"));
+			for (int i = 0; i < 5; i++)
+			{
+				Assert.Null(host.Click("gauntletCrew" + i));
+				Assert.Null(host.Click("m_Content/prefab(Clone)/button"));
+			}
+			Assert.Null(host.Click("btnEnterGauntlet"));
+			Assert.Null(host.Click("btnCloseJoinMoment"));
+			return host;
+		}
+
+		static ServerDataCopy Ending(ServerDataCopy data, int seconds)
+		{
+			data.Change("gauntlet.json", root => ServerDataCopy.Record(root, "gauntlet", 1)["seconds_to_end"] = JsonData.Object("$in", seconds));
+			return data;
+		}
+
+		[Fact]
+		public void JoiningWithFiveCrewStartsTheGauntletAtTheFootOfTheLeaderboard()
+		{
+			using (var host = Joined())
+			{
+				var gauntlet = Gauntlet(host);
+				Assert.Equal("STARTED", JsonData.Str(gauntlet, "state"));
+				Assert.Equal(5, JsonData.Arr(JsonData.Obj(gauntlet, "contest_data"), "crew").Count);
+				string screen = host.Screen();
+				Assert.Contains("currentRank \"4\"", screen);
+				Assert.Contains("currentScore \"0\"", screen);
+			}
+		}
+
+		[Fact]
+		public void AContestAgainstAnOpponentRollsBothSidesAndScoresTheWinner()
+		{
+			using (var host = Joined())
+			{
+				Assert.Null(host.Click("btnGoToOpponents"));
+				Assert.Contains("opponentNameTxt \"Admiral Kell\"", host.Screen());
+				Assert.Null(host.Click("opponentList0/selectButton"));
+				Assert.Null(host.Click("crewList1/button"));
+				Assert.Null(host.Click("btnEngage"));
+				host.Wait(6);
+
+				string screen = host.Screen();
+				Assert.Contains("playerRollsTxt5 \"", screen);
+				var gauntlet = Gauntlet(host);
+				int score = JsonData.Int(gauntlet, "score");
+				Assert.Equal(JsonData.Int(gauntlet, "consecutive_wins") == 1 ? 25 : 0, score);
+				Assert.Null(host.Click("btnResults"));
+				if (score > 0)
+				{
+					Assert.Contains("scoreGainText \"+25\"", host.Screen());
+				}
+			}
+		}
+
+		[Fact]
+		public void WhenTheGauntletEndsItsRankRewardsAreClaimedAndTheNextOneOpens()
+		{
+			// a gauntlet that ends two minutes in
+			using (var data = new ServerDataCopy())
+			using (var host = Joined(Ending(data, 120)))
+			{
+				long merits = JsonData.Long(Game(host).Player, "premium_earnable");
+				host.Wait(120);
+				Assert.Contains("claimBtnTxt \"Claim reward\"", host.Screen());
+
+				Assert.Null(host.Click("claimRewardsBtn"));
+				Assert.Contains("leftToOpenTxt \"1\"", host.Screen());
+				Assert.Equal(merits + 25, JsonData.Long(Game(host).Player, "premium_earnable"));
+				Assert.Null(host.Click("openLootBoxBtn"));
+				host.Wait(5);
+
+				Assert.Contains("timeToJoinTxt \"Gauntlet left to join", host.Screen());
+				Assert.Equal("WAITING_FOR_PERMISSION", JsonData.Str(Gauntlet(host), "state"));
+				Assert.Equal(12, JsonData.Long(Gauntlet(host), "gauntlet_id"));
+			}
+		}
+
+		// The server's rules, called as the client calls them.
+		[Fact]
+		public void TheServerRefusesWhatTheGauntletDoesNotAllowAndRevivesForItsCost()
+		{
+			using (var server = new StandIn())
+			{
+				Assert.Equal(400, server.Post("gauntlet/execute_crew_contest", "gauntlet_id", "11", "crew_id", "1", "opponent_id", "2002", "opponent_crew_id", "61").Item1);
+				Assert.Equal(400, server.Post("gauntlet/enter_crew_contest_gauntlet", "gauntlet_id", "11", "crew_ids[]", "1", "crew_ids[]", "2").Item1);
+				Assert.Equal(400, server.Post("gauntlet/enter_crew_contest_gauntlet", "gauntlet_id", "11", "crew_ids[]", "1", "crew_ids[]", "2", "crew_ids[]", "3", "crew_ids[]", "4", "crew_ids[]", "999").Item1);
+				Assert.Equal(404, server.Get("gauntlet/status", "gauntlet_id", "99").Item1);
+
+				var joined = server.Post("gauntlet/enter_crew_contest_gauntlet", "gauntlet_id", "11", "crew_ids[]", "1", "crew_ids[]", "2", "crew_ids[]", "3", "crew_ids[]", "4", "crew_ids[]", "5");
+				Assert.Equal(200, joined.Item1);
+				var gauntlet = server.Store.First("gauntlet");
+				var opponents = JsonData.Arr(gauntlet, "opponents");
+				Assert.Equal(3, opponents.Count);
+
+				// contests until one is lost: a loss takes the crew out and the streak to zero
+				var crew = JsonData.Arr(JsonData.Obj(gauntlet, "contest_data"), "crew");
+				bool lost = false;
+				for (int i = 0; i < 20 && !lost; i++)
+				{
+					var opponent = (JsonObject)JsonData.Arr(server.Store.First("gauntlet"), "opponents")[0];
+					long opponentCrew = 0;
+					foreach (var node in JsonData.Arr(JsonData.Obj(opponent, "crew_contest_data"), "crew"))
+					{
+						if (JsonData.Bool((JsonObject)node, "selected"))
+						{
+							opponentCrew = JsonData.Long((JsonObject)node, "crew_id");
+						}
+					}
+					var contest = server.Post("gauntlet/execute_crew_contest", "gauntlet_id", "11", "crew_id", "4", "opponent_id", JsonData.Str(opponent, "player_id"), "opponent_crew_id", opponentCrew.ToString());
+					Assert.Equal(200, contest.Item1);
+					lost = contest.Item2.Contains("\"win\":false");
+				}
+				Assert.True(lost);
+				var beaten = ((JsonArray)JsonData.Arr(JsonData.Obj(server.Store.First("gauntlet"), "contest_data"), "crew")).Find(4);
+				Assert.True(JsonData.Bool(beaten, "disabled"));
+				Assert.Equal(0, JsonData.Int(server.Store.First("gauntlet"), "consecutive_wins"));
+				Assert.Equal(400, server.Post("gauntlet/execute_crew_contest", "gauntlet_id", "11", "crew_id", "4", "opponent_id", "2002", "opponent_crew_id", "61").Item1);
+
+				long merits = JsonData.Long(server.Player.Player, "premium_earnable");
+				Assert.Equal(200, server.Post("gauntlet/revive_after_crew_contest_loss", "gauntlet_id", "11", "crew_id", "4", "save_streak", "false").Item1);
+				Assert.Equal(merits - 10, JsonData.Long(server.Player.Player, "premium_earnable"));
+				Assert.False(JsonData.Bool(((JsonArray)JsonData.Arr(JsonData.Obj(server.Store.First("gauntlet"), "contest_data"), "crew")).Find(4), "disabled"));
+
+				// a claim before the end is refused
+				Assert.Equal(400, server.Post("gauntlet/claim_rank_rewards").Item1);
+			}
+		}
+	}
+
+	static class ContestCrewList
+	{
+		public static JsonObject Find(this JsonArray crew, long id)
+		{
+			foreach (var node in crew)
+			{
+				if (JsonData.Long((JsonObject)node, "crew_id") == id)
+				{
+					return (JsonObject)node;
+				}
+			}
+			return null;
+		}
+	}
+}

@@ -1,0 +1,143 @@
+using Stubs.Player;
+using Stubs.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Items, equipment, crafting and the replicator (area 8), as a user does them through the Player against the server
+	// stand-in; then the item rules of the server stand-in's answers.
+	public class ItemJobTests : EngineTest
+	{
+		static long Count(Host host, long archetype)
+		{
+			long count = 0;
+			foreach (var item in CrewJobTests.Game(host).Store.FindAll("item", i => JsonData.Long(i, "archetype_id") == archetype))
+			{
+				count += JsonData.Long(item, "quantity");
+			}
+			return count;
+		}
+
+		[Fact]
+		public void AnItemOfTheSlotsKindIsEquippedFromTheCrewDetails()
+		{
+			using (var host = CrewJobTests.AtCrew("Picard"))
+			{
+				Assert.Null(host.Click("detailCrewCard/eqpSlots1/button"));
+				Assert.Contains("equipTxt \"Equip item\"", host.Screen());
+
+				Assert.Null(host.Click("equipItemPanel/equipBtn"));
+
+				Assert.Equal("[201,202,0,0]", CrewJobTests.Game(host).Store.Get("crew", 1)["equipment"].ToJsonString());
+				Assert.Equal(1, Count(host, 202));
+				Assert.Equal(202, Account.Instance.character.FindCrew(1).equipment[1]);
+			}
+		}
+
+		[Fact]
+		public void AMissingItemIsBuiltFromItsRecipeAndOfferedToEquip()
+		{
+			using (var host = CrewJobTests.AtCrew("Worf"))
+			{
+				Assert.Null(host.Click("detailCrewCard/eqpSlots0/button"));
+				Assert.Null(host.Click("equipItemPanel/actionBtn"));
+				Assert.Contains("costTxt \"100 Credits\"", host.Screen());
+
+				Assert.Null(host.Click("craftBtn/button"));
+				host.Wait(3);
+
+				string screen = host.Screen();
+				Assert.Contains("titleTxt \"Item built\"", screen);
+				Assert.Contains("creditsTxt \"24900\"", screen);
+				Assert.Equal(1, Count(host, 203));
+				Assert.Equal(0, Count(host, 302));
+				Assert.Equal(13, Count(host, 301));
+			}
+		}
+
+		[Fact]
+		public void TheReplicatorTurnsAFullTankOfFuelIntoTheItem()
+		{
+			using (var host = CrewJobTests.AtCrew("Worf"))
+			{
+				Assert.Null(host.Click("detailCrewCard/eqpSlots0/button"));
+				Assert.Null(host.Click("equipItemPanel/replicateButton"));
+				Assert.Null(host.Click("prefab(Clone)[Isolinear Chip]/btn"));
+				for (int i = 0; i < 4; i++)
+				{
+					Assert.Null(host.Click("AddMultiplePopupPanel/addButton"));
+				}
+				Assert.Null(host.Click("AddMultiplePopupPanel/confirmButton"));
+				Assert.Contains("ReplicatorProgressBarText \"100.00%\"", host.Screen());
+
+				Assert.Null(host.Click("FuelTankPanel/ReplicateButton"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(4);
+
+				Assert.Equal(1, Count(host, 203));
+				Assert.Equal(9, Count(host, 301));
+				Assert.Equal(1, JsonData.Int(CrewJobTests.Game(host).Player, "replicator_uses_today"));
+				Assert.Contains("creditsTxt \"24900\"", host.Screen());
+			}
+		}
+
+		[Fact]
+		public void TheInventoryListsTheItemsAndShowsOneInTheInfoPopup()
+		{
+			using (var host = CrewJobTests.Started())
+			{
+				Assert.Null(host.Click("HUD/btnMenu"));
+				Assert.Null(host.Click("MenuPanel/inventoryButton"));
+				string list = host.Screen();
+				Assert.Contains("currentTotalAmount \"9\"", list);
+				Assert.Contains("rewardName \"Defiant Class Schematic\"", list);
+
+				Assert.Null(host.Click("prefab(Clone)[Isolinear Chip]/btn"));
+				Assert.Null(host.Click("ItemsInventoryPanel/selectedItem/btn"));
+
+				Assert.Contains("nameTxt \"Isolinear Chip\"", host.Screen());
+			}
+		}
+
+		[Fact]
+		public void BuildAllCraftsTheMissingComponentsFirstAndTheCostsAddUp()
+		{
+			using (var server = new StandIn())
+			{
+				Assert.Equal(200, server.Post("item/craft", "archetype_id", "203", "build_all", "false").Item1);
+				Assert.Equal(400, server.Post("item/craft", "archetype_id", "203", "build_all", "false").Item1);
+
+				var reply = server.Post("item/craft", "archetype_id", "203", "build_all", "true");
+				Assert.Equal(200, reply.Item1);
+				Assert.DoesNotContain("\"rewards\"", reply.Item2);
+				Assert.Equal(2, JsonData.Long(server.Store.Find("item", i => JsonData.Long(i, "archetype_id") == 203), "quantity"));
+				Assert.Equal(10, JsonData.Long(server.Store.Find("item", i => JsonData.Long(i, "archetype_id") == 301), "quantity"));
+				Assert.Equal(25000 - 100 - 100 - 50, JsonData.Long(server.Player.Player, "money"));
+				Assert.Equal(404, server.Post("item/craft", "archetype_id", "204", "build_all", "true").Item1);
+			}
+		}
+
+		[Fact]
+		public void EquippingRefusesAnotherSlotsItemOrALockedSlotAndTheReplicatorItsDailyLimitAndAnEmptyTank()
+		{
+			using (var server = new StandIn())
+			{
+				Assert.Equal(400, server.Post("item/equip", "crew_id", "1", "item_id", "1", "index", "1").Item1);
+				Assert.Equal(400, server.Post("item/equip", "crew_id", "4", "item_id", "1", "index", "0").Item1);
+				Assert.Equal(400, server.Post("item/equip", "crew_id", "1", "item_id", "1", "index", "0").Item1);
+
+				Assert.Equal(400, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "4").Item1);
+				Assert.Equal(400, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "40").Item1);
+				server.Player.Player["replicator_uses_today"] = 5;
+				Assert.Equal(400, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "5").Item1);
+				server.Player.Player["replicator_uses_today"] = 0;
+				Assert.Equal(200, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "5").Item1);
+				Assert.Equal(4, JsonData.Long(server.Store.Get("item", 1), "quantity"));
+
+				var archetypes = server.Get("item/archetypes", "ids[]", "204", "ids[]", "999").Item2;
+				Assert.Contains("\"symbol\":\"combadge_equip\"", archetypes);
+				Assert.DoesNotContain("999", archetypes);
+			}
+		}
+	}
+}

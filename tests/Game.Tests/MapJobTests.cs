@@ -1,0 +1,150 @@
+using System.Text.Json.Nodes;
+using Stubs.Player;
+using Stubs.Server;
+using TelveVia;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The sector map, travel and scans (area 6) and the space scene travel loads (area 22), as a user does them through
+	// the Player against the server stand-in.
+	public class MapJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		static Host Started()
+		{
+			var host = new Host();
+			host.Start();
+			Assert.Null(host.Click("playBtn"));
+			return host;
+		}
+
+		static string Location(Host host)
+		{
+			return JsonData.Str(JsonData.Obj(Game(host).Character, "location"), "place");
+		}
+
+		// The map opens (its fade-in takes half a second), a place on a star is clicked, the travel is confirmed.
+		static void TravelFromTheMap(Host host, string placeRing)
+		{
+			Assert.Null(host.Click("HUD/btnSectorMap"));
+			host.Wait(2f);
+			Assert.Null(host.Click(placeRing));
+			Assert.Null(host.Click("TravelConfirmationPopup/btnEngage"));
+			host.Wait(10f);
+		}
+
+		[Fact]
+		public void TravellingToAnotherSystemFromTheMapWarpsThereAndArrives()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnSectorMap"));
+				host.Wait(2f);
+				string map = host.Screen();
+				Assert.Contains("SectorMapUIPanel [panel GalaxyMap]", map);
+				Assert.Contains("infoTxt \"Unnatural Selection\"", map);
+				Assert.Contains("nextPOILabel \"0/1\"", map);
+				Assert.Null(host.Click("SectorMapUIPanel/nextPOIBtn"));
+				host.Wait(2f);
+				Assert.Contains("nextPOILabel \"1/1\"", host.Screen());
+
+				Assert.Null(host.Click("Qo'noS/mapPlaces2/ring"));
+				Assert.Contains("txtTitle \"FIRST CITY\"", host.Screen());
+				Assert.Null(host.Click("TravelConfirmationPopup/btnEngage"));
+				host.Wait(10f);
+
+				string screen = host.Screen();
+				Assert.Contains("txtOrbitalName \"First City\"", screen);
+				Assert.DoesNotContain("SectorMapUIPanel", screen);
+				Assert.Equal("qonos_first_city", Location(host));
+				Assert.Equal("", JsonData.Str(JsonData.Obj(Game(host).Character, "destination"), "place"));
+			}
+		}
+
+		[Fact]
+		public void TravellingWithinTheSystemFliesOverToThePlace()
+		{
+			using (var host = Started())
+			{
+				TravelFromTheMap(host, "Vulcan/mapPlaces1/ring");
+
+				Assert.Contains("txtOrbitalName \"Vulcan Orbit\"", host.Screen());
+				Assert.Equal("vulcan_orbit", Location(host));
+				Assert.False(SpaceShip.instance.inSubspaceTravel);
+			}
+		}
+
+		[Fact]
+		public void TheSpaceSceneTravelLoadsHoldsTheSunNebulaFlotsamAndShipSlotsWithTheShipParkedThere()
+		{
+			using (var host = Started())
+			{
+				var parked = SpaceWorld.instance;
+				Assert.NotNull(parked);
+				Assert.NotNull(SpaceShip.instance.model);
+
+				TravelFromTheMap(host, "Qo'noS/mapPlaces2/ring");
+
+				Assert.True(parked == null);
+				var world = SpaceWorld.instance;
+				Assert.Contains(world.gameObject, SceneManager.GetSceneByName("scene").GetRootGameObjects());
+				Assert.Same(world.transform, SunLight.instance.transform.parent);
+				Assert.Same(world.transform, NebulaDescriptor.instance.transform.parent);
+				Assert.NotNull(world.GetComponentInChildren<FlotsamDescriptor>());
+				var setup = FeatureSetup.currentSetup;
+				Assert.Same(world.transform, setup.transform.parent);
+				Assert.Equal(3, setup.GetShipParents().Length);
+				Assert.Contains(SpaceShip.instance.shipParent, setup.GetShipParents());
+				Assert.Single(Object.FindObjectsOfType<SpaceCamera>());
+				Assert.False(SpaceShip.instance.inWarp);
+			}
+		}
+
+		[Fact]
+		public void ScanningThePlaceFindsItsRewardsAndStartsTheCooldown()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("locationInfoPanel/openScanBtn"));
+				Assert.Null(host.Click("scanBuyBtn/button"));
+
+				string screen = host.Screen();
+				Assert.Contains("ConfirmationScanningPopupPanel [panel", screen);
+				Assert.Contains("rewardName \"Isolinear Chip\"", screen);
+				Assert.Contains("txtAmountBonus \"+500\"", screen);
+				Assert.Contains("actionTxt \"Cooling down\"", screen);
+				Assert.Equal(25500, JsonData.Long(Game(host).Player, "money"));
+				Assert.True(JsonData.IsTimer(JsonData.Obj(Game(host).Character, "seconds_to_scan_cooldown")));
+			}
+		}
+
+		[Fact]
+		public void WarpingAWonMissionHandsOutItsRewardsForItsChronitons()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnSectorMap"));
+				host.Wait(2f);
+				Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
+				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+				Assert.Contains("questName \"Distress Call\"", host.Screen());
+
+				Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
+				host.Wait(5f);
+
+				string screen = host.Screen();
+				Assert.Contains("RewardsPanel [panel", screen);
+				Assert.Contains("txtAmountBonus \"+150\"", screen);
+				Assert.Equal(25150, JsonData.Long(Game(host).Player, "money"));
+				Assert.Equal(54, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
+			}
+		}
+	}
+}

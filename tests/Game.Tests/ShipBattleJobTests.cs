@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using Stubs.Player;
+using Stubs.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Ship battles (area 10): started from a mission's ship battle quest, played with the battle UI and completed with
+	// the server stand-in, as a user does it through the Player; a boss fight attempt; then the battle rules of the
+	// server stand-in's answers and the boss battle's flocking simulation.
+	public class ShipBattleJobTests : EngineTest
+	{
+		static Host Engaged()
+		{
+			var host = ShipJobTests.AtBattleStart();
+			Assert.Null(host.Click("opponentItem/btn/button"));
+			Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+			return host;
+		}
+
+		[Fact]
+		public void AQuestsShipBattleIsFoughtToTheEndAndItsRewardsHandedOut()
+		{
+			using (var host = Engaged())
+			{
+				host.Wait(30);
+
+				string screen = host.Screen();
+				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
+				Assert.Contains("successTxt \"Success\"", screen);
+				Assert.Contains("creditsTxt \"25300\"", screen);
+				var game = CrewJobTests.Game(host);
+				Assert.Null(game.Store.Get("ship_battle", 1));
+				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
+				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[0];
+				Assert.Equal(1, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
+			}
+		}
+
+		[Fact]
+		public void TheBattlesActionButtonsFireTheShipsActionsAndTheTimerRunsDown()
+		{
+			using (var host = Engaged())
+			{
+				host.Wait(3);
+				string battle = host.Screen();
+				Assert.Contains("ShipBattlePanel [panel Fullscreen]", battle);
+				Assert.Contains("characterName \"Commander Tomalak\"", battle);
+				Assert.Contains("timerText \"179\"", battle);
+
+				Assert.Null(host.Click("ShipBattlePanel/actionButtons0"));
+
+				string after = host.Screen();
+				Assert.Contains("textSmall \"Evasive Maneuvers\"", after);
+				Assert.Contains("cooldownText", after);
+			}
+		}
+
+		[Fact]
+		public void ABossFightAttemptStartsABattleAgainstItsBoss()
+		{
+			using (var host = CrewJobTests.Started())
+			{
+				var fight = Account.Instance.character.bossFights[0];
+
+				fight.Attempt();
+				host.Settle();
+
+				var battle = CrewJobTests.Game(host).Store.Get("ship_battle", 1);
+				var started = JsonData.Obj(battle, "battle");
+				Assert.True(JsonData.Bool(started, "boss_fight"));
+				Assert.Equal("The Borg Cube", JsonData.Str(started, "opponent_name"));
+				Assert.Equal(1, JsonData.Int(CrewJobTests.Game(host).Store.Get("boss_fight", 1), "attempts"));
+			}
+		}
+
+		[Fact]
+		public void ABattleTakesItsEnergyRefusesALockedDifficultyAndEndsOnceByCompleteOrResign()
+		{
+			using (var server = new StandIn())
+			{
+				Assert.Equal(400, server.Post("ship_battle/start_for_quest", "quest_id", "12", "mastery_level", "2").Item1);
+				Assert.Equal(404, server.Post("ship_battle/start_for_quest", "quest_id", "11", "mastery_level", "0").Item1);
+
+				var reply = server.Post("ship_battle/start_for_quest", "quest_id", "12", "mastery_level", "1", "roster_ids", "701, 704");
+				Assert.Equal(200, reply.Item1);
+				Assert.Contains("\"opponent_name\":\"Commander Tomalak\"", reply.Item2);
+				Assert.Contains("\"symbol\":\"sulu_attack_run\"", reply.Item2);
+				Assert.Contains("\"accuracy\":340", reply.Item2);
+				Assert.Equal(51, JsonData.Int(server.Player.Character, "replay_energy_overflow"));
+
+				var lost = server.Post("ship_battle/complete", "result", "enemy_won", "time", "40");
+				Assert.Equal(200, lost.Item1);
+				Assert.Contains("\"loot\":[]", lost.Item2);
+				Assert.Equal(400, server.Post("ship_battle/complete", "result", "player_won", "time", "40").Item1);
+
+				Assert.Equal(200, server.Post("ship_battle/start_for_quest", "quest_id", "12", "mastery_level", "0").Item1);
+				Assert.Equal(200, server.Post("ship_battle/resign").Item1);
+				Assert.Equal(400, server.Post("ship_battle/resign").Item1);
+				Assert.Equal(25000, JsonData.Long(server.Player.Player, "money"));
+			}
+		}
+
+		[Fact]
+		public void TheBossBattlesFleetFliesAtNoMoreThanItsShipsTopSpeedsAndItsModelsFollowTheSimulation()
+		{
+			Random.InitState(7);
+			var sim = new BossBattleSimulation();
+			sim.init(8);
+			var reps = new List<GameObject>();
+			foreach (var ship in sim.ships)
+			{
+				ship.rep = new GameObject("ship");
+				reps.Add(ship.rep);
+			}
+			sim.camera = new GameObject("camera");
+
+			for (int i = 0; i < 600; i++)
+			{
+				sim.update(0.05f);
+				foreach (var ship in sim.ships)
+				{
+					Assert.True(ship.momentum.magnitude <= ship.maxSpeed + 0.001f);
+				}
+			}
+
+			Assert.Equal(8, sim.ships.Count);
+			Assert.Same(sim.ships[1], sim.player_ship);
+			foreach (var ship in sim.ships)
+			{
+				Assert.Equal(ship.position * ShipState.scale, ship.rep.transform.localPosition);
+			}
+			Assert.NotEqual(Vector3.zero, sim.camera.transform.localPosition);
+		}
+	}
+}

@@ -1,0 +1,122 @@
+using Stubs.Player;
+using Stubs.Server;
+using TelveVia;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Ships, schematics and battle stations (area 11), as a user does them through the Player against the server
+	// stand-in; then the ship rules of the server stand-in's answers.
+	public class ShipJobTests : EngineTest
+	{
+		static Host AtShipSelect()
+		{
+			var host = CrewJobTests.Started();
+			Assert.Null(host.Click("HUD/btnMenu"));
+			Assert.Null(host.Click("MenuPanel/buildChangeShipButton"));
+			return host;
+		}
+
+		// The battle start panel, as a user reaches it: a crew member's empty slot, "Get", the ship battle quest that
+		// gives the item, Engage.
+		internal static Host AtBattleStart()
+		{
+			var host = CrewJobTests.AtCrew("Picard");
+			Assert.Null(host.Click("detailCrewCard/eqpSlots3/button"));
+			Assert.Null(host.Click("equipItemPanel/actionBtn"));
+			Assert.Null(host.Click("getListPrefab(Clone)[Boarding Party]/actionBtn"));
+			Assert.Null(host.Click("questDetailContainer/goButton"));
+			Assert.Null(host.Click("QuestPopup/actionBtn"));
+			Assert.Contains("ShipBattleStartPanel [panel Fullscreen]", host.Screen());
+			return host;
+		}
+
+		[Fact]
+		public void AShipIsBuiltFromItsSchematicsAndBecomesTheCurrentShip()
+		{
+			using (var host = AtShipSelect())
+			{
+				string list = host.Screen();
+				Assert.Contains("countTxt \"5/5\"", list);
+				Assert.Contains("actionBtnText \"Build ship\"", list);
+
+				Assert.Null(host.Click("prefab(Clone)[U.S.S. Defiant]/actionBtn"));
+				host.Wait(3);
+				Assert.Contains("titleTxt \"Ship switch confirmation\"", host.Screen());
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+
+				var game = CrewJobTests.Game(host);
+				var defiant = game.Store.Find("ship", s => JsonData.Str(s, "symbol") == "defiant_ship");
+				Assert.Equal(1, JsonData.Int(defiant, "level"));
+				Assert.Null(game.Store.Get("item", 703));
+				Assert.Equal(JsonData.Long(defiant, "id"), JsonData.Long(game.Character, "current_ship_id"));
+				Assert.Equal("U.S.S. Defiant", Account.Instance.character.CurrentShip.name);
+				// the schematics' list (one for the whole game) lets go of the panel as it closes
+				Assert.Null(host.Click("ShipSelectPanel/closeBtn"));
+			}
+		}
+
+		[Fact]
+		public void ACrewMemberTakesABattleStationOfTheCurrentShip()
+		{
+			using (var host = AtBattleStart())
+			{
+				Assert.Contains("battleStationsCount \"0/3\"", host.Screen());
+				Assert.Null(host.Click("battleStations/actionSlots0/button"));
+				Assert.Null(host.Click("crewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+				Assert.Null(host.Click("battleStations/crewPanel/closeBtn"));
+
+				Assert.Contains("battleStationsCount \"1/3\"", host.Screen());
+				var sulu = CrewJobTests.Game(host).Store.Get("crew", 701);
+				Assert.Equal(1, JsonData.Int(sulu, "passive_status"));
+				Assert.Equal(0, JsonData.Int(sulu, "passive_index"));
+				Assert.Equal(1, JsonData.Long(sulu, "passive_id"));
+			}
+		}
+
+		[Fact]
+		public void TheShipInSpaceChangesToTheShipSwitchedTo()
+		{
+			using (var host = AtShipSelect())
+			{
+				Assert.Equal("U.S.S. Enterprise-D", SpaceShip.instance.model.name);
+
+				Assert.Null(host.Click("prefab(Clone)[U.S.S. Enterprise]/actionBtn"));
+
+				Assert.Equal(2, JsonData.Long(CrewJobTests.Game(host).Character, "current_ship_id"));
+				Assert.Equal("U.S.S. Enterprise", SpaceShip.instance.model.name);
+			}
+		}
+
+		[Fact]
+		public void SchematicsUpgradeAnOwnedShipUpToItsHighestLevelAndStationsHoldOneCrewEach()
+		{
+			using (var server = new StandIn())
+			{
+				Assert.Equal(400, server.Post("ship_schematic/gain_ship", "schematic_id", "4").Item1);
+				server.Store.Get("item", 4)["quantity"] = 20;
+				var reply = server.Post("ship_schematic/gain_ship", "schematic_id", "4");
+				Assert.Equal(200, reply.Item1);
+				Assert.Contains("\"upgrade\":true", reply.Item2);
+				Assert.Equal(3, JsonData.Int(server.Store.Get("ship", 2), "level"));
+				Assert.Equal(10, JsonData.Long(server.Store.Get("item", 4), "quantity"));
+				server.Store.Get("ship", 2)["level"] = 9;
+				Assert.Equal(400, server.Post("ship_schematic/gain_ship", "schematic_id", "4").Item1);
+				Assert.Equal(404, server.Post("ship/switch", "ship_id", "9").Item1);
+
+				Assert.Equal(200, server.Post("battle_stations/add_crew", "crew", "701", "index", "1").Item1);
+				Assert.Equal(200, server.Post("battle_stations/add_crew", "crew", "4", "index", "1").Item1);
+				Assert.Equal(0, JsonData.Int(server.Store.Get("crew", 701), "passive_status"));
+				Assert.Equal(1, JsonData.Int(server.Store.Get("crew", 4), "passive_index"));
+				Assert.Equal(400, server.Post("battle_stations/add_crew", "crew", "1", "index", "3").Item1);
+
+				Assert.Equal(200, server.Post("battle_stations/force_sync", "roster_ids", "1, 704").Item1);
+				Assert.Equal(0, JsonData.Int(server.Store.Get("crew", 4), "passive_status"));
+				Assert.Equal(0, JsonData.Int(server.Store.Get("crew", 1), "passive_index"));
+				Assert.Equal(1, JsonData.Int(server.Store.Get("crew", 704), "passive_index"));
+				Assert.Equal(200, server.Post("battle_stations/remove_crew", "crew", "1").Item1);
+				Assert.Equal(404, server.Post("battle_stations/remove_crew", "crew", "1").Item1);
+			}
+		}
+	}
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+using Stubs.Player;
+using Stubs.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Shuttle missions, factions and the shuttle bay, and the faction store (area 17), as a user does them from the
+	// HUD's shuttle button through the Player against the server stand-in; then the rules they rest on.
+	public class ShuttleJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		// Started against the server's data files, or a changed copy of them, in the shuttle bay.
+		static Host InTheShuttleBay(ServerDataCopy data = null)
+		{
+			var host = new Host();
+			host.Start(0, data == null ? null : data.Folder);
+			Assert.Null(host.Click("playBtn"));
+			Assert.Null(host.Click("locationInfoPanel/shuttleBtn"));
+			Assert.Contains("ShuttleBayPanel [panel Fullscreen]", host.Screen());
+			return host;
+		}
+
+		static JsonObject ItemOf(Host host, long archetype)
+		{
+			return Game(host).Store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype);
+		}
+
+		[Fact]
+		public void AShuttleOnAMissionIsSpedUpAndComesBackWithItsRewards()
+		{
+			using (var host = InTheShuttleBay())
+			{
+				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Geological Survey]/actionButton"));
+				Assert.Contains("costTxt \"45 Dilithium\"", host.Screen());
+
+				Assert.Null(host.Click("speedUpBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				host.Wait(1);
+
+				string screen = host.Screen();
+				Assert.Contains("storyTxt \"The away team of Geological Survey succeeded.\"", screen);
+				Assert.Contains("dilithiumTxt \"75\"", screen);
+				Assert.Equal(4, JsonData.Int(ItemOf(host, 201), "quantity"));
+				Assert.Equal(0, JsonData.Int(Game(host).Store.Get("crew", 3), "active_status"));
+			}
+		}
+
+		[Fact]
+		public void AFactionsTransmissionOpensANewShuttleMission()
+		{
+			// a Federation transmission in the hold
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("factions.json", root => root["item"] = new JsonArray(JsonData.Object("id", 1701, "type", 6, "symbol", "federation_transmission",
+					"name", "Federation Transmission", "archetype_id", 701, "quantity", 1, "rarity", 1)));
+				using (var host = InTheShuttleBay(data))
+				{
+					Assert.Contains("currentTransmissionAmountText \"1\"", host.Screen());
+
+					Assert.Null(host.Click("prefab(Clone)[Federation]/spendTransmissionBtn/button"));
+					host.Wait(1);
+
+					string screen = host.Screen();
+					Assert.Contains("ShuttlePanel [panel Fullscreen]", screen);
+					Assert.Contains("missionTitleText \"Geological Survey\"", screen);
+					Assert.Equal(0, JsonData.Int(ItemOf(host, 701), "quantity"));
+					Assert.Equal(2, JsonData.Arr(Game(host).Store.Get("shuttle_adventure", 1), "shuttles").Count);
+				}
+			}
+		}
+
+		[Fact]
+		public void TheFactionStoreOfTheFactionAtHomeSellsItsTransmissions()
+		{
+			using (var host = InTheShuttleBay())
+			{
+				Assert.Null(host.Click("prefab(Clone)[Federation]/spendTransmissionBtn/button"));
+				host.Wait(1);
+				Assert.Contains("headerText \"Federation Faction store\"", host.Screen());
+
+				Assert.Null(host.Click("StoreContentPrefab(Clone)[Federation Transmission]/primary_button"));
+				host.Wait(1);
+
+				string screen = host.Screen();
+				Assert.Contains("PurchaseResultsPanel [panel", screen);
+				Assert.Contains("honorTxt \"700\"", screen);
+				Assert.Equal(1, JsonData.Int(ItemOf(host, 701), "quantity"));
+			}
+		}
+
+		[Fact]
+		public void ASpeedUpCostsItsMinutesAtThePricePerMinuteAndAtLeastTheMinimum()
+		{
+			var config = new ConfigFromServer.ShuttleConfig();
+			JsonSerializable.Deserialize(config, new Dictionary<string, object>
+			{
+				{ "speedup_cost_per_minute", 0.5 },
+				{ "speedup_cost_per_hour", 20L },
+				{ "speedup_minimum_cost", 5L }
+			});
+
+			Assert.Equal(45, config.PredictSpeedupCost(5400f, false));
+			Assert.Equal(5, config.PredictSpeedupCost(61f, false));
+			Assert.Equal(40, config.PredictSpeedupCost(3601f, true));
+			Assert.Equal(0, config.PredictSpeedupCost(0f, false));
+		}
+	}
+}

@@ -1,0 +1,183 @@
+using System.Text.Json.Nodes;
+using Stubs.Player;
+using Stubs.Server;
+using TalreRia.Payments;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The store, commerce, payments, VIP, Dabo wheel, ads and anti-macro check (area 18), as a user does them through
+	// the Player against the server stand-in; then the payment pipeline's rule that nothing is paid here.
+	public class StoreJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		static long Wallet(Host host, string currency)
+		{
+			return JsonData.Long(Game(host).Player, currency);
+		}
+
+		static Host Started()
+		{
+			var host = new Host();
+			host.Start();
+			Assert.Null(host.Click("playBtn"));
+			return host;
+		}
+
+		[Fact]
+		public void ABundleBoughtForDilithiumGivesItsCrewAndWithTooLittleLeftTheStoreOffersDilithiumThatCannotBePaidHere()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnShop"));
+				Assert.Contains("title_text \"Premium Crew\"", host.Screen());
+
+				Assert.Null(host.Click("crew_primary(Clone)/primary_button"));
+				host.Wait(10);
+				Assert.Contains("PurchaseResultsPanel [panel Store]", host.Screen());
+				Assert.Equal(30, Wallet(host, "premium_purchasable"));
+				Assert.NotNull(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "riker_crew"));
+				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "riker_crew");
+
+				Assert.Null(host.Click("PurchaseResultsPanel/continueBtn"));
+				Assert.Null(host.Click("crew_primary(Clone)/primary_button"));
+				string screen = host.Screen();
+				Assert.Contains("initialTxt \"You need 60 more Dilithium.\"", screen);
+				Assert.Contains("title_text \"100 Dilithium\"", screen);
+				Assert.Contains("primary_button [button, off]", screen);
+				Assert.Equal(30, Wallet(host, "premium_purchasable"));
+			}
+		}
+
+		[Fact]
+		public void AnHonorHallPurchaseTakesItsHonorAndBuyingAgainWithTooLittleHonorLeftIsRefused()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnShop"));
+				Assert.Null(host.Click("StoreFront/honorBtn"));
+				Assert.Null(host.Click("characterContinueBtn"));
+				Assert.Null(host.Click("honor_primary_1x1(Clone)/primary_button"));
+				host.Wait(10);
+
+				Assert.Contains("costTxt \"500 Honor\"", host.Screen());
+				Assert.Equal(300, Wallet(host, "honor"));
+				var citations = Game(host).Store.Find("item", i => JsonData.Str(i, "symbol") == "honorable_citation_quality2");
+				Assert.Equal(1, JsonData.Int(citations, "quantity"));
+
+				Assert.Null(host.Click("summonAgainBtn/button"));
+
+				Assert.Contains("initialTxt \"You do not have enough Honor.", host.Screen());
+				Assert.Equal(300, Wallet(host, "honor"));
+				Assert.Equal(1, JsonData.Int(citations, "quantity"));
+			}
+		}
+
+		[Fact]
+		public void CreditsAreExchangedForDilithiumOnceADayAndTheLimitLeadsToTheVipBenefits()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("topHudBar/creditsBtn"));
+				Assert.Contains("exchangeLimitTxt \"Exchanges today: 0 of 1\"", host.Screen());
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+
+				Assert.Equal(26000, Wallet(host, "money"));
+				Assert.Equal(110, Wallet(host, "premium_purchasable"));
+
+				Assert.Null(host.Click("topHudBar/creditsBtn"));
+				Assert.Contains("titleTxt \"Credits exchange limit reached\"", host.Screen());
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+
+				string screen = host.Screen();
+				Assert.Contains("VipPanel [panel Panel]", screen);
+				Assert.Contains("vipLevelText \"VIP 0\"", screen);
+				Assert.Contains("vipLevel \"Level3\"", screen);
+				Assert.Contains("- +10 crew slots", screen);
+				Assert.Equal(26000, Wallet(host, "money"));
+			}
+		}
+
+		[Fact]
+		public void TheDaboWheelSpinsForItsCostAndHandsOutItsNextPrize()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnShop"));
+				Assert.Null(host.Click("DaboStorePrefab(Clone)/spin_button"));
+				string wheel = host.Screen();
+				Assert.Contains("featureName \"Leeta\"", wheel);
+				Assert.Contains("costTxt \"1000 Credits\"", wheel);
+
+				Assert.Null(host.Click("spinAgainGroup/spinBtn/button"));
+				host.Wait(10);
+
+				Assert.Equal(26500, Wallet(host, "money"));
+				var drops = JsonData.Arr(Game(host).Store.First("dabo"), "drops");
+				Assert.True(JsonData.Bool((JsonObject)drops[0], "claimed"));
+				Assert.False(JsonData.Bool((JsonObject)drops[1], "claimed"));
+				Assert.Contains("creditsTxt \"26500\"", host.Screen());
+			}
+		}
+
+		[Fact]
+		public void TheAdsConsoleReportsNoVideoAdOfferedOnThisDevice()
+		{
+			using (var host = Started())
+			{
+				string info = host.Command("ads info");
+
+				Assert.StartsWith("Provider ready: False", info);
+				Assert.Contains("stt_rewarded_dabo: chance (not offered)", info);
+			}
+		}
+
+		[Fact]
+		public void AnAntiMacroQuestionStaysUpUntilTheRightCrewIsChosen()
+		{
+			using (var host = Started())
+			{
+				int answer = JsonData.Int(host.Server.World.First("anti_macro_question"), "answer_index");
+				Assert.Equal("fetching antimacro question...", host.Command("antimacro question"));
+				Assert.Contains("AntiMacroPopup [panel Confirmations]", host.Screen());
+				host.Wait(2);
+
+				Assert.Null(host.Click("AntiMacroPopup/answerButtons" + (answer + 1) % 3));
+				host.Wait(3);
+				Assert.Contains("AntiMacroPopup [panel Confirmations]", host.Screen());
+
+				Assert.Null(host.Click("AntiMacroPopup/answerButtons" + answer));
+				host.Wait(5);
+				Assert.DoesNotContain("AntiMacroPopup", host.Screen());
+				Assert.False(Game(host).Character.ContainsKey("anti_macro_pending"));
+			}
+		}
+
+		// Rules: a real-money purchase begins a transaction, and with no store to take the payment it fails, the
+		// transaction is closed unpaid and no currency is given.
+		[Fact]
+		public void ARealMoneyPurchaseBeginsATransactionThatFailsUnpaid()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnShop"));
+				bool failed = false;
+				bool paid = false;
+
+				PaymentDelegate.startPurchase("dilithium_small", "dilithium_small", t => paid = true, e => failed = true, () => { }, () => { });
+				host.Wait(1);
+
+				Assert.True(failed);
+				Assert.False(paid);
+				var transaction = host.Server.World.First("payment_transaction");
+				Assert.Equal("dilithium_small", JsonData.Str(transaction, "listing"));
+				Assert.Equal("failed", JsonData.Str(transaction, "state"));
+				Assert.Equal(120, Wallet(host, "premium_purchasable"));
+			}
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System.Text.Json.Nodes;
+using Stubs.Player;
+using Stubs.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The tutorials (area 21) as a user meets them through the Player against the server stand-in: a served tutorial
+	// entered on its event, its dialog, its saved state; the reset; the auto-runner.
+	public class TutorialJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		static string SavedState(Host host, string symbol)
+		{
+			foreach (var entry in JsonData.Arr(Game(host).Character, "tutorials"))
+			{
+				if (JsonData.Str(entry as JsonObject, "symbol") == symbol)
+				{
+					return JsonData.Str(entry as JsonObject, "state");
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void TheHonorHallTutorialSpeaksOnTheFirstVisitOnlyAndIsSavedAsCompleted()
+		{
+			using (var host = new Host())
+			{
+				host.Start();
+				Assert.Null(host.Click("playBtn"));
+				Assert.Equal("start", SavedState(host, "honor_hall"));
+
+				Assert.Null(host.Click("HUD/btnShop"));
+				Assert.Null(host.Click("StoreFront/honorBtn"));
+				string dialog = host.Screen();
+				Assert.Contains("TutorialTooltipPanel [panel TutorialTooltip]", dialog);
+				Assert.Contains("characterNameTxt \"Quark\"", dialog);
+				Assert.Equal("intro", SavedState(host, "honor_hall"));
+
+				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				Assert.DoesNotContain("TutorialTooltipPanel", host.Screen());
+				Assert.Equal("completed", SavedState(host, "honor_hall"));
+
+				Assert.Null(host.Click("HonorStorePanel/mainStoreBtn"));
+				Assert.Null(host.Click("StoreFront/honorBtn"));
+				string again = host.Screen();
+				Assert.Contains("HonorStorePanel [panel Store]", again);
+				Assert.DoesNotContain("TutorialTooltipPanel", again);
+			}
+		}
+
+		[Fact]
+		public void ResettingTheGameSignsInAsANewGuestAndAsksForARestart()
+		{
+			using (var host = new Host())
+			{
+				host.Start();
+				Assert.Null(host.Click("playBtn"));
+				long before = Account.Instance.dbid;
+				// the reset panel as the tutorial's scene holds it, on its own layer
+				var panel = Object.Instantiate(Resources.Load<TutorialResetPanel>("Panels/TutorialResetPanel"));
+				panel.Open();
+				host.Settle();
+
+				Assert.Null(host.Click("TutorialResetPanel(Clone)/resetBtn"));
+				Assert.Contains("messageTxt \"Are you sure you want to reset the game?\"", host.Screen());
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+
+				string screen = host.Screen();
+				Assert.Contains("Title \"Account Switched\"", screen);
+				Assert.NotEqual(before, Account.Instance.dbid);
+				Assert.NotNull(host.Server.FindPlayer(Account.Instance.dbid));
+			}
+		}
+
+		[Fact]
+		public void TheAutoRunnerPressesPlayOnceTheGameHasLoaded()
+		{
+			TutorialRunner.Enable(true);
+			try
+			{
+				using (var host = new Host())
+				{
+					host.Start();
+					host.Wait(15);
+
+					string screen = host.Screen();
+					Assert.Contains("HUD [panel Hud]", screen);
+					Assert.DoesNotContain("AutoSignInPanel", screen);
+				}
+			}
+			finally
+			{
+				TutorialRunner.Enable(false);
+			}
+		}
+	}
+}
