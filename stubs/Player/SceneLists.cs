@@ -33,6 +33,8 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(PVPBattleStationsDisplay), "shipSlots", 3);
 			SceneTable.ListLength(typeof(PVPBattleStationsDisplay), "actionSlots", 4);
 			SceneTable.ListLength(typeof(PVPMatchPanel), "battleMusic", 2);
+			// an arena battle's rewards: four stat bars a side (damage, hull, shields, hits)
+			SceneTable.ListLength(typeof(RewardsPanel.PVPStats), "pvpSlider", 4);
 			// a season: its two exclusive crew portraits and five rarity stars; a tier: the four bursts of its highlight frame
 			SceneTable.ListLength(typeof(Game.Activities.SeasonTierDisplay), "_bursts", 4);
 			SceneTable.ListLength(typeof(Game.Activities.SeasonDisplay), "_exclusiveCrewSprites", 2);

@@ -59,7 +59,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void FightingAnOpponentTakesATicketAndStartsTheShipBattle()
+		public void FightingAnOpponentTakesATicketAndWinningTakesTheirRank()
 		{
 			using (var host = InTheArena())
 			{
@@ -74,6 +74,14 @@ namespace Game.Tests
 				Assert.Contains("ShipBattlePanel [panel Fullscreen]", battle);
 				Assert.Contains("characterName \"Captain Sato\"", battle);
 				Assert.Equal(4, JsonData.Int(JsonData.Obj(Game(host).Character, "pvp_tickets"), "current"));
+
+				// the battle runs to its end: the winner below takes the beaten player's rank
+				host.Wait(200);
+				string rewards = host.Screen();
+				Assert.Contains("successTxt \"Victory\"", rewards);
+				Assert.Contains("pvpRankTxt \"3\"", rewards);
+				Assert.Equal(3, JsonData.Int(Game(host).Store.Get("pvp_division", 1), "player_rank"));
+				Assert.Equal(5, JsonData.Int(JsonData.Obj(JsonData.Obj(host.Server.World.Get("public_player", 2002), "pvp"), "1"), "rank"));
 			}
 		}
 

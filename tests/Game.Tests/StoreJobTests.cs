@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text.Json.Nodes;
 using Stubs.Player;
 using Stubs.Server;
@@ -164,19 +165,26 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
-				Assert.Null(host.Click("HUD/btnShop"));
 				bool failed = false;
 				bool paid = false;
+				try
+				{
+					PaymentDelegate.InitPurchasableItems(1);
+					PaymentDelegate.startPurchase("dilithium_small", "dilithium_small", t => paid = true, e => failed = true, () => { }, () => { });
+					host.Wait(1);
 
-				PaymentDelegate.startPurchase("dilithium_small", "dilithium_small", t => paid = true, e => failed = true, () => { }, () => { });
-				host.Wait(1);
-
-				Assert.True(failed);
-				Assert.False(paid);
-				var transaction = host.Server.World.First("payment_transaction");
-				Assert.Equal("dilithium_small", JsonData.Str(transaction, "listing"));
-				Assert.Equal("failed", JsonData.Str(transaction, "state"));
-				Assert.Equal(120, Wallet(host, "premium_purchasable"));
+					Assert.True(failed);
+					Assert.False(paid);
+					var transaction = host.Server.World.First("payment_transaction");
+					Assert.Equal("dilithium_small", JsonData.Str(transaction, "listing"));
+					Assert.Equal("failed", JsonData.Str(transaction, "state"));
+					Assert.Equal(120, Wallet(host, "premium_purchasable"));
+				}
+				finally
+				{
+					// the next run starts a new app, with a transaction manager of its own
+					typeof(TransactionManager).GetField("sInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+				}
 			}
 		}
 	}

@@ -1,6 +1,7 @@
 // Stand-in for the game server: events (type event, the Character's "events", found by instance_id): victory points,
 // threshold and rank rewards, the leaderboards (the event's own board of other players, with the player placed by
-// score), the resolution once it has ended, and what its content type offers: skirmish battles, expeditions, gather pools.
+// score), the resolution once it has ended, what its content type offers: skirmish battles, expeditions, gather pools;
+// and the crew a squadron shares for its events.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -31,6 +32,8 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("POST", "event/reset_skirmish_progression", ResetSkirmishProgression);
 			server.Router.Game("GET", "gather/refresh", GatherRefresh);
 			server.Router.Game("POST", "gather/complete", GatherComplete);
+			server.Router.Game("POST", "crew/share", CrewShare);
+			server.Router.Game("GET", "crew/borrowable_crew", BorrowableCrew);
 			server.Router.Game("*", "admin/start_event_now", StartEventNow);
 			server.Router.Game("*", "admin/end_event_now", EndEventNow);
 			server.Router.Game("*", "admin/give_event_victory_points", GiveEventVictoryPoints);
@@ -702,6 +705,26 @@ namespace Stubs.Server.Handlers
 				var goal = (JsonObject)goals[goalIndex];
 				goal["victory_points"] = JsonData.Long(goal, "victory_points") + points;
 			}
+		}
+
+		// The crew member the player shares with its squadron (the one shared before, share_id, no longer is).
+		static Reply CrewShare(Request request)
+		{
+			long id = request.Long("id");
+			if (request.Player.Store.Get("crew", id) == null)
+			{
+				return Reply.Error(404, "id", "There is no crew " + id + ".");
+			}
+			var character = request.Player.Character;
+			var shares = new JsonArray { JsonData.Object("id", id) };
+			character["crew_shares"] = shares;
+			return new Actions().Replace("character", JsonData.Object("id", JsonData.Long(character, "id"), "crew_shares", shares)).Reply();
+		}
+
+		// eph borrowable_crew: the crew the player's squadron mates share (borrowable_crew records).
+		static Reply BorrowableCrew(Request request)
+		{
+			return new Actions().Ephemeral("borrowable_crew", JsonData.Array(request.Player.Store.All("borrowable_crew"))).Reply();
 		}
 
 		static Reply StartEventNow(Request request)

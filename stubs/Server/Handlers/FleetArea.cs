@@ -49,6 +49,10 @@ namespace Stubs.Server.Handlers
 			r.Game("POST", "fleet/update_settings", UpdateSettings);
 			r.Game("POST", "fleet/change_enrollment_state", request => Change(request, "enrollment", (request.Get("enrollment") ?? "").ToUpperInvariant()));
 			r.Game("GET", "fleet/leaderboard", LeaderboardOfEvent);
+			r.Game("GET", "fleet/refresh_activities", RefreshActivities);
+			r.Game("GET", "fleet/activity_contributions", ActivityContributions);
+			r.Game("POST", "fleet/claim_activity", ClaimActivity);
+			r.Game("POST", "fleet/claim_all_activities", ClaimAllActivities);
 		}
 
 		// ---- who is where
@@ -650,8 +654,20 @@ namespace Stubs.Server.Handlers
 			return fleet != null && JsonData.Long(fleet, "id") == FleetId(request.Player) ? fleet : null;
 		}
 
+		// guild_id: the player's fleet, or their squad (a fleet member in no squad is invited to it).
 		static Reply InviteByDbid(Request request)
 		{
+			long squadId = SquadId(request.Player);
+			if (squadId > 0 && request.Long("guild_id") == squadId)
+			{
+				var member = request.Server.World.Get("public_player", request.Long("dbid"));
+				if (member == null || JsonData.Long(member, "fleet_id") != FleetId(request.Player) || JsonData.Long(member, "squad_id") > 0)
+				{
+					return Refused(NotEligible, "That player cannot be invited to your squadron.");
+				}
+				request.Server.World.Put("fleet_invitation", JsonData.Object("squad_id", squadId, "dbid", JsonData.Long(member, "dbid"), "from_dbid", request.Player.Dbid));
+				return Reply.Empty();
+			}
 			var fleet = InvitingFleet(request);
 			return fleet == null ? UnknownFleet(request, "guild_id") : Invite(request, fleet, request.Long("dbid"));
 		}
@@ -665,6 +681,83 @@ namespace Stubs.Server.Handlers
 			}
 			var identity = request.Server.Platform.FindByLogin(request.Get("email"));
 			return identity == null ? Refused(NotEligible, "There is no player with that email.") : Invite(request, fleet, identity.dbid);
+		}
+
+		// ---- activities
+
+		static Actions Activities(Request request, Actions actions)
+		{
+			return actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "fleet_activities", JsonData.Array(request.Player.Store.All("fleet_activity"))));
+		}
+
+		static Reply RefreshActivities(Request request)
+		{
+			if (FleetId(request.Player) == 0)
+			{
+				return Reply.Error(400, "fleet", "You are not in a fleet.");
+			}
+			return Activities(request, new Actions()).Reply();
+		}
+
+		// eph contributions: the fleet's members by their activity points.
+		static Reply ActivityContributions(Request request)
+		{
+			var contributions = new List<JsonObject>();
+			foreach (var other in Others(request, "fleet_id", FleetId(request.Player)))
+			{
+				contributions.Add(JsonData.Object("display_name", JsonData.Str(other, "display_name"), "crew_avatar", JsonData.Obj(other, "crew_avatar"), "points", JsonData.Int(other, "activity_points")));
+			}
+			contributions.Sort((a, b) => JsonData.Int(b, "points").CompareTo(JsonData.Int(a, "points")));
+			return new Actions().Ephemeral("contributions", JsonData.Array(contributions)).Reply();
+		}
+
+		// Hands out the rewards of the activity's claimable milestones, once each.
+		static void Claim(Request request, JsonObject activity, List<JsonObject> loot, Actions actions)
+		{
+			foreach (var node in JsonData.Arr(activity, "milestones") ?? new JsonArray())
+			{
+				var milestone = (JsonObject)node;
+				if (!JsonData.Bool(milestone, "claimable") || JsonData.Bool(milestone, "claimed"))
+				{
+					continue;
+				}
+				milestone["claimed"] = true;
+				milestone["claimable"] = false;
+				foreach (var reward in JsonData.Arr(milestone, "rewards") ?? new JsonArray())
+				{
+					RewardGrants.Grant(request.Player, (JsonObject)reward, actions);
+					loot.Add((JsonObject)reward);
+				}
+			}
+			activity["claims_available_count"] = 0;
+		}
+
+		static Reply ClaimActivity(Request request)
+		{
+			var activity = request.Player.Store.Get("fleet_activity", request.Long("activity_id"));
+			if (activity == null)
+			{
+				return Reply.Error(404, "activity_id", "There is no activity " + request.Get("activity_id") + ".");
+			}
+			if (JsonData.Int(activity, "claims_available_count") <= 0)
+			{
+				return Reply.Error(400, "activity_id", "There is nothing to claim.");
+			}
+			var actions = new Actions();
+			var loot = new List<JsonObject>();
+			Claim(request, activity, loot, actions);
+			return Activities(request, actions).Ephemeral("rewards", RewardGrants.Loot(loot)).Reply();
+		}
+
+		static Reply ClaimAllActivities(Request request)
+		{
+			var actions = new Actions();
+			var loot = new List<JsonObject>();
+			foreach (var activity in request.Player.Store.All("fleet_activity"))
+			{
+				Claim(request, activity, loot, actions);
+			}
+			return Activities(request, actions).Ephemeral("rewards", RewardGrants.Loot(loot)).Reply();
 		}
 
 		// ---- events

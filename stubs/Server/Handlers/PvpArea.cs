@@ -260,7 +260,36 @@ namespace Stubs.Server.Handlers
 				"enemy", Unit(enemyShip, JsonData.Str(enemyShip, "model") ?? "enemy", 2),
 				"config", new JsonObject(), "time_limit", 180);
 			ShipBattleArea.Begin(request.Player, battle, JsonData.Object("division_id", JsonData.Long(division, "id"), "opponent_id", request.Long("opponent_id")));
+			ShipBattleArea.Begin(request.Player, battle, JsonData.Object("division_id", JsonData.Long(division, "id"), "opponent_id", JsonData.Long(other, "dbid")));
 			return actions.Ephemeral("ship_battle", battle).Reply();
+		}
+
+		// The end of an arena battle (ship_battle/complete): a winner ranked below the beaten player takes their rank and
+		// the beaten player the winner's. eph pvp{won, division_id}; upd pvp_division rank.
+		public static Reply Complete(Request request, JsonObject source, bool won)
+		{
+			var division = request.Player.Store.Get("pvp_division", JsonData.Long(source, "division_id"));
+			var other = request.Server.World.Get("public_player", JsonData.Long(source, "opponent_id"));
+			var entry = other == null || division == null ? null : PvpEntry(other, JsonData.Long(division, "id"));
+			var actions = new Actions();
+			if (won && entry != null)
+			{
+				int mine = JsonData.Int(division, "player_rank");
+				int theirs = JsonData.Int(entry, "rank");
+				if (theirs > 0 && (mine <= 0 || theirs < mine))
+				{
+					division["player_rank"] = theirs;
+					entry["rank"] = mine;
+				}
+			}
+			if (division != null)
+			{
+				actions.Update("pvp_division", JsonData.Object("id", JsonData.Long(division, "id"), "rank", JsonData.Int(division, "player_rank")));
+			}
+			return actions
+				.Ephemeral("pvp", JsonData.Object("won", won, "division_id", JsonData.Long(source, "division_id")))
+				.Ephemeral("rewards", JsonData.Object("loot", new JsonArray()))
+				.Reply();
 		}
 	}
 }

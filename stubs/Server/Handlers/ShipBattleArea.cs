@@ -243,6 +243,10 @@ namespace Stubs.Server.Handlers
 			request.Player.Store.Remove("ship_battle", BattleId);
 			var holdings = new Holdings(request);
 			var source = JsonData.Obj(active, "source");
+			if (source != null && source.ContainsKey("division_id"))
+			{
+				return PvpArea.Complete(request, source, result == "player_won");
+			}
 			JsonObject mission = null;
 			var quest = source != null && source.ContainsKey("quest_id") ? FindQuest(request, JsonData.Long(source, "quest_id"), out mission) : null;
 			if (quest == null || result != "player_won")

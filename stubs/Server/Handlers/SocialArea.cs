@@ -29,12 +29,12 @@ namespace Stubs.Server.Handlers
 			r.Game("GET", "player/inspect", Inspect);
 		}
 
-		// Friend.Player, as the friends list reads it.
-		static JsonObject FriendOf(JsonObject other)
+		// Friend.Player, as the friends list reads it (heartbeat: unix milliseconds of their last activity).
+		static JsonObject FriendOf(Request request, JsonObject other)
 		{
 			return JsonData.Object("id", JsonData.Long(other, "dbid"), "dbid", JsonData.Long(other, "dbid"), "pid", JsonData.Long(other, "dbid"),
 				"display_name", JsonData.Str(other, "display_name"), "online", JsonData.Long(other, "last_active_ago") < 300,
-				"heartbeat", JsonData.Long(other, "last_active_ago"), "crew_avatar", JsonData.Obj(other, "crew_avatar"));
+				"heartbeat", (long)((request.Clock.Seconds - JsonData.Double(other, "last_active_ago")) * 1000), "crew_avatar", JsonData.Obj(other, "crew_avatar"));
 		}
 
 		// upd player.friends: the Account's friends, from the friendships kept.
@@ -46,7 +46,7 @@ namespace Stubs.Server.Handlers
 				var other = request.Server.World.Get("public_player", JsonData.Long(status, "id"));
 				if (other != null && JsonData.Bool(status, "friend"))
 				{
-					friends.Add(FriendOf(other));
+					friends.Add(FriendOf(request, other));
 				}
 			}
 			var summary = JsonData.Object("friends", friends);
@@ -130,14 +130,14 @@ namespace Stubs.Server.Handlers
 			return Friends(request, new Actions()).Reply();
 		}
 
-		// MessageDetails, as the friend and fleet lists read them.
+		// MessageDetails, as the friend and fleet lists read them (created: unix seconds; expires: seconds from now).
 		static JsonObject Message(Request request, JsonObject mail)
 		{
 			var from = request.Server.World.Get("public_player", JsonData.Long(mail, "from_dbid"));
 			var sender = JsonData.Object("id", JsonData.Long(from, "dbid"), "dbid", JsonData.Long(from, "dbid"), "display_name", JsonData.Str(from, "display_name"),
 				"crew_avatar", JsonData.Obj(from, "crew_avatar"));
 			var message = JsonData.Object("id", JsonData.Long(mail, "id"), "subject", JsonData.Str(mail, "subject"), "body", JsonData.Str(mail, "body"),
-				"from_screen_name", JsonData.Str(from, "display_name") ?? "", "created", JsonData.Long(mail, "created_ago"), "expires", JsonData.Long(mail, "expires_in"), "player", sender);
+				"from_screen_name", JsonData.Str(from, "display_name") ?? "", "created", (long)(request.Clock.Seconds - JsonData.Double(mail, "created_ago")), "expires", JsonData.Long(mail, "expires_in"), "player", sender);
 			var fleet = request.Server.World.Get("fleet", JsonData.Long(mail, "fleet_id"));
 			if (fleet != null)
 			{

@@ -60,11 +60,6 @@ public class LayoutInsert : MonoBehaviour
 			return;
 		}
 		int request = ++_request;
-		// a layout's real-money bundles are priced by the biller, which the first store to open starts
-		if (!Unibill.Unibiller.Initialised)
-		{
-			TalreRia.Payments.PaymentDelegate.InitPurchasableItems(0);
-		}
 		CommerceMessages.GetStoreLayout(_layoutName, response =>
 		{
 			if (request == _request)

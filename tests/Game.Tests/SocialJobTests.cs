@@ -1,0 +1,143 @@
+using System.Text.Json.Nodes;
+using Stubs.Player;
+using Stubs.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Chat, friends, mail and player inspection (area 20) as a user does them from the HUD's chat button and the menu
+	// through the Player against the server stand-in; then the rules they rest on.
+	public class SocialJobTests : EngineTest
+	{
+		static PlayerState Game(Host host)
+		{
+			return host.Server.FindPlayer(Account.Instance.dbid);
+		}
+
+		static Host Started()
+		{
+			var host = new Host();
+			host.Start();
+			Assert.Null(host.Click("playBtn"));
+			return host;
+		}
+
+		// A guest must name their captain before they chat or ask for friends: the game's popup leads to the character panel.
+		static void NameTheCaptain(Host host)
+		{
+			Assert.Contains("titleTxt \"Must change your name\"", host.Screen());
+			Assert.Null(host.Click("confirmBtn"));
+			Assert.Null(host.Type("characterNameInput", "Captain Vasquez"));
+			Assert.Null(host.Click("nameSubmitBtn"));
+			Assert.Null(host.Click("CharacterPanel/closePanelButton"));
+		}
+
+		[Fact]
+		public void TheGalaxyChatShowsWhoSaidWhatAndASentMessageJoinsIt()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("btnChat"));
+				string chat = host.Screen();
+				Assert.Contains("nameTxt \"Captain Sato\"", chat);
+				Assert.Contains("messageTxt \"Send your best science crew on that one.\"", chat);
+
+				Assert.Null(host.Type("chatMessageInput", "Hello, galaxy"));
+				NameTheCaptain(host);
+				Assert.Null(host.Click("btnChat"));
+				Assert.Null(host.Type("chatMessageInput", "Hello, galaxy"));
+				host.Wait(2);
+
+				Assert.Contains("playerResponseItem(Clone)", host.Screen());
+				Assert.NotNull(host.Server.World.Find("chat_message", m => JsonData.Str(JsonData.Obj(m, "message"), "message") == "Hello, galaxy" && JsonData.Str(m, "channel") == "game"));
+			}
+		}
+
+		[Fact]
+		public void AcceptingAFriendRequestAddsTheFriend()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("btnMenu"));
+				Assert.Null(host.Click("friendsButton"));
+				Assert.Contains("friendName \"Commander Tovan\"", host.Screen());
+
+				Assert.Null(host.Click("friendRequestPrefab(Clone)/acceptButton"));
+				Assert.Contains("onlineFriendCount \"1/2\"", host.Screen());
+
+
+			}
+		}
+
+		[Fact]
+		public void InspectingAPlayerFromTheChatAsksThemToBeAFriend()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("btnChat"));
+				Assert.Null(host.Click("incomingTextItem(Clone)[Admiral Kell]/inspectBtn"));
+				string inspector = host.Screen();
+				Assert.Contains("captainName \"Admiral Kell\"", inspector);
+				Assert.Contains("lastSeenLabel \"Last seen 2h ago\"", inspector);
+				Assert.Contains("friendBtn \"Add friend\"", inspector);
+
+				Assert.Null(host.Click("friendBtn"));
+
+				Assert.Contains("friendBtn \"Pending\"", host.Screen());
+				Assert.True(JsonData.Bool(Game(host).Store.Get("friend_status", 2003), "invited"));
+			}
+		}
+
+		[Fact]
+		public void TheMailListsItsMessagesAndAcceptingOneAnswersIt()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("btnMenu"));
+				Assert.Null(host.Click("mailButton"));
+				string mail = host.Screen();
+				Assert.Contains("itemSender \"From Commander Tovan\"", mail);
+				Assert.Contains("itemSubject \"Fleet invitation\"", mail);
+
+				Assert.Null(host.Click("mailItemPrefab(Clone)[Friend request]/openMailButton"));
+				Assert.Contains("detailsBodyTxt \"Commander Tovan would like to be your friend.\"", host.Screen());
+				Assert.Null(host.Click("confirmButton"));
+
+				Assert.DoesNotContain("itemSubject \"Friend request\"", host.Screen());
+				Assert.True(JsonData.Bool(Game(host).Store.Get("mail", 1), "answered"));
+				Assert.True(JsonData.Bool(Game(host).Store.Get("friend_status", 2004), "friend"));
+			}
+		}
+
+		// The server's rules, called as the client calls them.
+		[Fact]
+		public void TheServerKeepsFriendshipsAndMailToWhatTheirStateAllows()
+		{
+			using (var server = new StandIn())
+			{
+				Assert.Equal(400, server.Post("friend/invite", "dbid", "2002").Item1);
+				Assert.Equal(404, server.Post("friend/invite", "name", "Nobody").Item1);
+				Assert.Equal(200, server.Post("friend/invite", "name", "lieutenant mora").Item1);
+				Assert.True(JsonData.Bool(server.Store.Get("friend_status", 2005), "invited"));
+				Assert.Equal(400, server.Post("friend/invite", "dbid", "2005").Item1);
+				Assert.Equal(400, server.Post("friend/cancel_invite", "dbid", "2003").Item1);
+				Assert.Equal(200, server.Post("friend/unfriend", "dbid", "2002").Item1);
+				Assert.DoesNotContain("Captain Sato", server.Get("friend/list").Item2);
+				Assert.Equal(200, server.Post("friend/block", "dbid", "2003").Item1);
+				Assert.Contains("\"blocked\":true", server.Get("player/inspect", "player_id", "2003").Item2);
+
+				// a denied message is answered with nothing; it cannot be answered twice
+				Assert.Equal(200, server.Post("mailbox/deny", "id", "1").Item1);
+				Assert.Equal(404, server.Post("mailbox/accept", "id", "1").Item1);
+				Assert.Null(server.Store.Get("friend_status", 2004));
+				Assert.Contains("\"received\":1", server.Get("mailbox/list_with_body", "box", "received", "offset", "0", "count", "10").Item2);
+
+				// a fleet invitation is refused while in a fleet, and joins its fleet after leaving
+				Assert.Equal(400, server.Post("mailbox/accept", "id", "2").Item1);
+				Assert.Equal(200, server.Post("fleet/kick_or_leave", "guild_id", "77", "dbid", "1001").Item1);
+				Assert.Equal(200, server.Post("mailbox/accept", "id", "2").Item1);
+				Assert.Equal(78, JsonData.Long(JsonData.Obj(server.Player.Player, "fleet"), "id"));
+			}
+		}
+	}
+}
