@@ -130,8 +130,8 @@ namespace Stubs.Player
 			return note;
 		}
 
-		// The object's own component, without the placeholder's adding one when it has none.
-		static T Own<T>(GameObject go) where T : Component
+		// The object's own component, without the placeholder's (or a scene root's) adding one when it has none.
+		internal static T Own<T>(GameObject go) where T : Component
 		{
 			var found = go.GetComponents<T>();
 			return found.Length > 0 ? found[0] : null;
@@ -157,7 +157,8 @@ namespace Stubs.Player
 			var field = target == null ? null : Own<InputField>(target);
 			if (field == null && target != null)
 			{
-				field = target.GetComponentInChildren<InputField>();
+				var below = target.GetComponentsInChildren<InputField>();
+				field = below.Length > 0 ? below[0] : null;
 			}
 			if (field == null)
 			{

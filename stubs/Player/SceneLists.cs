@@ -9,6 +9,9 @@ namespace Stubs.Player
 	{
 		public static void Register()
 		{
+			// the galaxy map: a star's three places; a battle's rewards: three difficulty stars
+			SceneTable.ListLength(typeof(SectorMapStar), "mapPlaces", 3);
+			SceneTable.ListLength(typeof(RewardsPanel), "difficultyStars", 3);
 			// the gauntlet: five crew slots, three featured traits, three loot boxes; a contest shows six rolls a side
 			SceneTable.ListLength(typeof(GauntletPanel), "gauntletCrew", 5);
 			SceneTable.ListLength(typeof(GauntletPanel), "featuredTraits", 3);
@@ -73,14 +76,14 @@ namespace Stubs.Player
 			var battle = (ShipBattlePanel)panel;
 			battle.playerWinDialogues = new[] { "You have won this round, Captain." };
 			battle.opponentWinDialogues = new[] { "Your ship is no match for mine." };
-			var canvas = panel.GetComponent<UnityEngine.Canvas>() ?? panel.gameObject.AddComponent<UnityEngine.Canvas>();
+			var canvas = Host.Own<UnityEngine.Canvas>(panel.gameObject) ?? panel.gameObject.AddComponent<UnityEngine.Canvas>();
 			if (canvas.worldCamera != null)
 			{
 				return;
 			}
 			var camera = SceneTable.MakeObject("particleCamera", panel.transform, typeof(UnityEngine.Camera));
 			canvas.renderMode = UnityEngine.RenderMode.ScreenSpaceCamera;
-			canvas.worldCamera = camera.GetComponent<UnityEngine.Camera>();
+			canvas.worldCamera = Host.Own<UnityEngine.Camera>(camera);
 		}
 
 		// The battle's shot manager prefab: the shot buckets its editor script makes (InitBuckets), each with a camera

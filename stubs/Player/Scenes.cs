@@ -73,8 +73,6 @@ namespace Stubs.Player
 			SceneTable.Register("Login", Login);
 			SceneTable.Register("Navigation", Navigation);
 			SceneTable.Arrange("Navigation", ArrangeNavigation);
-			SceneTable.ListLength(typeof(SectorMapStar), "mapPlaces", 3);
-			SceneTable.ListLength(typeof(RewardsPanel), "difficultyStars", 3);
 			SceneTable.Register(SpaceScene, Space);
 			SceneTable.Arrange(SpaceScene, ArrangeSpace);
 			SceneTable.Register("Empty", Empty);
@@ -92,7 +90,7 @@ namespace Stubs.Player
 		{
 			foreach (var root in roots)
 			{
-				var dabo = root.GetComponent<DaboWheelPanel>();
+				var dabo = Host.Own<DaboWheelPanel>(root);
 				if (dabo != null)
 				{
 					root.AddComponent<AudioSource>();
@@ -157,7 +155,7 @@ namespace Stubs.Player
 					}
 					// the star prefab: a star clickable as "map_system", its places around it, each clickable by its ring as "map_place"
 					var star = map.sectorMapStarPrefab.AddComponent<SectorMapStar>();
-					star.GetComponent<RaycastClickable>().filterName = "map_system";
+					Host.Own<RaycastClickable>(star.gameObject).filterName = "map_system";
 					foreach (var place in star.mapPlaces)
 					{
 						place.ring.AddComponent<RaycastClickable>().filterName = "map_place";
@@ -194,7 +192,7 @@ namespace Stubs.Player
 			SceneTable.MakeObject("nebula", world, typeof(NebulaDescriptor));
 			SceneTable.MakeObject("flotsam", world, typeof(FlotsamDescriptor));
 			var features = SceneTable.MakeObject("features", world, typeof(FeatureSetup));
-			var setup = features.GetComponent<FeatureSetup>();
+			var setup = Host.Own<FeatureSetup>(features);
 			var feature = SceneTable.MakeObject("feature", features.transform);
 			feature.transform.localPosition = new Vector3(0f, 0f, 60f);
 			var slots = new List<FeatureSetup.Slot>();

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.IO;
 using Stubs.Player;
 using Stubs.Server;
@@ -9,21 +7,8 @@ namespace Game.Tests
 {
 	// Start, sign-in and account state (area 1), the account's server paths (area 2), and the menu and settings
 	// (area 5), as a user does them through the Player against the server stand-in.
-	public class AccountJobTests : EngineTest
+	public class AccountJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
-		static Host Started()
-		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
-			return host;
-		}
-
 		static void OpenSettings(Host host)
 		{
 			Assert.Null(host.Click("HUD/btnMenu"));
@@ -33,27 +18,17 @@ namespace Game.Tests
 		[Fact]
 		public void ALaunchMessageIsShownBeforeSignIn()
 		{
-			var data = Path.Combine(Path.GetTempPath(), "game-tests-data-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(data);
-			try
+			using (var data = new ServerDataCopy())
 			{
-				foreach (var file in Directory.GetFiles(GameServer.DefaultDataPath(), "*.json"))
-				{
-					File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-				}
-				File.WriteAllText(Path.Combine(data, "zz_launch.json"), "{\"scope\": \"world\", \"launch_message\": [{\"id\": 1, \"title\": \"Scheduled maintenance\", \"text\": \"The servers go down at noon.\"}]}");
+				File.WriteAllText(Path.Combine(data.Folder, "zz_launch.json"), "{\"scope\": \"world\", \"launch_message\": [{\"id\": 1, \"title\": \"Scheduled maintenance\", \"text\": \"The servers go down at noon.\"}]}");
 				using (var host = new Host())
 				{
-					host.Start(0, data);
+					host.Start(0, data.Folder);
 
 					string screen = host.Screen();
 					Assert.Contains("\"Scheduled maintenance\"", screen);
 					Assert.Contains("\"The servers go down at noon.\"", screen);
 				}
-			}
-			finally
-			{
-				Directory.Delete(data, true);
 			}
 		}
 

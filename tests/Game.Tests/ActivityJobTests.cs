@@ -8,22 +8,8 @@ namespace Game.Tests
 {
 	// Daily activities, daily login rewards and seasons (area 19), as a user does them through the Player against the
 	// server stand-in; then the rules they rest on.
-	public class ActivityJobTests : EngineTest
+	public class ActivityJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
-		// Started against the server's data files, or a changed copy of them.
-		static Host Started(ServerDataCopy data = null)
-		{
-			var host = new Host();
-			host.Start(0, data == null ? null : data.Folder);
-			Assert.Null(host.Click("playBtn"));
-			return host;
-		}
-
 		[Fact]
 		public void ClaimingACompletedDailyActivityPaysItsReward()
 		{

@@ -8,7 +8,7 @@ namespace Game.Tests
 {
 	// The cheat console (area 3) and the admin paths it calls (area 2), typed into the game's console as a
 	// developer does through the Player against the server stand-in; then the client-side rules the cheats compare.
-	public class CheatJobTests : EngineTest
+	public class CheatJobTests : JobTest
 	{
 		[Fact]
 		public void CheatsTypedInTheConsoleChangeTheGameOnTheServerAndOnScreen()
@@ -17,11 +17,9 @@ namespace Game.Tests
 			Console.OnConsoleLog += log.Add;
 			try
 			{
-				using (var host = new Host())
+				using (var host = Started())
 				{
-					host.Start();
-					host.Click("playBtn");
-					var game = host.Server.FindPlayer(Account.Instance.dbid);
+					var game = Game(host);
 
 					Assert.Equal("Giving 100 nonpremium...", host.Command("np 100"));
 					Assert.Equal("Giving mega_production_training x2...", host.Command("give mega_production_training 2"));

@@ -9,19 +9,12 @@ namespace Game.Tests
 {
 	// Events (area 16), as a user follows them from the HUD's event button through the Player against the server
 	// stand-in; then the rules they rest on.
-	public class EventJobTests : EngineTest
+	public class EventJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		// Started against the server's data files, or a changed copy of them, in the events hub.
 		static Host AtTheEvent(ServerDataCopy data = null)
 		{
-			var host = new Host();
-			host.Start(0, data == null ? null : data.Folder);
-			Assert.Null(host.Click("playBtn"));
+			var host = Started(data);
 			Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
 			host.Wait(1);
 			return host;

@@ -7,18 +7,11 @@ namespace Game.Tests
 {
 	// Fleets, squadrons and the starbase (area 15) as a user manages them from the HUD's fleet button through the Player
 	// against the server stand-in (the player leads the Starfleet Irregulars); then the rules they rest on.
-	public class FleetJobTests : EngineTest
+	public class FleetJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		static Host InTheFleetHub()
 		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
+			var host = Started();
 			Assert.Null(host.Click("btnFleet"));
 			Assert.Contains("fleetName \"Starfleet Irregulars\"", host.Screen());
 			return host;

@@ -8,13 +8,8 @@ namespace Game.Tests
 {
 	// The gauntlet (area 14) as a user plays it from the HUD's gauntlet marker through the Player against the server
 	// stand-in: join with five crew, contest an opponent, claim the rank rewards when it ends; then the rules they rest on.
-	public class GauntletJobTests : EngineTest
+	public class GauntletJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		static JsonObject Gauntlet(Host host)
 		{
 			return Game(host).Store.First("gauntlet");
@@ -23,9 +18,7 @@ namespace Game.Tests
 		// Opens the gauntlet, fills the five crew slots with the first crew the list offers, joins and closes the join moment.
 		static Host Joined(ServerDataCopy data = null)
 		{
-			var host = new Host();
-			host.Start(0, data == null ? null : data.Folder);
-			Assert.Null(host.Click("playBtn"));
+			var host = Started(data);
 			Assert.Null(host.Click("gauntletMarker/button"));
 			Assert.Null(host.Click("btnSelectCrew"));
 			for (int i = 0; i < 5; i++)

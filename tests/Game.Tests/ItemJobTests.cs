@@ -6,12 +6,12 @@ namespace Game.Tests
 {
 	// Items, equipment, crafting and the replicator (area 8), as a user does them through the Player against the server
 	// stand-in; then the item rules of the server stand-in's answers.
-	public class ItemJobTests : EngineTest
+	public class ItemJobTests : JobTest
 	{
 		static long Count(Host host, long archetype)
 		{
 			long count = 0;
-			foreach (var item in CrewJobTests.Game(host).Store.FindAll("item", i => JsonData.Long(i, "archetype_id") == archetype))
+			foreach (var item in Game(host).Store.FindAll("item", i => JsonData.Long(i, "archetype_id") == archetype))
 			{
 				count += JsonData.Long(item, "quantity");
 			}
@@ -28,7 +28,7 @@ namespace Game.Tests
 
 				Assert.Null(host.Click("equipItemPanel/equipBtn"));
 
-				Assert.Equal("[201,202,0,0]", CrewJobTests.Game(host).Store.Get("crew", 1)["equipment"].ToJsonString());
+				Assert.Equal("[201,202,0,0]", Game(host).Store.Get("crew", 1)["equipment"].ToJsonString());
 				Assert.Equal(1, Count(host, 202));
 				Assert.Equal(202, Account.Instance.character.FindCrew(1).equipment[1]);
 			}
@@ -76,7 +76,7 @@ namespace Game.Tests
 
 				Assert.Equal(1, Count(host, 203));
 				Assert.Equal(9, Count(host, 301));
-				Assert.Equal(1, JsonData.Int(CrewJobTests.Game(host).Player, "replicator_uses_today"));
+				Assert.Equal(1, JsonData.Int(Game(host).Player, "replicator_uses_today"));
 				Assert.Contains("creditsTxt \"24900\"", host.Screen());
 			}
 		}
@@ -84,7 +84,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheInventoryListsTheItemsAndShowsOneInTheInfoPopup()
 		{
-			using (var host = CrewJobTests.Started())
+			using (var host = Started())
 			{
 				Assert.Null(host.Click("HUD/btnMenu"));
 				Assert.Null(host.Click("MenuPanel/inventoryButton"));

@@ -8,8 +8,9 @@ using System.Web;
 
 namespace Game.Tests
 {
-	// A game server on this machine for one test: it records each request (path below the host, query and form fields together)
-	// and answers with the test's function: a status and a JSON body.
+	// A game or platform server on this machine for one test: it records each request (path below the server's root,
+	// query and form fields together, headers, the body as sent) and answers with the test's function: a status and a
+	// JSON body. Its host is the root, or a path below it (prefix "platform/").
 	public sealed class LocalServer : IDisposable
 	{
 		public sealed class Request
@@ -17,6 +18,8 @@ namespace Game.Tests
 			public string method;
 			public string path;
 			public NameValueCollection args;
+			public NameValueCollection headers;
+			public string body;
 		}
 
 		readonly HttpListener m_Listener = new HttpListener();
@@ -24,15 +27,16 @@ namespace Game.Tests
 		readonly List<Request> m_Received = new List<Request>();
 		public readonly string host;
 
-		public LocalServer(Func<Request, Tuple<int, string>> answer)
+		public LocalServer(Func<Request, Tuple<int, string>> answer, string prefix = "")
 		{
 			m_Answer = answer;
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-			host = "http://127.0.0.1:" + port + "/";
-			m_Listener.Prefixes.Add(host);
+			var root = "http://127.0.0.1:" + port + "/";
+			host = root + prefix;
+			m_Listener.Prefixes.Add(root);
 			m_Listener.Start();
 			m_Listener.BeginGetContext(OnContext, null);
 		}
@@ -42,14 +46,15 @@ namespace Game.Tests
 			return Tuple.Create(status, body);
 		}
 
-		public List<Request> Received(string path)
+		// The requests received so far, in order (of that path, when one is named).
+		public List<Request> Received(string path = null)
 		{
 			var result = new List<Request>();
 			lock (m_Received)
 			{
 				foreach (var request in m_Received)
 				{
-					if (request.path == path)
+					if (path == null || request.path == path)
 					{
 						result.Add(request);
 					}
@@ -74,9 +79,11 @@ namespace Game.Tests
 			{
 				method = context.Request.HttpMethod,
 				path = context.Request.Url.AbsolutePath.Substring(1),
-				args = HttpUtility.ParseQueryString(context.Request.Url.Query)
+				args = HttpUtility.ParseQueryString(context.Request.Url.Query),
+				headers = context.Request.Headers,
+				body = new StreamReader(context.Request.InputStream).ReadToEnd()
 			};
-			request.args.Add(HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd()));
+			request.args.Add(HttpUtility.ParseQueryString(request.body));
 			Tuple<int, string> answer;
 			lock (m_Received)
 			{

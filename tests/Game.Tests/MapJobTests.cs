@@ -10,21 +10,8 @@ namespace Game.Tests
 {
 	// The sector map, travel and scans (area 6) and the space scene travel loads (area 22), as a user does them through
 	// the Player against the server stand-in.
-	public class MapJobTests : EngineTest
+	public class MapJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
-		static Host Started()
-		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
-			return host;
-		}
-
 		static string Location(Host host)
 		{
 			return JsonData.Str(JsonData.Obj(Game(host).Character, "location"), "place");

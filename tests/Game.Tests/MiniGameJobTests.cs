@@ -5,15 +5,13 @@ using Xunit;
 namespace Game.Tests
 {
 	// The mini games (area 23) as a user reaches them through the Player against the server stand-in.
-	public class MiniGameJobTests : EngineTest
+	public class MiniGameJobTests : JobTest
 	{
 		[Fact]
 		public void TheGameLaunchedFromTheSettingsLoadsItsLevelAndStartsTheCaptainAtLevelOne()
 		{
-			using (var host = new Host())
+			using (var host = Started())
 			{
-				host.Start();
-				Assert.Null(host.Click("playBtn"));
 				Assert.Null(host.Click("HUD/btnMenu"));
 				Assert.Null(host.Click("MenuPanel/settingsButton"));
 
@@ -22,7 +20,7 @@ namespace Game.Tests
 				Assert.Contains("TheGameLauncherPanel [panel Fullscreen]", host.Screen());
 				Assert.NotNull(UnityEngine.Object.FindObjectOfType<TheGame>());
 				Assert.Equal(1, Account.Instance.character.tng_the_game_level);
-				Assert.Equal(1, JsonData.Int(host.Server.FindPlayer(Account.Instance.dbid).Character, "tng_the_game_level"));
+				Assert.Equal(1, JsonData.Int(Game(host).Character, "tng_the_game_level"));
 			}
 		}
 	}

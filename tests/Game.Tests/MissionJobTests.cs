@@ -9,21 +9,8 @@ namespace Game.Tests
 {
 	// Missions, quests, away-team conflicts, disputes, cadet challenges, the timeline and mission rewards (area 9), as a
 	// user plays them through the Player against the server stand-in; then the rules they rest on.
-	public class MissionJobTests : EngineTest
+	public class MissionJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
-		static Host Started()
-		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
-			return host;
-		}
-
 		static JsonObject Mission(Host host, long id)
 		{
 			return Game(host).Store.Get("mission", id);

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using TalreRia;
 using TalreRia.Payments;
 using TMPro;
@@ -15,79 +12,14 @@ namespace Game.Tests
 {
 	public class PlatformTests : EngineTest
 	{
-		// A platform server on this machine for one test: it records each request and answers with the test's function.
-		sealed class PlatformStandIn : IDisposable
-		{
-			public sealed class Request
-			{
-				public string method;
-				public string path;
-				public NameValueCollection headers;
-				public string body;
-			}
-
-			readonly HttpListener m_Listener = new HttpListener();
-			readonly Func<Request, Tuple<int, string>> m_Answer;
-			public readonly List<Request> received = new List<Request>();
-			public readonly string host;
-
-			public PlatformStandIn(Func<Request, Tuple<int, string>> answer)
-			{
-				m_Answer = answer;
-				var probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				host = "http://127.0.0.1:" + port + "/platform/";
-				m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-				m_Listener.Start();
-				m_Listener.BeginGetContext(OnContext, null);
-			}
-
-			void OnContext(IAsyncResult result)
-			{
-				HttpListenerContext context;
-				try
-				{
-					context = m_Listener.EndGetContext(result);
-					m_Listener.BeginGetContext(OnContext, null);
-				}
-				catch (Exception)
-				{
-					return;
-				}
-				var request = new Request
-				{
-					method = context.Request.HttpMethod,
-					path = context.Request.Url.AbsolutePath,
-					headers = context.Request.Headers,
-					body = new StreamReader(context.Request.InputStream).ReadToEnd()
-				};
-				Tuple<int, string> answer;
-				lock (received)
-				{
-					received.Add(request);
-					answer = m_Answer(request);
-				}
-				context.Response.StatusCode = answer.Item1;
-				var bytes = System.Text.Encoding.UTF8.GetBytes(answer.Item2);
-				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				context.Response.Close();
-			}
-
-			public void Dispose()
-			{
-				m_Listener.Close();
-			}
-		}
-
 		class CoroutineHost : MonoBehaviour
 		{
 		}
 
-		static Tuple<int, string> Answer(int status, string body)
+		static LocalServer.Request Last(LocalServer server)
 		{
-			return Tuple.Create(status, body);
+			var received = server.Received();
+			return received[received.Count - 1];
 		}
 
 		static AccessToken Token(string value)
@@ -100,9 +32,9 @@ namespace Game.Tests
 		[Fact]
 		public void PlatformTokenRequestsCarryTheTokenAndTheirAnswerIsRead()
 		{
-			using (var platform = new PlatformStandIn(r => r.path == "/platform/api/user/update"
-				? Answer(200, "{\"id\": 42, \"username\": \"kim\"}")
-				: Answer(404, "{\"error\": \"no such friend\"}")))
+			using (var platform = new LocalServer(r => r.path == "platform/api/user/update"
+				? LocalServer.Answer(200, "{\"id\": 42, \"username\": \"kim\"}")
+				: LocalServer.Answer(404, "{\"error\": \"no such friend\"}"), "platform/"))
 			{
 				var host = new GameObject("host").AddComponent<CoroutineHost>();
 				var update = new NameValueCollection { { "email", "kim@example.com" }, { "password.password1", "a b" } };
@@ -111,16 +43,18 @@ namespace Game.Tests
 				EngineLoop.RunUntilIdle(10f);
 
 				Assert.Equal(42L, Convert.ToInt64(user["id"]));
-				Assert.Equal("POST", platform.received[0].method);
-				Assert.Equal("Bearer tok-1", platform.received[0].headers["Authorization"]);
-				Assert.Equal("email=kim%40example.com&password.password1=a+b", platform.received[0].body);
+				var received = platform.Received();
+				Assert.Equal("POST", received[0].method);
+				Assert.Equal("Bearer tok-1", received[0].headers["Authorization"]);
+				Assert.Equal("email=kim%40example.com&password.password1=a+b", received[0].body);
 
 				WWW failed = null;
 				host.StartCoroutine(new FriendDestroyRequest("spock").Perform(platform.host, Token("tok-1"), r => user = null, w => failed = w));
 				EngineLoop.RunUntilIdle(10f);
 
-				Assert.Equal("/platform/friend/spock", platform.received[1].path);
-				Assert.Equal("DELETE", platform.received[1].headers["X-HTTP-Method-Override"]);
+				received = platform.Received();
+				Assert.Equal("platform/friend/spock", received[1].path);
+				Assert.Equal("DELETE", received[1].headers["X-HTTP-Method-Override"]);
 				Assert.NotNull(failed);
 				Assert.Contains("404", failed.error);
 				Assert.NotNull(user);
@@ -173,18 +107,18 @@ namespace Game.Tests
 		public void UnpaidStorePurchaseIsCancelledAndAPaidOneWaitsOnTheDeviceUntilDelivered()
 		{
 			bool serverDown = true;
-			using (var platform = new PlatformStandIn(r =>
+			using (var platform = new LocalServer(r =>
 			{
 				if (r.path.EndsWith("/transaction/begin"))
 				{
-					return Answer(200, "{\"txid\": 7}");
+					return LocalServer.Answer(200, "{\"txid\": 7}");
 				}
 				if (r.path.EndsWith("/fulfill") && serverDown)
 				{
-					return Answer(503, "{}");
+					return LocalServer.Answer(503, "{}");
 				}
-				return Answer(200, "{\"success\": true}");
-			}))
+				return LocalServer.Answer(200, "{\"success\": true}");
+			}, "platform/"))
 			{
 				var manager = TransactionManager.instance;
 				manager.Initialize(platform.host, 1, "game");
@@ -218,7 +152,7 @@ namespace Game.Tests
 					manager.AddToPendingPurchases(txid, "offer_small", "dilithium_small");
 					Unibiller.initiatePurchase("dilithium_small", txid.ToString());
 					EngineLoop.RunUntilIdle(10f);
-					Assert.EndsWith("/transaction/7/cancel", platform.received[platform.received.Count - 1].path);
+					Assert.EndsWith("/transaction/7/cancel", Last(platform).path);
 					Assert.Empty(delivered);
 
 					manager.AddToPendingPurchases(txid, "offer_small", "dilithium_small");
@@ -232,7 +166,7 @@ namespace Game.Tests
 					manager.Initialize(platform.host, 1, "game");
 					EngineLoop.RunUntilIdle(10f);
 					Assert.Equal(new[] { 7L }, delivered);
-					Assert.Contains("receipt=receipt-7", platform.received[platform.received.Count - 1].body);
+					Assert.Contains("receipt=receipt-7", Last(platform).body);
 					Assert.DoesNotContain("receipt-7", PlayerPrefs.GetString("payments.unfulfilled"));
 				}
 				finally

@@ -7,18 +7,11 @@ namespace Game.Tests
 {
 	// The PvP arena (area 12) as a user plays it from the HUD's arena marker through the Player against the server
 	// stand-in: divisions and leaderboards, the ship setup, an opponent's battle; then the rules they rest on.
-	public class PvpJobTests : EngineTest
+	public class PvpJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		static Host InTheArena()
 		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
+			var host = Started();
 			Assert.Null(host.Click("pvpMarker/button"));
 			return host;
 		}

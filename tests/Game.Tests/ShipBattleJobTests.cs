@@ -9,7 +9,7 @@ namespace Game.Tests
 	// Ship battles (area 10): started from a mission's ship battle quest, played with the battle UI and completed with
 	// the server stand-in, as a user does it through the Player; a boss fight attempt; then the battle rules of the
 	// server stand-in's answers and the boss battle's flocking simulation.
-	public class ShipBattleJobTests : EngineTest
+	public class ShipBattleJobTests : JobTest
 	{
 		static Host Engaged()
 		{
@@ -30,7 +30,7 @@ namespace Game.Tests
 				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
 				Assert.Contains("successTxt \"Success\"", screen);
 				Assert.Contains("creditsTxt \"25300\"", screen);
-				var game = CrewJobTests.Game(host);
+				var game = Game(host);
 				Assert.Null(game.Store.Get("ship_battle", 1));
 				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
 				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[0];
@@ -60,18 +60,18 @@ namespace Game.Tests
 		[Fact]
 		public void ABossFightAttemptStartsABattleAgainstItsBoss()
 		{
-			using (var host = CrewJobTests.Started())
+			using (var host = Started())
 			{
 				var fight = Account.Instance.character.bossFights[0];
 
 				fight.Attempt();
 				host.Settle();
 
-				var battle = CrewJobTests.Game(host).Store.Get("ship_battle", 1);
+				var battle = Game(host).Store.Get("ship_battle", 1);
 				var started = JsonData.Obj(battle, "battle");
 				Assert.True(JsonData.Bool(started, "boss_fight"));
 				Assert.Equal("The Borg Cube", JsonData.Str(started, "opponent_name"));
-				Assert.Equal(1, JsonData.Int(CrewJobTests.Game(host).Store.Get("boss_fight", 1), "attempts"));
+				Assert.Equal(1, JsonData.Int(Game(host).Store.Get("boss_fight", 1), "attempts"));
 			}
 		}
 

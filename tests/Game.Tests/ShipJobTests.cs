@@ -7,11 +7,11 @@ namespace Game.Tests
 {
 	// Ships, schematics and battle stations (area 11), as a user does them through the Player against the server
 	// stand-in; then the ship rules of the server stand-in's answers.
-	public class ShipJobTests : EngineTest
+	public class ShipJobTests : JobTest
 	{
 		static Host AtShipSelect()
 		{
-			var host = CrewJobTests.Started();
+			var host = Started();
 			Assert.Null(host.Click("HUD/btnMenu"));
 			Assert.Null(host.Click("MenuPanel/buildChangeShipButton"));
 			return host;
@@ -45,7 +45,7 @@ namespace Game.Tests
 				Assert.Contains("titleTxt \"Ship switch confirmation\"", host.Screen());
 				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
 
-				var game = CrewJobTests.Game(host);
+				var game = Game(host);
 				var defiant = game.Store.Find("ship", s => JsonData.Str(s, "symbol") == "defiant_ship");
 				Assert.Equal(1, JsonData.Int(defiant, "level"));
 				Assert.Null(game.Store.Get("item", 703));
@@ -67,7 +67,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("battleStations/crewPanel/closeBtn"));
 
 				Assert.Contains("battleStationsCount \"1/3\"", host.Screen());
-				var sulu = CrewJobTests.Game(host).Store.Get("crew", 701);
+				var sulu = Game(host).Store.Get("crew", 701);
 				Assert.Equal(1, JsonData.Int(sulu, "passive_status"));
 				Assert.Equal(0, JsonData.Int(sulu, "passive_index"));
 				Assert.Equal(1, JsonData.Long(sulu, "passive_id"));
@@ -83,7 +83,7 @@ namespace Game.Tests
 
 				Assert.Null(host.Click("prefab(Clone)[U.S.S. Enterprise]/actionBtn"));
 
-				Assert.Equal(2, JsonData.Long(CrewJobTests.Game(host).Character, "current_ship_id"));
+				Assert.Equal(2, JsonData.Long(Game(host).Character, "current_ship_id"));
 				Assert.Equal("U.S.S. Enterprise", SpaceShip.instance.model.name);
 			}
 		}

@@ -9,19 +9,12 @@ namespace Game.Tests
 {
 	// Shuttle missions, factions and the shuttle bay, and the faction store (area 17), as a user does them from the
 	// HUD's shuttle button through the Player against the server stand-in; then the rules they rest on.
-	public class ShuttleJobTests : EngineTest
+	public class ShuttleJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		// Started against the server's data files, or a changed copy of them, in the shuttle bay.
 		static Host InTheShuttleBay(ServerDataCopy data = null)
 		{
-			var host = new Host();
-			host.Start(0, data == null ? null : data.Folder);
-			Assert.Null(host.Click("playBtn"));
+			var host = Started(data);
 			Assert.Null(host.Click("locationInfoPanel/shuttleBtn"));
 			Assert.Contains("ShuttleBayPanel [panel Fullscreen]", host.Screen());
 			return host;

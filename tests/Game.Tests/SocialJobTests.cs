@@ -7,21 +7,8 @@ namespace Game.Tests
 {
 	// Chat, friends, mail and player inspection (area 20) as a user does them from the HUD's chat button and the menu
 	// through the Player against the server stand-in; then the rules they rest on.
-	public class SocialJobTests : EngineTest
+	public class SocialJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
-		static Host Started()
-		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
-			return host;
-		}
-
 		// A guest must name their captain before they chat or ask for friends: the game's popup leads to the character panel.
 		static void NameTheCaptain(Host host)
 		{

@@ -9,24 +9,11 @@ namespace Game.Tests
 {
 	// The store, commerce, payments, VIP, Dabo wheel, ads and anti-macro check (area 18), as a user does them through
 	// the Player against the server stand-in; then the payment pipeline's rule that nothing is paid here.
-	public class StoreJobTests : EngineTest
+	public class StoreJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		static long Wallet(Host host, string currency)
 		{
 			return JsonData.Long(Game(host).Player, currency);
-		}
-
-		static Host Started()
-		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
-			return host;
 		}
 
 		[Fact]

@@ -8,13 +8,8 @@ namespace Game.Tests
 {
 	// The tutorials (area 21) as a user meets them through the Player against the server stand-in: a served tutorial
 	// entered on its event, its dialog, its saved state; the reset; the auto-runner.
-	public class TutorialJobTests : EngineTest
+	public class TutorialJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		static string SavedState(Host host, string symbol)
 		{
 			foreach (var entry in JsonData.Arr(Game(host).Character, "tutorials"))
@@ -30,10 +25,8 @@ namespace Game.Tests
 		[Fact]
 		public void TheHonorHallTutorialSpeaksOnTheFirstVisitOnlyAndIsSavedAsCompleted()
 		{
-			using (var host = new Host())
+			using (var host = Started())
 			{
-				host.Start();
-				Assert.Null(host.Click("playBtn"));
 				Assert.Equal("start", SavedState(host, "honor_hall"));
 
 				Assert.Null(host.Click("HUD/btnShop"));
@@ -58,10 +51,8 @@ namespace Game.Tests
 		[Fact]
 		public void ResettingTheGameSignsInAsANewGuestAndAsksForARestart()
 		{
-			using (var host = new Host())
+			using (var host = Started())
 			{
-				host.Start();
-				Assert.Null(host.Click("playBtn"));
 				long before = Account.Instance.dbid;
 				// the reset panel as the tutorial's scene holds it, on its own layer
 				var panel = Object.Instantiate(Resources.Load<TutorialResetPanel>("Panels/TutorialResetPanel"));
@@ -75,7 +66,7 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("Title \"Account Switched\"", screen);
 				Assert.NotEqual(before, Account.Instance.dbid);
-				Assert.NotNull(host.Server.FindPlayer(Account.Instance.dbid));
+				Assert.NotNull(Game(host));
 			}
 		}
 

@@ -5,16 +5,8 @@ namespace Game.Tests
 {
 	// The UI framework and its shared widgets (area 4) as a user meets them through the Player: panels opened and
 	// closed by their buttons, a generic confirmation popup, an item's info from its display.
-	public class UiJobTests : EngineTest
+	public class UiJobTests : JobTest
 	{
-		static Host Started()
-		{
-			var host = new Host();
-			host.Start();
-			Assert.Null(host.Click("playBtn"));
-			return host;
-		}
-
 		[Fact]
 		public void TheStoreButtonLoadsTheStorePanelAndItsCloseButtonReturnsToTheHud()
 		{

@@ -9,19 +9,12 @@ namespace Game.Tests
 {
 	// Voyages (area 13), as a user runs them from the galaxy map's voyage button through the Player against the server
 	// stand-in; then the rules they rest on.
-	public class VoyageJobTests : EngineTest
+	public class VoyageJobTests : JobTest
 	{
-		static PlayerState Game(Host host)
-		{
-			return host.Server.FindPlayer(Account.Instance.dbid);
-		}
-
 		// Started against the server's data files, or a changed copy of them, on the galaxy map.
 		static Host OnTheMap(ServerDataCopy data = null)
 		{
-			var host = new Host();
-			host.Start(0, data == null ? null : data.Folder);
-			Assert.Null(host.Click("playBtn"));
+			var host = Started(data);
 			Assert.Null(host.Click("HUD/btnSectorMap"));
 			return host;
 		}

@@ -94,14 +94,14 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "id", "This activity is not complete yet.");
 			}
-			var grants = new Grants(request.Player);
-			grants.GiveAll(rewards);
+			var holdings = new Holdings(request);
+			holdings.GiveAll(rewards);
 			activity["claimed_rewards"] = rewards.DeepClone();
 			activity["rewards"] = new JsonArray();
 			activity["status"] = "claimed";
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			actions.Replace("daily_activity", Shown(activity));
-			return grants.AddLoot(actions).Reply();
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		// A one-time activity (an achievement) moves one step toward its goal.
@@ -146,14 +146,14 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "boost", "The chroniton boost is claimed for today.");
 			}
-			var grants = new Grants(request.Player);
-			grants.Give(reward, 1);
+			var holdings = new Holdings(request);
+			holdings.Give(reward);
 			character["last_boost_claim"] = JsonData.Timer(request.Clock, Day);
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			actions.Update("character", CharacterUpdate(request.Player,
 				"replay_energy_overflow", JsonData.Long(character, "replay_energy_overflow"),
 				"seconds_from_last_boost_claim", 0));
-			return grants.AddLoot(actions).Reply();
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		static JsonObject DailyRewardsState(Request request)
@@ -192,18 +192,18 @@ namespace Stubs.Server.Handlers
 			var day = (JsonObject)days[index];
 			int doubleAtVip = JsonData.Int(day, "double_at_vip");
 			int factor = doubleAtVip > 0 && JsonData.Int(request.Player.Player, "vip_level") >= doubleAtVip ? 2 : 1;
-			var grants = new Grants(request.Player);
+			var holdings = new Holdings(request);
 			var rewards = JsonData.Arr(day, "rewards");
 			if (rewards != null && rewards.Count > 0)
 			{
-				grants.Give((JsonObject)rewards[0], factor);
+				holdings.Give((JsonObject)rewards[0], factor);
 			}
 			state["today_reward_day_index"] = (index + 1) % days.Count;
 			var now = request.Clock.Now;
 			state["seconds_until_next_reward"] = JsonData.Timer(request.Clock, (now.Date.AddDays(1) - now).TotalSeconds);
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			actions.Update("character", CharacterUpdate(request.Player, "daily_rewards_state", state));
-			return grants.AddLoot(actions).Reply();
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		static Reply SeasonRefresh(Request request)
@@ -241,7 +241,7 @@ namespace Stubs.Server.Handlers
 
 		// Hands out the rewards of every tier the season's points reach and that are not yet claimed (the premium ones
 		// with the premium entitlement); the claimed points move up to the last tier reached.
-		static void ClaimTiers(Request request, JsonObject season, Grants grants)
+		static void ClaimTiers(Request request, JsonObject season, Holdings holdings)
 		{
 			int points = JsonData.Int(season, "points");
 			int redeemed = JsonData.Int(season, "redeemed_points");
@@ -258,22 +258,22 @@ namespace Stubs.Server.Handlers
 				}
 				if (at > redeemed)
 				{
-					grants.GiveAll(JsonData.Arr(tier, "rewards"));
+					holdings.GiveAll(JsonData.Arr(tier, "rewards"));
 					season["redeemed_points"] = at;
 				}
 				if (premium && at > redeemedPremium)
 				{
-					grants.GiveAll(JsonData.Arr(tier, "premium_rewards"));
+					holdings.GiveAll(JsonData.Arr(tier, "premium_rewards"));
 					season["redeemed_premium"] = at;
 				}
 			}
 		}
 
-		static Reply SeasonReply(Request request, JsonObject season, Grants grants)
+		static Reply SeasonReply(Request request, JsonObject season, Holdings holdings)
 		{
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			actions.Update("character", CharacterUpdate(request.Player, "seasons", JsonData.Array(new[] { season })));
-			return grants.AddLoot(actions).Reply();
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		static Reply SeasonClaimTierRewards(Request request)
@@ -284,13 +284,13 @@ namespace Stubs.Server.Handlers
 			{
 				return refusal;
 			}
-			var grants = new Grants(request.Player);
-			ClaimTiers(request, season, grants);
-			if (grants.Loot.Count == 0)
+			var holdings = new Holdings(request);
+			ClaimTiers(request, season, holdings);
+			if (holdings.Loot.Count == 0)
 			{
 				return Reply.Error(400, "id", "There are no tier rewards to claim.");
 			}
-			return SeasonReply(request, season, grants);
+			return SeasonReply(request, season, holdings);
 		}
 
 		static Reply SeasonAcknowledge(Request request)
@@ -302,7 +302,7 @@ namespace Stubs.Server.Handlers
 				return refusal;
 			}
 			season["acknowledged"] = true;
-			return SeasonReply(request, season, new Grants(request.Player));
+			return SeasonReply(request, season, new Holdings(request));
 		}
 
 		static Reply SeasonConclude(Request request)
@@ -318,7 +318,7 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "id", "This season has not ended yet.");
 			}
 			season["concluded"] = true;
-			return SeasonReply(request, season, new Grants(request.Player));
+			return SeasonReply(request, season, new Holdings(request));
 		}
 
 		// Buys the season's points up to that tier (tier_dilithium_cost dilithium for each tier not yet reached) and
@@ -351,14 +351,14 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "tier", "That tier is reached already.");
 			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay("premium_purchasable", JsonData.Int(season, "tier_dilithium_cost") * toBuy))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay("premium_purchasable", JsonData.Int(season, "tier_dilithium_cost") * toBuy))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			season["points"] = JsonData.Int((JsonObject)tiers[index], "points");
-			ClaimTiers(request, season, grants);
-			return SeasonReply(request, season, grants);
+			ClaimTiers(request, season, holdings);
+			return SeasonReply(request, season, holdings);
 		}
 	}
 }

@@ -52,6 +52,18 @@ namespace Stubs.Server.Handlers
 			return JsonData.SecondsLeft(gameEvent, "seconds_to_end", request.Clock) <= 0;
 		}
 
+		// The event instance_id once it has ended; null and the refusal otherwise.
+		static JsonObject EndedEvent(Request request, out Reply refusal)
+		{
+			var gameEvent = FindEvent(request, out refusal);
+			if (gameEvent != null && !HasEnded(request, gameEvent))
+			{
+				refusal = Reply.Error(400, "instance_id", "The event has not ended yet.");
+				return null;
+			}
+			return gameEvent;
+		}
+
 		// The threshold fields the client shows, from the victory points and the points claimed up to.
 		public static void UpdateThresholds(JsonObject gameEvent)
 		{
@@ -254,22 +266,22 @@ namespace Stubs.Server.Handlers
 			}
 			long points = JsonData.Long(gameEvent, "victory_points");
 			long claimed = JsonData.Long(gameEvent, "claimed_threshold_reward_points");
-			var grants = new Grants(request.Player);
+			var holdings = new Holdings(request);
 			foreach (var node in JsonData.Arr(gameEvent, "threshold_rewards") ?? new JsonArray())
 			{
 				long at = JsonData.Long((JsonObject)node, "points");
 				if (at > claimed && at <= points)
 				{
-					grants.GiveAll(JsonData.Arr((JsonObject)node, "rewards"));
+					holdings.GiveAll(JsonData.Arr((JsonObject)node, "rewards"));
 					gameEvent["claimed_threshold_reward_points"] = Math.Max(JsonData.Long(gameEvent, "claimed_threshold_reward_points"), at);
 				}
 			}
-			if (grants.Loot.Count == 0)
+			if (holdings.Loot.Count == 0)
 			{
 				return Reply.Error(400, "instance_id", "There are no threshold rewards to claim.");
 			}
-			var actions = grants.AddTo(new Actions());
-			return grants.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
+			var actions = holdings.AddTo(new Actions());
+			return holdings.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
 		}
 
 		static int SoloRank(Request request, JsonObject gameEvent)
@@ -308,38 +320,30 @@ namespace Stubs.Server.Handlers
 		static Reply ClaimRankRewards(Request request)
 		{
 			Reply refusal;
-			var gameEvent = FindEvent(request, out refusal);
+			var gameEvent = EndedEvent(request, out refusal);
 			if (gameEvent == null)
 			{
 				return refusal;
-			}
-			if (!HasEnded(request, gameEvent))
-			{
-				return Reply.Error(400, "instance_id", "The event has not ended yet.");
 			}
 			if (JsonData.Bool(gameEvent, "rank_rewards_claimed"))
 			{
 				return Reply.Error(400, "instance_id", "The rank rewards are claimed already.");
 			}
-			var grants = new Grants(request.Player);
-			grants.GiveAll(BracketRewards(gameEvent, "ranked_brackets", SoloRank(request, gameEvent)));
-			grants.GiveAll(BracketRewards(gameEvent, "squadron_ranked_brackets", SquadRank(request, gameEvent)));
+			var holdings = new Holdings(request);
+			holdings.GiveAll(BracketRewards(gameEvent, "ranked_brackets", SoloRank(request, gameEvent)));
+			holdings.GiveAll(BracketRewards(gameEvent, "squadron_ranked_brackets", SquadRank(request, gameEvent)));
 			gameEvent["rank_rewards_claimed"] = true;
-			return grants.AddLoot(grants.AddTo(new Actions())).Reply();
+			return holdings.AddLoot(holdings.AddTo(new Actions())).Reply();
 		}
 
 		// eph final_rank, final_squad_rank, no_squad_reason, winning_faction_id: where the ended event left the player.
 		static Reply PrepareForResolution(Request request)
 		{
 			Reply refusal;
-			var gameEvent = FindEvent(request, out refusal);
+			var gameEvent = EndedEvent(request, out refusal);
 			if (gameEvent == null)
 			{
 				return refusal;
-			}
-			if (!HasEnded(request, gameEvent))
-			{
-				return Reply.Error(400, "instance_id", "The event has not ended yet.");
 			}
 			int squadRank = SquadRank(request, gameEvent);
 			return new Actions()
@@ -413,13 +417,13 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "instance_id", "No attempt is running.");
 			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay(JsonData.Obj(content, "speedup_cost")))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(JsonData.Obj(content, "speedup_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			content["attempt_ends_in"] = 0;
-			return EventUpdate(grants.AddTo(new Actions()), gameEvent).Reply();
+			return EventUpdate(holdings.AddTo(new Actions()), gameEvent).Reply();
 		}
 
 		// The event's intel (a Chargeable: the part above its max is its overflow, which is what a run's start spends here).
@@ -457,18 +461,37 @@ namespace Stubs.Server.Handlers
 				return Reply.NotEnoughCurrency();
 			}
 			intel["overflow"] = JsonData.Int(intel, "overflow") - cost;
-			content["current_difficulty"] = difficulty;
-			content["progress"] = "started";
-			content["battle_index"] = 0;
-			content["hull"] = JsonData.Int(content, "max_hull");
-			content.Remove("loot");
+			NewRun(content, difficulty, "started");
 			return EventUpdate(new Actions(), gameEvent).Reply();
 		}
 
-		static JsonArray PendingLoot(JsonObject content, out Reply refusal)
+		// A run (at that difficulty, or none) from the first battle with a whole hull.
+		static void NewRun(JsonObject content, string difficulty, string progress)
 		{
+			content["current_difficulty"] = difficulty;
+			content["progress"] = progress;
+			content["battle_index"] = 0;
+			content["hull"] = JsonData.Int(content, "max_hull");
+			content.Remove("loot");
+		}
+
+		// The battle's loot is dealt with: the run moves on to the next battle.
+		static void NextBattle(JsonObject content)
+		{
+			content.Remove("loot");
+			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
+		}
+
+		// The loot of the running skirmish's won battle, with the event and its content; null and the refusal when there
+		// is none to take.
+		static JsonArray BattleLoot(Request request, out JsonObject gameEvent, out JsonObject content, out Reply refusal)
+		{
+			content = Content(request, "skirmish", out gameEvent, out refusal);
 			var loot = JsonData.Arr(content, "loot");
-			refusal = loot == null || loot.Count == 0 ? Reply.Error(400, "instance_id", "There is no battle loot to take.") : null;
+			if (content != null && (loot == null || loot.Count == 0))
+			{
+				refusal = Reply.Error(400, "instance_id", "There is no battle loot to take.");
+			}
 			return refusal == null ? loot : null;
 		}
 
@@ -476,35 +499,26 @@ namespace Stubs.Server.Handlers
 		static Reply SkirmishClaimLoot(Request request)
 		{
 			JsonObject gameEvent;
+			JsonObject content;
 			Reply refusal;
-			var content = Content(request, "skirmish", out gameEvent, out refusal);
-			if (content == null)
-			{
-				return refusal;
-			}
-			var loot = PendingLoot(content, out refusal);
+			var loot = BattleLoot(request, out gameEvent, out content, out refusal);
 			if (loot == null)
 			{
 				return refusal;
 			}
-			var grants = new Grants(request.Player);
-			grants.GiveAll(loot);
-			content.Remove("loot");
-			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
-			return grants.AddLoot(EventUpdate(grants.AddTo(new Actions()), gameEvent)).Reply();
+			var holdings = new Holdings(request);
+			holdings.GiveAll(loot);
+			NextBattle(content);
+			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), gameEvent)).Reply();
 		}
 
 		// The battle's loot is swapped for the next of its loot_options (reroll_cost dilithium, one of rerolls_available).
 		static Reply SkirmishRerollLoot(Request request)
 		{
 			JsonObject gameEvent;
+			JsonObject content;
 			Reply refusal;
-			var content = Content(request, "skirmish", out gameEvent, out refusal);
-			if (content == null)
-			{
-				return refusal;
-			}
-			var loot = PendingLoot(content, out refusal);
+			var loot = BattleLoot(request, out gameEvent, out content, out refusal);
 			if (loot == null)
 			{
 				return refusal;
@@ -514,8 +528,8 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "instance_id", "No reroll is left.");
 			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay("premium_purchasable", JsonData.Int(content, "reroll_cost")))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay("premium_purchasable", JsonData.Int(content, "reroll_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
@@ -524,7 +538,7 @@ namespace Stubs.Server.Handlers
 			options.Add(loot.DeepClone());
 			content["loot"] = next;
 			content["rerolls_available"] = JsonData.Int(content, "rerolls_available") - 1;
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			actions.Ephemeral("rewards", JsonData.Object("loot", next.DeepClone()));
 			return EventUpdate(actions, gameEvent).Reply();
 		}
@@ -533,19 +547,14 @@ namespace Stubs.Server.Handlers
 		static Reply SkirmishHullRepair(Request request)
 		{
 			JsonObject gameEvent;
+			JsonObject content;
 			Reply refusal;
-			var content = Content(request, "skirmish", out gameEvent, out refusal);
-			if (content == null)
-			{
-				return refusal;
-			}
-			if (PendingLoot(content, out refusal) == null)
+			if (BattleLoot(request, out gameEvent, out content, out refusal) == null)
 			{
 				return refusal;
 			}
 			content["hull"] = Math.Min(JsonData.Int(content, "max_hull"), JsonData.Int(content, "hull") + JsonData.Int(content, "exp_hull_repair"));
-			content.Remove("loot");
-			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
+			NextBattle(content);
 			return EventUpdate(new Actions(), gameEvent).Reply();
 		}
 
@@ -558,11 +567,7 @@ namespace Stubs.Server.Handlers
 			{
 				return refusal;
 			}
-			content["current_difficulty"] = null;
-			content["progress"] = null;
-			content["battle_index"] = 0;
-			content["hull"] = JsonData.Int(content, "max_hull");
-			content.Remove("loot");
+			NewRun(content, null, null);
 			return EventUpdate(new Actions(), gameEvent).Reply();
 		}
 
@@ -593,8 +598,8 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(404, "pool_id", "There is no pool " + request.Get("pool_id") + ".");
 			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay(JsonData.Obj(content, "refresh_cost")))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(JsonData.Obj(content, "refresh_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
@@ -608,7 +613,7 @@ namespace Stubs.Server.Handlers
 				}
 				pool.Remove("completed_adventures");
 			}
-			return EventUpdate(grants.AddTo(new Actions()), gameEvent, true).Reply();
+			return EventUpdate(holdings.AddTo(new Actions()), gameEvent, true).Reply();
 		}
 
 		// An adventure whose demands the player's items meet: they are used up, the pool's rewards (its golden ones for a
@@ -636,27 +641,25 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(404, "adventure_id", "There is no adventure " + request.Get("adventure_id") + " in that pool.");
 			}
-			var store = request.Player.Store;
+			var demands = new List<JsonObject>();
 			var used = new List<JsonObject>();
 			foreach (var node in JsonData.Arr(adventure, "demands") ?? new JsonArray())
 			{
 				var demand = (JsonObject)node;
 				long archetype = JsonData.Long(demand, "archetype_id");
-				var item = store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype);
+				var item = request.Player.Store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype);
 				if (item == null || JsonData.Long(item, "quantity") < JsonData.Long(demand, "count"))
 				{
 					return Reply.Error(400, "adventure_id", "The items this adventure needs are missing.");
 				}
-			}
-			foreach (var node in JsonData.Arr(adventure, "demands") ?? new JsonArray())
-			{
-				var demand = (JsonObject)node;
-				long archetype = JsonData.Long(demand, "archetype_id");
-				var item = store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype);
-				item["quantity"] = JsonData.Long(item, "quantity") - JsonData.Long(demand, "count");
+				demands.Add(demand);
 				used.Add(item);
 			}
-			var grants = new Grants(request.Player);
+			for (int i = 0; i < used.Count; i++)
+			{
+				used[i]["quantity"] = JsonData.Long(used[i], "quantity") - JsonData.Long(demands[i], "count");
+			}
+			var holdings = new Holdings(request);
 			var rewards = JsonData.Arr(pool, JsonData.Bool(adventure, "golden_octopus") ? "golden_octopus_rewards" : "rewards") ?? new JsonArray();
 			foreach (var node in rewards)
 			{
@@ -664,11 +667,11 @@ namespace Stubs.Server.Handlers
 				if (JsonData.Int(reward, "type") == EventPoints)
 				{
 					AddVictoryPoints(gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
-					grants.Loot.Add(reward.DeepClone());
+					holdings.Loot.Add(reward.DeepClone());
 				}
 				else
 				{
-					grants.Give(reward, 1);
+					holdings.Give(reward);
 				}
 			}
 			adventures.Remove(adventure);
@@ -679,12 +682,12 @@ namespace Stubs.Server.Handlers
 				pool["completed_adventures"] = done;
 			}
 			done.Add(adventure);
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			if (used.Count > 0)
 			{
 				actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "items", JsonData.Array(used)));
 			}
-			return grants.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
+			return holdings.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
 		}
 
 		// Victory points count for the event and for that goal of its open phase.
@@ -727,7 +730,8 @@ namespace Stubs.Server.Handlers
 			return new Actions().Ephemeral("borrowable_crew", JsonData.Array(request.Player.Store.All("borrowable_crew"))).Reply();
 		}
 
-		static Reply StartEventNow(Request request)
+		// Cheats: the event instance_id changes so, and the client is told.
+		static Reply ChangeEvent(Request request, Action<JsonObject> change)
 		{
 			Reply refusal;
 			var gameEvent = FindEvent(request, out refusal);
@@ -735,32 +739,23 @@ namespace Stubs.Server.Handlers
 			{
 				return refusal;
 			}
-			gameEvent["seconds_to_start"] = 0;
+			change(gameEvent);
 			return EventUpdate(new Actions(), gameEvent).Reply();
+		}
+
+		static Reply StartEventNow(Request request)
+		{
+			return ChangeEvent(request, e => e["seconds_to_start"] = 0);
 		}
 
 		static Reply EndEventNow(Request request)
 		{
-			Reply refusal;
-			var gameEvent = FindEvent(request, out refusal);
-			if (gameEvent == null)
-			{
-				return refusal;
-			}
-			gameEvent["seconds_to_end"] = 0;
-			return EventUpdate(new Actions(), gameEvent).Reply();
+			return ChangeEvent(request, e => e["seconds_to_end"] = 0);
 		}
 
 		static Reply GiveEventVictoryPoints(Request request)
 		{
-			Reply refusal;
-			var gameEvent = FindEvent(request, out refusal);
-			if (gameEvent == null)
-			{
-				return refusal;
-			}
-			AddVictoryPoints(gameEvent, -1, request.Long("points"));
-			return EventUpdate(new Actions(), gameEvent).Reply();
+			return ChangeEvent(request, e => AddVictoryPoints(e, -1, request.Long("points")));
 		}
 	}
 }

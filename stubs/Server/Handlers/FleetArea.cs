@@ -712,7 +712,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// Hands out the rewards of the activity's claimable milestones, once each.
-		static void Claim(Request request, JsonObject activity, List<JsonObject> loot, Actions actions)
+		static void Claim(JsonObject activity, Holdings holdings)
 		{
 			foreach (var node in JsonData.Arr(activity, "milestones") ?? new JsonArray())
 			{
@@ -723,11 +723,7 @@ namespace Stubs.Server.Handlers
 				}
 				milestone["claimed"] = true;
 				milestone["claimable"] = false;
-				foreach (var reward in JsonData.Arr(milestone, "rewards") ?? new JsonArray())
-				{
-					RewardGrants.Grant(request.Player, (JsonObject)reward, actions);
-					loot.Add((JsonObject)reward);
-				}
+				holdings.GiveAll(JsonData.Arr(milestone, "rewards"));
 			}
 			activity["claims_available_count"] = 0;
 		}
@@ -743,21 +739,19 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "activity_id", "There is nothing to claim.");
 			}
-			var actions = new Actions();
-			var loot = new List<JsonObject>();
-			Claim(request, activity, loot, actions);
-			return Activities(request, actions).Ephemeral("rewards", RewardGrants.Loot(loot)).Reply();
+			var holdings = new Holdings(request);
+			Claim(activity, holdings);
+			return holdings.AddLoot(Activities(request, holdings.AddTo(new Actions()))).Reply();
 		}
 
 		static Reply ClaimAllActivities(Request request)
 		{
-			var actions = new Actions();
-			var loot = new List<JsonObject>();
+			var holdings = new Holdings(request);
 			foreach (var activity in request.Player.Store.All("fleet_activity"))
 			{
-				Claim(request, activity, loot, actions);
+				Claim(activity, holdings);
 			}
-			return Activities(request, actions).Ephemeral("rewards", RewardGrants.Loot(loot)).Reply();
+			return holdings.AddLoot(Activities(request, holdings.AddTo(new Actions()))).Reply();
 		}
 
 		// ---- events

@@ -47,6 +47,25 @@ namespace Stubs.Server.Handlers
 			return Reply.Error(404, "gauntlet_id", "There is no gauntlet " + request.Get("gauntlet_id") + ".");
 		}
 
+		// The gauntlet gauntlet_id, brought up to date, when it is in that state; null and the refusal otherwise.
+		static JsonObject InState(Request request, string state, string message, out Reply refusal)
+		{
+			var gauntlet = Find(request);
+			refusal = null;
+			if (gauntlet == null)
+			{
+				refusal = Unknown(request);
+				return null;
+			}
+			Advance(request, gauntlet);
+			if (JsonData.Str(gauntlet, "state") != state)
+			{
+				refusal = Reply.Error(400, "gauntlet_id", message);
+				return null;
+			}
+			return gauntlet;
+		}
+
 		// A running gauntlet whose end has passed has ended, with rewards to claim.
 		static void Advance(Request request, JsonObject gauntlet)
 		{
@@ -217,15 +236,11 @@ namespace Stubs.Server.Handlers
 
 		static Reply Enter(Request request)
 		{
-			var gauntlet = Find(request);
+			Reply refusal;
+			var gauntlet = InState(request, "WAITING_FOR_PERMISSION", "This gauntlet cannot be joined now.", out refusal);
 			if (gauntlet == null)
 			{
-				return Unknown(request);
-			}
-			Advance(request, gauntlet);
-			if (JsonData.Str(gauntlet, "state") != "WAITING_FOR_PERMISSION")
-			{
-				return Reply.Error(400, "gauntlet_id", "This gauntlet cannot be joined now.");
+				return refusal;
 			}
 			var ids = request.Longs("crew_ids");
 			if (ids.Count != CrewCount || new HashSet<long>(ids).Count != CrewCount)
@@ -256,18 +271,14 @@ namespace Stubs.Server.Handlers
 		// New opponents, and the player's defeated crew stand again; pay=true takes the refresh cost.
 		static Reply RefreshOpponents(Request request)
 		{
-			var gauntlet = Find(request);
+			Reply refusal;
+			var gauntlet = InState(request, "STARTED", "This gauntlet is not running.", out refusal);
 			if (gauntlet == null)
 			{
-				return Unknown(request);
+				return refusal;
 			}
-			Advance(request, gauntlet);
-			if (JsonData.Str(gauntlet, "state") != "STARTED")
-			{
-				return Reply.Error(400, "gauntlet_id", "This gauntlet is not running.");
-			}
-			var actions = new Actions();
-			if (request.Bool("pay") && !RewardGrants.Pay(request.Player, JsonData.Obj(gauntlet, "refresh_cost"), actions))
+			var holdings = new Holdings(request);
+			if (request.Bool("pay") && !holdings.Pay(JsonData.Obj(gauntlet, "refresh_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
@@ -276,7 +287,7 @@ namespace Stubs.Server.Handlers
 				((JsonObject)crew)["disabled"] = false;
 			}
 			DrawOpponents(request, gauntlet);
-			return Gauntlets(request, actions).Reply();
+			return Gauntlets(request, holdings.AddTo(new Actions())).Reply();
 		}
 
 		static JsonObject FindContestCrew(JsonArray crew, long id)
@@ -331,15 +342,11 @@ namespace Stubs.Server.Handlers
 
 		static Reply ExecuteContest(Request request)
 		{
-			var gauntlet = Find(request);
+			Reply refusal;
+			var gauntlet = InState(request, "STARTED", "This gauntlet is not running.", out refusal);
 			if (gauntlet == null)
 			{
-				return Unknown(request);
-			}
-			Advance(request, gauntlet);
-			if (JsonData.Str(gauntlet, "state") != "STARTED")
-			{
-				return Reply.Error(400, "gauntlet_id", "This gauntlet is not running.");
+				return refusal;
 			}
 			var contestData = JsonData.Obj(gauntlet, "contest_data");
 			var crew = FindContestCrew(JsonData.Arr(contestData, "crew"), request.Long("crew_id"));
@@ -378,21 +385,15 @@ namespace Stubs.Server.Handlers
 			bool win = playerTotal > opponentTotal;
 			int value = JsonData.Int(opponent, "value");
 			var other = request.Server.World.Get("public_player", request.Long("opponent_id"));
-			var actions = new Actions();
+			var holdings = new Holdings(request);
 			var contest = JsonData.Object("player_rolls", playerRolls, "opponent_rolls", opponentRolls, "player_crit_rolls", playerCrits, "opponent_crit_rolls", opponentCrits,
 				"win", win, "value", win ? value : 0, "opponent_value", win ? 0 : value, "opponent_score", JsonData.Int(other, "gauntlet_score"));
-			var loot = new List<JsonObject>();
 			if (win)
 			{
 				gauntlet["score"] = JsonData.Int(gauntlet, "score") + value;
 				gauntlet["consecutive_wins"] = JsonData.Int(gauntlet, "consecutive_wins") + 1;
 				crew["debuff"] = JsonData.Int(crew, "debuff") + FatiguePerWin;
-				var reward = JsonData.Obj(gauntlet, "win_loot");
-				if (reward != null)
-				{
-					RewardGrants.Grant(request.Player, reward, actions);
-					loot.Add(reward);
-				}
+				holdings.Give(JsonData.Obj(gauntlet, "win_loot"));
 				contest["loot_box_rarity"] = 1;
 			}
 			else
@@ -402,13 +403,8 @@ namespace Stubs.Server.Handlers
 				crew["disabled"] = true;
 			}
 			gauntlet["rank"] = RankOf(request, gauntlet);
-			Gauntlets(request, actions);
-			actions.Ephemeral("contest", contest);
-			if (loot.Count > 0)
-			{
-				actions.Ephemeral("rewards", RewardGrants.Loot(loot));
-			}
-			return actions.Reply();
+			var actions = Gauntlets(request, holdings.AddTo(new Actions())).Ephemeral("contest", contest);
+			return (holdings.Loot.Count > 0 ? holdings.AddLoot(actions) : actions).Reply();
 		}
 
 		// The crew stands again, rested, for revive_cost (revive_and_save_cost also gives back the streak it lost).
@@ -425,8 +421,8 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "crew_id", "That crew is not in this gauntlet.");
 			}
 			bool saveStreak = request.Bool("save_streak");
-			var actions = new Actions();
-			if (!RewardGrants.Pay(request.Player, JsonData.Obj(gauntlet, saveStreak ? "revive_and_save_cost" : "revive_cost"), actions))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(JsonData.Obj(gauntlet, saveStreak ? "revive_and_save_cost" : "revive_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
@@ -436,7 +432,7 @@ namespace Stubs.Server.Handlers
 			{
 				gauntlet["consecutive_wins"] = JsonData.Int(gauntlet, "streak_before_loss");
 			}
-			return Gauntlets(request, actions).Reply();
+			return Gauntlets(request, holdings.AddTo(new Actions())).Reply();
 		}
 
 		// Hands out the loot of the player's rank bracket (rank_loot, quantity times) and opens the next gauntlet.
@@ -454,8 +450,7 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "gauntlet_id", "This gauntlet has not ended.");
 			}
-			var actions = new Actions();
-			var loot = new List<JsonObject>();
+			var holdings = new Holdings(request);
 			var description = JsonData.Object("first", 0, "last", 0, "loot_box_rarity", 0);
 			int rank = JsonData.Int(gauntlet, "rank");
 			if (state == "ENDED_WITH_REWARDS" && rank > 0)
@@ -471,8 +466,7 @@ namespace Stubs.Server.Handlers
 					var reward = JsonData.Obj(gauntlet, "rank_loot");
 					for (int i = 0; reward != null && i < JsonData.Int(bracket, "quantity"); i++)
 					{
-						RewardGrants.Grant(request.Player, reward, actions);
-						loot.Add(reward);
+						holdings.Give(reward);
 					}
 					break;
 				}
@@ -487,10 +481,8 @@ namespace Stubs.Server.Handlers
 			JsonData.Obj(gauntlet, "contest_data")["crew"] = new JsonArray();
 			gauntlet["seconds_to_join"] = JsonData.Timer(request.Clock, 1800);
 			gauntlet["seconds_to_end"] = JsonData.Timer(request.Clock, 3600);
-			Gauntlets(request, actions);
-			actions.Ephemeral("rewards", RewardGrants.Loot(loot));
-			actions.Ephemeral("description", description);
-			return actions.Reply();
+			var actions = Gauntlets(request, holdings.AddTo(new Actions()));
+			return holdings.AddLoot(actions).Ephemeral("description", description).Reply();
 		}
 
 		// Cheats: the player's running gauntlet ends now.

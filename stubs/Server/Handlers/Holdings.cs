@@ -1,5 +1,6 @@
-// Stand-in for the game server: what one crew, item, ship or battle call changes in the player's holdings (wallet,
-// items by archetype, crew, ships, the Character's own fields) and the reply that shows it: upd player / character /
+// Stand-in for the game server: what one call changes in the player's holdings (wallet, items by archetype, crew, ships,
+// the Character's own fields): a cost taken ({currency, amount}, as the client's Cost reads it), rewards handed out (as
+// the client's Reward reads them: type, id, symbol, quantity...), and the reply that shows it: upd player / character /
 // crew / ship, delete character{items|crew:[{id}]} for what is gone, eph rewards{loot}.
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,15 @@ namespace Stubs.Server.Handlers
 		public const int ItemReward = 2;
 		public const int CurrencyReward = 3;
 
-		readonly Request _request;
+		// the Account's currencies; pvp tickets ({current}) and chronitons ("energy") are the Character's
+		static readonly string[] sWallet = { "money", "premium_earnable", "premium_purchasable", "honor", "shuttle_rental_tokens" };
+		const string PvpTickets = "pvp_tickets";
+		const string Chronitons = "energy";
+		// a new item stack from a reward that names no item_type: equipment
+		const int EquipmentType = 2;
+
+		readonly PlayerState _player;
+		readonly GameServer _server;
 		readonly List<string> _playerKeys = new List<string>();
 		readonly List<string> _characterKeys = new List<string>();
 		readonly List<JsonObject> _items = new List<JsonObject>();
@@ -25,29 +34,34 @@ namespace Stubs.Server.Handlers
 		readonly List<JsonObject> _ships = new List<JsonObject>();
 		readonly JsonArray _loot = new JsonArray();
 
-		public Holdings(Request request)
+		public Holdings(Request request) : this(request.Player, request.Server)
 		{
-			_request = request;
+		}
+
+		public Holdings(PlayerState player, GameServer server)
+		{
+			_player = player;
+			_server = server;
 		}
 
 		public ServerClock Clock
 		{
-			get { return _request.Clock; }
+			get { return _server.Clock; }
 		}
 
 		public Store Store
 		{
-			get { return _request.Player.Store; }
+			get { return _player.Store; }
 		}
 
 		public JsonObject Account
 		{
-			get { return _request.Player.Player; }
+			get { return _player.Player; }
 		}
 
 		public JsonObject Character
 		{
-			get { return _request.Player.Character; }
+			get { return _player.Character; }
 		}
 
 		public JsonArray Loot
@@ -55,7 +69,7 @@ namespace Stubs.Server.Handlers
 			get { return _loot; }
 		}
 
-		// The Account's key of a currency: the client's Currency number (a Cost's "currency") or a reward's symbol.
+		// The wallet's key of a currency: the client's Currency number (a Cost's "currency") or a reward's symbol.
 		public static string CurrencyKey(string currency)
 		{
 			switch (currency)
@@ -73,9 +87,37 @@ namespace Stubs.Server.Handlers
 				case "4":
 				case "honor":
 					return "honor";
+				case "7":
+				case PvpTickets:
+					return PvpTickets;
+				case "11":
+				case "shuttle_rental_tokens":
+					return "shuttle_rental_tokens";
 				default:
 					return null;
 			}
+		}
+
+		long Balance(string key)
+		{
+			return key == PvpTickets ? JsonData.Long(JsonData.Obj(Character, PvpTickets), "current") : JsonData.Long(Account, key);
+		}
+
+		void AddToWallet(string key, long amount)
+		{
+			if (key != PvpTickets)
+			{
+				SetAccount(key, JsonData.Long(Account, key) + amount);
+				return;
+			}
+			var tickets = JsonData.Obj(Character, PvpTickets);
+			if (tickets == null)
+			{
+				tickets = JsonData.Object("current", 0);
+				Character[PvpTickets] = tickets;
+			}
+			tickets["current"] = JsonData.Long(tickets, "current") + amount;
+			CharacterChanged(PvpTickets);
 		}
 
 		// Takes a cost {currency, amount}; false (nothing taken) when the wallet holds less.
@@ -91,20 +133,25 @@ namespace Stubs.Server.Handlers
 		public bool Pay(string currency, long amount)
 		{
 			var key = CurrencyKey(currency);
-			if (key == null || JsonData.Long(Account, key) < amount)
+			if (key == null || Balance(key) < amount)
 			{
 				return false;
 			}
-			SetAccount(key, JsonData.Long(Account, key) - amount);
+			AddToWallet(key, -amount);
 			return true;
 		}
 
 		public void GiveCurrency(string currency, long amount)
 		{
+			if (currency == Chronitons)
+			{
+				SetCharacter("replay_energy_overflow", JsonData.Long(Character, "replay_energy_overflow") + amount);
+				return;
+			}
 			var key = CurrencyKey(currency);
 			if (key != null)
 			{
-				SetAccount(key, JsonData.Long(Account, key) + amount);
+				AddToWallet(key, amount);
 			}
 		}
 
@@ -120,6 +167,12 @@ namespace Stubs.Server.Handlers
 		public void SetCharacter(string key, JsonNode value)
 		{
 			Character[key] = value;
+			CharacterChanged(key);
+		}
+
+		// A field of the Character that the caller changed in place goes into the reply.
+		public void CharacterChanged(string key)
+		{
 			if (!_characterKeys.Contains(key))
 			{
 				_characterKeys.Add(key);
@@ -144,7 +197,7 @@ namespace Stubs.Server.Handlers
 		// A world item_archetype record by its id.
 		public JsonObject Archetype(long archetypeId)
 		{
-			return _request.Server.World.Get("item_archetype", archetypeId);
+			return _server.World.Get("item_archetype", archetypeId);
 		}
 
 		public JsonObject ItemOf(long archetypeId)
@@ -182,19 +235,25 @@ namespace Stubs.Server.Handlers
 			return true;
 		}
 
-		// Adds to the player's stack of an archetype (a new stack from the world's archetype record when they have none).
-		public JsonObject GiveItems(long archetypeId, long quantity)
+		// Adds to the player's stack of an archetype; a new stack takes the world's archetype record (or, for one the
+		// world does not list, the reward's own fields).
+		public JsonObject GiveItems(long archetypeId, long quantity, JsonObject reward = null)
 		{
 			var item = Store.Find("item", i => JsonData.Long(i, "archetype_id") == archetypeId);
 			if (item == null)
 			{
 				var archetype = Archetype(archetypeId);
-				item = JsonData.Object("type", JsonData.Int(archetype, "type"), "symbol", JsonData.Str(archetype, "symbol"),
-					"name", JsonData.Str(archetype, "name"), "flavor", JsonData.Str(archetype, "flavor"), "archetype_id", archetypeId,
-					"quantity", 0, "rarity", JsonData.Int(archetype, "rarity"));
-				if (archetype != null && archetype["icon"] != null)
+				var source = archetype ?? reward;
+				int type = JsonData.Int(archetype, "type");
+				if (archetype == null && reward != null)
 				{
-					item["icon"] = archetype["icon"].DeepClone();
+					type = reward.ContainsKey("item_type") ? JsonData.Int(reward, "item_type") : EquipmentType;
+				}
+				item = JsonData.Object("type", type, "symbol", JsonData.Str(source, "symbol"), "name", JsonData.Str(source, "name"),
+					"flavor", JsonData.Str(source, "flavor"), "archetype_id", archetypeId, "quantity", 0, "rarity", JsonData.Int(source, "rarity"));
+				if (source != null && source["icon"] != null)
+				{
+					item["icon"] = source["icon"].DeepClone();
 				}
 				Store.Put("item", item);
 			}
@@ -223,20 +282,41 @@ namespace Stubs.Server.Handlers
 			}
 		}
 
-		// A reward {type, id, symbol, name, rarity, quantity...} as the loot shows it, and added to the holdings.
-		public void Give(JsonObject reward)
+		static int TypeOf(JsonObject reward)
 		{
+			switch (JsonData.Str(reward, "type"))
+			{
+				case "crew":
+					return CrewReward;
+				case "item":
+					return ItemReward;
+				case "currency":
+					return CurrencyReward;
+				default:
+					return JsonData.Int(reward, "type");
+			}
+		}
+
+		// A reward (its quantity times factor) added to the holdings, and to the loot as the reply shows it: a currency
+		// (by symbol, else by its id as the Currency number), an item (id = archetype id) or a new crew member.
+		public void Give(JsonObject reward, int factor = 1)
+		{
+			if (reward == null)
+			{
+				return;
+			}
 			var given = (JsonObject)reward.DeepClone();
-			long quantity = Math.Max(1, JsonData.Long(reward, "quantity"));
+			long quantity = Math.Max(1, JsonData.Long(reward, "quantity")) * factor;
 			given["quantity"] = quantity;
-			int type = JsonData.Int(reward, "type");
+			int type = TypeOf(reward);
 			if (type == CurrencyReward)
 			{
-				GiveCurrency(JsonData.Str(reward, "symbol"), quantity);
+				var symbol = JsonData.Str(reward, "symbol");
+				GiveCurrency(symbol == Chronitons || CurrencyKey(symbol) != null ? symbol : JsonData.Str(reward, "id"), quantity);
 			}
 			else if (type == ItemReward)
 			{
-				var item = GiveItems(JsonData.Long(reward, "id"), quantity);
+				var item = GiveItems(JsonData.Long(reward, "id"), quantity, reward);
 				given["instance"] = JsonData.Object("bucket", "item", "id", JsonData.Long(item, "id"));
 			}
 			else if (type == CrewReward)
@@ -255,30 +335,49 @@ namespace Stubs.Server.Handlers
 			}
 			foreach (var reward in rewards)
 			{
-				if (reward is JsonObject)
-				{
-					Give((JsonObject)reward);
-				}
+				Give(reward as JsonObject);
 			}
 		}
 
-		// A new crew member from a record (a crew reward or a pool entry): a copy of it under a new id, unequipped.
+		// A new crew member from a record (a crew reward or a pool entry): a copy of it under a new id, unequipped, with
+		// what a reward does not name: level 1 of 100, the reward's rarity as its maximum, four empty equipment slots.
 		public JsonObject NewCrew(JsonObject record)
 		{
 			var crew = (JsonObject)record.DeepClone();
-			crew.Remove("id");
-			crew.Remove("type");
-			crew.Remove("quantity");
+			foreach (var key in new[] { "id", "type", "quantity", "full_name" })
+			{
+				crew.Remove(key);
+			}
+			int rarity = Math.Max(1, JsonData.Int(record, "rarity"));
+			crew["rarity"] = rarity;
 			if (!crew.ContainsKey("archetype_id"))
 			{
 				crew["archetype_id"] = JsonData.Long(record, "id");
 			}
-			foreach (var key in new[] { "level", "rarity", "max_rarity" })
+			if (!crew.ContainsKey("max_rarity"))
 			{
-				if (!crew.ContainsKey(key))
+				crew["max_rarity"] = rarity;
+			}
+			if (!crew.ContainsKey("level"))
+			{
+				crew["level"] = 1;
+			}
+			if (!crew.ContainsKey("max_level"))
+			{
+				crew["max_level"] = 100;
+			}
+			if (!crew.ContainsKey("equipment_slots"))
+			{
+				var slots = new JsonArray();
+				for (int i = 0; i < 4; i++)
 				{
-					crew[key] = 1;
+					slots.Add(JsonData.Object("level", 10 * (i + 1), "archetype", 0));
 				}
+				crew["equipment_slots"] = slots;
+			}
+			if (!crew.ContainsKey("equipment"))
+			{
+				crew["equipment"] = new JsonArray(0, 0, 0, 0);
 			}
 			crew["favorite"] = false;
 			crew["active_status"] = 0;
@@ -312,17 +411,27 @@ namespace Stubs.Server.Handlers
 			}
 		}
 
-		// The updates of what changed, in the order the client applies them: the Account, the Character (its fields,
-		// new crew, changed items), each changed crew and ship, then what is gone; then the loot, if any.
-		public Actions Actions()
+		// The updates of what changed, in the order the client applies them: the Account (with the whole wallet when a
+		// currency changed), the Character (its fields, new crew, changed items), each changed crew and ship, then what
+		// is gone.
+		public Actions AddTo(Actions actions)
 		{
-			var actions = new Actions();
 			if (_playerKeys.Count > 0)
 			{
 				var update = JsonData.Object("id", JsonData.Long(Account, "id"));
 				foreach (var key in _playerKeys)
 				{
 					update[key] = JsonData.Node(Account[key]);
+				}
+				if (_playerKeys.Exists(k => Array.IndexOf(sWallet, k) >= 0))
+				{
+					foreach (var key in sWallet)
+					{
+						if (Account.ContainsKey(key))
+						{
+							update[key] = JsonData.Long(Account, key);
+						}
+					}
 				}
 				actions.Update("player", update);
 			}
@@ -364,11 +473,20 @@ namespace Stubs.Server.Handlers
 				}
 				actions.DeletePart("character", gone);
 			}
-			if (_loot.Count > 0)
-			{
-				actions.Ephemeral("rewards", JsonData.Object("loot", _loot));
-			}
 			return actions;
+		}
+
+		// eph rewards{loot}, as Rewards.EphemeralResponse reads it.
+		public Actions AddLoot(Actions actions)
+		{
+			return actions.Ephemeral("rewards", JsonData.Object("loot", _loot));
+		}
+
+		// The updates, then the loot if any.
+		public Actions Actions()
+		{
+			var actions = AddTo(new Actions());
+			return _loot.Count > 0 ? AddLoot(actions) : actions;
 		}
 
 		public Reply Reply()

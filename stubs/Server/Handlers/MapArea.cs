@@ -128,14 +128,14 @@ namespace Stubs.Server.Handlers
 			{
 				cost = (int)System.Math.Max(JsonData.Double(config, "speedup_minimum_cost"), System.Math.Ceiling(left / 3600.0 * JsonData.Double(config, "speedup_cost_per_hour")));
 			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay(PremiumPurchasable, cost))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(PremiumPurchasable, cost))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			var character = request.Player.Character;
 			character["scan_speedups_today"] = JsonData.Long(character, "scan_speedups_today") + 1;
-			return Scan(request, true, grants);
+			return Scan(request, true, holdings);
 		}
 
 		// A scan a watched video pays for: no cooldown asked or started.
@@ -145,9 +145,9 @@ namespace Stubs.Server.Handlers
 		}
 
 		// What the place's next unscanned record holds: eph scan + its rewards (none left: no scan, the client's "failed").
-		static Reply Scan(Request request, bool startsCooldown, Grants grants = null)
+		static Reply Scan(Request request, bool startsCooldown, Holdings holdings = null)
 		{
-			grants = grants ?? new Grants(request.Player);
+			holdings = holdings ?? new Holdings(request);
 			var character = request.Player.Character;
 			var here = JsonData.Str(JsonData.Obj(character, "location"), "place");
 			var found = request.Player.Store.Find("scan", s => JsonData.Str(s, "place") == here && !JsonData.Bool(s, "scanned"));
@@ -160,32 +160,14 @@ namespace Stubs.Server.Handlers
 			if (found != null)
 			{
 				found["scanned"] = true;
-				grants.GiveAll(JsonData.Arr(found, "rewards"));
+				holdings.GiveAll(JsonData.Arr(found, "rewards"));
 				actions.Ephemeral("scan", JsonData.Object("name", JsonData.Str(found, "name"), "description", JsonData.Str(found, "description"),
 					"quest_given", JsonData.Long(found, "quest_given"), "given_mission", JsonData.Long(found, "given_mission"), "place_given", JsonData.Str(found, "place_given") ?? ""));
 			}
-			grants.AddTo(actions);
-			grants.AddLoot(actions);
+			holdings.AddTo(actions);
+			holdings.AddLoot(actions);
 			actions.Update("character", CharacterUpdate(request.Player, "seconds_to_scan_cooldown", "scan_speedups_today"));
 			return actions.Reply();
-		}
-
-		static JsonObject FindQuest(PlayerState player, long questId, out JsonObject mission)
-		{
-			foreach (var candidate in player.Store.All("mission"))
-			{
-				foreach (var node in JsonData.Arr(candidate, "quests") ?? new JsonArray())
-				{
-					var quest = node as JsonObject;
-					if (quest != null && JsonData.Long(quest, "id") == questId)
-					{
-						mission = candidate;
-						return quest;
-					}
-				}
-			}
-			mission = null;
-			return null;
 		}
 
 		// Replays a completed mastery level `factor` times at once: each costs the level's energy and hands out its rewards.
@@ -204,7 +186,7 @@ namespace Stubs.Server.Handlers
 		{
 			JsonObject mission;
 			long questId = request.Long("quest_id");
-			var quest = FindQuest(request.Player, questId, out mission);
+			var quest = MissionsArea.FindQuest(request.Player, questId, out mission);
 			if (quest == null)
 			{
 				return Reply.Error(404, "quest_id", "There is no quest " + questId + ".");
@@ -227,13 +209,13 @@ namespace Stubs.Server.Handlers
 				}
 				actions.Update("character", Energy.Update(character));
 			}
-			var grants = new Grants(request.Player);
+			var holdings = new Holdings(request);
 			foreach (var reward in JsonData.Arr(level, "rewards") ?? new JsonArray())
 			{
-				grants.Give(reward as JsonObject, factor);
+				holdings.Give(reward as JsonObject, factor);
 			}
-			grants.AddTo(actions);
-			return grants.AddLoot(actions).Reply();
+			holdings.AddTo(actions);
+			return holdings.AddLoot(actions).Reply();
 		}
 	}
 }

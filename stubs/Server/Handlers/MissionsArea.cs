@@ -40,7 +40,8 @@ namespace Stubs.Server.Handlers
 
 		// ---- missions and quests ----
 
-		static JsonObject FindQuest(PlayerState player, long questId, out JsonObject mission)
+		// A quest of the player's missions by id, with the mission that holds it.
+		public static JsonObject FindQuest(PlayerState player, long questId, out JsonObject mission)
 		{
 			foreach (var candidate in player.Store.All("mission"))
 			{
@@ -204,8 +205,8 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "response_index", "There is no such answer on screen " + screenId + ".");
 			}
-			var grants = new Grants(request.Player);
-			grants.GiveAll(JsonData.Arr(responses[index] as JsonObject, "loot_rewards"));
+			var holdings = new Holdings(request);
+			holdings.GiveAll(JsonData.Arr(responses[index] as JsonObject, "loot_rewards"));
 			var path = JsonData.Str(current, "current_quest_path");
 			current["current_quest_path"] = (string.IsNullOrEmpty(path) ? "" : path + ",") + screenId + "r" + index;
 			var actions = new Actions();
@@ -214,8 +215,8 @@ namespace Stubs.Server.Handlers
 				CompleteQuest(request, mission, quest, Quest(mission, questId, 0), actions, null);
 			}
 			MissionUpdate(actions, request.Player, mission);
-			grants.AddTo(actions);
-			return grants.AddLoot(actions).Reply();
+			holdings.AddTo(actions);
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		static int ScreenIndex(string screenId)
@@ -552,20 +553,20 @@ namespace Stubs.Server.Handlers
 			JsonObject mission;
 			var quest = FindQuest(request.Player, conflictId, out mission);
 			var actions = new Actions();
-			var grants = new Grants(request.Player);
+			var holdings = new Holdings(request);
 			var masteryProgress = new JsonObject();
 			if (status == ConflictSucceeded && quest != null)
 			{
 				var level = Quest(mission, conflictId, JsonData.Int(conflict, "mastery_level"));
-				grants.GiveAll(JsonData.Arr(level, "rewards"));
+				holdings.GiveAll(JsonData.Arr(level, "rewards"));
 				CompleteQuest(request, mission, quest, level, actions, masteryProgress);
 				mission["last_rewards"] = JsonData.Object("quest_id", conflictId, "rewards", JsonData.Arr(level, "rewards") == null ? new JsonArray() : JsonData.Arr(level, "rewards").DeepClone(), "doubled", false);
 				MissionUpdate(actions, request.Player, mission);
 			}
 			character["active_conflict"] = null;
 			actions.Update("character", ConflictUpdate(request.Player));
-			grants.AddTo(actions);
-			grants.AddLoot(actions);
+			holdings.AddTo(actions);
+			holdings.AddLoot(actions);
 			foreach (var pair in masteryProgress)
 			{
 				actions.Ephemeral(pair.Key, pair.Value.DeepClone());
@@ -585,10 +586,10 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "quest_id", "There are no rewards of quest " + questId + " to double.");
 			}
 			last["doubled"] = true;
-			var grants = new Grants(request.Player);
-			grants.GiveAll(JsonData.Arr(last, "rewards"));
-			var actions = grants.AddTo(new Actions());
-			return grants.AddLoot(actions).Reply();
+			var holdings = new Holdings(request);
+			holdings.GiveAll(JsonData.Arr(last, "rewards"));
+			var actions = holdings.AddTo(new Actions());
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		// ---- cadet challenges ----

@@ -216,17 +216,9 @@ namespace Stubs.Server.Handlers
 		// A ship as a battle unit (UnitSpec): its shields, hull and stats.
 		static JsonObject Unit(JsonObject ship, string model, int seed)
 		{
-			var stats = JsonData.Object(
-				"attack", JsonData.Double(ship, "attack"),
-				"attacks_per_second", Math.Max(0.5, JsonData.Double(ship, "attacks_per_second")),
-				"shield_regen", JsonData.Double(ship, "shield_regen"),
-				"crit_chance", JsonData.Double(ship, "crit_chance"),
-				"crit_bonus", JsonData.Double(ship, "crit_bonus"),
-				"accuracy", JsonData.Double(ship, "accuracy"),
-				"evasion", JsonData.Double(ship, "evasion"));
 			return JsonData.Object("model", model, "max_shields", JsonData.Double(ship, "shields"), "max_hull", JsonData.Double(ship, "hull"), "seed", seed,
 				"shields", JsonData.Double(ship, "shields"), "hull", JsonData.Double(ship, "hull"), "icon", JsonData.Obj(ship, "icon") ?? JsonData.Obj(ship, "ship_icon"),
-				"stats", stats, "actions", JsonData.Arr(ship, "actions") ?? new JsonArray());
+				"stats", ShipBattleArea.Stats(ship), "actions", JsonData.Arr(ship, "actions") ?? new JsonArray());
 		}
 
 		// eph ship_battle: the division's setup ship against the opponent's; it takes a PvP ticket.
@@ -248,8 +240,8 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "division_id", "Set up a ship for this division first.");
 			}
-			var actions = new Actions();
-			if (!RewardGrants.Pay(request.Player, JsonData.Object("currency", 7, "amount", 1), actions))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay("pvp_tickets", 1))
 			{
 				return Reply.NotEnoughCurrency();
 			}
@@ -259,9 +251,8 @@ namespace Stubs.Server.Handlers
 				"player", Unit(ship, JsonData.Str(ship, "model") ?? JsonData.Str(ship, "symbol"), 1),
 				"enemy", Unit(enemyShip, JsonData.Str(enemyShip, "model") ?? "enemy", 2),
 				"config", new JsonObject(), "time_limit", 180);
-			ShipBattleArea.Begin(request.Player, battle, JsonData.Object("division_id", JsonData.Long(division, "id"), "opponent_id", request.Long("opponent_id")));
 			ShipBattleArea.Begin(request.Player, battle, JsonData.Object("division_id", JsonData.Long(division, "id"), "opponent_id", JsonData.Long(other, "dbid")));
-			return actions.Ephemeral("ship_battle", battle).Reply();
+			return holdings.AddTo(new Actions()).Ephemeral("ship_battle", battle).Reply();
 		}
 
 		// The end of an arena battle (ship_battle/complete): a winner ranked below the beaten player takes their rank and

@@ -29,29 +29,11 @@ namespace Stubs.Server.Handlers
 			player.Store.Put("ship_battle", JsonData.Object("id", BattleId, "battle", battle.DeepClone(), "source", source));
 		}
 
-		// A mission's quest (in the player's missions) by id, with the mission that holds it.
-		static JsonObject FindQuest(Request request, long questId, out JsonObject mission)
-		{
-			foreach (var candidate in request.Player.Store.All("mission"))
-			{
-				foreach (var node in JsonData.Arr(candidate, "quests") ?? new JsonArray())
-				{
-					if (JsonData.Long(node as JsonObject, "id") == questId)
-					{
-						mission = candidate;
-						return (JsonObject)node;
-					}
-				}
-			}
-			mission = null;
-			return null;
-		}
-
 		static Reply StartForQuest(Request request)
 		{
 			long questId = request.Long("quest_id");
 			JsonObject mission;
-			var quest = FindQuest(request, questId, out mission);
+			var quest = MissionsArea.FindQuest(request.Player, questId, out mission);
 			if (quest == null || JsonData.Str(quest, "quest_type") != "ShipBattleQuest")
 			{
 				return Holdings.Unknown("quest_id", "ship battle quest", questId);
@@ -153,7 +135,8 @@ namespace Stubs.Server.Handlers
 			return roster;
 		}
 
-		static JsonObject Stats(JsonObject source)
+		// A unit's stats (UnitSpec) from a ship's or an opponent's fields.
+		public static JsonObject Stats(JsonObject source)
 		{
 			return JsonData.Object(
 				"attack", JsonData.Double(source, "attack"),
@@ -204,25 +187,18 @@ namespace Stubs.Server.Handlers
 				"icon", opponent["ship_icon"], "stats", Stats(opponent), "actions", JsonData.Arr(opponent, "actions") ?? new JsonArray());
 		}
 
-		// Chronitons as the client counts them: the overflow over the maximum, else what has regenerated since the basis.
+		// The battle's chronitons (Energy); what they leave goes into the reply.
 		static bool PayEnergy(Holdings holdings, int cost)
 		{
-			var character = holdings.Character;
-			int max = JsonData.Int(character, "replay_energy_max");
-			int rate = Math.Max(1, JsonData.Int(character, "replay_energy_rate"));
-			int overflow = JsonData.Int(character, "replay_energy_overflow");
-			int balance = overflow > 0 ? overflow + max : Math.Min(max, JsonData.Int(character, "seconds_from_replay_energy_basis") / rate);
-			if (cost <= 0)
-			{
-				return true;
-			}
-			if (balance < cost)
+			if (!Energy.Spend(holdings.Character, cost))
 			{
 				return false;
 			}
-			int left = balance - cost;
-			holdings.SetCharacter("replay_energy_overflow", Math.Max(0, left - max));
-			holdings.SetCharacter("seconds_from_replay_energy_basis", Math.Min(left, max) * rate);
+			if (cost > 0)
+			{
+				holdings.CharacterChanged("replay_energy_overflow");
+				holdings.CharacterChanged("seconds_from_replay_energy_basis");
+			}
 			return true;
 		}
 
@@ -248,7 +224,7 @@ namespace Stubs.Server.Handlers
 				return PvpArea.Complete(request, source, result == "player_won");
 			}
 			JsonObject mission = null;
-			var quest = source != null && source.ContainsKey("quest_id") ? FindQuest(request, JsonData.Long(source, "quest_id"), out mission) : null;
+			var quest = source != null && source.ContainsKey("quest_id") ? MissionsArea.FindQuest(request.Player, JsonData.Long(source, "quest_id"), out mission) : null;
 			if (quest == null || result != "player_won")
 			{
 				return holdings.Actions().Ephemeral("rewards", JsonData.Object("loot", new JsonArray())).Reply();
@@ -284,7 +260,7 @@ namespace Stubs.Server.Handlers
 		static Reply ReplayDescription(Request request)
 		{
 			JsonObject mission;
-			var quest = FindQuest(request, request.Long("quest_id"), out mission);
+			var quest = MissionsArea.FindQuest(request.Player, request.Long("quest_id"), out mission);
 			if (quest == null || JsonData.Str(quest, "quest_type") != "ShipBattleQuest")
 			{
 				return Holdings.Unknown("quest_id", "ship battle quest", request.Long("quest_id"));

@@ -2,7 +2,6 @@
 // shuttle_adventure, "shuttles"); state 0 open, 1 in process, 2 completed. Starting one puts its crew on it for the
 // adventure's completes_in_seconds; completing it frees the crew and, on success, hands out its rewards.
 using System;
-using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
 namespace Stubs.Server.Handlers
@@ -92,33 +91,22 @@ namespace Stubs.Server.Handlers
 			}
 			var slots = JsonData.Arr(shuttle, "slots") ?? new JsonArray();
 			var ids = request.Longs("crew_ids");
-			var crew = new List<JsonObject>();
-			for (int i = 0; i < ids.Count; i++)
+			ids.RemoveAll(i => i == 0);
+			Reply refusal;
+			var crew = CrewDuty.Idle(player, ids, out refusal);
+			if (crew == null)
 			{
-				if (ids[i] == 0)
-				{
-					continue;
-				}
-				var member = player.Store.Get("crew", ids[i]);
-				if (member == null)
-				{
-					return Reply.Error(400, "crew_ids", "There is no crew " + ids[i] + ".");
-				}
-				if (JsonData.Int(member, "active_status") != 0 || crew.Contains(member))
-				{
-					return Reply.Error(400, "crew_ids", JsonData.Str(member, "name") + " is busy.");
-				}
-				crew.Add(member);
+				return refusal;
 			}
 			if (crew.Count == 0 || crew.Count > slots.Count)
 			{
 				return Reply.Error(400, "crew_ids", "Send one crew member for each slot of the shuttle.");
 			}
 			bool rental = request.Bool("rental");
-			var grants = new Grants(player);
+			var holdings = new Holdings(request);
 			if (rental)
 			{
-				if (!grants.Pay("shuttle_rental_tokens", 1) && !grants.Pay(RentalCost(player)))
+				if (!holdings.Pay("shuttle_rental_tokens", 1) && !holdings.Pay(RentalCost(player)))
 				{
 					return Reply.NotEnoughCurrency();
 				}
@@ -143,16 +131,13 @@ namespace Stubs.Server.Handlers
 			shuttle["expires_in"] = JsonData.Timer(request.Clock, Math.Max(1, JsonData.Double(adventure, "completes_in_seconds")));
 			shuttle["displayed_percent_success"] = request.Get("displayed_percent_success", "");
 			var crewIds = new JsonArray();
-			var actions = grants.AddTo(new Actions());
-			for (int i = 0; i < crew.Count; i++)
+			foreach (var member in crew)
 			{
-				crew[i]["active_status"] = OnShuttle;
-				crew[i]["active_id"] = id;
-				crew[i]["active_index"] = i;
-				crewIds.Add(JsonData.Long(crew[i], "id"));
-				actions.Update("crew", JsonData.Object("id", JsonData.Long(crew[i], "id"), "active_status", OnShuttle, "active_id", id, "active_index", i));
+				crewIds.Add(JsonData.Long(member, "id"));
 			}
 			shuttle["crew_ids"] = crewIds;
+			var actions = holdings.AddTo(new Actions());
+			CrewDuty.Send(actions, crew, OnShuttle, id);
 			if (usedItem != null)
 			{
 				actions.Update("character", JsonData.Object("id", JsonData.Long(player.Character, "id"), "items", JsonData.Array(new[] { usedItem })));
@@ -179,7 +164,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// Frees the crew, hands out the rewards on success, and opens the shuttle again for its next mission.
-		static Reply Finish(Request request, JsonObject adventure, JsonObject shuttle, Grants grants)
+		static Reply Finish(Request request, JsonObject adventure, JsonObject shuttle, Holdings holdings)
 		{
 			var player = request.Player;
 			bool success = Succeeds(shuttle);
@@ -190,59 +175,59 @@ namespace Stubs.Server.Handlers
 				var member = player.Store.Get("crew", node.GetValue<long>());
 				if (member != null)
 				{
-					member["active_status"] = 0;
-					member["active_id"] = 0;
-					member["active_index"] = 0;
-					actions.Update("crew", JsonData.Object("id", JsonData.Long(member, "id"), "active_status", 0, "active_id", 0, "active_index", 0));
+					CrewDuty.Free(actions, member);
 				}
 			}
 			if (success)
 			{
-				grants.GiveAll(JsonData.Arr(shuttle, "rewards"));
+				holdings.GiveAll(JsonData.Arr(shuttle, "rewards"));
 			}
-			shuttle["state"] = Open;
-			shuttle["is_rental"] = false;
-			shuttle["expires_in"] = JsonData.Timer(request.Clock, 86400);
-			shuttle.Remove("crew_ids");
-			shuttle.Remove("displayed_percent_success");
-			grants.AddTo(actions);
+			Reopen(request, shuttle);
+			holdings.AddTo(actions);
 			ShuttleUpdates(actions, adventure, shuttle);
-			grants.AddLoot(actions);
+			holdings.AddLoot(actions);
 			var message = success ? "The away team of " + JsonData.Str(shuttle, "name") + " succeeded." : "The away team of " + JsonData.Str(shuttle, "name") + " failed.";
 			actions.Ephemeral("shuttle_results", JsonData.Object("success", success, "message", message, "crew", crewIds.DeepClone()));
 			return actions.Reply();
 		}
 
-		static JsonObject InProcessShuttle(Request request, out JsonObject adventure, out Reply refusal)
+		// The shuttle is open for its next mission, a day from now.
+		static void Reopen(Request request, JsonObject shuttle)
+		{
+			shuttle["state"] = Open;
+			shuttle["is_rental"] = false;
+			shuttle["expires_in"] = JsonData.Timer(request.Clock, 86400);
+			shuttle.Remove("crew_ids");
+			shuttle.Remove("displayed_percent_success");
+		}
+
+		// The call goes on with the shuttle shuttle_id (and its adventure) when it is on a mission or back from one.
+		static Reply OnMission(Request request, Func<JsonObject, JsonObject, Reply> then)
 		{
 			long id = request.Long("shuttle_id");
+			JsonObject adventure;
 			var shuttle = FindShuttle(request.Player, id, out adventure);
-			refusal = null;
 			if (shuttle == null)
 			{
-				refusal = Reply.Error(404, "shuttle_id", "There is no shuttle " + id + ".");
+				return Reply.Error(404, "shuttle_id", "There is no shuttle " + id + ".");
 			}
-			else if (JsonData.Int(shuttle, "state") != InProcess && JsonData.Int(shuttle, "state") != Completed)
+			if (JsonData.Int(shuttle, "state") != InProcess && JsonData.Int(shuttle, "state") != Completed)
 			{
-				refusal = Reply.Error(400, "shuttle_id", "This shuttle is not on a mission.");
+				return Reply.Error(400, "shuttle_id", "This shuttle is not on a mission.");
 			}
-			return refusal == null ? shuttle : null;
+			return then(adventure, shuttle);
 		}
 
 		static Reply Complete(Request request)
 		{
-			JsonObject adventure;
-			Reply refusal;
-			var shuttle = InProcessShuttle(request, out adventure, out refusal);
-			if (shuttle == null)
+			return OnMission(request, (adventure, shuttle) =>
 			{
-				return refusal;
-			}
-			if (JsonData.Int(shuttle, "state") == InProcess && JsonData.SecondsLeft(shuttle, "expires_in", request.Clock) > 0)
-			{
-				return Reply.Error(400, "shuttle_id", "This shuttle is not back yet.");
-			}
-			return Finish(request, adventure, shuttle, new Grants(request.Player));
+				if (JsonData.Int(shuttle, "state") == InProcess && JsonData.SecondsLeft(shuttle, "expires_in", request.Clock) > 0)
+				{
+					return Reply.Error(400, "shuttle_id", "This shuttle is not back yet.");
+				}
+				return Finish(request, adventure, shuttle, new Holdings(request));
+			});
 		}
 
 		// The cost of the time left, from the server config's shuttle_adventures prices (per minute, at least the minimum).
@@ -259,33 +244,22 @@ namespace Stubs.Server.Handlers
 
 		static Reply Speedup(Request request)
 		{
-			JsonObject adventure;
-			Reply refusal;
-			var shuttle = InProcessShuttle(request, out adventure, out refusal);
-			if (shuttle == null)
+			return OnMission(request, (adventure, shuttle) =>
 			{
-				return refusal;
-			}
-			var grants = new Grants(request.Player);
-			int cost = SpeedupCost(request.Server, JsonData.SecondsLeft(shuttle, "expires_in", request.Clock));
-			if (!grants.Pay("premium_purchasable", cost))
-			{
-				return Reply.NotEnoughCurrency();
-			}
-			return Finish(request, adventure, shuttle, grants);
+				var holdings = new Holdings(request);
+				int cost = SpeedupCost(request.Server, JsonData.SecondsLeft(shuttle, "expires_in", request.Clock));
+				if (!holdings.Pay("premium_purchasable", cost))
+				{
+					return Reply.NotEnoughCurrency();
+				}
+				return Finish(request, adventure, shuttle, holdings);
+			});
 		}
 
 		// After a watched ad: the shuttle is back at once.
 		static Reply SpeedupWithAd(Request request)
 		{
-			JsonObject adventure;
-			Reply refusal;
-			var shuttle = InProcessShuttle(request, out adventure, out refusal);
-			if (shuttle == null)
-			{
-				return refusal;
-			}
-			return Finish(request, adventure, shuttle, new Grants(request.Player));
+			return OnMission(request, (adventure, shuttle) => Finish(request, adventure, shuttle, new Holdings(request)));
 		}
 
 		static Reply RentalCost(Request request)
@@ -317,13 +291,13 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "shuttle_bays", "No more shuttle bays can be bought.");
 			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay(JsonData.Obj(character, "next_shuttle_bay_cost")))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(JsonData.Obj(character, "next_shuttle_bay_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			character["shuttle_bays"] = JsonData.Int(character, "shuttle_bays") + 1;
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			actions.Update("character", JsonData.Object("id", JsonData.Long(character, "id"),
 				"shuttle_bays", JsonData.Int(character, "shuttle_bays"),
 				"next_shuttle_bay_cost", JsonData.Obj(character, "next_shuttle_bay_cost"),
@@ -358,11 +332,7 @@ namespace Stubs.Server.Handlers
 			}
 			var shuttle = (JsonObject)shuttles[0].DeepClone();
 			shuttle["id"] = newId + 1;
-			shuttle["state"] = Open;
-			shuttle["is_rental"] = false;
-			shuttle["expires_in"] = JsonData.Timer(request.Clock, 86400);
-			shuttle.Remove("crew_ids");
-			shuttle.Remove("displayed_percent_success");
+			Reopen(request, shuttle);
 			shuttles.Add(shuttle);
 			item["quantity"] = JsonData.Long(item, "quantity") - 1;
 			var actions = new Actions();

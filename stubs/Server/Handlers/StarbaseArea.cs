@@ -164,13 +164,13 @@ namespace Stubs.Server.Handlers
 			{
 				return NoStarbase();
 			}
-			var actions = new Actions();
-			if (!RewardGrants.Pay(request.Player, JsonData.Obj(starbase, "donation_reset_cost"), actions))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(JsonData.Obj(starbase, "donation_reset_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			starbase["donations_today"] = 0;
-			return StarbaseAndRooms(request, actions).Reply();
+			return StarbaseAndRooms(request, holdings.AddTo(new Actions())).Reply();
 		}
 
 		// A leader or officer starts a room's upgrade once its donations are all in.
@@ -239,13 +239,13 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "room_id", "There is no upgrade to speed up.");
 			}
 			int cost = JsonData.Int(starbase, "acceleration_cost") * (int)Math.Ceiling(left / Math.Max(1, JsonData.Double(starbase, "acceleration_rate")));
-			var actions = new Actions();
-			if (!RewardGrants.Pay(request.Player, JsonData.Object("currency", 3, "amount", cost), actions))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(JsonData.Object("currency", 3, "amount", cost)))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			room["upgrade_finish_in"] = JsonData.Timer(request.Clock, 0);
-			return StarbaseAndRooms(request, actions).Reply();
+			return StarbaseAndRooms(request, holdings.AddTo(new Actions())).Reply();
 		}
 
 		static Reply SetRecommended(Request request)

@@ -111,7 +111,7 @@ namespace Stubs.Server.Handlers
 		// A gift ("gift" true) spends the player's granted entitlement gift_direct_game_item:<symbol> instead of the cost.
 		static Reply Buy(Request request, string symbol, JsonObject cost, JsonArray rewards)
 		{
-			var grants = new Grants(request.Player);
+			var holdings = new Holdings(request);
 			var actions = new Actions();
 			if (request.Bool("gift"))
 			{
@@ -121,26 +121,26 @@ namespace Stubs.Server.Handlers
 				}
 				actions.Update("player", JsonData.Object("id", JsonData.Long(request.Player.Player, "id"), "entitlements", JsonData.Obj(request.Player.Player, "entitlements")));
 			}
-			else if (!grants.Pay(cost))
+			else if (!holdings.Pay(cost))
 			{
 				return Reply.NotEnoughCurrency();
 			}
-			GiveAll(request.Player, grants, rewards);
-			return grants.AddLoot(grants.AddTo(actions)).Reply();
+			GiveAll(holdings, rewards);
+			return holdings.AddLoot(holdings.AddTo(actions)).Reply();
 		}
 
-		// Rewards through Grants; a pack becomes one of the Character's open_packs to choose from (pack/choose).
-		static void GiveAll(PlayerState player, Grants grants, JsonArray rewards)
+		// Rewards through Holdings; a pack becomes one of the Character's open_packs to choose from (pack/choose).
+		static void GiveAll(Holdings holdings, JsonArray rewards)
 		{
 			foreach (var node in rewards ?? new JsonArray())
 			{
 				var reward = node as JsonObject;
 				if (JsonData.Str(reward, "type") != "pack")
 				{
-					grants.Give(reward, 1);
+					holdings.Give(reward);
 					continue;
 				}
-				var character = player.Character;
+				var character = holdings.Character;
 				var packs = JsonData.Arr(character, "open_packs");
 				if (packs == null)
 				{
@@ -156,8 +156,7 @@ namespace Stubs.Server.Handlers
 				var loot = (JsonObject)reward.DeepClone();
 				loot.Remove("choices");
 				loot["instance"] = JsonData.Object("bucket", "open_packs", "id", id);
-				grants.Loot.Add(loot);
-				grants.CharacterChanged();
+				holdings.Loot.Add(loot);
 			}
 		}
 
@@ -226,19 +225,25 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "symbol", "There is no gift of '" + symbol + "' to claim.");
 			}
-			var grants = new Grants(request.Player);
+			var holdings = new Holdings(request);
 			foreach (var bundle in BundlesOf(request.Server))
 			{
 				if (JsonData.Str(bundle, "symbol") == symbol)
 				{
-					foreach (var obtain in JsonData.Arr(bundle, "obtain") ?? new JsonArray())
-					{
-						grants.GiveCurrency(JsonData.Str(obtain as JsonObject, "currency"), JsonData.Int(obtain as JsonObject, "amount"));
-					}
+					GiveBundle(holdings, bundle);
 				}
 			}
 			var actions = new Actions().Update("player", JsonData.Object("id", JsonData.Long(request.Player.Player, "id"), "entitlements", JsonData.Obj(request.Player.Player, "entitlements")));
-			return grants.AddTo(actions).Reply();
+			return holdings.AddTo(actions).Reply();
+		}
+
+		// The currencies a currency bundle obtains.
+		static void GiveBundle(Holdings holdings, JsonObject bundle)
+		{
+			foreach (var obtain in JsonData.Arr(bundle, "obtain") ?? new JsonArray())
+			{
+				holdings.GiveCurrency(JsonData.Str(obtain as JsonObject, "currency"), JsonData.Int(obtain as JsonObject, "amount"));
+			}
 		}
 
 		static List<JsonObject> BundlesOf(GameServer server)
@@ -256,7 +261,7 @@ namespace Stubs.Server.Handlers
 		// target (Account.currency_exchanges: amount + bonus for schedule[exchanges_today] of the input each time).
 		static Reply Exchange(Request request)
 		{
-			var source = Grants.CurrencyKey(request.Get("source"));
+			var source = Holdings.CurrencyKey(request.Get("source"));
 			var target = request.Get("target");
 			int count = request.Int("count");
 			var account = request.Player.Player;
@@ -264,8 +269,8 @@ namespace Stubs.Server.Handlers
 			foreach (var node in JsonData.Arr(account, "currency_exchanges") ?? new JsonArray())
 			{
 				var candidate = node as JsonObject;
-				if (Grants.CurrencyKey(CurrencyName(JsonData.Str(candidate, "output"))) == Grants.CurrencyKey(target)
-					&& Grants.CurrencyKey(CurrencyName(JsonData.Str(candidate, "input"))) == source)
+				if (Holdings.CurrencyKey(CurrencyName(JsonData.Str(candidate, "output"))) == Holdings.CurrencyKey(target)
+					&& Holdings.CurrencyKey(CurrencyName(JsonData.Str(candidate, "input"))) == source)
 				{
 					exchange = candidate;
 				}
@@ -286,19 +291,19 @@ namespace Stubs.Server.Handlers
 			{
 				input += (int)schedule[Math.Min(done + i, schedule.Count - 1)].GetValue<double>();
 			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay(source, input))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(source, input))
 			{
 				return Reply.NotEnoughCurrency();
 			}
-			grants.GiveCurrency(target, (JsonData.Int(exchange, "amount") + JsonData.Int(exchange, "bonus")) * count);
+			holdings.GiveCurrency(target, (JsonData.Int(exchange, "amount") + JsonData.Int(exchange, "bonus")) * count);
 			exchange["exchanges_today"] = done + count;
-			var actions = grants.AddTo(new Actions());
+			var actions = holdings.AddTo(new Actions());
 			actions.Update("player", JsonData.Object("id", JsonData.Long(account, "id"), "currency_exchanges", JsonData.Arr(account, "currency_exchanges")));
 			return actions.Reply();
 		}
 
-		// The Currency enum's name or number as the exchange records write it, as Grants knows currencies.
+		// The Currency enum's name or number as the exchange records write it, as Holdings knows currencies.
 		static string CurrencyName(string currency)
 		{
 			switch (currency)
@@ -336,11 +341,11 @@ namespace Stubs.Server.Handlers
 				parameters = parameters ?? new JsonObject();
 				parameters["claimed_today"] = "true";
 				card["params"] = parameters;
-				var grants = new Grants(request.Player);
+				var holdings = new Holdings(request);
 				int amount;
 				int.TryParse(JsonData.Str(parameters, "amount"), out amount);
-				grants.GiveCurrency(JsonData.Str(parameters, "currency") ?? "premium_purchasable", amount);
-				var actions = grants.AddTo(new Actions());
+				holdings.GiveCurrency(JsonData.Str(parameters, "currency") ?? "premium_purchasable", amount);
+				var actions = holdings.AddTo(new Actions());
 				actions.Update("player", JsonData.Object("id", JsonData.Long(request.Player.Player, "id"), "entitlements", entitlements));
 				return actions.Reply();
 			}
@@ -406,13 +411,13 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "dabo", "There is no spin left until the wheel resets.");
 			}
-			var grants = new Grants(request.Player);
-			if (!request.Bool("with_ad") && !grants.Pay(cost))
+			var holdings = new Holdings(request);
+			if (!request.Bool("with_ad") && !holdings.Pay(cost))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			prize["claimed"] = true;
-			grants.Give(JsonData.Obj(prize, "reward"), 1);
+			holdings.Give(JsonData.Obj(prize, "reward"));
 			bool anyLeft = false;
 			foreach (var node in JsonData.Arr(dabo, "drops"))
 			{
@@ -422,8 +427,8 @@ namespace Stubs.Server.Handlers
 			{
 				dabo["next_spin_cost"] = null;
 			}
-			var actions = UpdateDabo(grants.AddTo(new Actions()), request.Player, dabo);
-			return grants.AddLoot(actions).Reply();
+			var actions = UpdateDabo(holdings.AddTo(new Actions()), request.Player, dabo);
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		// id: one of the Character's open_packs; choice: the index of the crew chosen from its choices.
@@ -451,10 +456,10 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "choice", "Choose one of the pack's " + choices.Count + " crew.");
 			}
 			packs.Remove(pack);
-			var grants = new Grants(request.Player);
-			grants.Give((JsonObject)choices[choice], 1);
+			var holdings = new Holdings(request);
+			holdings.Give((JsonObject)choices[choice]);
 			var actions = new Actions().DeletePart("character", JsonData.Object("id", JsonData.Long(character, "id"), "open_packs", new JsonArray(JsonData.Object("id", id))));
-			return grants.AddLoot(grants.AddTo(actions)).Reply();
+			return holdings.AddLoot(holdings.AddTo(actions)).Reply();
 		}
 
 		// Platform payments: {"txid"} for a listing; its end answers {"success"}.
@@ -508,15 +513,12 @@ namespace Stubs.Server.Handlers
 			var player = request.Server.FindPlayer(request.Identity.dbid);
 			if (player != null)
 			{
-				var grants = new Grants(player);
+				var holdings = new Holdings(player, request.Server);
 				foreach (var bundle in BundlesOf(request.Server))
 				{
 					if (JsonData.Str(bundle, "symbol") == request.Get("sku") || JsonData.Str(bundle, "symbol") == JsonData.Str(transaction, "listing"))
 					{
-						foreach (var obtain in JsonData.Arr(bundle, "obtain") ?? new JsonArray())
-						{
-							grants.GiveCurrency(JsonData.Str(obtain as JsonObject, "currency"), JsonData.Int(obtain as JsonObject, "amount"));
-						}
+						GiveBundle(holdings, bundle);
 						break;
 					}
 				}

@@ -2,7 +2,6 @@
 // voyage_id and index) and the voyage on offer (voyage_description). A voyage is started, then recalled (home after as
 // long as it has been out) or failed (hp 0, revived or abandoned), completed, and claimed, which frees its crew.
 using System;
-using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
 namespace Stubs.Server.Handlers
@@ -91,8 +90,13 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "crew_ids", "Each crew slot needs a crew member.");
 			}
+			Reply refusal;
+			var crew = CrewDuty.Idle(player, ids, out refusal);
+			if (crew == null)
+			{
+				return refusal;
+			}
 			var config = request.Server.World.First("config");
-			var crew = new List<JsonObject>();
 			int hp = JsonData.Int(ship, "antimatter");
 			if (HasTrait(ship, JsonData.Str(description, "ship_trait")))
 			{
@@ -104,18 +108,9 @@ namespace Stubs.Server.Handlers
 			{
 				aggregates[skill] = JsonData.Object("core", 0, "range_min", 0, "range_max", 0);
 			}
-			for (int i = 0; i < ids.Count; i++)
+			for (int i = 0; i < crew.Count; i++)
 			{
-				var member = player.Store.Get("crew", ids[i]);
-				if (member == null)
-				{
-					return Reply.Error(400, "crew_ids", "There is no crew " + ids[i] + ".");
-				}
-				if (JsonData.Int(member, "active_status") != 0 || crew.Contains(member))
-				{
-					return Reply.Error(400, "crew_ids", JsonData.Str(member, "name") + " is busy.");
-				}
-				crew.Add(member);
+				var member = crew[i];
 				var slot = (JsonObject)slots[i].DeepClone();
 				slot["crew"] = member.DeepClone();
 				voyageSlots.Add(slot);
@@ -155,13 +150,7 @@ namespace Stubs.Server.Handlers
 			player.Store.Put("voyage_narrative", JsonData.Object("voyage_id", id, "index", 0, "encounter_type", "flavor", "event_time", 0,
 				"text", JsonData.Str(voyage, "name") + " leaves on " + JsonData.Str(description, "name") + "."));
 			var actions = new Actions();
-			for (int i = 0; i < crew.Count; i++)
-			{
-				crew[i]["active_status"] = OnVoyage;
-				crew[i]["active_id"] = id;
-				crew[i]["active_index"] = i;
-				actions.Update("crew", JsonData.Object("id", JsonData.Long(crew[i], "id"), "active_status", OnVoyage, "active_id", id, "active_index", i));
-			}
+			CrewDuty.Send(actions, crew, OnVoyage, id);
 			actions.Update("character", CharacterUpdate(player, "voyage", Shown(request, voyage)));
 			return actions.Reply();
 		}
@@ -180,15 +169,29 @@ namespace Stubs.Server.Handlers
 
 		static JsonObject FindVoyage(Request request, out Reply refusal)
 		{
-			long id = request.Long("voyage_status_id");
-			var voyage = request.Player.Store.Get("voyage", id);
-			refusal = voyage == null ? Reply.Error(404, "voyage_status_id", "There is no voyage " + id + ".") : null;
-			return voyage;
+			return FindVoyage(request, v => true, null, out refusal);
 		}
 
-		static Reply Refuse(string message)
+		// The voyage voyage_status_id, when the call may act on it (allowed: its state); null and the refusal otherwise.
+		static JsonObject FindVoyage(Request request, Predicate<JsonObject> allowed, string message, out Reply refusal)
 		{
-			return Reply.Error(400, "voyage_status_id", message);
+			long id = request.Long("voyage_status_id");
+			var voyage = request.Player.Store.Get("voyage", id);
+			refusal = null;
+			if (voyage == null)
+			{
+				refusal = Reply.Error(404, "voyage_status_id", "There is no voyage " + id + ".");
+			}
+			else if (!allowed(voyage))
+			{
+				refusal = Reply.Error(400, "voyage_status_id", message);
+			}
+			return refusal == null ? voyage : null;
+		}
+
+		static JsonObject FindVoyage(Request request, string state, string message, out Reply refusal)
+		{
+			return FindVoyage(request, v => IsState(v, state), message, out refusal);
 		}
 
 		static bool IsState(JsonObject voyage, string state)
@@ -233,14 +236,10 @@ namespace Stubs.Server.Handlers
 		static Reply Recall(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, v => IsState(v, "started") || (IsState(v, "failed") && JsonData.Int(v, "hp") > 0), "Only a voyage under way can be recalled.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
-			}
-			if (!IsState(voyage, "started") && !(IsState(voyage, "failed") && JsonData.Int(voyage, "hp") > 0))
-			{
-				return Refuse("Only a voyage under way can be recalled.");
 			}
 			voyage["voyage_duration"] = JsonData.Double(Shown(request, voyage), "voyage_duration");
 			voyage["state"] = "recalled";
@@ -252,18 +251,14 @@ namespace Stubs.Server.Handlers
 		static Reply Complete(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, "recalled", "Only a recalled voyage completes.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
 			}
-			if (!IsState(voyage, "recalled"))
-			{
-				return Refuse("Only a recalled voyage completes.");
-			}
 			if (JsonData.SecondsLeft(voyage, "recall_time_left", request.Clock) > 0)
 			{
-				return Refuse("The voyage is not home yet.");
+				return Reply.Error(400, "voyage_status_id", "The voyage is not home yet.");
 			}
 			voyage["state"] = "completed";
 			voyage["recall_time_left"] = 0;
@@ -274,37 +269,29 @@ namespace Stubs.Server.Handlers
 		static Reply Speedup(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, "recalled", "Only a recalled voyage can be sped up.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
 			}
-			if (!IsState(voyage, "recalled"))
-			{
-				return Refuse("Only a recalled voyage can be sped up.");
-			}
-			var grants = new Grants(request.Player);
-			if (JsonData.SecondsLeft(voyage, "recall_time_left", request.Clock) > 0 && !grants.Pay(JsonData.Obj(voyage, "speedup_cost")))
+			var holdings = new Holdings(request);
+			if (JsonData.SecondsLeft(voyage, "recall_time_left", request.Clock) > 0 && !holdings.Pay(JsonData.Obj(voyage, "speedup_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
 			voyage["state"] = "completed";
 			voyage["recall_time_left"] = 0;
-			return VoyageReply(request, voyage, grants.AddTo(new Actions()));
+			return VoyageReply(request, voyage, holdings.AddTo(new Actions()));
 		}
 
 		// A failed voyage (no antimatter left) is given up: it ends without its rewards.
 		static Reply Abandon(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, "failed", "Only a failed voyage can be abandoned.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
-			}
-			if (!IsState(voyage, "failed"))
-			{
-				return Refuse("Only a failed voyage can be abandoned.");
 			}
 			voyage["state"] = "completed";
 			voyage["hp"] = 0;
@@ -319,10 +306,7 @@ namespace Stubs.Server.Handlers
 			long id = JsonData.Long(voyage, "id");
 			foreach (var member in player.Store.FindAll("crew", c => JsonData.Int(c, "active_status") == OnVoyage && JsonData.Long(c, "active_id") == id))
 			{
-				member["active_status"] = 0;
-				member["active_id"] = 0;
-				member["active_index"] = 0;
-				actions.Update("crew", JsonData.Object("id", JsonData.Long(member, "id"), "active_status", 0, "active_id", 0, "active_index", 0));
+				CrewDuty.Free(actions, member);
 			}
 			foreach (var entry in player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id))
 			{
@@ -337,78 +321,62 @@ namespace Stubs.Server.Handlers
 		static Reply ClaimRewards(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, v => IsState(v, "completed") && JsonData.Int(v, "hp") > 0, "Only a voyage that came home has rewards to claim.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
 			}
-			if (!IsState(voyage, "completed") || JsonData.Int(voyage, "hp") <= 0)
-			{
-				return Refuse("Only a voyage that came home has rewards to claim.");
-			}
-			var grants = new Grants(request.Player);
-			grants.GiveAll(JsonData.Arr(JsonData.Obj(voyage, "pending_rewards"), "loot"));
-			var actions = grants.AddTo(new Actions());
+			var holdings = new Holdings(request);
+			holdings.GiveAll(JsonData.Arr(JsonData.Obj(voyage, "pending_rewards"), "loot"));
+			var actions = holdings.AddTo(new Actions());
 			End(request, voyage, actions);
-			return grants.AddLoot(actions).Reply();
+			return holdings.AddLoot(actions).Reply();
 		}
 
 		static Reply ClaimAsFailed(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, v => IsState(v, "completed") && JsonData.Int(v, "hp") <= 0, "Only a voyage that failed ends this way.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
 			}
-			if (!IsState(voyage, "completed") || JsonData.Int(voyage, "hp") > 0)
-			{
-				return Refuse("Only a voyage that failed ends this way.");
-			}
 			return End(request, voyage, new Actions()).Reply();
 		}
 
-		static Reply Revived(Request request, JsonObject voyage, Grants grants, Actions actions)
+		static Reply Revived(Request request, JsonObject voyage, Holdings holdings, Actions actions)
 		{
 			voyage["state"] = "started";
 			voyage["hp"] = JsonData.Int(voyage, "max_hp");
 			voyage["started_at"] = JsonData.Timer(request.Clock, -JsonData.Double(voyage, "voyage_duration"));
-			return VoyageReply(request, voyage, grants.AddTo(actions));
+			return VoyageReply(request, voyage, holdings.AddTo(actions));
 		}
 
 		// A failed voyage goes on with its antimatter full again, for its revive cost.
 		static Reply Revive(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, "failed", "Only a failed voyage can be revived.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
 			}
-			if (!IsState(voyage, "failed"))
-			{
-				return Refuse("Only a failed voyage can be revived.");
-			}
-			var grants = new Grants(request.Player);
-			if (!grants.Pay(JsonData.Obj(voyage, "revive_cost")))
+			var holdings = new Holdings(request);
+			if (!holdings.Pay(JsonData.Obj(voyage, "revive_cost")))
 			{
 				return Reply.NotEnoughCurrency();
 			}
-			return Revived(request, voyage, grants, new Actions());
+			return Revived(request, voyage, holdings, new Actions());
 		}
 
 		// As revive, using one item of that archetype instead of the cost.
 		static Reply ReviveWithItem(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, out refusal);
+			var voyage = FindVoyage(request, "failed", "Only a failed voyage can be revived.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
-			}
-			if (!IsState(voyage, "failed"))
-			{
-				return Refuse("Only a failed voyage can be revived.");
 			}
 			long archetype = request.Long("archetype_id");
 			var item = request.Player.Store.Find("item", i => JsonData.Long(i, "archetype_id") == archetype && JsonData.Long(i, "quantity") > 0);
@@ -418,7 +386,7 @@ namespace Stubs.Server.Handlers
 			}
 			item["quantity"] = JsonData.Long(item, "quantity") - 1;
 			var actions = new Actions().Update("character", CharacterUpdate(request.Player, "items", item));
-			return Revived(request, voyage, new Grants(request.Player), actions);
+			return Revived(request, voyage, new Holdings(request), actions);
 		}
 
 		// The present dilemma is resolved by that option: its outro goes into the log and its rewards join the voyage's.
