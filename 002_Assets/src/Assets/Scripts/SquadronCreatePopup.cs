@@ -52,14 +52,24 @@ public class SquadronCreatePopup : MonoBehaviour
 
 	private void StepEnrollment(int step)
 	{
-		int count = System.Enum.GetValues(typeof(Fleet.FleetType)).Length;
-		_squadType = (Fleet.FleetType)(((int)_squadType + step + count) % count);
+		_squadType = Step(_squadType, step);
 		ShowEnrollment();
 	}
 
 	private void ShowEnrollment()
 	{
-		switch (_squadType)
+		ShowEnrollment(_squadType, enrollmentTxt, enrollmentDescTxt);
+	}
+
+	internal static Fleet.FleetType Step(Fleet.FleetType type, int step)
+	{
+		int count = System.Enum.GetValues(typeof(Fleet.FleetType)).Length;
+		return (Fleet.FleetType)(((int)type + step + count) % count);
+	}
+
+	internal static void ShowEnrollment(Fleet.FleetType type, TextMeshProUGUI enrollmentTxt, TextMeshProUGUI enrollmentDescTxt)
+	{
+		switch (type)
 		{
 		case Fleet.FleetType.RESTRICTED:
 			enrollmentTxt.text = LanguageManager.Get("SquadOptionsInfoRestricted");

@@ -60,28 +60,13 @@ public class SquadronSettingsPopup : MonoBehaviour
 
 	private void StepEnrollment(int step)
 	{
-		int count = System.Enum.GetValues(typeof(Fleet.FleetType)).Length;
-		_squadType = (Fleet.FleetType)(((int)_squadType + step + count) % count);
+		_squadType = SquadronCreatePopup.Step(_squadType, step);
 		ShowEnrollment();
 	}
 
 	private void ShowEnrollment()
 	{
-		switch (_squadType)
-		{
-		case Fleet.FleetType.RESTRICTED:
-			enrollmentTxt.text = LanguageManager.Get("SquadOptionsInfoRestricted");
-			enrollmentDescTxt.text = LanguageManager.Get("SquadOptionsDescRestricted");
-			break;
-		case Fleet.FleetType.CLOSED:
-			enrollmentTxt.text = LanguageManager.Get("SquadOptionsInfoClosed");
-			enrollmentDescTxt.text = LanguageManager.Get("SquadOptionsDescClosed");
-			break;
-		default:
-			enrollmentTxt.text = LanguageManager.Get("SquadOptionsInfoOpen");
-			enrollmentDescTxt.text = LanguageManager.Get("SquadOptionsDescOpen");
-			break;
-		}
+		SquadronCreatePopup.ShowEnrollment(_squadType, enrollmentTxt, enrollmentDescTxt);
 		changeEnrollmentBtn.interactable = _squadType != _actualSquadType;
 	}
 
