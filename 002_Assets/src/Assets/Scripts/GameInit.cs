@@ -352,6 +352,7 @@ public class GameInit : SingletonMonoBehaviour<GameInit, DontCreateOnRequest>
 		Notification.instance.Reset();
 
 		GameDataUpdates.Reset();
+		CrewNotificationManager.Reset();
 		TutorialManager.instance.DestroySelf();
 
         AsyncPanelLoader.EnsureDestroyed();

@@ -334,6 +334,8 @@ public partial class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
 
 	IPanelLoader FindLoader(Type panelType)
 	{
+		// the panel scenes' loader is made on request: at the first load, and again after a restart destroyed it
+		AsyncPanelLoader.EnsureExists();
 		foreach (IPanelLoader loader in mLoaders)
 		{
 			if (loader.CanLoad(panelType))

@@ -15,6 +15,10 @@ public class CrewNotificationManager {
 		}
 	}
 
+	public static void Reset() {
+		_instance = null;
+	}
+
 	private bool _performingInitialHydration;
 	public bool PerformingInitialHydration {
 		get {

@@ -34,7 +34,9 @@ namespace Game
 			sCountsChanged += onCountsChanged;
 			GameDataUpdates.Watch();
 			Watch();
-			UpdateCounts();
+			// a new watcher is told the counts at once, changed or not (after a restart they can be the same)
+			Count();
+			sCountsChanged();
 		}
 
 		public static void Teardown(Action onCountsChanged)
