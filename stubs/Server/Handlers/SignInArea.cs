@@ -78,7 +78,7 @@ namespace Stubs.Server.Handlers
 				var holder = request.Server.Platform.FindByThirdParty(thirdParty, request.Get("thirdparty.uid"));
 				if (holder != null && holder != identity)
 				{
-					return FieldError("thirdparty", "That account is already linked to another player.");
+					return FieldError("thirdparty.uid", "That account is already linked to another player.");
 				}
 				identity.thirdParty[thirdParty] = request.Get("thirdparty.uid");
 				return Reply.Json(identity.ToJson());
@@ -96,11 +96,11 @@ namespace Stubs.Server.Handlers
 			}
 			if (string.IsNullOrEmpty(password))
 			{
-				return FieldError("password", "Enter a password.");
+				return FieldError("password.password1", "Enter a password.");
 			}
 			if (request.Has("password.password2") && request.Get("password.password2") != password)
 			{
-				return FieldError("password", "The two passwords do not match.");
+				return FieldError("password.password2", "The two passwords do not match.");
 			}
 			identity.email = email;
 			identity.username = email;
@@ -109,11 +109,12 @@ namespace Stubs.Server.Handlers
 			return Reply.Json(identity.ToJson());
 		}
 
+		// The form's errors by field are the reply itself, which the game reads where it looks for the "id" (API.md).
 		static Reply FieldError(string field, string message)
 		{
 			var messages = new JsonArray();
 			messages.Add(message);
-			return Reply.Json(400, JsonData.Object(field, messages));
+			return Reply.Json(JsonData.Object(field, messages));
 		}
 
 		// Signs in on the game server with an account's email and password: the token to keep, and the player.
