@@ -133,5 +133,32 @@ namespace Game.Tests
 				Assert.Equal(54, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
 			}
 		}
+
+		[Fact]
+		public void AWarpThatFillsTheChronitonsLeavesThemFull()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => JsonData.Obj(root, "character")["replay_energy_overflow"] = 6);
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("HUD/btnSectorMap"));
+					host.Wait(2f);
+					Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
+					Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+					Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
+					host.Wait(5f);
+					Assert.Equal(-1, JsonData.Double(Game(host).Character, "seconds_from_replay_energy_basis"));
+					Assert.Null(host.Click("RewardsPanel/actionBtn"));
+					host.Wait(2f);
+					Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+
+					Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
+					host.Wait(5f);
+					Assert.Contains("RewardsPanel [panel", host.Screen());
+					Assert.Equal(94 * 360, JsonData.Double(Game(host).Character, "seconds_from_replay_energy_basis"));
+				}
+			}
+		}
 	}
 }

@@ -43,25 +43,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void MailboxCountsTellTheHudOnlyWhenACountChanges()
-		{
-			var counts = new Mailbox.Counts();
-			int notified = 0;
-			counts.OnCountChanges += () => notified++;
-
-			JsonSerializable.Deserialize(counts, Json("{\"received\": 3, \"reasons\": {\"friends\": 1}}"));
-			Assert.Equal(1, notified);
-			Assert.Equal(2, counts.received - counts.reasons.friends);
-
-			JsonSerializable.Deserialize(counts, Json("{\"received\": 3, \"reasons\": {\"friends\": 1}}"));
-			Assert.Equal(1, notified);
-
-			JsonSerializable.Deserialize(counts, Json("{\"reasons\": {\"friends\": 0}}"));
-			Assert.Equal(2, notified);
-			Assert.Equal(3, counts.received);
-		}
-
-		[Fact]
 		public void FriendRequestListReadsEachMessageWithItsSender()
 		{
 			var list = new Mailbox.ListBodyResponse();

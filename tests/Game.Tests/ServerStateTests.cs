@@ -77,7 +77,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheAccountTellsOfMoneyOnlyWhenACurrencyChanged()
+		public void TheAccountTellsOfMoneyWhenTheServerSendsACurrency()
 		{
 			int told = 0;
 			Account.Instance.OnMoneyChange += () => told++;
@@ -86,9 +86,10 @@ namespace Game.Tests
 			Assert.Equal(1, told);
 			Assert.Same(Account.Instance, NetMsg.GetInstanceById<Account>(1));
 
-			Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"money\": 100, \"premium_purchasable\": 5, \"vip_points\": 40}}");
+			Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"vip_points\": 40}}");
 			Assert.Equal(1, told);
-			Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"honor\": 3}}");
+			// a value sent again is read again, the same or not
+			Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"money\": 100}}");
 			Assert.Equal(2, told);
 			Receive("{\"action\": \"update\", \"player\": {\"id\": 1, \"shuttle_rental_tokens\": 1}}");
 			Assert.Equal(3, told);

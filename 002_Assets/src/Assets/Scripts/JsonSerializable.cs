@@ -338,10 +338,7 @@ public static class JsonSerializable
 			{
 				return false;
 			}
-			if (Equals(value, converted))
-			{
-				return false;
-			}
+			// read is read, the same value or not: callers start a local at a marker (-1) and act on what came
 			value = (T)converted;
 			return true;
 		}

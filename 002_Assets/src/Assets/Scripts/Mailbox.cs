@@ -23,11 +23,8 @@ public class Mailbox
 
 		public void Serialize(IStreamSerializer s)
 		{
-			// a nested object reads as changed whenever it is sent, so its count is compared
-			int friendsBefore = reasons != null ? reasons.friends : 0;
 			bool changed = s.Serialize("received", ref received);
-			s.Serialize("reasons", ref reasons);
-			changed |= (reasons != null ? reasons.friends : 0) != friendsBefore;
+			changed |= s.Serialize("reasons", ref reasons);
 			if (changed && s.isLoading && OnCountChanges != null)
 			{
 				OnCountChanges();
