@@ -156,6 +156,17 @@ namespace Game.Tests
 				Assert.True(JsonData.Bool(Game(host).Store.Get("dispute", 1), "started"));
 				Assert.Equal(1, JsonData.Int(Mission(host, 3), "state"));
 				Assert.Equal("bajor_orbit", JsonData.Str(JsonData.Obj(Game(host).Character, "location"), "place"));
+
+				// the map's dispute is under way now: its marker opens the dispute, not its intro again
+				Assert.Null(host.Click("ConflictCrewSelectPanel/EscapeButton"));
+				host.Wait(2f);
+				Assert.Null(host.Click("HUD/btnSectorMap"));
+				host.Wait(2f);
+				Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
+				host.Wait(3f);
+				string screen = host.Screen();
+				Assert.Contains("DisputePanel [panel", screen);
+				Assert.DoesNotContain("Major Kira", screen);
 			}
 		}
 

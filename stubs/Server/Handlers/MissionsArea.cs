@@ -644,7 +644,7 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "dispute_id", "The dispute is under way already.");
 			}
 			dispute["started"] = true;
-			var actions = new Actions().Update("dispute", dispute);
+			var actions = new Actions().Update("character", DisputeUpdate(request.Player, dispute));
 			var mission = AcceptMission(request, JsonData.Long(dispute, "first_mission"));
 			if (mission != null)
 			{
@@ -677,7 +677,13 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(404, "mission_id", "There is no mission " + missionId + ".");
 			}
-			return MissionUpdate(new Actions().Update("dispute", dispute), request.Player, mission).Reply();
+			return MissionUpdate(new Actions().Update("character", DisputeUpdate(request.Player, dispute)), request.Player, mission).Reply();
+		}
+
+		// The game keeps its disputes in the Character's list (they are not root objects it looks up by id).
+		static JsonObject DisputeUpdate(PlayerState player, JsonObject dispute)
+		{
+			return JsonData.Object("id", JsonData.Long(player.Character, "id"), "disputes", JsonData.Array(new[] { dispute }));
 		}
 
 		// The player's mission of that id, taken from the world's templates when new, started.
