@@ -76,5 +76,16 @@ namespace Game.Tests
 				Assert.Equal(new[] { "Request failed:", "{\"message\": \"not an admin\"}" }, _log);
 			}
 		}
+
+		[Fact]
+		public void HelpListsACommandWithAliasesOnceAndAnAliasFindsIt()
+		{
+			new GameObject("console").AddComponent<AlvaTraCommands>();
+
+			string help = ConsoleCommandsDatabase.ExecuteCommand("help");
+
+			Assert.Single(help.Split('\n'), line => line == "np <amount> - Gives non-premium currency");
+			Assert.Contains("Usage: np <amount>", ConsoleCommandsDatabase.ExecuteCommand("help", "np"));
+		}
 	}
 }

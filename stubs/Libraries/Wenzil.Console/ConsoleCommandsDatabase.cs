@@ -26,6 +26,8 @@ namespace Wenzil.Console
 			for (int i = 0; i < commands.Length; ++i)
 			{
 				RegisterCommand(commands[i], description, usage, callback);
+				// the other names are aliases of the first: one command, listed once under its first name
+				database[commands[i]] = database[commands[0]];
 			}
 		}
 
@@ -56,7 +58,10 @@ namespace Wenzil.Console
 			var result = new List<ConsoleCommand>(names.Count);
 			foreach (string name in names)
 			{
-				result.Add(database[name]);
+				if (string.Equals(name, database[name].name, StringComparison.OrdinalIgnoreCase))
+				{
+					result.Add(database[name]);
+				}
 			}
 			return result;
 		}
