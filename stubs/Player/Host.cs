@@ -43,6 +43,7 @@ namespace Stubs.Player
 			// handlers on their events) are gone with the old process
 			NetMsg.Reset();
 			Account.FullReset();
+			CrewNotificationManager.Reset();
 			Scenes.Register();
 			SceneManager.LoadScene(StartScene);
 			Settle();
@@ -81,6 +82,13 @@ namespace Stubs.Player
 		public void Wait(float seconds)
 		{
 			EngineLoop.Run(seconds);
+			Settle();
+		}
+
+		// Sends the app to the background for that many seconds and brings it back, then runs until idle.
+		public void Background(float seconds)
+		{
+			EngineLoop.Background(seconds);
 			Settle();
 		}
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's player: the program. It starts the game against the server stand-in, then reads lines from
-// standard input (typed, or a file given with <): click <path>, type <path> <text>, screen, wait <seconds>, quit;
-// any other line goes to the game's console. A path with spaces goes in double quotes.
+// standard input (typed, or a file given with <): click <path>, type <path> <text>, screen, wait <seconds>,
+// background <seconds>, quit; any other line goes to the game's console. A path with spaces goes in double quotes.
 // GAME_SERVER_PORT sets the server stand-in's port (0 or unset: a free one); TUTORIAL_RUNNER=1 turns on the game's
 // tutorial auto-runner (TutorialRunner), which presses the buttons the game state calls for.
 using System;
@@ -69,13 +69,21 @@ namespace Stubs.Player
 					result = host.Type(path, text);
 					break;
 				case "wait":
+				case "background":
 					float seconds;
 					if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
 					{
-						result = "wait <seconds>";
+						result = verb + " <seconds>";
 						break;
 					}
-					host.Wait(seconds);
+					if (verb == "wait")
+					{
+						host.Wait(seconds);
+					}
+					else
+					{
+						host.Background(seconds);
+					}
 					break;
 				default:
 					result = host.Command(line);

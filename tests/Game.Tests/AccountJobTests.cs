@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Stubs.Player;
 using Stubs.Server;
@@ -74,10 +75,38 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CreatingAnAccountShowsWhatIsWrongWithTheForm()
+		{
+			using (var host = Started())
+			{
+				OpenSettings(host);
+				Assert.Null(host.Click("SettingsPanel/createAccountBtn"));
+				Assert.Null(host.Type("UpdateAccountPanel(Clone)/emailField", "notanemail"));
+				Assert.Null(host.Type("UpdateAccountPanel(Clone)/passwordField", "warp9"));
+				Assert.Null(host.Click("UpdateAccountPanel(Clone)/submitBtn"));
+				Assert.Contains("ErrorLabel \"Please verify the following errors.\\n - Enter a valid email address. \\n\"", host.Screen());
+				Assert.Null(host.Click("ErrorPanel(Clone)/CloseButton"));
+
+				Assert.Null(host.Type("UpdateAccountPanel(Clone)/emailField", "captain@example.com"));
+				Assert.Null(host.Click("UpdateAccountPanel(Clone)/submitBtn"));
+
+				Assert.Contains(" - An account with this email already exists. ", host.Screen());
+				Assert.Null(host.Server.Platform.FindByLogin("notanemail"));
+			}
+		}
+
+		// the HUD's notification counts
+		static string[] Badges(string screen)
+		{
+			return Array.FindAll(screen.Split('\n'), line => line.Contains("countTxt"));
+		}
+
+		[Fact]
 		public void ChangingTheLanguageTellsTheServerAndRestartsTheGame()
 		{
 			using (var host = Started())
 			{
+				string firstStart = host.Screen();
 				OpenSettings(host);
 				Assert.Null(host.Click("SettingsPanel/germanToggle"));
 				Assert.Contains("messageTxt \"Change the language to German?\"", host.Screen());
@@ -89,6 +118,44 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("AutoSignInPanel [panel Fullscreen]", screen);
 				Assert.DoesNotContain("HUD [panel Hud]", screen);
+
+				// the restart gives the same game as a first start, its panels loading as they did
+				Assert.Null(host.Click("playBtn"));
+				Assert.Equal(Badges(firstStart), Badges(host.Screen()));
+				Assert.Null(host.Click("HUD/btnCrew"));
+				Assert.Contains("CrewDetailsPanel [panel", host.Screen());
+			}
+		}
+
+		[Fact]
+		public void BackFromTheBackgroundTheGameReadsItsEventsAgain()
+		{
+			using (var host = Started())
+			{
+				// the event moves on while the app is away
+				Game(host).Store.All("event")[0]["victory_points"] = 450;
+
+				host.Background(1f);
+
+				Assert.Equal(450, Account.Instance.character.events[0].victory_points);
+				Assert.Contains("HUD [panel Hud]", host.Screen());
+			}
+		}
+
+		[Fact]
+		public void BackAfterTheIdlePeriodTheGameStartsAgain()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => JsonData.Obj(JsonData.Obj(root, "player"), "environment")["background_idle_period"] = 1);
+				using (var host = Started(data))
+				{
+					host.Background(2f);
+
+					string screen = host.Screen();
+					Assert.Contains("AutoSignInPanel [panel Fullscreen]", screen);
+					Assert.DoesNotContain("HUD [panel Hud]", screen);
+				}
 			}
 		}
 

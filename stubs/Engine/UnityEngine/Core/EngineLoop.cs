@@ -119,6 +119,17 @@ namespace UnityEngine
 			Frames(Math.Max(frames, 1));
 		}
 
+		// The app in the background for that long, as a device sends it there: OnApplicationPause(true), no frames
+		// while the clocks run on (the engine's, and the device's own that DateTime.Now reads), then
+		// OnApplicationPause(false).
+		public static void Background(float seconds)
+		{
+			SendToAll("OnApplicationPause", true);
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+			sRealtime += seconds;
+			SendToAll("OnApplicationPause", false);
+		}
+
 		public static void RunUntilIdle(float maxSeconds)
 		{
 			var deadline = DateTime.UtcNow.AddSeconds(maxSeconds);
