@@ -53,6 +53,8 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerReactions", 3);
 			// crew details: the big card's four equipment slots; the battle start panel's five battle stations
 			SceneTable.ListLength(typeof(CrewCardXL), "eqpSlots", 4);
+			// a crew card shows a crew member's three skills
+			SceneTable.ListLength(typeof(CrewCard), "skillDisplays", 3);
 			SceneTable.ListLength(typeof(BattleStationsDisplay), "actionSlots", 5);
 			// a battle action's look by the stat it boosts (attack, evasion, accuracy); the battle's music tracks; the
 			// battle panel's action buttons, the player's and the enemy's
@@ -64,7 +66,42 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(ShipBattlePanel), "enemyActions", 4);
 			SceneTable.Sets(typeof(TelveVia.BattleShotManager), ShotBuckets);
 			SceneTable.Sets(typeof(ShipBattlePanel), BattlePanel);
+			SceneTable.Sets(typeof(FleetHubPanel), FleetHub);
 			SceneTable.Sets(typeof(ShipBattleAttackTextManager), texts => ((ShipBattleAttackTextManager)texts).DamageTextPoolSize = 10);
+			// the HUD's offers stand in the groups that show and hide them
+			SceneTable.Under(typeof(HUD), "specialOfferGroup", "specialOfferPopup");
+			SceneTable.Under(typeof(HUD), "adaptiveOfferGroup", "adaptiveOfferPopup");
+			// the item info popup's and the rewards panel's views: each view's root object (obj) holds the rest of it
+			foreach (var owner in new[] { typeof(ItemInfoPopup), typeof(RewardsPanel), typeof(ActionPreviewPopup) })
+			{
+				foreach (var view in owner.GetNestedTypes())
+				{
+					if (view.GetField("obj") != null)
+					{
+						SceneTable.Under(view, "obj");
+					}
+				}
+			}
+			// an item's tile shows the count held beside a store item's amount only when the store asks (amountObjBonus)
+			SceneTable.StartsHidden(typeof(ItemDisplay), "amountObjBonus");
+			SceneTable.Under(typeof(ItemDisplay), "amountObjBonus", "txtAmountBonus");
+			SceneTable.Under(typeof(ItemDisplay), "amountObj", "txtAmount");
+			// a squadron list row: a group for each kind of row, which the row's kind shows
+			SceneTable.Under(typeof(MemberActivityPrefab), "squadronGrp", "squadNameTxt", "squadScoreTxt", "squadManageBtn");
+			SceneTable.Under(typeof(MemberActivityPrefab), "memberGrp", "avatar", "rankSprite", "memberNameTxt", "memberScoreTxt", "memberRankTxt", "inviteToSquadBtn", "activeObj", "squadLeaderObj");
+			SceneTable.Under(typeof(MemberActivityPrefab), "joinGrp", "joinSquadronBtn", "closedObj");
+			SceneTable.Under(typeof(MemberActivityPrefab), "createGrp", "createSquadronBtn");
+			// a friend's row: its remove button waits, faded out, for the list's remove toggle
+			SceneTable.StartsHidden(typeof(FriendListItemPrefab), "removeBtnCanvas", true);
+			SceneTable.Under(typeof(FriendListItemPrefab), "removeBtnCanvas", "removeFriendBtn");
+			// the friends panel's add-a-friend popup waits faded out for its add button
+			SceneTable.StartsHidden(typeof(FriendPanel), "addFriendPopupGroup", true);
+			SceneTable.Under(typeof(FriendPanel), "addFriendPopupGroup", "addFriendSendBtn", "addFriendCloseBtn", "addFriendInputField");
+			// the purchase results' dismiss-all-crew button and its reward stand in the group that shows them
+			SceneTable.Under(typeof(PurchaseResultsPanel), "dismissBtnGrp", "btnDismissAllCrew", "dismissAllBtnItemDisplay");
+			// the crew gallery: its view waits hidden until the gallery opens
+			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
+			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 		}
@@ -84,6 +121,23 @@ namespace Stubs.Player
 			var camera = SceneTable.MakeObject("particleCamera", panel.transform, typeof(UnityEngine.Camera));
 			canvas.renderMode = UnityEngine.RenderMode.ScreenSpaceCamera;
 			canvas.worldCamera = Host.Own<UnityEngine.Camera>(camera);
+		}
+
+		// The fleet hub reads what is typed from the texts its input fields write it into (the search and invite fields'
+		// input fields stand on their texts' objects, as the file names none).
+		static void FleetHub(UnityEngine.Component panel)
+		{
+			var hub = (FleetHubPanel)panel;
+			TypedInto(hub.fleetCreateNameInputComp, hub.fleetCreateNameInput, hub.fleetCreateNameInputPlaceholder);
+			TypedInto(null, hub.fleetSearchInput, hub.fleetSearchInputPlaceholder);
+			TypedInto(null, hub.fleetInviteMemberInput, hub.fleetInviteMemberInputPlaceholder);
+		}
+
+		static void TypedInto(UnityEngine.UI.InputField field, UnityEngine.UI.Text text, UnityEngine.UI.Text placeholder)
+		{
+			field = field ?? text.gameObject.AddComponent<UnityEngine.UI.InputField>();
+			field.textComponent = text;
+			field.placeholder = placeholder;
 		}
 
 		// The battle's shot manager prefab: the shot buckets its editor script makes (InitBuckets), each with a camera

@@ -18,6 +18,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheGalleryShowsTheCrewOneAfterAnother()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnCrew"));
+				Assert.DoesNotContain("galleryObj", host.Screen());
+				Assert.Null(host.Click("CrewDetailsPanel/galleryBtn"));
+				Assert.Contains("galleryObj\n    crewName \"Spock\"", host.Screen());
+
+				Assert.Null(host.Click("galleryObj/rightBtn"));
+				Assert.Contains("crewName \"Jean-Luc Picard\"", host.Screen());
+				Assert.Null(host.Click("galleryObj/backBtn"));
+				Assert.DoesNotContain("galleryObj", host.Screen());
+			}
+		}
+
+		[Fact]
 		public void ADismissedCrewMemberGivesHonorAndIsBoughtBackForIt()
 		{
 			using (var host = AtCrew("Crusher"))

@@ -39,11 +39,48 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AFleetIsCreatedUnderTheNameTypedAndFoundBySearch()
+		{
+			using (var host = InTheFleetHub())
+			{
+				Assert.Null(host.Click("leaveFleetBtn"));
+				Assert.Null(host.Click("confirmBtn"));
+				Assert.Null(host.Click("confirmBtn"));
+				Assert.Null(host.Type("fleetSearchInput", "Borg"));
+				Assert.Null(host.Click("searchBtn"));
+				Assert.Contains("fleetNameTxt \"BORG HUNTERS\"", host.Screen());
+
+				Assert.Null(host.Type("fleetCreateNameInputComp", "Klingon Defense Force"));
+				Assert.Null(host.Click("createFleetBtn"));
+
+				Assert.Contains("fleetName \"Klingon Defense Force\"", host.Screen());
+				var fleet = host.Server.World.Find("fleet", f => JsonData.Str(f, "name") == "Klingon Defense Force");
+				Assert.Equal(JsonData.Long(fleet, "id"), JsonData.Long(JsonData.Obj(Game(host).Player, "fleet"), "id"));
+			}
+		}
+
+		[Fact]
+		public void TheLeaderInvitesAPlayerByTheirIdTyped()
+		{
+			using (var host = InTheFleetHub())
+			{
+				Assert.Null(host.Click("fleetMgmtBtn"));
+				Assert.Null(host.Click("mgmtInviteBtn"));
+				Assert.Null(host.Type("fleetInviteMemberInput", "2004"));
+
+				Assert.Null(host.Click("fleetInviteMemberInviteBtn"));
+
+				Assert.Contains("fleetInviteMemberNote \"Fleet player invited\"", host.Screen());
+				Assert.NotNull(host.Server.World.Find("fleet_invitation", i => JsonData.Long(i, "dbid") == 2004 && JsonData.Long(i, "fleet_id") == 77));
+			}
+		}
+
+		[Fact]
 		public void TheLeaderInspectsAnOfficerAndDemotesThem()
 		{
 			using (var host = InTheFleetHub())
 			{
-				Assert.Null(host.Click("prefab(Clone)[Captain Sato]/avatar/button"));
+				Assert.Null(host.Click("prefab(Clone)[Captain Sato]/memberGrp/avatar/button"));
 				string inspector = host.Screen();
 				Assert.Contains("captainName \"Captain Sato\"", inspector);
 				Assert.Contains("currentRankTxt \"Fleet title officer\"", inspector);
@@ -60,7 +97,7 @@ namespace Game.Tests
 		{
 			using (var host = InTheFleetHub())
 			{
-				Assert.Null(host.Click("prefab(Clone)[Squad join]/joinSquadronBtn"));
+				Assert.Null(host.Click("prefab(Clone)[Squad join]/joinGrp/joinSquadronBtn"));
 				Assert.Null(host.Click("confirmBtn"));
 
 				Assert.Equal(5, JsonData.Long(JsonData.Obj(Game(host).Player, "squad"), "id"));

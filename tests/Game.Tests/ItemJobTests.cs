@@ -90,12 +90,22 @@ namespace Game.Tests
 				Assert.Null(host.Click("MenuPanel/inventoryButton"));
 				string list = host.Screen();
 				Assert.Contains("currentTotalAmount \"9\"", list);
+				Assert.Contains("rewardName \"Isolinear Chip\"\n      componentName \"Isolinear Chip\"\n      amountObj/txtAmount \"14\"", list);
+				Assert.DoesNotContain("txtAmountBonus", list);
 				Assert.Contains("rewardName \"Defiant Class Schematic\"", list);
 
 				Assert.Null(host.Click("prefab(Clone)[Isolinear Chip]/btn"));
 				Assert.Null(host.Click("ItemsInventoryPanel/selectedItem/btn"));
 
 				Assert.Contains("nameTxt \"Isolinear Chip\"", host.Screen());
+
+				// the popup shows the view of what it shows now, not the one before
+				Assert.Null(host.Click("ItemInfoPopup/btnClose"));
+				Assert.Null(host.Click("ItemsInventoryPanel/closeButton"));
+				Assert.Null(host.Click("stimpackBtn"));
+				string stimPack = host.Screen();
+				Assert.Contains("messageTxt \"Stim pack\"", stimPack);
+				Assert.DoesNotContain("Isolinear Chip", stimPack);
 			}
 		}
 

@@ -101,11 +101,12 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("locationInfoPanel/openScanBtn"));
 				Assert.Null(host.Click("scanBuyBtn/button"));
+				host.Wait(2f);
 
 				string screen = host.Screen();
 				Assert.Contains("ConfirmationScanningPopupPanel [panel", screen);
 				Assert.Contains("rewardName \"Isolinear Chip\"", screen);
-				Assert.Contains("txtAmountBonus \"+500\"", screen);
+				Assert.Contains("txtAmount \"500\"", screen);
 				Assert.Contains("actionTxt \"Cooling down\"", screen);
 				Assert.Equal(25500, JsonData.Long(Game(host).Player, "money"));
 				Assert.True(JsonData.IsTimer(JsonData.Obj(Game(host).Character, "seconds_to_scan_cooldown")));
@@ -128,7 +129,7 @@ namespace Game.Tests
 
 				string screen = host.Screen();
 				Assert.Contains("RewardsPanel [panel", screen);
-				Assert.Contains("txtAmountBonus \"+150\"", screen);
+				Assert.Contains("txtAmount \"150\"", screen);
 				Assert.Equal(25150, JsonData.Long(Game(host).Player, "money"));
 				Assert.Equal(54, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
 			}

@@ -107,7 +107,7 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("RewardsPanel [panel", screen);
 				Assert.Contains("successTxt \"Success\"", screen);
-				Assert.Contains("txtAmountBonus \"+200\"", screen);
+				Assert.Contains("txtAmount \"200\"", screen);
 				Assert.Equal(25200, JsonData.Long(Game(host).Player, "money"));
 				var mission = Mission(host, 1);
 				Assert.Equal(2, JsonData.Int(mission, "state"));

@@ -51,8 +51,24 @@ namespace Game.Tests
 
 				Assert.Null(host.Click("friendRequestPrefab(Clone)/acceptButton"));
 				Assert.Contains("onlineFriendCount \"1/2\"", host.Screen());
+			}
+		}
 
+		[Fact]
+		public void RemovingAFriendTakesOnePressOnTheirRemoveButton()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("btnMenu"));
+				Assert.Null(host.Click("friendsButton"));
+				Assert.DoesNotContain("removeFriendBtn", host.Screen());
 
+				Assert.Null(host.Click("FriendPanel/removeButton"));
+				Assert.Null(host.Click("friendItemPrefab(Clone)[Captain Sato]/removeBtnCanvas/removeFriendBtn"));
+
+				string screen = host.Screen();
+				Assert.Contains("onlineFriendCount \"0/0\"", screen);
+				Assert.DoesNotContain("Captain Sato", screen);
 			}
 		}
 

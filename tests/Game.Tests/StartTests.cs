@@ -25,6 +25,8 @@ namespace Game.Tests
 				Assert.Contains("txtPlayerName \"Guest ", hud);
 				Assert.Contains("creditsTxt \"25000\"", hud);
 				Assert.Contains("txtOrbitalName \"ShiKahr\"", hud);
+				// no offer on the HUD while the server has none
+				Assert.DoesNotContain("OfferPopup", hud);
 			}
 		}
 

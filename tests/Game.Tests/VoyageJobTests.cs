@@ -78,6 +78,10 @@ namespace Game.Tests
 				Assert.Null(host.Click("VoyageDilemmaPanel/okButton"));
 				host.Wait(2);
 				Assert.Contains("narrativeText \"Data recovers a trove of Borg nanoprobes.\"", host.Screen());
+				Assert.Null(host.Click("VoyageDetailsPanel/switchButton"));
+				Assert.Null(host.Click("voyageCrewCard(Clone)[Data]/button"));
+				Assert.Contains("flavorTxt \"An android officer.\"", host.Screen());
+				Assert.Null(host.Click("ItemInfoPopup/btnClose"));
 
 				Assert.Null(host.Click("VoyageDetailsPanel/recallButton"));
 				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));

@@ -4,8 +4,8 @@
 // classes start empty, as Unity's deserialization leaves them, but a list of objects that the scene table says the
 // file fills (SceneTable.ListLength) holds that many placeholders; a field the table says the file points at the
 // owner's own object (SceneTable.OnOwnObject) or leaves empty (SceneTable.LeftEmpty) is so. Fields a designer could not have set in the inspector
-// ([HideInInspector], or a reference to another object of the owner's own kind) stay null, and so does a field
-// whose kind is already being filled further up, which a designer's scene would not nest inside itself.
+// ([HideInInspector], or a reference to another object of the owner's own kind) stay null; a field whose kind is
+// already being filled further up, which a designer's scene would not nest inside itself, points at that component.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,8 +47,9 @@ namespace UnityEngine
 					// a field the inspector hides, or one naming another object of the owner's own kind, is run-time state
 					bool designed = !f.IsDefined(typeof(HideInInspector), true) && (owner == null || !type.IsAssignableFrom(owner.GetType()))
 						&& !SceneManagement.SceneTable.IsLeftEmpty(target.GetType(), f.Name);
-					// a field of an abstract kind that the owner's object or a parent already carries points at that component
-					var own = type.IsAbstract && owner != null && (value as Object) == null ? FindInParents(owner, type) : null;
+					// a field of an abstract kind that the owner's object or a parent already carries, or of the kind being
+					// filled further up (a panel's part pointing back at its panel), points at that component
+					var own = (type.IsAbstract || sFilling.Contains(type)) && owner != null && (value as Object) == null ? FindInParents(owner, type) : null;
 					// a component the scene table says stands on the owner's own object (SceneTable.OnOwnObject)
 					if (own == null && owner != null && (value as Object) == null && depth > 0 && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract
 						&& SceneManagement.SceneTable.IsOnOwnObject(target.GetType(), f.Name))
@@ -70,6 +71,7 @@ namespace UnityEngine
 						if (made != null)
 						{
 							f.SetValue(target, made);
+							SceneManagement.SceneTable.Hide(target, f);
 						}
 					}
 				}
@@ -87,6 +89,7 @@ namespace UnityEngine
 					FillObject(value, owner, depth - 1);
 				}
 			}
+			SceneManagement.SceneTable.ApplyUnder(target);
 		}
 
 		static bool IsSerializableClass(Type type)

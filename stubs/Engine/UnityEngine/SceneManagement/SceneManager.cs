@@ -193,6 +193,75 @@ namespace UnityEngine.SceneManagement
 			return false;
 		}
 
+		// Fields' objects that the scene or prefab file holds under another field's object of the same component or
+		// serializable class (content under the group that shows and hides it), rather than beside it; no fields named:
+		// all the other objects it names.
+		internal static readonly List<KeyValuePair<Type, string[]>> sUnder = new List<KeyValuePair<Type, string[]>>();
+
+		public static void Under(Type owner, string container, params string[] fields)
+		{
+			var entry = new List<string> { container };
+			entry.AddRange(fields);
+			sUnder.Add(new KeyValuePair<Type, string[]>(owner, entry.ToArray()));
+		}
+
+		internal static void ApplyUnder(object owner)
+		{
+			foreach (var entry in sUnder)
+			{
+				var container = entry.Key.IsInstanceOfType(owner) ? ObjectOf(owner, owner.GetType().GetField(entry.Value[0], Fields)) : null;
+				if (container == null)
+				{
+					continue;
+				}
+				foreach (var f in owner.GetType().GetFields(Fields))
+				{
+					var item = entry.Value.Length == 1 || Array.IndexOf(entry.Value, f.Name, 1) > 0 ? ObjectOf(owner, f) : null;
+					if (item != null && item != container && !container.transform.IsChildOf(item.transform))
+					{
+						item.transform.SetParent(container.transform, false);
+					}
+				}
+			}
+		}
+
+		// A field's object that the scene or prefab file holds hidden until the code shows it: inactive, or (fadedOut) a
+		// canvas group at alpha 0.
+		internal static readonly Dictionary<string, bool> sHiddenFields = new Dictionary<string, bool>();
+
+		public static void StartsHidden(Type owner, string field, bool fadedOut = false)
+		{
+			sHiddenFields[owner.FullName + "." + field] = fadedOut;
+		}
+
+		internal static void Hide(object owner, System.Reflection.FieldInfo field)
+		{
+			bool fadedOut;
+			if (!sHiddenFields.TryGetValue(owner.GetType().FullName + "." + field.Name, out fadedOut))
+			{
+				return;
+			}
+			if (fadedOut)
+			{
+				var group = (CanvasGroup)field.GetValue(owner);
+				group.alpha = 0f;
+				group.interactable = false;
+				group.blocksRaycasts = false;
+			}
+			else
+			{
+				ObjectOf(owner, field).SetActive(false);
+			}
+		}
+
+		const System.Reflection.BindingFlags Fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+
+		static GameObject ObjectOf(object owner, System.Reflection.FieldInfo field)
+		{
+			var value = field == null ? null : field.GetValue(owner) as Object;
+			return value is Component ? ((Component)value).gameObject : value as GameObject;
+		}
+
 		// A list field (array or List) of objects that a scene or prefab file fills: that kind's field holds that many placeholders.
 		internal static readonly Dictionary<string, int> sListLengths = new Dictionary<string, int>();
 

@@ -1,4 +1,5 @@
-// Stand-in for Unity UI: UnityEngine.UI.InputField; text fires onValueChanged, ending the edit fires onEndEdit.
+// Stand-in for Unity UI: UnityEngine.UI.InputField; text fires onValueChanged and shows in its text component,
+// ending the edit fires onEndEdit.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -21,12 +22,23 @@ namespace UnityEngine.UI
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] protected string m_Text = "";
+		Text m_TextComponent;
 		[NonSerialized] bool m_Focused;
 
 		public Graphic placeholder
 		{
 			get { return m_Placeholder; }
 			set { m_Placeholder = value; }
+		}
+
+		public Text textComponent
+		{
+			get { return m_TextComponent; }
+			set
+			{
+				m_TextComponent = value;
+				UpdatePlaceholder();
+			}
 		}
 
 		public SubmitEvent onEndEdit
@@ -65,6 +77,10 @@ namespace UnityEngine.UI
 			if (m_Placeholder != null)
 			{
 				m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
+			}
+			if (m_TextComponent != null)
+			{
+				m_TextComponent.text = m_Text;
 			}
 		}
 
