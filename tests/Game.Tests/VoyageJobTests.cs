@@ -39,12 +39,11 @@ namespace Game.Tests
 				using (var host = OnTheMap(data))
 				{
 					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
+					Assert.Contains("nextBtn [button, off]", host.Screen());
 					Assert.Null(host.Click("crewSelectPrefab(Clone)[First Officer]"));
 					Assert.Null(host.Click("prefab(Clone)[Data]/button"));
 					Assert.Null(host.Click("crewSelectPrefab(Clone)[Chief Engineer]"));
 					Assert.Null(host.Click("prefab(Clone)[La Forge]/button"));
-					Assert.Null(host.Click("shipSelectPrefab(Clone)/rightBtn"));
-					Assert.Null(host.Click("shipSelectPrefab(Clone)/leftBtn"));
 					Assert.Contains("totalAntimatterTxt \"1350\"", host.Screen());
 
 					Assert.Null(host.Click("VoyageSelectPanel/nextBtn"));

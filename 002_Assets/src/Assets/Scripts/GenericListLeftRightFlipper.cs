@@ -20,7 +20,7 @@ public class GenericListLeftRightFlipper : MonoBehaviour
 	private int _value;
 	private bool _listening;
 
-	// setting the value shows it; only a flip by the player reports it to onValueChanged
+	// setting the value shows it; a flip by the player reports it to onValueChanged, and so does the flipper's start
 	public int Value
 	{
 		get { return _value; }
@@ -56,6 +56,15 @@ public class GenericListLeftRightFlipper : MonoBehaviour
 	private void Awake()
 	{
 		Listen();
+	}
+
+	// the value the flipper starts with is reported once, as a flip to it would be
+	private void Start()
+	{
+		if (_onValueChanged != null && Count > 0)
+		{
+			_onValueChanged(_value);
+		}
 	}
 
 	public GenericListLeftRightFlipper SetData(string[] OptionNames, ImageRef[] IconOptions = null, string[] OptionDescriptions = null, Action<int> onValueChanged = null, bool enableFlip = true, bool allowLooping = true)

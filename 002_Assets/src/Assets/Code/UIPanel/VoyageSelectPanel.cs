@@ -299,7 +299,6 @@ public class VoyageSelectPanel : UIPanel {
 	}
 
 	public void UpdateAntimatterTotal() {
-		if (lastShipIndex == null) return; // no ship picked yet
 		int total = 0;
 		VoyageDescription voyageDescription = VoyageService.Instance.GetVoyageDescription();
 
