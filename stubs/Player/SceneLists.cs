@@ -97,8 +97,10 @@ namespace Stubs.Player
 			// the friends panel's add-a-friend popup waits faded out for its add button
 			SceneTable.StartsHidden(typeof(FriendPanel), "addFriendPopupGroup", true);
 			SceneTable.Under(typeof(FriendPanel), "addFriendPopupGroup", "addFriendSendBtn", "addFriendCloseBtn", "addFriendInputField");
-			// the purchase results' dismiss-all-crew button and its reward stand in the group that shows them
+			// the purchase results' buttons stand in the groups that show them once the reveal lets them be pressed
 			SceneTable.Under(typeof(PurchaseResultsPanel), "dismissBtnGrp", "btnDismissAllCrew", "dismissAllBtnItemDisplay");
+			SceneTable.Under(typeof(PurchaseResultsPanel), "displayPurchaseBtn", "summonAgainBtn", "continueBtn");
+			SceneTable.Under(typeof(PurchaseResultsPanel), "nextGrp", "nextBtn");
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");

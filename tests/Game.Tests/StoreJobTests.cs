@@ -25,13 +25,15 @@ namespace Game.Tests
 				Assert.Contains("title_text \"Premium Crew\"", host.Screen());
 
 				Assert.Null(host.Click("crew_primary(Clone)/primary_button"));
+				// its buttons show once the reveal is over
+				Assert.DoesNotContain("continueBtn", host.Screen());
 				host.Wait(10);
 				Assert.Contains("PurchaseResultsPanel [panel Store]", host.Screen());
 				Assert.Equal(30, Wallet(host, "premium_purchasable"));
 				Assert.NotNull(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "riker_crew"));
 				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "riker_crew");
 
-				Assert.Null(host.Click("PurchaseResultsPanel/continueBtn"));
+				Assert.Null(host.Click("PurchaseResultsPanel/displayPurchaseBtn/continueBtn"));
 				Assert.Null(host.Click("crew_primary(Clone)/primary_button"));
 				string screen = host.Screen();
 				Assert.Contains("initialTxt \"You need 60 more Dilithium.\"", screen);
