@@ -1,5 +1,6 @@
 // Stand-in for the VirtualList library: the list. It lays its items out in rows down the scroll rect's content and keeps
 // views only for the rows inside the viewport (all of them when the viewport or the cells have no size), reusing views.
+// It asks its source again only when it is given one, invalidated or scrolled, not every frame.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,8 +20,6 @@ namespace VirtualList
 		readonly Dictionary<GameObject, Stack<GameObject>> m_Pool = new Dictionary<GameObject, Stack<GameObject>>();
 		int m_Start;
 		int m_End;
-		int m_Count;
-		float m_Offset = -1f;
 		bool m_NoViewport;
 
 		public int StartIndex
@@ -60,14 +59,6 @@ namespace VirtualList
 			return true;
 		}
 
-		protected virtual void LateUpdate()
-		{
-			if (m_Source != null && (m_Source.Count != m_Count || ScrollOffset() != m_Offset))
-			{
-				Refresh(false);
-			}
-		}
-
 		public void SetSource(IListSource source)
 		{
 			m_Source = source;
@@ -99,7 +90,7 @@ namespace VirtualList
 			{
 				Release(index);
 			}
-			m_Start = m_End = m_Count = 0;
+			m_Start = m_End = 0;
 		}
 
 		public GameObject GetCell(int index)
@@ -186,22 +177,22 @@ namespace VirtualList
 
 		void Refresh(bool rebind)
 		{
-			m_Count = m_Source != null ? m_Source.Count : 0;
-			m_Offset = ScrollOffset();
+			int count = m_Source != null ? m_Source.Count : 0;
+			float offset = ScrollOffset();
 			int columns = Columns();
 			float viewport = ViewportSize().y;
 			float rowHeight = RowHeight();
 			if (viewport <= 0f || rowHeight <= 0f)
 			{
 				m_Start = 0;
-				m_End = m_Count;
+				m_End = count;
 			}
 			else
 			{
-				int firstRow = Mathf.Max(0, Mathf.FloorToInt((m_Offset - padding.top) / rowHeight));
-				int endRow = Mathf.FloorToInt((m_Offset + viewport - padding.top) / rowHeight) + 1;
-				m_Start = Mathf.Min(m_Count, firstRow * columns);
-				m_End = Mathf.Clamp(endRow * columns, m_Start, m_Count);
+				int firstRow = Mathf.Max(0, Mathf.FloorToInt((offset - padding.top) / rowHeight));
+				int endRow = Mathf.FloorToInt((offset + viewport - padding.top) / rowHeight) + 1;
+				m_Start = Mathf.Min(count, firstRow * columns);
+				m_End = Mathf.Clamp(endRow * columns, m_Start, count);
 			}
 			foreach (int index in new List<int>(m_Cells.Keys))
 			{
