@@ -67,6 +67,17 @@ namespace Stubs.Player
 			SceneTable.Sets(typeof(TelveVia.BattleShotManager), ShotBuckets);
 			SceneTable.Sets(typeof(ShipBattlePanel), BattlePanel);
 			SceneTable.Sets(typeof(FleetHubPanel), FleetHub);
+			// toggles the file puts in one toggle group: the settings' languages, the timeline's difficulties
+			SceneTable.Sets(typeof(SettingsPanel), panel =>
+			{
+				var settings = (SettingsPanel)panel;
+				OneGroup(settings.englishToggle, settings.germanToggle, settings.spanishToggle, settings.portugueseToggle, settings.frenchToggle);
+			});
+			SceneTable.Sets(typeof(TimelineDisplay), display =>
+			{
+				var timeline = (TimelineDisplay)display;
+				OneGroup(timeline.diffLowBtn, timeline.diffMedBtn, timeline.diffHighBtn);
+			});
 			SceneTable.Sets(typeof(ShipBattleAttackTextManager), texts => ((ShipBattleAttackTextManager)texts).DamageTextPoolSize = 10);
 			// the HUD's offers stand in the groups that show and hide them
 			SceneTable.Under(typeof(HUD), "specialOfferGroup", "specialOfferPopup");
@@ -140,6 +151,18 @@ namespace Stubs.Player
 			field = field ?? text.gameObject.AddComponent<UnityEngine.UI.InputField>();
 			field.textComponent = text;
 			field.placeholder = placeholder;
+		}
+
+		// At most one of these toggles is on: their group stands beside them.
+		static void OneGroup(params UnityEngine.UI.Toggle[] toggles)
+		{
+			var holder = new UnityEngine.GameObject(toggles[0].name + "Group");
+			holder.transform.SetParent(toggles[0].transform.parent, false);
+			var group = holder.AddComponent<UnityEngine.UI.ToggleGroup>();
+			foreach (var toggle in toggles)
+			{
+				toggle.group = group;
+			}
 		}
 
 		// The battle's shot manager prefab: the shot buckets its editor script makes (InitBuckets), each with a camera

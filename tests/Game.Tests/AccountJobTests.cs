@@ -109,7 +109,9 @@ namespace Game.Tests
 				string firstStart = host.Screen();
 				OpenSettings(host);
 				Assert.Null(host.Click("SettingsPanel/germanToggle"));
-				Assert.Contains("messageTxt \"Change the language to German?\"", host.Screen());
+				string confirm = host.Screen();
+				Assert.Contains("messageTxt \"Change the language to German?\"", confirm);
+				Assert.Contains("englishToggle [toggle off]", confirm);
 				var game = Game(host);
 
 				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
