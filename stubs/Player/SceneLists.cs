@@ -67,6 +67,8 @@ namespace Stubs.Player
 			SceneTable.Sets(typeof(TelveVia.BattleShotManager), ShotBuckets);
 			SceneTable.Sets(typeof(ShipBattlePanel), BattlePanel);
 			SceneTable.Sets(typeof(FleetHubPanel), FleetHub);
+			// the tutorial tooltip's continue button carries its tutorial id, which the tutorial runner looks for
+			SceneTable.Sets(typeof(TutorialTooltipPanel), panel => ((TutorialTooltipPanel)panel).characterContinueBtn.gameObject.AddComponent<TutorialID>().tutorial_id = "tutorial_tooltip_continue");
 			// toggles the file puts in one toggle group: the settings' languages, the timeline's difficulties
 			SceneTable.Sets(typeof(SettingsPanel), panel =>
 			{

@@ -71,7 +71,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheAutoRunnerPressesPlayOnceTheGameHasLoaded()
+		public void TheAutoRunnerPressesPlayOnceTheGameHasLoadedAndContinuesATutorialDialog()
 		{
 			TutorialRunner.Enable(true);
 			try
@@ -84,6 +84,12 @@ namespace Game.Tests
 					string screen = host.Screen();
 					Assert.Contains("HUD [panel Hud]", screen);
 					Assert.DoesNotContain("AutoSignInPanel", screen);
+
+					Assert.Null(host.Click("HUD/btnShop"));
+					Assert.Null(host.Click("StoreFront/honorBtn"));
+					host.Wait(5);
+					Assert.DoesNotContain("TutorialTooltipPanel", host.Screen());
+					Assert.Equal("completed", SavedState(host, "honor_hall"));
 				}
 			}
 			finally
