@@ -114,6 +114,11 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(PurchaseResultsPanel), "dismissBtnGrp", "btnDismissAllCrew", "dismissAllBtnItemDisplay");
 			SceneTable.Under(typeof(PurchaseResultsPanel), "displayPurchaseBtn", "summonAgainBtn", "continueBtn");
 			SceneTable.Under(typeof(PurchaseResultsPanel), "nextGrp", "nextBtn");
+			// the rewards panel's titles stand in the headers it shows one of; the purchase popup's video button in its container
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.successHeader", "successTxt");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.failureHeader", "failureTxt");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.critSuccessGroup", "critSuccessTxt");
+			SceneTable.Under(typeof(PurchasePopupPanel), "watchVideoContainer", "watchVideoBtn");
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");

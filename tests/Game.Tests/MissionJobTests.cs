@@ -135,6 +135,44 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AChallengeFailedEndsTheConflictWithItsFailureShown()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("quests.json", root =>
+				{
+					foreach (var challenge in (JsonArray)ServerDataCopy.Record(root, "conflict_quest", 13)["challenges"])
+					{
+						challenge["difficulty_by_mastery"] = new JsonArray(9999, 9999, 9999);
+					}
+				});
+				using (var host = Started(data))
+				{
+					// a mission won first: the rewards panel said "Success" then
+					OpenEpisode(host);
+					Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+					Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
+					host.Wait(5f);
+					Assert.Contains("successTxt \"Success\"", host.Screen());
+					Assert.Null(host.Click("RewardsPanel/actionBtn"));
+					host.Wait(2f);
+					Assert.Null(host.Click("questItemPrefab(Clone)#3/btn"));
+					Assert.Null(host.Click("QuestPopup/actionBtn"));
+					host.Wait(10f);
+					Assert.Null(host.Click("startButton/button"));
+					host.Wait(2f);
+
+					TakeOnChallenge(host, 1);
+
+					string screen = host.Screen();
+					Assert.Contains("RewardsPanel [panel", screen);
+					Assert.Contains("failBtnTitle \"Improve crew\"", screen);
+					Assert.DoesNotContain("successTxt", screen);
+				}
+			}
+		}
+
+		[Fact]
 		public void AcceptingADisputeStartsItAndItsFirstMission()
 		{
 			using (var host = Started())

@@ -61,7 +61,10 @@ namespace Game.Tests
 
 				Assert.Null(host.Click("summonAgainBtn/button"));
 
-				Assert.Contains("initialTxt \"You do not have enough Honor.", host.Screen());
+				string shortage = host.Screen();
+				Assert.Contains("initialTxt \"You do not have enough Honor.", shortage);
+				// no video offered here: its container is hidden
+				Assert.DoesNotContain("watchVideoBtn", shortage);
 				Assert.Equal(300, Wallet(host, "honor"));
 				Assert.Equal(1, JsonData.Int(citations, "quantity"));
 			}

@@ -195,7 +195,7 @@ namespace UnityEngine.SceneManagement
 
 		// Fields' objects that the scene or prefab file holds under another field's object of the same component or
 		// serializable class (content under the group that shows and hides it), rather than beside it; no fields named:
-		// all the other objects it names.
+		// all the other objects it names. The container may be a field of a serializable class field ("group.header").
 		internal static readonly List<KeyValuePair<Type, string[]>> sUnder = new List<KeyValuePair<Type, string[]>>();
 
 		public static void Under(Type owner, string container, params string[] fields)
@@ -209,7 +209,7 @@ namespace UnityEngine.SceneManagement
 		{
 			foreach (var entry in sUnder)
 			{
-				var container = entry.Key.IsInstanceOfType(owner) ? ObjectOf(owner, owner.GetType().GetField(entry.Value[0], Fields)) : null;
+				var container = entry.Key.IsInstanceOfType(owner) ? ObjectAt(owner, entry.Value[0]) : null;
 				if (container == null)
 				{
 					continue;
@@ -255,6 +255,16 @@ namespace UnityEngine.SceneManagement
 		}
 
 		const System.Reflection.BindingFlags Fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+
+		static GameObject ObjectAt(object owner, string path)
+		{
+			var names = path.Split('.');
+			for (int i = 0; i < names.Length - 1 && owner != null; i++)
+			{
+				owner = owner.GetType().GetField(names[i], Fields).GetValue(owner);
+			}
+			return owner == null ? null : ObjectOf(owner, owner.GetType().GetField(names[names.Length - 1], Fields));
+		}
 
 		static GameObject ObjectOf(object owner, System.Reflection.FieldInfo field)
 		{
