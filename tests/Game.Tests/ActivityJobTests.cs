@@ -34,6 +34,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AClaimGoesOnWhenThePanelIsClosedDuringIt()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Equal(0, ExceptionsDuring(() =>
+				{
+					Assert.Null(host.Click("basic(Clone)[Send out 2 shuttles.]/_claimButton"));
+					Assert.Null(host.Click("ActivitiesPanel/_closeButton"));
+					host.Wait(3);
+				}));
+
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Contains("description \"Send out 2 shuttles.\"\n        status \"claimed\"", host.Screen());
+			}
+		}
+
+		[Fact]
 		public void TodaysLoginRewardIsClaimedFromTheDailyRewardsPanel()
 		{
 			using (var host = Started())

@@ -88,13 +88,11 @@ namespace Game.Tests
 				Assert.Contains("claimBtnTxt \"Claim reward\"", host.Screen());
 
 				// the leaderboard, its gauntlet gone, is not asked again until the next one opens
-				int exceptions = 0;
-				UnityEngine.Application.LogCallback count = (condition, stackTrace, type) => exceptions += type == UnityEngine.LogType.Exception ? 1 : 0;
-				UnityEngine.Application.logMessageReceived += count;
-				Assert.Null(host.Click("claimRewardsBtn"));
-				host.Wait(1);
-				UnityEngine.Application.logMessageReceived -= count;
-				Assert.Equal(0, exceptions);
+				Assert.Equal(0, ExceptionsDuring(() =>
+				{
+					Assert.Null(host.Click("claimRewardsBtn"));
+					host.Wait(1);
+				}));
 				Assert.Contains("leftToOpenTxt \"1\"", host.Screen());
 				Assert.Equal(merits + 25, JsonData.Long(Game(host).Player, "premium_earnable"));
 				Assert.Null(host.Click("openLootBoxBtn"));

@@ -14,6 +14,23 @@ namespace Game.Tests
 			return host.Server.FindPlayer(Account.Instance.dbid);
 		}
 
+		// How many exceptions the game logs while the steps run (the event system and the frame loop log and go on).
+		protected static int ExceptionsDuring(System.Action steps)
+		{
+			int exceptions = 0;
+			UnityEngine.Application.LogCallback count = (condition, stackTrace, type) => exceptions += type == UnityEngine.LogType.Exception ? 1 : 0;
+			UnityEngine.Application.logMessageReceived += count;
+			try
+			{
+				steps();
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= count;
+			}
+			return exceptions;
+		}
+
 		protected static Host Started(ServerDataCopy data = null)
 		{
 			var host = new Host();

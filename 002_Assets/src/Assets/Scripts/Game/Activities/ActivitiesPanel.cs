@@ -112,8 +112,7 @@ namespace Game.Activities
 				hud.topHudBar.showMerits = false;
 				hud.topHudBar.UpdateVisibility();
 			}
-
-			HideViews();
+			// the views stay as they are until the panel shows one again: a row's click or claim goes on after the close
 		}
 
 		public void ShowView(View view)

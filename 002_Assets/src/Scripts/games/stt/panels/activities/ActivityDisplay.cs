@@ -147,9 +147,8 @@ namespace Game.Activities {
 
     protected virtual void OnActionClick() {
       var currentView = _parent.Panel.CurrentView;
-      var area = _activity.area;
       _parent.Panel.Close();
-      NavigationHelper.NavigateToArea(area, () => {
+      NavigationHelper.NavigateToArea(_activity.area, () => {
         ActivitiesPanel.OpenTo(currentView, false);
       });
     }

@@ -73,9 +73,9 @@ namespace Game.Activities {
     }
 
     protected override void Claim() {
-      var currentView = _parent.Panel.CurrentView;
       _parent.Panel.Close();
 
+      var currentView = _parent.Panel.CurrentView;
       DailyRewardsPanel.OpenWith(() => {
         ActivitiesPanel.OpenTo(currentView, false);
       });

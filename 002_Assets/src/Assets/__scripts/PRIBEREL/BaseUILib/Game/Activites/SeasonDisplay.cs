@@ -76,7 +76,6 @@ namespace Game.Activities
 
         public void Hide()
         {
-            _seasonProgressDisplay.Hide();
             _tierRoot.SetSource(null);
             if (_listSource != null)
             {
