@@ -1,3 +1,4 @@
+// Stand-in for the SimLog room service: an event as the room hands it to its clients.
 using System;
 
 namespace SimLog

@@ -1,9 +1,11 @@
+// Stand-in for the SimLog room service (the event-stream server that the simulation clients of one room share; none runs
+// on this machine): the room, kept in this process, which orders the clients' events by tick.
 using System.Collections.Generic;
 using UnityEngine;
 
 namespace SimLog
 {
-	// The room service, kept in this process (none runs on this machine): an event acts at the clock's tick plus the input delay.
+	// An event acts at the clock's tick plus the input delay.
 	public class SimRoom
 	{
 		public const float ClientTimeout = 10f;

@@ -1,3 +1,4 @@
+// Stand-in for the SimLog room service: a room's state (its seed, tick and events) as a client restores it.
 using System;
 using System.Collections.Generic;
 
