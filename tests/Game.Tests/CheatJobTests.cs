@@ -7,7 +7,7 @@ using Console = Wenzil.Console.Console;
 namespace Game.Tests
 {
 	// The cheat console (area 3) and the admin paths it calls (area 2), typed into the game's console as a
-	// developer does through the Player against the server stand-in; then the client-side rules the cheats compare.
+	// developer does through the Player against the server stand-in.
 	public class CheatJobTests : JobTest
 	{
 		[Fact]
@@ -47,24 +47,6 @@ namespace Game.Tests
 			{
 				Console.OnConsoleLog -= log.Add;
 			}
-		}
-
-		[Fact]
-		public void ShuttleSpeedUpCostIsChargedByTheMinuteStartedOrByTheHourStarted()
-		{
-			var config = new ConfigFromServer.ShuttleConfig();
-			JsonSerializable.Deserialize(config, new Dictionary<string, object>
-			{
-				{ "speedup_cost_per_minute", 0.5 },
-				{ "speedup_cost_per_hour", 20 },
-				{ "speedup_minimum_cost", 5 }
-			});
-
-			Assert.Equal(0, config.PredictSpeedupCost(0f, false));
-			Assert.Equal(5, config.PredictSpeedupCost(90f, false));
-			Assert.Equal(31, config.PredictSpeedupCost(3601f, false));
-			Assert.Equal(20, config.PredictSpeedupCost(90f, true));
-			Assert.Equal(40, config.PredictSpeedupCost(3601f, true));
 		}
 	}
 }

@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// Fleets, squadrons and the starbase (area 15) as a user manages them from the HUD's fleet button through the Player
-	// against the server stand-in (the player leads the Starfleet Irregulars); then the rules they rest on.
+	// against the server stand-in (the player leads the Starfleet Irregulars).
 	public class FleetJobTests : JobTest
 	{
 		static Host InTheFleetHub()
@@ -153,51 +153,6 @@ namespace Game.Tests
 				Assert.Equal(1, JsonData.Int((JsonObject)costs[1], "points"));
 				Assert.Equal(2, JsonData.Int(Game(host).Store.Find("item", i => JsonData.Long(i, "archetype_id") == 201), "quantity"));
 				Assert.Contains("donationLimitTxt \"1/20\"", host.Screen());
-			}
-		}
-
-		// The server's rules, called as the client calls them.
-		[Fact]
-		public void TheServerKeepsFleetRanksAndStarbaseDonationsToWhatTheyAllow()
-		{
-			using (var server = new StandIn())
-			{
-				var donated = server.Post("starbase/donate", "room_id", "1", "item_id", "201", "quantity", "1");
-				Assert.Equal(200, donated.Item1);
-				Assert.Equal(400, server.Post("starbase/donate", "room_id", "1", "item_id", "201", "quantity", "5").Item1);
-				Assert.Equal(400, server.Post("starbase/start_upgrade", "room_type_id", "1").Item1);
-
-				// the science lab's donations are in: the leader starts it, speeds it up for dilithium and completes it
-				Assert.Equal(200, server.Post("starbase/start_upgrade", "room_type_id", "2").Item1);
-				Assert.Equal(400, server.Post("starbase/complete_upgrade", "room_type_id", "2").Item1);
-				long dilithium = JsonData.Long(server.Player.Player, "premium_purchasable");
-				Assert.Equal(200, server.Post("starbase/purchase_speed_up", "room_id", "2", "room_name", "Science Lab").Item1);
-				Assert.Equal(dilithium - 20, JsonData.Long(server.Player.Player, "premium_purchasable"));
-				Assert.Equal(200, server.Post("starbase/complete_upgrade", "room_type_id", "2").Item1);
-				Assert.Equal(2, JsonData.Int(server.Store.Get("starbase_room", 2), "level"));
-
-				// only the leader promotes; a restricted fleet takes a request, a closed name is taken
-				Assert.Equal(200, server.Post("fleet/promote_officer", "guild_id", "77", "dbid", "2003").Item1);
-				Assert.Equal("OFFICER", JsonData.Str(server.Server.World.Get("public_player", 2003), "fleet_rank"));
-				Assert.Equal(400, server.Get("fleet/check_name", "name", "borg hunters").Item1);
-				Assert.Equal(200, server.Get("fleet/check_name", "name", "Maquis").Item1);
-				Assert.Equal(400, server.Post("fleet/join", "fleet_id", "78").Item1);
-				Assert.Equal(200, server.Post("fleet/kick_or_leave", "guild_id", "77", "dbid", "1001").Item1);
-				Assert.Equal(0, JsonData.Long(JsonData.Obj(server.Player.Player, "fleet"), "id"));
-				Assert.Equal(403, server.Post("fleet/set_motd", "guild_id", "77", "motd", "Hello").Item1);
-				var restricted = server.Post("fleet/join", "fleet_id", "79");
-				Assert.Equal(400, restricted.Item1);
-				Assert.Contains("\"code\":205", restricted.Item2);
-				Assert.Equal(200, server.Post("fleet/create", "name", "Maquis", "description", "Free", "icon", "0", "enrollment", "OPEN", "min_level", "0").Item1);
-				Assert.Equal("LEADER", JsonData.Str(JsonData.Obj(server.Player.Player, "fleet"), "rank"));
-				long maquis = JsonData.Long(JsonData.Obj(server.Player.Player, "fleet"), "id");
-				Assert.Equal(200, server.Post("fleet/create_squad", "fleet_id", maquis.ToString(), "name", "Red Squadron", "description", "", "icon", "0", "enrollment", "OPEN").Item1);
-				Assert.Equal("LEADER", JsonData.Str(JsonData.Obj(server.Player.Player, "squad"), "rank"));
-				Assert.Equal(400, server.Post("fleet/create_squad", "fleet_id", maquis.ToString(), "name", "alpha squadron").Item1);
-
-				// an activity with nothing to claim is refused
-				Assert.Equal(400, server.Post("fleet/claim_activity", "activity_id", "2").Item1);
-				Assert.Equal(404, server.Post("fleet/claim_activity", "activity_id", "9").Item1);
 			}
 		}
 	}

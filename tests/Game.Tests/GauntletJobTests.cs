@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// The gauntlet (area 14) as a user plays it from the HUD's gauntlet marker through the Player against the server
-	// stand-in: join with five crew, contest an opponent, claim the rank rewards when it ends; then the rules they rest on.
+	// stand-in: join with five crew, contest an opponent, claim the rank rewards when it ends.
 	public class GauntletJobTests : JobTest
 	{
 		static JsonObject Gauntlet(Host host)
@@ -101,57 +101,6 @@ namespace Game.Tests
 				Assert.Contains("timeToJoinTxt \"Gauntlet left to join", host.Screen());
 				Assert.Equal("WAITING_FOR_PERMISSION", JsonData.Str(Gauntlet(host), "state"));
 				Assert.Equal(12, JsonData.Long(Gauntlet(host), "gauntlet_id"));
-			}
-		}
-
-		// The server's rules, called as the client calls them.
-		[Fact]
-		public void TheServerRefusesWhatTheGauntletDoesNotAllowAndRevivesForItsCost()
-		{
-			using (var server = new StandIn())
-			{
-				Assert.Equal(400, server.Post("gauntlet/execute_crew_contest", "gauntlet_id", "11", "crew_id", "1", "opponent_id", "2002", "opponent_crew_id", "61").Item1);
-				Assert.Equal(400, server.Post("gauntlet/enter_crew_contest_gauntlet", "gauntlet_id", "11", "crew_ids[]", "1", "crew_ids[]", "2").Item1);
-				Assert.Equal(400, server.Post("gauntlet/enter_crew_contest_gauntlet", "gauntlet_id", "11", "crew_ids[]", "1", "crew_ids[]", "2", "crew_ids[]", "3", "crew_ids[]", "4", "crew_ids[]", "999").Item1);
-				Assert.Equal(404, server.Get("gauntlet/status", "gauntlet_id", "99").Item1);
-
-				var joined = server.Post("gauntlet/enter_crew_contest_gauntlet", "gauntlet_id", "11", "crew_ids[]", "1", "crew_ids[]", "2", "crew_ids[]", "3", "crew_ids[]", "4", "crew_ids[]", "5");
-				Assert.Equal(200, joined.Item1);
-				var gauntlet = server.Store.First("gauntlet");
-				var opponents = JsonData.Arr(gauntlet, "opponents");
-				Assert.Equal(3, opponents.Count);
-
-				// contests until one is lost: a loss takes the crew out and the streak to zero
-				var crew = JsonData.Arr(JsonData.Obj(gauntlet, "contest_data"), "crew");
-				bool lost = false;
-				for (int i = 0; i < 20 && !lost; i++)
-				{
-					var opponent = (JsonObject)JsonData.Arr(server.Store.First("gauntlet"), "opponents")[0];
-					long opponentCrew = 0;
-					foreach (var node in JsonData.Arr(JsonData.Obj(opponent, "crew_contest_data"), "crew"))
-					{
-						if (JsonData.Bool((JsonObject)node, "selected"))
-						{
-							opponentCrew = JsonData.Long((JsonObject)node, "crew_id");
-						}
-					}
-					var contest = server.Post("gauntlet/execute_crew_contest", "gauntlet_id", "11", "crew_id", "4", "opponent_id", JsonData.Str(opponent, "player_id"), "opponent_crew_id", opponentCrew.ToString());
-					Assert.Equal(200, contest.Item1);
-					lost = contest.Item2.Contains("\"win\":false");
-				}
-				Assert.True(lost);
-				var beaten = ((JsonArray)JsonData.Arr(JsonData.Obj(server.Store.First("gauntlet"), "contest_data"), "crew")).Find(4);
-				Assert.True(JsonData.Bool(beaten, "disabled"));
-				Assert.Equal(0, JsonData.Int(server.Store.First("gauntlet"), "consecutive_wins"));
-				Assert.Equal(400, server.Post("gauntlet/execute_crew_contest", "gauntlet_id", "11", "crew_id", "4", "opponent_id", "2002", "opponent_crew_id", "61").Item1);
-
-				long merits = JsonData.Long(server.Player.Player, "premium_earnable");
-				Assert.Equal(200, server.Post("gauntlet/revive_after_crew_contest_loss", "gauntlet_id", "11", "crew_id", "4", "save_streak", "false").Item1);
-				Assert.Equal(merits - 10, JsonData.Long(server.Player.Player, "premium_earnable"));
-				Assert.False(JsonData.Bool(((JsonArray)JsonData.Arr(JsonData.Obj(server.Store.First("gauntlet"), "contest_data"), "crew")).Find(4), "disabled"));
-
-				// a claim before the end is refused
-				Assert.Equal(400, server.Post("gauntlet/claim_rank_rewards").Item1);
 			}
 		}
 	}

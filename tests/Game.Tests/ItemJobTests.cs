@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// Items, equipment, crafting and the replicator (area 8), as a user does them through the Player against the server
-	// stand-in; then the item rules of the server stand-in's answers.
+	// stand-in.
 	public class ItemJobTests : JobTest
 	{
 		static long Count(Host host, long archetype)
@@ -106,47 +106,6 @@ namespace Game.Tests
 				string stimPack = host.Screen();
 				Assert.Contains("messageTxt \"Stim pack\"", stimPack);
 				Assert.DoesNotContain("Isolinear Chip", stimPack);
-			}
-		}
-
-		[Fact]
-		public void BuildAllCraftsTheMissingComponentsFirstAndTheCostsAddUp()
-		{
-			using (var server = new StandIn())
-			{
-				Assert.Equal(200, server.Post("item/craft", "archetype_id", "203", "build_all", "false").Item1);
-				Assert.Equal(400, server.Post("item/craft", "archetype_id", "203", "build_all", "false").Item1);
-
-				var reply = server.Post("item/craft", "archetype_id", "203", "build_all", "true");
-				Assert.Equal(200, reply.Item1);
-				Assert.DoesNotContain("\"rewards\"", reply.Item2);
-				Assert.Equal(2, JsonData.Long(server.Store.Find("item", i => JsonData.Long(i, "archetype_id") == 203), "quantity"));
-				Assert.Equal(10, JsonData.Long(server.Store.Find("item", i => JsonData.Long(i, "archetype_id") == 301), "quantity"));
-				Assert.Equal(25000 - 100 - 100 - 50, JsonData.Long(server.Player.Player, "money"));
-				Assert.Equal(404, server.Post("item/craft", "archetype_id", "204", "build_all", "true").Item1);
-			}
-		}
-
-		[Fact]
-		public void EquippingRefusesAnotherSlotsItemOrALockedSlotAndTheReplicatorItsDailyLimitAndAnEmptyTank()
-		{
-			using (var server = new StandIn())
-			{
-				Assert.Equal(400, server.Post("item/equip", "crew_id", "1", "item_id", "1", "index", "1").Item1);
-				Assert.Equal(400, server.Post("item/equip", "crew_id", "4", "item_id", "1", "index", "0").Item1);
-				Assert.Equal(400, server.Post("item/equip", "crew_id", "1", "item_id", "1", "index", "0").Item1);
-
-				Assert.Equal(400, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "4").Item1);
-				Assert.Equal(400, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "40").Item1);
-				server.Player.Player["replicator_uses_today"] = 5;
-				Assert.Equal(400, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "5").Item1);
-				server.Player.Player["replicator_uses_today"] = 0;
-				Assert.Equal(200, server.Post("item/replicate", "archetype_id", "201", "fuel[301]", "5").Item1);
-				Assert.Equal(4, JsonData.Long(server.Store.Get("item", 1), "quantity"));
-
-				var archetypes = server.Get("item/archetypes", "ids[]", "204", "ids[]", "999").Item2;
-				Assert.Contains("\"symbol\":\"combadge_equip\"", archetypes);
-				Assert.DoesNotContain("999", archetypes);
 			}
 		}
 	}

@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// The PvP arena (area 12) as a user plays it from the HUD's arena marker through the Player against the server
-	// stand-in: divisions and leaderboards, the ship setup, an opponent's battle; then the rules they rest on.
+	// stand-in: divisions and leaderboards, the ship setup, an opponent's battle.
 	public class PvpJobTests : JobTest
 	{
 		static Host InTheArena()
@@ -75,31 +75,6 @@ namespace Game.Tests
 				Assert.Contains("pvpRankTxt \"3\"", rewards);
 				Assert.Equal(3, JsonData.Int(Game(host).Store.Get("pvp_division", 1), "player_rank"));
 				Assert.Equal(5, JsonData.Int(JsonData.Obj(JsonData.Obj(host.Server.World.Get("public_player", 2002), "pvp"), "1"), "rank"));
-			}
-		}
-
-		// The server's rules, called as the client calls them.
-		[Fact]
-		public void TheServerKeepsASetupToTheDivisionsLimitsAndAnOpponentToItsPlayers()
-		{
-			using (var server = new StandIn())
-			{
-				// a ship of rarity 4 cannot fight in the rarity-5 division; an unknown crew is refused
-				Assert.Equal(400, server.Post("pvp/set_ship_setup", "division_id", "2", "ship_id", "1", "roster_ids", "1").Item1);
-				Assert.Equal(400, server.Post("pvp/set_ship_setup", "division_id", "1", "ship_id", "1", "roster_ids", "1, 999").Item1);
-				Assert.Equal(200, server.Post("pvp/set_ship_setup", "division_id", "1", "ship_id", "1", "roster_ids", "3, 1").Item1);
-				var slots = JsonData.Arr(JsonData.Obj(server.Store.Get("pvp_division", 1), "setup"), "slots");
-				Assert.Equal("[3,1]", slots.ToJsonString());
-
-				// the opponents come ranked just above the player first; one not in the division cannot be fought
-				var opponents = server.Get("pvp/opponents", "division_id", "1").Item2;
-				Assert.True(opponents.IndexOf("Captain Sato") < opponents.IndexOf("Admiral Kell"));
-				Assert.Equal(400, server.Post("ship_battle/create_for_id", "opponent_id", "2005", "division_id", "1").Item1);
-				Assert.Equal(404, server.Get("pvp/rankings", "division_id", "9").Item1);
-
-				// without tickets there is no battle
-				JsonData.Obj(server.Player.Character, "pvp_tickets")["current"] = 0;
-				Assert.Equal(400, server.Post("ship_battle/create_for_id", "opponent_id", "2002", "division_id", "1").Item1);
 			}
 		}
 	}

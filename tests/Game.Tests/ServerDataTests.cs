@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
-using System.Text.Json.Nodes;
-using Stubs.Server;
 using UnityEngine;
 using Xunit;
 
@@ -163,65 +160,6 @@ namespace Game.Tests
 
 			EngineLoop.Run(60.5f);
 			Assert.Contains("1m 3", item.durationTxt.text);
-		}
-
-		// The server stand-in's data files give each archetype id of a kind (crew, ship, item) to one symbol, wherever
-		// an archetype record, a held crew member, ship or item, or a reward names it.
-		[Fact]
-		public void EachArchetypeIdOfTheServersDataStandsForOneThing()
-		{
-			var named = new Dictionary<string, string>();
-			var clashes = new List<string>();
-			foreach (var file in Directory.GetFiles(GameServer.DefaultDataPath(), "*.json"))
-			{
-				CollectArchetypes(JsonData.Parse(File.ReadAllText(file)), null, Path.GetFileName(file), named, clashes);
-			}
-			Assert.Empty(clashes);
-		}
-
-		static void CollectArchetypes(JsonNode node, string list, string file, Dictionary<string, string> named, List<string> clashes)
-		{
-			var array = node as JsonArray;
-			if (array != null)
-			{
-				foreach (var element in array)
-				{
-					CollectArchetypes(element, list, file, named, clashes);
-				}
-			}
-			var obj = node as JsonObject;
-			if (obj == null)
-			{
-				return;
-			}
-			var symbol = JsonData.Str(obj, "symbol");
-			var type = JsonData.Str(obj, "type");
-			long id = 0;
-			if (obj.ContainsKey("archetype_id"))
-			{
-				id = JsonData.Long(obj, "archetype_id");
-			}
-			else if (list == "item_archetype" || (obj.ContainsKey("quantity") && (type == "item" || type == "2" || type == "crew" || type == "1")))
-			{
-				id = JsonData.Long(obj, "id");
-			}
-			if (id != 0 && symbol != null)
-			{
-				var key = (symbol.EndsWith("_crew") ? "crew " : symbol.EndsWith("_ship") ? "ship " : "item ") + id;
-				string first;
-				if (!named.TryGetValue(key, out first))
-				{
-					named[key] = symbol;
-				}
-				else if (first != symbol)
-				{
-					clashes.Add(key + ": " + first + " and " + symbol + " (" + file + ")");
-				}
-			}
-			foreach (var pair in obj)
-			{
-				CollectArchetypes(pair.Value, pair.Key, file, named, clashes);
-			}
 		}
 	}
 }

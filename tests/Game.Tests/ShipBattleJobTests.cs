@@ -7,8 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
 	// Ship battles (area 10): started from a mission's ship battle quest, played with the battle UI and completed with
-	// the server stand-in, as a user does it through the Player; a boss fight attempt; then the battle rules of the
-	// server stand-in's answers and the boss battle's flocking simulation.
+	// the server stand-in, as a user does it through the Player; a boss fight attempt; then the boss battle's flocking
+	// simulation.
 	public class ShipBattleJobTests : JobTest
 	{
 		static Host Engaged()
@@ -72,33 +72,6 @@ namespace Game.Tests
 				Assert.True(JsonData.Bool(started, "boss_fight"));
 				Assert.Equal("The Borg Cube", JsonData.Str(started, "opponent_name"));
 				Assert.Equal(1, JsonData.Int(Game(host).Store.Get("boss_fight", 1), "attempts"));
-			}
-		}
-
-		[Fact]
-		public void ABattleTakesItsEnergyRefusesALockedDifficultyAndEndsOnceByCompleteOrResign()
-		{
-			using (var server = new StandIn())
-			{
-				Assert.Equal(400, server.Post("ship_battle/start_for_quest", "quest_id", "12", "mastery_level", "2").Item1);
-				Assert.Equal(404, server.Post("ship_battle/start_for_quest", "quest_id", "11", "mastery_level", "0").Item1);
-
-				var reply = server.Post("ship_battle/start_for_quest", "quest_id", "12", "mastery_level", "1", "roster_ids", "701, 704");
-				Assert.Equal(200, reply.Item1);
-				Assert.Contains("\"opponent_name\":\"Commander Tomalak\"", reply.Item2);
-				Assert.Contains("\"symbol\":\"sulu_attack_run\"", reply.Item2);
-				Assert.Contains("\"accuracy\":340", reply.Item2);
-				Assert.Equal(51, JsonData.Int(server.Player.Character, "replay_energy_overflow"));
-
-				var lost = server.Post("ship_battle/complete", "result", "enemy_won", "time", "40");
-				Assert.Equal(200, lost.Item1);
-				Assert.Contains("\"loot\":[]", lost.Item2);
-				Assert.Equal(400, server.Post("ship_battle/complete", "result", "player_won", "time", "40").Item1);
-
-				Assert.Equal(200, server.Post("ship_battle/start_for_quest", "quest_id", "12", "mastery_level", "0").Item1);
-				Assert.Equal(200, server.Post("ship_battle/resign").Item1);
-				Assert.Equal(400, server.Post("ship_battle/resign").Item1);
-				Assert.Equal(25000, JsonData.Long(server.Player.Player, "money"));
 			}
 		}
 

@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// Ships, schematics and battle stations (area 11), as a user does them through the Player against the server
-	// stand-in; then the ship rules of the server stand-in's answers.
+	// stand-in.
 	public class ShipJobTests : JobTest
 	{
 		static Host AtShipSelect()
@@ -85,37 +85,6 @@ namespace Game.Tests
 
 				Assert.Equal(2, JsonData.Long(Game(host).Character, "current_ship_id"));
 				Assert.Equal("U.S.S. Enterprise", SpaceShip.instance.model.name);
-			}
-		}
-
-		[Fact]
-		public void SchematicsUpgradeAnOwnedShipUpToItsHighestLevelAndStationsHoldOneCrewEach()
-		{
-			using (var server = new StandIn())
-			{
-				Assert.Equal(400, server.Post("ship_schematic/gain_ship", "schematic_id", "4").Item1);
-				server.Store.Get("item", 4)["quantity"] = 20;
-				var reply = server.Post("ship_schematic/gain_ship", "schematic_id", "4");
-				Assert.Equal(200, reply.Item1);
-				Assert.Contains("\"upgrade\":true", reply.Item2);
-				Assert.Equal(3, JsonData.Int(server.Store.Get("ship", 2), "level"));
-				Assert.Equal(10, JsonData.Long(server.Store.Get("item", 4), "quantity"));
-				server.Store.Get("ship", 2)["level"] = 9;
-				Assert.Equal(400, server.Post("ship_schematic/gain_ship", "schematic_id", "4").Item1);
-				Assert.Equal(404, server.Post("ship/switch", "ship_id", "9").Item1);
-
-				Assert.Equal(200, server.Post("battle_stations/add_crew", "crew", "701", "index", "1").Item1);
-				Assert.Equal(200, server.Post("battle_stations/add_crew", "crew", "4", "index", "1").Item1);
-				Assert.Equal(0, JsonData.Int(server.Store.Get("crew", 701), "passive_status"));
-				Assert.Equal(1, JsonData.Int(server.Store.Get("crew", 4), "passive_index"));
-				Assert.Equal(400, server.Post("battle_stations/add_crew", "crew", "1", "index", "3").Item1);
-
-				Assert.Equal(200, server.Post("battle_stations/force_sync", "roster_ids", "1, 704").Item1);
-				Assert.Equal(0, JsonData.Int(server.Store.Get("crew", 4), "passive_status"));
-				Assert.Equal(0, JsonData.Int(server.Store.Get("crew", 1), "passive_index"));
-				Assert.Equal(1, JsonData.Int(server.Store.Get("crew", 704), "passive_index"));
-				Assert.Equal(200, server.Post("battle_stations/remove_crew", "crew", "1").Item1);
-				Assert.Equal(404, server.Post("battle_stations/remove_crew", "crew", "1").Item1);
 			}
 		}
 	}

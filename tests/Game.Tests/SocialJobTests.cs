@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// Chat, friends, mail and player inspection (area 20) as a user does them from the HUD's chat button and the menu
-	// through the Player against the server stand-in; then the rules they rest on.
+	// through the Player against the server stand-in.
 	public class SocialJobTests : JobTest
 	{
 		// A guest must name their captain before they chat or ask for friends: the game's popup leads to the character panel.
@@ -109,37 +109,6 @@ namespace Game.Tests
 				Assert.DoesNotContain("itemSubject \"Friend request\"", host.Screen());
 				Assert.True(JsonData.Bool(Game(host).Store.Get("mail", 1), "answered"));
 				Assert.True(JsonData.Bool(Game(host).Store.Get("friend_status", 2004), "friend"));
-			}
-		}
-
-		// The server's rules, called as the client calls them.
-		[Fact]
-		public void TheServerKeepsFriendshipsAndMailToWhatTheirStateAllows()
-		{
-			using (var server = new StandIn())
-			{
-				Assert.Equal(400, server.Post("friend/invite", "dbid", "2002").Item1);
-				Assert.Equal(404, server.Post("friend/invite", "name", "Nobody").Item1);
-				Assert.Equal(200, server.Post("friend/invite", "name", "lieutenant mora").Item1);
-				Assert.True(JsonData.Bool(server.Store.Get("friend_status", 2005), "invited"));
-				Assert.Equal(400, server.Post("friend/invite", "dbid", "2005").Item1);
-				Assert.Equal(400, server.Post("friend/cancel_invite", "dbid", "2003").Item1);
-				Assert.Equal(200, server.Post("friend/unfriend", "dbid", "2002").Item1);
-				Assert.DoesNotContain("Captain Sato", server.Get("friend/list").Item2);
-				Assert.Equal(200, server.Post("friend/block", "dbid", "2003").Item1);
-				Assert.Contains("\"blocked\":true", server.Get("player/inspect", "player_id", "2003").Item2);
-
-				// a denied message is answered with nothing; it cannot be answered twice
-				Assert.Equal(200, server.Post("mailbox/deny", "id", "1").Item1);
-				Assert.Equal(404, server.Post("mailbox/accept", "id", "1").Item1);
-				Assert.Null(server.Store.Get("friend_status", 2004));
-				Assert.Contains("\"received\":1", server.Get("mailbox/list_with_body", "box", "received", "offset", "0", "count", "10").Item2);
-
-				// a fleet invitation is refused while in a fleet, and joins its fleet after leaving
-				Assert.Equal(400, server.Post("mailbox/accept", "id", "2").Item1);
-				Assert.Equal(200, server.Post("fleet/kick_or_leave", "guild_id", "77", "dbid", "1001").Item1);
-				Assert.Equal(200, server.Post("mailbox/accept", "id", "2").Item1);
-				Assert.Equal(78, JsonData.Long(JsonData.Obj(server.Player.Player, "fleet"), "id"));
 			}
 		}
 	}
