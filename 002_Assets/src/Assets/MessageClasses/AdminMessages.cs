@@ -103,7 +103,7 @@ public static class AdminMessages
 
 	public static void GiveMoney(Currency currency, int amount, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error)
 	{
-		GiveMoney(StringForCurrency(currency), amount, success, error);
+		GiveMoney(CommerceMessages.StringForCurrency(currency), amount, success, error);
 	}
 
 	public static void GiveMoney(string symbol, int amount, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error)

@@ -60,7 +60,7 @@ public static class CommerceMessages
 		builder.Send();
 	}
 
-	private static string StringForCurrency(Currency currency)
+	internal static string StringForCurrency(Currency currency)
 	{
 		switch (currency)
 		{

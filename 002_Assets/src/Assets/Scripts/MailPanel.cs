@@ -24,11 +24,6 @@ public class MailPanel : UIPanel
 		get { return UIMgr.LayerNames.Fullscreen; }
 	}
 
-	public Mailbox.MessageDetails Selected
-	{
-		get { return _selected; }
-	}
-
 	protected override void OnEnter()
 	{
 		base.OnEnter();

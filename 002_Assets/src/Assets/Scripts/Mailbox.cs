@@ -32,22 +32,6 @@ public class Mailbox
 		}
 	}
 
-	public sealed class Sender : ISerializable
-	{
-		public int id;
-		public long dbid;
-		public string displayName;
-		public CrewAvatar crewAvatar;
-
-		public void Serialize(IStreamSerializer s)
-		{
-			s.Serialize("id", ref id);
-			s.Serialize("dbid", ref dbid);
-			s.Serialize("display_name", ref displayName);
-			s.Serialize("crew_avatar", ref crewAvatar);
-		}
-	}
-
 	public sealed class MessageDetails : ISerializable
 	{
 		public long msgId;
@@ -56,7 +40,7 @@ public class Mailbox
 		public string fromScreenName = string.Empty;
 		public long created;
 		public long expires;
-		public Sender player;
+		public PlayerBrief player;
 		public object rewardDetails;
 
 		public void Serialize(IStreamSerializer s)
