@@ -51,6 +51,17 @@ namespace Game.Tests
 			}
 		}
 
+		// A contest of the n-th crew against the n-th opponent, its results and reward shown.
+		static void Contest(Host host, int opponent, int crew)
+		{
+			Assert.Null(host.Click("opponentList" + opponent + "/selectButton"));
+			Assert.Null(host.Click("crewList" + crew + "/button"));
+			Assert.Null(host.Click("btnEngage"));
+			host.Wait(6);
+			Assert.Contains("playerRollsTxt5 \"", host.Screen());
+			Assert.Null(host.Click("btnResults"));
+		}
+
 		[Fact]
 		public void AContestAgainstAnOpponentRollsBothSidesAndScoresTheWinner()
 		{
@@ -58,21 +69,37 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("btnGoToOpponents"));
 				Assert.Contains("opponentNameTxt \"Admiral Kell\"", host.Screen());
-				Assert.Null(host.Click("opponentList0/selectButton"));
-				Assert.Null(host.Click("crewList1/button"));
-				Assert.Null(host.Click("btnEngage"));
-				host.Wait(6);
+				Contest(host, 0, 1);
+				Assert.Contains("scoreGainText \"+25\"", host.Screen());
+				Assert.Equal(25, JsonData.Int(Gauntlet(host), "score"));
 
+				// the crew that won is the chosen one still: its fatigue shows, then the way back
+				Assert.Null(host.Click("btnReward"));
+				host.Wait(5);
 				string screen = host.Screen();
-				Assert.Contains("playerRollsTxt5 \"", screen);
-				var gauntlet = Gauntlet(host);
-				int score = JsonData.Int(gauntlet, "score");
-				Assert.Equal(JsonData.Int(gauntlet, "consecutive_wins") == 1 ? 25 : 0, score);
-				Assert.Null(host.Click("btnResults"));
-				if (score > 0)
-				{
-					Assert.Contains("scoreGainText \"+25\"", host.Screen());
-				}
+				Assert.Contains("fatigueText \"1\"", screen);
+				Assert.Contains("btnGauntlet [button]", screen);
+			}
+		}
+
+		[Fact]
+		public void AContestLostTakesTheCrewOutUntilItIsRevivedForItsCost()
+		{
+			using (var host = Joined())
+			{
+				Assert.Null(host.Click("btnGoToOpponents"));
+				Contest(host, 1, 2);
+				Assert.Null(host.Click("btnReward"));
+				host.Wait(5);
+				Assert.Equal(0, JsonData.Int(Gauntlet(host), "score"));
+				Assert.Contains("actionTxt \"Gauntlet enhanced revive\"", host.Screen());
+
+				Assert.Null(host.Click("btnRevive/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				host.Wait(2);
+				Assert.Contains("meritsTxt \"30\"", host.Screen());
+				var crew = JsonData.Arr(JsonData.Obj(Gauntlet(host), "contest_data"), "crew");
+				Assert.False(JsonData.Bool(crew.Find(701), "disabled"));
 			}
 		}
 

@@ -371,6 +371,11 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "opponent_id", "That opponent is not in your pool.");
 			}
+			// the crew contested stays the chosen one, as the client's later revive and heal look it up
+			foreach (var node in JsonData.Arr(contestData, "crew"))
+			{
+				((JsonObject)node)["selected"] = ReferenceEquals(node, crew);
+			}
 			int contests = JsonData.Int(gauntlet, "contests");
 			gauntlet["contests"] = contests + 1;
 			var random = new Random((int)(JsonData.Long(gauntlet, "gauntlet_id") * 7919 + contests));
