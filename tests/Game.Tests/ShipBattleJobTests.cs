@@ -35,6 +35,14 @@ namespace Game.Tests
 				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
 				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[0];
 				Assert.Equal(1, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
+
+				// the battle won counts as the quest won: a star more on the episode's marker
+				Assert.Null(host.Click("RewardsPanel/actionBtn"));
+				host.Wait(2);
+				Assert.Null(host.Click("CrewDetailsPanel/btnClose"));
+				Assert.Null(host.Click("HUD/btnSectorMap"));
+				host.Wait(2);
+				Assert.Contains("completionTxt \"5/9\"", host.Screen());
 			}
 		}
 

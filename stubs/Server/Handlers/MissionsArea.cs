@@ -90,7 +90,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// A mission as the Character's list of accepted missions shows it (added there when new).
-		static Actions MissionUpdate(Actions actions, PlayerState player, JsonObject mission)
+		public static Actions MissionUpdate(Actions actions, PlayerState player, JsonObject mission)
 		{
 			var character = player.Character;
 			return actions.Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "accepted_missions", JsonData.Array(new[] { mission })));
@@ -262,7 +262,7 @@ namespace Stubs.Server.Handlers
 		// A quest won at a mastery level: the level's progress goes up (a level filled opens the next one); the first win
 		// of the mission's current quest marks it done and makes the next undone quest current (none left: the mission is
 		// completed). Adds the mastery progress the reply shows.
-		static void CompleteQuest(Request request, JsonObject mission, JsonObject quest, JsonObject level, Actions actions, JsonObject masteryProgress)
+		public static void CompleteQuest(Request request, JsonObject mission, JsonObject quest, JsonObject level, Actions actions, JsonObject masteryProgress)
 		{
 			long questId = JsonData.Long(quest, "id");
 			if (level != null)

@@ -1,7 +1,7 @@
 // Stand-in for the game server: ship battles. A start (for a mission's ship battle quest at a mastery level, or for
 // a boss fight) takes its energy and answers the battle: the current ship (with the crew at its battle stations: their
 // ship bonuses and actions) against the quest's opponent; the server keeps it as the player's "ship_battle" object
-// until complete (a win hands out the mastery level's rewards and counts towards its progress) or resign.
+// until complete (a win hands out the mastery level's rewards and counts as the quest won) or resign.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -202,8 +202,9 @@ namespace Stubs.Server.Handlers
 			return true;
 		}
 
-		// result player_won | enemy_won | timeout; a quest battle won hands out its mastery level's rewards and counts
-		// one towards the level's progress (goal_progress up to goals): eph rewards{loot}, progress{level,before,after}.
+		// result player_won | enemy_won | timeout; a quest battle won hands out its mastery level's rewards and counts as
+		// the quest won, as a conflict does (MissionsArea.CompleteQuest): eph rewards{loot}, progress{level,before,after},
+		// mastery_unlocked; upd the mission.
 		static Reply Complete(Request request)
 		{
 			var active = request.Player.Store.Get("ship_battle", BattleId);
@@ -232,17 +233,19 @@ namespace Stubs.Server.Handlers
 			int level = JsonData.Int(source, "mastery_level");
 			var mastery = (JsonObject)JsonData.Arr(quest, "mastery_levels")[level];
 			holdings.GiveAll(JsonData.Arr(mastery, "rewards"));
-			var progress = JsonData.Obj(mastery, "progress") ?? JsonData.Object("goal_progress", 0, "goals", 1);
-			var before = progress.DeepClone();
-			progress["goal_progress"] = Math.Min(JsonData.Int(progress, "goal_progress") + 1, JsonData.Int(progress, "goals"));
-			mastery["progress"] = progress;
 			var actions = holdings.Actions();
-			actions.Update("mission", JsonData.Object("id", JsonData.Long(mission, "id"), "quests", JsonData.Array(new[] { quest })));
+			var masteryProgress = new JsonObject();
+			MissionsArea.CompleteQuest(request, mission, quest, mastery, actions, masteryProgress);
+			MissionsArea.MissionUpdate(actions, request.Player, mission);
 			if (holdings.Loot.Count == 0)
 			{
 				actions.Ephemeral("rewards", JsonData.Object("loot", new JsonArray()));
 			}
-			return actions.Ephemeral("progress", JsonData.Object("level", level, "before", before, "after", progress.DeepClone())).Reply();
+			foreach (var pair in masteryProgress)
+			{
+				actions.Ephemeral(pair.Key, pair.Value.DeepClone());
+			}
+			return actions.Reply();
 		}
 
 		static Reply Resign(Request request)
