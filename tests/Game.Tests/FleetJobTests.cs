@@ -119,6 +119,27 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void ARoomsUpgradeIsSpedUpByWhatItsButtonOffersForItsPrice()
+		{
+			using (var host = InTheFleetHub())
+			{
+				Assert.Null(host.Click("starbaseBtn"));
+				Assert.Null(host.Click("prefab(Clone)[Science Lab]/upgradeBtn"));
+				string room = host.Screen();
+				Assert.Contains("upgradeTimerTxt \"2h 0m\"", room);
+				Assert.Contains("actionTxt \"Speed up the build by 3600\"", room);
+				Assert.Contains("costTxt \"10 Dilithium\"", room);
+
+				Assert.Null(host.Click("prefab(Clone)[Science Lab]/speedUpBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				host.Wait(1);
+				string screen = host.Screen();
+				Assert.Contains("dilithiumTxt \"110\"", screen);
+				Assert.Contains("upgradeTimerTxt \"59m", screen);
+			}
+		}
+
 		// The server's rules, called as the client calls them.
 		[Fact]
 		public void TheServerKeepsFleetRanksAndStarbaseDonationsToWhatTheyAllow()
@@ -134,6 +155,8 @@ namespace Game.Tests
 				Assert.Equal(200, server.Post("starbase/start_upgrade", "room_type_id", "2").Item1);
 				Assert.Equal(400, server.Post("starbase/complete_upgrade", "room_type_id", "2").Item1);
 				long dilithium = JsonData.Long(server.Player.Player, "premium_purchasable");
+				Assert.Equal(200, server.Post("starbase/purchase_speed_up", "room_id", "2", "room_name", "Science Lab").Item1);
+				Assert.Equal(400, server.Post("starbase/complete_upgrade", "room_type_id", "2").Item1);
 				Assert.Equal(200, server.Post("starbase/purchase_speed_up", "room_id", "2", "room_name", "Science Lab").Item1);
 				Assert.Equal(dilithium - 20, JsonData.Long(server.Player.Player, "premium_purchasable"));
 				Assert.Equal(200, server.Post("starbase/complete_upgrade", "room_type_id", "2").Item1);

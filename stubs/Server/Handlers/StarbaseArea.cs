@@ -1,7 +1,7 @@
 // Stand-in for the game server: the fleet's starbase. The player's "starbase" object (the items members donate, the
 // daily donation limit) and its "starbase_room" objects (level, upgrades by level with the donations each needs).
 // Donations fill a room's next upgrade; a leader or officer starts a filled upgrade, which completes when its time is
-// up (or at once for the speed-up cost); the daily limit resets on the character's next_starbase_donation_reset.
+// up (sooner by a speed-up); the daily limit resets on the character's next_starbase_donation_reset.
 using System;
 using System.Text.Json.Nodes;
 
@@ -220,7 +220,7 @@ namespace Stubs.Server.Handlers
 			return StarbaseAndRooms(request, new Actions()).Reply();
 		}
 
-		// Finishes an upgrade now for acceleration_cost dilithium per started acceleration_rate seconds left.
+		// Takes acceleration_rate seconds off an upgrade for acceleration_cost dilithium, as the room's speed-up button offers.
 		static Reply PurchaseSpeedUp(Request request)
 		{
 			var starbase = Starbase(request);
@@ -238,13 +238,12 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "room_id", "There is no upgrade to speed up.");
 			}
-			int cost = JsonData.Int(starbase, "acceleration_cost") * (int)Math.Ceiling(left / Math.Max(1, JsonData.Double(starbase, "acceleration_rate")));
 			var holdings = new Holdings(request);
-			if (!holdings.Pay(JsonData.Object("currency", 3, "amount", cost)))
+			if (!holdings.Pay(JsonData.Object("currency", 3, "amount", JsonData.Int(starbase, "acceleration_cost"))))
 			{
 				return Reply.NotEnoughCurrency();
 			}
-			room["upgrade_finish_in"] = JsonData.Timer(request.Clock, 0);
+			room["upgrade_finish_in"] = JsonData.Timer(request.Clock, Math.Max(0, left - JsonData.Double(starbase, "acceleration_rate")));
 			return StarbaseAndRooms(request, holdings.AddTo(new Actions())).Reply();
 		}
 
