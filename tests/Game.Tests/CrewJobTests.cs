@@ -91,6 +91,9 @@ namespace Game.Tests
 
 				Assert.Contains("progressTxt \"1/3\"", host.Screen());
 				Assert.Equal(170, JsonData.Long(Game(host).Player, "premium_purchasable"));
+				// the next milestone's reward in place of the one claimed
+				var rewards = Account.Instance.character.cryoCollections[0].currentMilestone.rewards;
+				Assert.Equal(new[] { "honor" }, rewards.ConvertAll(r => r.symbol).ToArray());
 			}
 		}
 

@@ -448,7 +448,10 @@ namespace Stubs.Server.Handlers
 			holdings.GiveAll(JsonData.Arr(milestone, "rewards"));
 			collection["claimable_milestone_index"] = JsonData.Int(collection, "claimable_milestone_index") + 1;
 			Refresh(request, collection);
-			return CollectionsReply(request, new List<JsonObject> { collection }, holdings.Actions());
+			// the next milestone replaces the one claimed (an update would merge their rewards by id): all collections go
+			var actions = holdings.Actions();
+			actions.Replace("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "cryo_collections", JsonData.Array(request.Player.Store.All("cryo_collection"))));
+			return actions.Reply();
 		}
 
 		static JsonObject FindCollection(Request request, int typeId)
