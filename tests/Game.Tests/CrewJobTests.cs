@@ -59,6 +59,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TrainingPastTheNextLevelsExperienceLevelsTheCrewMemberUp()
+		{
+			using (var host = AtCrew("Yar"))
+			{
+				Assert.Null(host.Click("CrewDetailsPanel/xpBtn"));
+				Assert.Null(host.Click("itemsRoot/displayPrefab(Clone)/btn"));
+				host.Wait(1);
+
+				string screen = host.Screen();
+				Assert.Contains("levelTxt \"13\"", screen);
+				Assert.Contains("slider [slider 0.1]", screen);
+				var yar = Game(host).Store.Get("crew", 702);
+				Assert.Equal(13, JsonData.Int(yar, "level"));
+				Assert.Equal(4400, JsonData.Long(yar, "xp_for_next_level"));
+			}
+		}
+
+		[Fact]
 		public void ThreeCrewOfARarityAreExchangedForANewCrewMember()
 		{
 			using (var host = AtCrew("Crusher"))

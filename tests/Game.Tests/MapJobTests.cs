@@ -135,6 +135,33 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AWarpsExperiencePastTheCaptainsNextLevelOpensTheLevelUp()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => JsonData.Obj(root, "character")["xp"] = 6000);
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("HUD/btnSectorMap"));
+					host.Wait(2f);
+					Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
+					Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+					Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
+					host.Wait(5f);
+					Assert.Null(host.Click("RewardsPanel/actionBtn"));
+					host.Wait(2f);
+
+					string screen = host.Screen();
+					Assert.Contains("LevelUpPanel [panel HudPanel]", screen);
+					Assert.Contains("levelUpNumber \"13\"", screen);
+					Assert.Contains("txtAmountBonus \"+10\"", screen);
+					Assert.Equal(6300, JsonData.Long(Game(host).Character, "xp"));
+					Assert.Equal(130, JsonData.Long(Game(host).Player, "premium_purchasable"));
+				}
+			}
+		}
+
+		[Fact]
 		public void AWarpThatFillsTheChronitonsLeavesThemFull()
 		{
 			using (var data = new ServerDataCopy())

@@ -307,7 +307,8 @@ namespace Stubs.Server.Handlers
 			return holdings.Reply();
 		}
 
-		// The training item's crew_xp (its world item_archetype record) times the quantity, up to the crew's max_xp.
+		// The training item's crew_xp (its world item_archetype record) times the quantity, up to the crew's max_xp; past
+		// the next level's xp the crew member levels up, as the crew level table says.
 		static Reply UseExperienceTraining(Request request)
 		{
 			var holdings = new Holdings(request);
@@ -332,6 +333,7 @@ namespace Stubs.Server.Handlers
 			}
 			long gained = JsonData.Long(holdings.Archetype(JsonData.Long(item, "archetype_id")), "crew_xp") * quantity;
 			crew["xp"] = Math.Min(JsonData.Long(crew, "xp") + gained, JsonData.Long(crew, "max_xp"));
+			holdings.LevelUp(crew, "crew");
 			holdings.ChangeQuantity(item, -quantity);
 			holdings.CrewChanged(crew);
 			return holdings.Reply();

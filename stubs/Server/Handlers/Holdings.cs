@@ -33,6 +33,8 @@ namespace Stubs.Server.Handlers
 		readonly List<long> _goneCrew = new List<long>();
 		readonly List<JsonObject> _ships = new List<JsonObject>();
 		readonly JsonArray _loot = new JsonArray();
+		readonly JsonArray _levelLoot = new JsonArray();
+		long _characterXp;
 
 		public Holdings(Request request) : this(request.Player, request.Server)
 		{
@@ -339,6 +341,58 @@ namespace Stubs.Server.Handlers
 			}
 		}
 
+		// The level an object's xp reaches by the world's level_table of that symbol (the xp each level starts at, from
+		// level 1), up to its max_level: its level and the xp its level starts and the next one starts at. The levels gained.
+		public int LevelUp(JsonObject holder, string table)
+		{
+			var levels = JsonData.Arr(_server.World.Find("level_table", t => JsonData.Str(t, "symbol") == table), "xp");
+			if (levels == null || levels.Count == 0)
+			{
+				return 0;
+			}
+			int before = Math.Max(1, JsonData.Int(holder, "level"));
+			int max = Math.Min(levels.Count, holder.ContainsKey("max_level") ? JsonData.Int(holder, "max_level") : levels.Count);
+			long xp = JsonData.Long(holder, "xp");
+			int level = before;
+			while (level < max && xp >= levels[level].GetValue<long>())
+			{
+				level++;
+			}
+			holder["level"] = level;
+			holder["xp_for_current_level"] = levels[level - 1].GetValue<long>();
+			holder["xp_for_next_level"] = levels[Math.Min(level, max - 1)].GetValue<long>();
+			return level - before;
+		}
+
+		// The captain's experience (a reward's character_xp): the Character's xp and level by the "character" table; each
+		// level gained hands out the table's level_up_rewards, which the reply shows as level_rewards.
+		public void GiveCharacterXp(long xp)
+		{
+			if (xp <= 0)
+			{
+				return;
+			}
+			_characterXp += xp;
+			Character["xp"] = JsonData.Long(Character, "xp") + xp;
+			int gained = LevelUp(Character, "character");
+			foreach (var key in new[] { "level", "xp", "xp_for_current_level", "xp_for_next_level" })
+			{
+				CharacterChanged(key);
+			}
+			var table = _server.World.Find("level_table", t => JsonData.Str(t, "symbol") == "character");
+			for (int i = 0; i < gained; i++)
+			{
+				int given = _loot.Count;
+				GiveAll(JsonData.Arr(table, "level_up_rewards"));
+				while (_loot.Count > given)
+				{
+					var reward = _loot[given];
+					_loot.RemoveAt(given);
+					_levelLoot.Add(reward);
+				}
+			}
+		}
+
 		// A new crew member from a record (a crew reward or a pool entry): a copy of it under a new id, unequipped, with
 		// what a reward does not name: level 1 of 100, the reward's rarity as its maximum, four empty equipment slots.
 		public JsonObject NewCrew(JsonObject record)
@@ -476,17 +530,23 @@ namespace Stubs.Server.Handlers
 			return actions;
 		}
 
-		// eph rewards{loot}, as Rewards.EphemeralResponse reads it.
+		// eph rewards{loot, character_xp}, as Rewards.EphemeralResponse reads it (and level_rewards for a level-up).
 		public Actions AddLoot(Actions actions)
 		{
-			return actions.Ephemeral("rewards", JsonData.Object("loot", _loot));
+			var rewards = JsonData.Object("loot", _loot);
+			if (_characterXp > 0)
+			{
+				rewards["character_xp"] = _characterXp;
+			}
+			actions.Ephemeral("rewards", rewards);
+			return _levelLoot.Count > 0 ? actions.Ephemeral("level_rewards", JsonData.Object("loot", _levelLoot)) : actions;
 		}
 
 		// The updates, then the loot if any.
 		public Actions Actions()
 		{
 			var actions = AddTo(new Actions());
-			return _loot.Count > 0 ? AddLoot(actions) : actions;
+			return _loot.Count > 0 || _characterXp > 0 ? AddLoot(actions) : actions;
 		}
 
 		public Reply Reply()

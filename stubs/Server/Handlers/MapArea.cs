@@ -214,6 +214,7 @@ namespace Stubs.Server.Handlers
 			{
 				holdings.Give(reward as JsonObject, factor);
 			}
+			holdings.GiveCharacterXp(JsonData.Long(level, "character_xp") * factor);
 			holdings.AddTo(actions);
 			return holdings.AddLoot(actions).Reply();
 		}

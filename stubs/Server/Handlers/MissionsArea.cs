@@ -559,6 +559,7 @@ namespace Stubs.Server.Handlers
 			{
 				var level = Quest(mission, conflictId, JsonData.Int(conflict, "mastery_level"));
 				holdings.GiveAll(JsonData.Arr(level, "rewards"));
+				holdings.GiveCharacterXp(JsonData.Long(level, "character_xp"));
 				CompleteQuest(request, mission, quest, level, actions, masteryProgress);
 				mission["last_rewards"] = JsonData.Object("quest_id", conflictId, "rewards", JsonData.Arr(level, "rewards") == null ? new JsonArray() : JsonData.Arr(level, "rewards").DeepClone(), "doubled", false);
 				MissionUpdate(actions, request.Player, mission);

@@ -233,6 +233,7 @@ namespace Stubs.Server.Handlers
 			int level = JsonData.Int(source, "mastery_level");
 			var mastery = (JsonObject)JsonData.Arr(quest, "mastery_levels")[level];
 			holdings.GiveAll(JsonData.Arr(mastery, "rewards"));
+			holdings.GiveCharacterXp(JsonData.Long(mastery, "character_xp"));
 			var actions = holdings.Actions();
 			var masteryProgress = new JsonObject();
 			MissionsArea.CompleteQuest(request, mission, quest, mastery, actions, masteryProgress);
