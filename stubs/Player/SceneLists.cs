@@ -65,6 +65,8 @@ namespace Stubs.Player
 			SceneTable.Sets(typeof(TelveVia.BattleShotManager), ShotBuckets);
 			SceneTable.Sets(typeof(ShipBattlePanel), BattlePanel);
 			SceneTable.Sets(typeof(ShipBattleAttackTextManager), texts => ((ShipBattleAttackTextManager)texts).DamageTextPoolSize = 10);
+			// a purchase popup's watch-video button stands in its container, which the popup shows only with a video to watch
+			SceneTable.Sets(typeof(PurchasePopupPanel), popup => ((PurchasePopupPanel)popup).watchVideoBtn.transform.SetParent(((PurchasePopupPanel)popup).watchVideoContainer, false));
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 		}

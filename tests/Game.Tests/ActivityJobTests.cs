@@ -27,7 +27,7 @@ namespace Game.Tests
 
 					string screen = host.Screen();
 					Assert.Contains("creditsTxt \"25500\"", screen);
-					Assert.Contains("status \"claimed\"", screen);
+					Assert.Contains("status \"Claimed\"", screen);
 					Assert.Equal(0, JsonData.Arr(Game(host).Store.Get("daily_activity", 2), "rewards").Count);
 				}
 			}
@@ -39,6 +39,9 @@ namespace Game.Tests
 			using (var host = Started())
 			{
 				Assert.Null(host.Click("HUD/btnActivities"));
+				string activities = host.Screen();
+				Assert.Contains("description \"Get the Monthly Card\"", activities);
+				Assert.Contains("status \"In progress\"", activities);
 				Assert.Null(host.Click("dailyReward(Clone)/_claimButton"));
 				Assert.Contains("DailyRewardsPanel [panel Panel]", host.Screen());
 

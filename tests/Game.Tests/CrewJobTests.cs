@@ -9,9 +9,9 @@ namespace Game.Tests
 	// stand-in; then the crew rules of the server stand-in's answers.
 	public class CrewJobTests : JobTest
 	{
-		internal static Host AtCrew(string shortName)
+		internal static Host AtCrew(string shortName, ServerDataCopy data = null)
 		{
-			var host = Started();
+			var host = Started(data);
 			Assert.Null(host.Click("HUD/btnCrew"));
 			Assert.Null(host.Click("prefab(Clone)[" + shortName + "]/button"));
 			return host;

@@ -57,7 +57,9 @@ namespace Game.Tests
 					Assert.Null(host.Click("EventsPanel/btnClose"));
 					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
 					host.Wait(1);
-					Assert.Contains("EventResolutionPanel [panel", host.Screen());
+					string results = host.Screen();
+					Assert.Contains("EventResolutionPanel [panel", results);
+					Assert.Contains("noSquadReasonTxt \"You were not in a squadron for this event.\"", results);
 					Assert.Null(host.Click("EventResolutionPanel/claimBtn"));
 					host.Wait(1);
 

@@ -92,9 +92,10 @@ namespace Game.Tests
 				Assert.Null(host.Click("btnReward"));
 				host.Wait(5);
 				Assert.Equal(0, JsonData.Int(Gauntlet(host), "score"));
-				Assert.Contains("actionTxt \"Gauntlet enhanced revive\"", host.Screen());
+				Assert.Contains("actionTxt \"Revive, keep streak\"", host.Screen());
 
 				Assert.Null(host.Click("btnRevive/button"));
+				Assert.Contains("Spend 10 Merits?", host.Screen());
 				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
 				host.Wait(2);
 				Assert.Contains("meritsTxt \"30\"", host.Screen());

@@ -47,6 +47,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TooFewChronitonsForTheBattleAreBoughtWithDilithiumAtTheExchangesPrice()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => JsonData.Obj(root, "character")["replay_energy_overflow"] = 0);
+				using (var host = ShipJobTests.AtBattleStart(data))
+				{
+					Assert.Contains("difficultyTitle \"Normal\"", host.Screen());
+					Assert.Null(host.Click("opponentItem/btn/button"));
+					string offer = host.Screen();
+					Assert.Contains("initialTxt \"You need 6 more Chronitons.", offer);
+					Assert.Contains("costTxt \"30 Dilithium\"", offer);
+					Assert.DoesNotContain("Watch video", offer);
+
+					Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+					host.Wait(2);
+					Assert.Contains("currentEnergy \"100\"", host.Screen());
+					Assert.Equal(90, JsonData.Long(Game(host).Player, "premium_purchasable"));
+				}
+			}
+		}
+
+		[Fact]
 		public void TheBattlesActionButtonsFireTheShipsActionsAndTheTimerRunsDown()
 		{
 			using (var host = Engaged())

@@ -19,9 +19,9 @@ namespace Game.Tests
 
 		// The battle start panel, as a user reaches it: a crew member's empty slot, "Get", the ship battle quest that
 		// gives the item, Engage.
-		internal static Host AtBattleStart()
+		internal static Host AtBattleStart(ServerDataCopy data = null)
 		{
-			var host = CrewJobTests.AtCrew("Picard");
+			var host = CrewJobTests.AtCrew("Picard", data);
 			Assert.Null(host.Click("detailCrewCard/eqpSlots3/button"));
 			Assert.Null(host.Click("equipItemPanel/actionBtn"));
 			Assert.Null(host.Click("getListPrefab(Clone)[Boarding Party]/actionBtn"));

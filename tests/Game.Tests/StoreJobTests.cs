@@ -36,6 +36,7 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("initialTxt \"You need 60 more Dilithium.\"", screen);
 				Assert.Contains("title_text \"100 Dilithium\"", screen);
+				Assert.Contains("rewardName \"100 Dilithium\"", screen);
 				Assert.Contains("primary_button [button, off]", screen);
 				Assert.Equal(30, Wallet(host, "premium_purchasable"));
 			}

@@ -48,7 +48,7 @@ namespace Stubs.Server.Handlers
 					continue;
 				}
 				activity["progress"] = 0;
-				activity["status"] = "in_progress";
+				activity["status"] = "In progress";
 				var claimed = JsonData.Arr(activity, "claimed_rewards");
 				if (claimed != null)
 				{
@@ -98,7 +98,7 @@ namespace Stubs.Server.Handlers
 			holdings.GiveAll(rewards);
 			activity["claimed_rewards"] = rewards.DeepClone();
 			activity["rewards"] = new JsonArray();
-			activity["status"] = "claimed";
+			activity["status"] = "Claimed";
 			var actions = holdings.AddTo(new Actions());
 			actions.Replace("daily_activity", Shown(activity));
 			return holdings.AddLoot(actions).Reply();
@@ -120,7 +120,7 @@ namespace Stubs.Server.Handlers
 			activity["progress"] = Math.Min(JsonData.Double(activity, "goal"), JsonData.Double(activity, "progress") + 1);
 			if (JsonData.Double(activity, "progress") >= JsonData.Double(activity, "goal"))
 			{
-				activity["status"] = "completed";
+				activity["status"] = "Completed";
 			}
 			return new Actions().Update("daily_activity", Shown(activity)).Reply();
 		}

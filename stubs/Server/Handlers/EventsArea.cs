@@ -349,7 +349,7 @@ namespace Stubs.Server.Handlers
 			return new Actions()
 				.Ephemeral("final_rank", SoloRank(request, gameEvent))
 				.Ephemeral("final_squad_rank", squadRank)
-				.Ephemeral("no_squad_reason", squadRank == 0 ? "not_in_squad" : null)
+				.Ephemeral("no_squad_reason", squadRank == 0 ? "You were not in a squadron for this event." : null)
 				.Ephemeral("winning_faction_id", JsonData.Int(gameEvent, "winning_faction_id"))
 				.Reply();
 		}

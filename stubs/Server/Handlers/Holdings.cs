@@ -147,7 +147,9 @@ namespace Stubs.Server.Handlers
 		{
 			if (currency == Chronitons)
 			{
-				SetCharacter("replay_energy_overflow", JsonData.Long(Character, "replay_energy_overflow") + amount);
+				Energy.Add(Character, (int)amount);
+				CharacterChanged("replay_energy_overflow");
+				CharacterChanged("seconds_from_replay_energy_basis");
 				return;
 			}
 			var key = CurrencyKey(currency);

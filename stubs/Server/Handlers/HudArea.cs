@@ -24,10 +24,36 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Message(404, "There is no store layout '" + symbol + "'.");
 			}
+			var grids = (JsonArray)(JsonData.Arr(layout, "grids") ?? new JsonArray()).DeepClone();
+			foreach (var grid in grids)
+			{
+				Obtained(request, JsonData.Obj((JsonObject)grid, "primary_content"));
+				Obtained(request, JsonData.Obj((JsonObject)grid, "secondary_content"));
+			}
 			return new Actions()
 				.Ephemeral("symbol", symbol)
-				.Ephemeral("grids", JsonData.Arr(layout, "grids") ?? new JsonArray())
+				.Ephemeral("grids", grids)
 				.Reply();
+		}
+
+		// A currency bundle's content names the dilithium its bundle (the config's currency_bundles) obtains: its title
+		// ("{0} Dilithium") filled in and that amount, as its reward shows them.
+		static void Obtained(Request request, JsonObject content)
+		{
+			if (JsonData.Str(content, "action_type") != "currency_bundle")
+			{
+				return;
+			}
+			var bundle = StoreArea.BundlesOf(request.Server).Find(b => JsonData.Str(b, "symbol") == JsonData.Str(content, "symbol"));
+			foreach (var node in JsonData.Arr(bundle, "obtain") ?? new JsonArray())
+			{
+				if (JsonData.Str((JsonObject)node, "currency") == "premium_purchasable")
+				{
+					int amount = JsonData.Int((JsonObject)node, "amount");
+					content["title"] = string.Format(JsonData.Str(content, "title") ?? "{0}", amount);
+					content["amount"] = amount;
+				}
+			}
 		}
 
 		// upd player.adaptive_offer, as the player's data holds it (none: no purchases remaining).

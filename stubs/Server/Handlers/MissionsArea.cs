@@ -751,6 +751,18 @@ namespace Stubs.Server.Handlers
 			return true;
 		}
 
+		// Adds chronitons to what the Character has now (past the maximum, as an overflow).
+		public static void Add(JsonObject character, int amount)
+		{
+			int total = Balance(character) + amount;
+			int max = JsonData.Int(character, "replay_energy_max");
+			character["replay_energy_overflow"] = Math.Max(0, total - max);
+			if (total <= max)
+			{
+				character["seconds_from_replay_energy_basis"] = total == max ? -1 : total * Math.Max(1, JsonData.Int(character, "replay_energy_rate"));
+			}
+		}
+
 		public static JsonObject Update(JsonObject character)
 		{
 			return JsonData.Object("id", JsonData.Long(character, "id"), "replay_energy_overflow", JsonData.Int(character, "replay_energy_overflow"),

@@ -246,7 +246,7 @@ namespace Stubs.Server.Handlers
 			}
 		}
 
-		static List<JsonObject> BundlesOf(GameServer server)
+		public static List<JsonObject> BundlesOf(GameServer server)
 		{
 			var result = new List<JsonObject>();
 			var commerce = JsonData.Obj(JsonData.Obj(server.World.First("config"), "platform"), "commerce");
@@ -269,7 +269,8 @@ namespace Stubs.Server.Handlers
 			foreach (var node in JsonData.Arr(account, "currency_exchanges") ?? new JsonArray())
 			{
 				var candidate = node as JsonObject;
-				if (Holdings.CurrencyKey(CurrencyName(JsonData.Str(candidate, "output"))) == Holdings.CurrencyKey(target)
+				var output = CurrencyName(JsonData.Str(candidate, "output"));
+				if ((Holdings.CurrencyKey(output) ?? output) == (Holdings.CurrencyKey(target) ?? target)
 					&& Holdings.CurrencyKey(CurrencyName(JsonData.Str(candidate, "input"))) == source)
 				{
 					exchange = candidate;
