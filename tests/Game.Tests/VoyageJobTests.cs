@@ -56,6 +56,11 @@ namespace Game.Tests
 					string screen = host.Screen();
 					Assert.Contains("VoyageDetailsPanel [panel Fullscreen]", screen);
 					Assert.Contains("healthText \"1350\"", screen);
+					// the log's first line once, then the voyage's next event
+					host.Wait(45);
+					string later = host.Screen();
+					Assert.Single(Lines(later, "Far Horizon leaves on"));
+					Assert.Contains("narrativeText \"Sensors chart a cluster of rogue planets.\"", later);
 					var voyage = Game(host).Store.Find("voyage", v => JsonData.Str(v, "name") == "Far Horizon");
 					Assert.Equal("started", JsonData.Str(voyage, "state"));
 					Assert.Equal(3, JsonData.Int(Game(host).Store.Get("crew", 2), "active_status"));
@@ -78,6 +83,16 @@ namespace Game.Tests
 				Assert.Null(host.Click("VoyageDilemmaPanel/okButton"));
 				host.Wait(2);
 				Assert.Contains("narrativeText \"Data recovers a trove of Borg nanoprobes.\"", host.Screen());
+
+				// five minutes on: an event every 20 s, each shown once, hazards checked against the crew's skills
+				host.Wait(300);
+				string log = host.Screen();
+				Assert.Single(Lines(log, "Data recovers a trove"));
+				Assert.Equal(15, Game(host).Store.FindAll("voyage_narrative", e => JsonData.Int(e, "index") > 4 && JsonData.Str(e, "encounter_type") != "hp_change").Count);
+				Assert.Contains("voyageDurationText \"2h 5m\"", log);
+				Assert.Contains("narrativeText \"Hazard passed: +5 antimatter.\"", log);
+				Assert.DoesNotContain("healthText \"1800\"", log);
+				Assert.NotEqual(1800, JsonData.Int(Game(host).Store.Get("voyage", 1), "hp"));
 
 				Assert.Null(host.Click("VoyageDetailsPanel/recallButton"));
 				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
@@ -116,6 +131,44 @@ namespace Game.Tests
 					Assert.Empty(Account.Instance.character.voyages);
 				}
 			}
+		}
+
+		[Fact]
+		public void AVoyageOutOfAntimatterFailsAndIsRevivedForItsCost()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("voyages.json", root => ServerDataCopy.Record(root, "voyage", 1)["hp"] = 40);
+				using (var host = OnTheMap(data))
+				{
+					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
+					host.Wait(4);
+					Assert.Null(host.Click("button1/option1Button"));
+					host.Wait(3);
+					Assert.Null(host.Click("VoyageDilemmaPanel/okButton"));
+					host.Wait(600);
+
+					string failed = host.Screen();
+					Assert.Contains("healthText \"0\"", failed);
+					Assert.Contains("recallButtonText \"Voyage abandon\"", failed);
+					Assert.Contains("costTxt \"50 Dilithium\"", failed);
+					Assert.Equal("failed", JsonData.Str(Game(host).Store.Get("voyage", 1), "state"));
+
+					Assert.Null(host.Click("VoyageDetailsPanel/buyButton/button"));
+					Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+					host.Wait(3);
+					string revived = host.Screen();
+					Assert.Contains("healthText \"2500\"", revived);
+					Assert.Contains("recallButtonText \"Voyage recall\"", revived);
+					Assert.Equal(70, JsonData.Long(Game(host).Player, "premium_purchasable"));
+					Assert.Equal("started", JsonData.Str(Game(host).Store.Get("voyage", 1), "state"));
+				}
+			}
+		}
+
+		static List<string> Lines(string screen, string text)
+		{
+			return new List<string>(screen.Split('\n')).FindAll(line => line.Contains(text));
 		}
 
 		static NarrativeEvent Event(string type, int seconds, params Reward[] rewards)

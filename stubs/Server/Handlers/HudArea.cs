@@ -1,5 +1,5 @@
 // Stand-in for the game server: what the main HUD asks for on its way in (store layouts for its offers, the adaptive
-// offer, ship schematics, the active voyage's state, the fleet-invite count).
+// offer, ship schematics, the fleet-invite count).
 using System.Text.Json.Nodes;
 
 namespace Stubs.Server.Handlers
@@ -11,7 +11,6 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("GET", "commerce/store_layout", StoreLayout);
 			server.Router.Game("GET", "adaptive_offers/get_offer", AdaptiveOffer);
 			server.Router.Game("GET", "ship_schematic/list", ShipSchematics);
-			server.Router.Game("GET", "voyage/refresh", VoyageRefresh);
 			server.Router.Game("GET", "mailbox/fleet_invite_count", FleetInviteCount);
 		}
 
@@ -67,24 +66,6 @@ namespace Stubs.Server.Handlers
 		static Reply ShipSchematics(Request request)
 		{
 			return new Actions().Ephemeral("schematics", JsonData.Array(request.Server.World.All("ship_schematic"))).Reply();
-		}
-
-		// upd voyage; eph voyage_narrative: the voyage's log (new_only: from log_index on).
-		static Reply VoyageRefresh(Request request)
-		{
-			long id = request.Long("voyage_status_id");
-			var voyage = request.Player.Store.Get("voyage", id);
-			if (voyage == null)
-			{
-				return Reply.Error(404, "voyage_status_id", "There is no voyage " + id + ".");
-			}
-			int from = request.Bool("new_only") ? request.Int("log_index") : 0;
-			var narrative = request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id && JsonData.Int(e, "index") >= from);
-			narrative.Sort((a, b) => JsonData.Int(a, "index").CompareTo(JsonData.Int(b, "index")));
-			return new Actions()
-				.Update("voyage", voyage)
-				.Ephemeral("voyage_narrative", JsonData.Array(narrative))
-				.Reply();
 		}
 
 		// upd player.fleet_invite: the fleet invitations in the player's mail ("mail" objects of reason SOCIAL.FLEET.INVITE).

@@ -1,7 +1,11 @@
 // Stand-in for the game server: voyages (type voyage, the Character's "voyage"; their logs are voyage_narrative by
-// voyage_id and index) and the voyage on offer (voyage_description). A voyage is started, then recalled (home after as
-// long as it has been out) or failed (hp 0, revived or abandoned), completed, and claimed, which frees its crew.
+// voyage_id and index) and the voyage on offer (voyage_description). A voyage is started, runs on the server's clock by
+// its description's narrative (an event every voyages_seconds_per_narrative_event seconds: hazards checked against the
+// crew's skills for antimatter, rewards found, dilemmas that wait for the captain's choice), then is recalled (home after
+// as long as it has been out) or fails (no antimatter left: revived or abandoned), completes, and is claimed, which frees
+// its crew.
 using System;
+using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
 namespace Stubs.Server.Handlers
@@ -14,6 +18,7 @@ namespace Stubs.Server.Handlers
 		{
 			server.Router.Game("GET", "voyage/describe", Describe);
 			server.Router.Game("POST", "voyage/create", Create);
+			server.Router.Game("GET", "voyage/refresh", Refresh);
 			server.Router.Game("GET", "voyage/summary", Summary);
 			server.Router.Game("POST", "voyage/recall", Recall);
 			server.Router.Game("POST", "voyage/complete", Complete);
@@ -144,9 +149,15 @@ namespace Stubs.Server.Handlers
 				"skills", JsonData.Obj(description, "skills"), "skill_aggregates", aggregates, "crew_slots", voyageSlots,
 				"pending_rewards", JsonData.Object("loot", new JsonArray()),
 				"speedup_cost", JsonData.Obj(description, "speedup_cost"), "revive_cost", JsonData.Obj(description, "revive_cost"),
-				"recall_time_left", 0, "started_at", JsonData.Timer(request.Clock, 0));
+				"recall_time_left", 0, "started_at", JsonData.Timer(request.Clock, 0),
+				"seconds_till_next_event", JsonData.Timer(request.Clock, EventSeconds(request)));
 			player.Store.Put("voyage", voyage);
 			long id = JsonData.Long(voyage, "id");
+			// a new voyage's log starts empty (no entries are left under its id)
+			foreach (var stale in Log(request, id))
+			{
+				player.Store.Remove("voyage_narrative", JsonData.Long(stale, "id"));
+			}
 			player.Store.Put("voyage_narrative", JsonData.Object("voyage_id", id, "index", 0, "encounter_type", "flavor", "event_time", 0,
 				"text", JsonData.Str(voyage, "name") + " leaves on " + JsonData.Str(description, "name") + "."));
 			var actions = new Actions();
@@ -155,16 +166,221 @@ namespace Stubs.Server.Handlers
 			return actions.Reply();
 		}
 
-		// The voyage as the client reads it: how long it has been out (from when it started, while it is out).
+		// The voyage as the client reads it: how long it has been out (from when it started, while it is out and not
+		// waiting at a dilemma) and since its last dilemma (all the time between dilemmas while one waits).
 		static JsonObject Shown(Request request, JsonObject voyage)
 		{
 			var shown = (JsonObject)voyage.DeepClone();
-			if (JsonData.Obj(voyage, "started_at") != null && JsonData.Str(voyage, "state") == "started")
+			if (JsonData.Obj(voyage, "started_at") != null && IsState(voyage, "started") && !AtDilemma(voyage))
 			{
 				shown["voyage_duration"] = Math.Floor(-request.Clock.SecondsUntil(JsonData.Double(JsonData.Obj(voyage, "started_at"), "$at")));
 			}
+			shown["seconds_since_last_dilemma"] = AtDilemma(voyage) ? JsonData.Double(voyage, "seconds_between_dilemmas")
+				: Math.Max(0, JsonData.Double(shown, "voyage_duration") - LastDilemma(Log(request, JsonData.Long(voyage, "id"))));
 			shown.Remove("started_at");
 			return shown;
+		}
+
+		// upd voyage; eph voyage_narrative: the voyage brought up to the server's clock and its log (new_only: the entries
+		// after log_index, the last one the client has); the voyage's log_index is then the last entry sent.
+		static Reply Refresh(Request request)
+		{
+			Reply refusal;
+			var voyage = FindVoyage(request, out refusal);
+			if (voyage == null)
+			{
+				return refusal;
+			}
+			Advance(request, voyage);
+			var log = Log(request, JsonData.Long(voyage, "id"));
+			int after = request.Bool("new_only") ? request.Int("log_index") : -1;
+			if (log.Count > 0)
+			{
+				voyage["log_index"] = JsonData.Int(log[log.Count - 1], "index");
+			}
+			return new Actions()
+				.Update("voyage", Shown(request, voyage))
+				.Ephemeral("voyage_narrative", JsonData.Array(log.FindAll(e => JsonData.Int(e, "index") > after)))
+				.Reply();
+		}
+
+		static List<JsonObject> Log(Request request, long id)
+		{
+			var log = request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id);
+			log.Sort((a, b) => JsonData.Int(a, "index").CompareTo(JsonData.Int(b, "index")));
+			return log;
+		}
+
+		static JsonObject AddEntry(Request request, JsonObject voyage, List<JsonObject> log, string type, double time, string text, JsonArray crew)
+		{
+			var entry = JsonData.Object("voyage_id", JsonData.Long(voyage, "id"), "index", log.Count, "encounter_type", type, "event_time", (long)time,
+				"text", text ?? string.Empty, "crew", crew ?? new JsonArray());
+			request.Player.Store.Put("voyage_narrative", entry);
+			log.Add(entry);
+			return entry;
+		}
+
+		static bool AtDilemma(JsonObject voyage)
+		{
+			return JsonData.Str(JsonData.Obj(voyage, "dilemma"), "state") == "present";
+		}
+
+		// When the last dilemma came, by the voyage's clock (0: none yet).
+		static double LastDilemma(List<JsonObject> log)
+		{
+			double at = 0;
+			foreach (var entry in log)
+			{
+				if (JsonData.Str(entry, "encounter_type") == "dilemma")
+				{
+					at = JsonData.Double(entry, "event_time");
+				}
+			}
+			return at;
+		}
+
+		static double EventSeconds(Request request)
+		{
+			return Math.Max(1, JsonData.Double(request.Server.World.First("config"), "voyages_seconds_per_narrative_event"));
+		}
+
+		// A voyage under way up to the server's clock: an event every EventSeconds of its time out, until it fails or meets
+		// a dilemma, where it waits for the captain's choice.
+		static void Advance(Request request, JsonObject voyage)
+		{
+			if (!IsState(voyage, "started") || AtDilemma(voyage))
+			{
+				return;
+			}
+			if (JsonData.Obj(voyage, "started_at") == null)
+			{
+				voyage["started_at"] = JsonData.Timer(request.Clock, -JsonData.Double(voyage, "voyage_duration"));
+			}
+			double startedAt = JsonData.Double(JsonData.Obj(voyage, "started_at"), "$at");
+			double every = EventSeconds(request);
+			var log = Log(request, JsonData.Long(voyage, "id"));
+			double last = log.Count > 0 ? JsonData.Double(log[log.Count - 1], "event_time") : 0;
+			while (IsState(voyage, "started") && !AtDilemma(voyage) && request.Clock.SecondsUntil(startedAt + last + every) <= 0)
+			{
+				last += every;
+				voyage["voyage_duration"] = last;
+				Event(request, voyage, log, last, every);
+			}
+			voyage["seconds_till_next_event"] = JsonData.Timer(request.Clock, request.Clock.SecondsUntil(startedAt + last + every));
+		}
+
+		// The event at that time out, by the description's narrative: a dilemma when one is due, else every hazard_every-th
+		// event a hazard (a skill check of the crew's aggregate, core plus a roll in its range, against the difficulty of
+		// the hours out, passed or failed for antimatter), every reward_every-th a reward found, else the voyage's flavor;
+		// events other than hazards cost antimatter_per_event. The voyage fails when its antimatter runs out.
+		static void Event(Request request, JsonObject voyage, List<JsonObject> log, double time, double every)
+		{
+			var description = request.Player.Store.Find("voyage_description", d => JsonData.Str(d, "symbol") == JsonData.Str(voyage, "symbol"));
+			var narrative = JsonData.Obj(description, "narrative") ?? new JsonObject();
+			long tick = (long)Math.Round(time / every);
+			var random = new Random((int)(JsonData.Long(voyage, "id") * 7919 + log.Count));
+			var dilemmas = JsonData.Arr(narrative, "dilemmas");
+			if (dilemmas != null && dilemmas.Count > 0 && time - LastDilemma(log) >= JsonData.Double(voyage, "seconds_between_dilemmas"))
+			{
+				int met = log.FindAll(e => JsonData.Str(e, "encounter_type") == "dilemma").Count;
+				var dilemma = (JsonObject)dilemmas[met % dilemmas.Count].DeepClone();
+				dilemma["id"] = met + 1;
+				dilemma["state"] = "present";
+				voyage["dilemma"] = dilemma;
+				AddEntry(request, voyage, log, "dilemma", time, JsonData.Str(dilemma, "log") ?? JsonData.Str(dilemma, "title"), null);
+				return;
+			}
+			int hp = JsonData.Int(voyage, "hp");
+			var rewards = JsonData.Arr(description, "potential_rewards");
+			int rewardEvery = Math.Max(1, JsonData.Int(narrative, "reward_every"));
+			if (tick % Math.Max(1, JsonData.Int(narrative, "hazard_every")) == 0)
+			{
+				var skill = HazardSkill(voyage, narrative, random);
+				var aggregate = JsonData.Obj(JsonData.Obj(voyage, "skill_aggregates"), skill);
+				int min = JsonData.Int(aggregate, "range_min");
+				int score = JsonData.Int(aggregate, "core") + random.Next(min, Math.Max(min, JsonData.Int(aggregate, "range_max")) + 1);
+				bool passed = score > 0 && score >= JsonData.Double(narrative, "hazard_difficulty_per_hour") * time / 3600;
+				var check = JsonData.Object("skill", skill, "passed", passed);
+				AddEntry(request, voyage, log, "hazard", time, JsonData.Str(JsonData.Obj(narrative, "hazards"), skill), CrewWith(voyage, skill))["skill_check"] = check;
+				int change = passed ? JsonData.Int(narrative, "hazard_pass_antimatter") : -JsonData.Int(narrative, "hazard_fail_antimatter");
+				var banner = string.Format(JsonData.Str(narrative, passed ? "hazard_passed" : "hazard_failed") ?? "{0}", Math.Abs(change));
+				AddEntry(request, voyage, log, "hp_change", time, banner, null)["skill_check"] = check.DeepClone();
+				hp += change;
+			}
+			else if (tick % rewardEvery == 0 && rewards != null && rewards.Count > 0)
+			{
+				var reward = (JsonObject)rewards[(int)(tick / rewardEvery % rewards.Count)];
+				AddLoot(PendingLoot(voyage), reward);
+				var text = string.Format(JsonData.Str(narrative, "reward_found") ?? "{0}", JsonData.Str(reward, "name"), JsonData.Long(reward, "quantity"));
+				AddEntry(request, voyage, log, "reward", time, text, null)["rewards"] = new JsonArray(reward.DeepClone());
+				hp -= JsonData.Int(narrative, "antimatter_per_event");
+			}
+			else
+			{
+				var flavor = JsonData.Arr(narrative, "flavor");
+				AddEntry(request, voyage, log, "flavor", time, flavor == null || flavor.Count == 0 ? null : flavor[(int)(tick % flavor.Count)].GetValue<string>(), null);
+				hp -= JsonData.Int(narrative, "antimatter_per_event");
+			}
+			voyage["hp"] = Math.Min(Math.Max(0, hp), JsonData.Int(voyage, "max_hp"));
+			if (hp <= 0)
+			{
+				voyage["state"] = "failed";
+			}
+		}
+
+		static readonly string[] sSkills = { "command_skill", "diplomacy_skill", "engineering_skill", "security_skill", "medicine_skill", "science_skill" };
+
+		// The skill a hazard tests: the voyage's primary, its secondary or one of the others, by the narrative's chances.
+		static string HazardSkill(JsonObject voyage, JsonObject narrative, Random random)
+		{
+			var orders = JsonData.Obj(voyage, "skills");
+			var chances = JsonData.Obj(narrative, "skill_chances");
+			int roll = random.Next(100);
+			int primary = JsonData.Int(chances, "primary");
+			int secondary = JsonData.Int(chances, "secondary");
+			if (roll < primary)
+			{
+				return JsonData.Str(orders, "primary_skill");
+			}
+			if (roll < primary + secondary)
+			{
+				return JsonData.Str(orders, "secondary_skill");
+			}
+			var others = new List<string>(sSkills);
+			others.Remove(JsonData.Str(orders, "primary_skill"));
+			others.Remove(JsonData.Str(orders, "secondary_skill"));
+			return others[Math.Min(others.Count - 1, (roll - primary - secondary) / Math.Max(1, JsonData.Int(chances, "other")))];
+		}
+
+		// The symbols of the crew on board in the slots of that skill, as a log entry names them.
+		static JsonArray CrewWith(JsonObject voyage, string skill)
+		{
+			var crew = new JsonArray();
+			foreach (var node in JsonData.Arr(voyage, "crew_slots") ?? new JsonArray())
+			{
+				if (JsonData.Str((JsonObject)node, "skill") == skill)
+				{
+					crew.Add(JsonData.Str(JsonData.Obj((JsonObject)node, "crew"), "symbol"));
+				}
+			}
+			return crew;
+		}
+
+		static JsonArray PendingLoot(JsonObject voyage)
+		{
+			var pending = JsonData.Obj(voyage, "pending_rewards");
+			if (pending == null)
+			{
+				pending = JsonData.Object("loot", new JsonArray());
+				voyage["pending_rewards"] = pending;
+			}
+			var loot = JsonData.Arr(pending, "loot");
+			if (loot == null)
+			{
+				loot = new JsonArray();
+				pending["loot"] = loot;
+			}
+			return loot;
 		}
 
 		static JsonObject FindVoyage(Request request, out Reply refusal)
@@ -215,7 +431,7 @@ namespace Stubs.Server.Handlers
 			}
 			long id = JsonData.Long(voyage, "id");
 			var checks = new JsonObject();
-			foreach (var entry in request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id))
+			foreach (var entry in request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id && JsonData.Str(e, "encounter_type") == "hazard"))
 			{
 				var check = JsonData.Obj(entry, "skill_check");
 				var skill = JsonData.Str(check, "skill");
@@ -232,11 +448,11 @@ namespace Stubs.Server.Handlers
 			return new Actions().Ephemeral("voyage_summary", JsonData.Object("rewards", rewards, "skill_checks", checks)).Reply();
 		}
 
-		// Turns a voyage that is out for home: it is back after as long as it has been out.
+		// Turns a voyage that is out for home (its events up to now run first): it is back after as long as it has been out.
 		static Reply Recall(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, v => IsState(v, "started") || (IsState(v, "failed") && JsonData.Int(v, "hp") > 0), "Only a voyage under way can be recalled.", out refusal);
+			var voyage = FindVoyage(request, v => { Advance(request, v); return IsState(v, "started"); }, "Only a voyage under way can be recalled.", out refusal);
 			if (voyage == null)
 			{
 				return refusal;
@@ -349,6 +565,7 @@ namespace Stubs.Server.Handlers
 			voyage["state"] = "started";
 			voyage["hp"] = JsonData.Int(voyage, "max_hp");
 			voyage["started_at"] = JsonData.Timer(request.Clock, -JsonData.Double(voyage, "voyage_duration"));
+			voyage["seconds_till_next_event"] = JsonData.Timer(request.Clock, EventSeconds(request));
 			return VoyageReply(request, voyage, holdings.AddTo(actions));
 		}
 
@@ -389,7 +606,8 @@ namespace Stubs.Server.Handlers
 			return Revived(request, voyage, new Holdings(request), actions);
 		}
 
-		// The present dilemma is resolved by that option: its outro goes into the log and its rewards join the voyage's.
+		// The present dilemma is resolved by that option: its outro goes into the log, its rewards join the voyage's, and
+		// the voyage goes on.
 		static Reply ResolveDilemma(Request request)
 		{
 			Reply refusal;
@@ -411,28 +629,20 @@ namespace Stubs.Server.Handlers
 			}
 			var resolution = (JsonObject)resolutions[index];
 			dilemma["state"] = "resolved";
-			var pending = JsonData.Obj(voyage, "pending_rewards");
-			if (pending == null)
-			{
-				pending = JsonData.Object("loot", new JsonArray());
-				voyage["pending_rewards"] = pending;
-			}
-			var loot = JsonData.Arr(pending, "loot");
-			if (loot == null)
-			{
-				loot = new JsonArray();
-				pending["loot"] = loot;
-			}
+			var loot = PendingLoot(voyage);
 			foreach (var node in JsonData.Arr(JsonData.Obj(dilemma, "rewards"), "loot") ?? new JsonArray())
 			{
 				AddLoot(loot, (JsonObject)node);
 			}
-			long id = JsonData.Long(voyage, "id");
-			int next = request.Player.Store.FindAll("voyage_narrative", e => JsonData.Long(e, "voyage_id") == id).Count;
-			var shown = Shown(request, voyage);
-			request.Player.Store.Put("voyage_narrative", JsonData.Object("voyage_id", id, "index", next, "encounter_type", "flavor",
-				"event_time", JsonData.Int(shown, "voyage_duration"), "text", JsonData.Str(resolution, "outro"), "crew", JsonData.Arr(resolution, "outro_crew") ?? new JsonArray()));
-			voyage["seconds_since_last_dilemma"] = 0;
+			// the voyage goes on from where the dilemma stopped it
+			double time = JsonData.Double(voyage, "voyage_duration");
+			var outroCrew = JsonData.Arr(resolution, "outro_crew");
+			AddEntry(request, voyage, Log(request, JsonData.Long(voyage, "id")), "flavor", time, JsonData.Str(resolution, "outro"), outroCrew == null ? null : (JsonArray)outroCrew.DeepClone());
+			if (IsState(voyage, "started"))
+			{
+				voyage["started_at"] = JsonData.Timer(request.Clock, -time);
+				voyage["seconds_till_next_event"] = JsonData.Timer(request.Clock, EventSeconds(request));
+			}
 			return VoyageReply(request, voyage, new Actions());
 		}
 
