@@ -166,6 +166,34 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void AFailedVoyageIsRevivedWithTheVoyageConsumableHeldInstead()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("voyages.json", root => ServerDataCopy.Record(root, "voyage", 1)["hp"] = 40);
+				data.Change("items.json", root => ((JsonArray)root["item"]).Add(JsonData.Object("id", 90, "type", 13, "symbol", "voyage_revival", "name", "Emergency Antimatter",
+					"archetype_id", 990, "quantity", 1, "rarity", 2, "icon", JsonData.Object("file", "items_voyage_revival"))));
+				using (var host = OnTheMap(data))
+				{
+					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
+					host.Wait(4);
+					Assert.Null(host.Click("button1/option1Button"));
+					host.Wait(3);
+					Assert.Null(host.Click("VoyageDilemmaPanel/okButton"));
+					host.Wait(600);
+
+					Assert.Null(host.Click("VoyageDetailsPanel/buyButton/button"));
+					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+					host.Wait(3);
+					Assert.Contains("healthText \"2500\"", host.Screen());
+					Assert.Null(Game(host).Store.Get("item", 90));
+					Assert.Equal(120, JsonData.Long(Game(host).Player, "premium_purchasable"));
+					Assert.DoesNotContain(Account.Instance.character.items, i => i.id == 90);
+				}
+			}
+		}
+
 		static List<string> Lines(string screen, string text)
 		{
 			return new List<string>(screen.Split('\n')).FindAll(line => line.Contains(text));

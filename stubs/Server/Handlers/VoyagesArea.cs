@@ -586,7 +586,7 @@ namespace Stubs.Server.Handlers
 			return Revived(request, voyage, holdings, new Actions());
 		}
 
-		// As revive, using one item of that archetype instead of the cost.
+		// As revive, using one item of that archetype instead of the cost (the last one used up is gone).
 		static Reply ReviveWithItem(Request request)
 		{
 			Reply refusal;
@@ -601,9 +601,9 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "archetype_id", "There is no item " + archetype + " to revive with.");
 			}
-			item["quantity"] = JsonData.Long(item, "quantity") - 1;
-			var actions = new Actions().Update("character", CharacterUpdate(request.Player, "items", item));
-			return Revived(request, voyage, new Holdings(request), actions);
+			var holdings = new Holdings(request);
+			holdings.ChangeQuantity(item, -1);
+			return Revived(request, voyage, holdings, new Actions());
 		}
 
 		// The present dilemma is resolved by that option: its outro goes into the log, its rewards join the voyage's, and
