@@ -65,6 +65,10 @@ namespace Stubs.Player
 			SceneTable.Sets(typeof(TelveVia.BattleShotManager), ShotBuckets);
 			SceneTable.Sets(typeof(ShipBattlePanel), BattlePanel);
 			SceneTable.Sets(typeof(ShipBattleAttackTextManager), texts => ((ShipBattleAttackTextManager)texts).DamageTextPoolSize = 10);
+			// a dispute: a row, a resolve button and a reward for each of up to two factions
+			SceneTable.ListLength(typeof(DisputePanel), "factionItems", 2);
+			SceneTable.ListLength(typeof(DisputePanel), "resolveBtns", 2);
+			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
 			// a purchase popup's watch-video button stands in its container, which the popup shows only with a video to watch
 			SceneTable.Sets(typeof(PurchasePopupPanel), popup => ((PurchasePopupPanel)popup).watchVideoBtn.transform.SetParent(((PurchasePopupPanel)popup).watchVideoContainer, false));
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file

@@ -171,6 +171,69 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ADisputesResolutionWonEndsItWithItsFactionVictoriousOnTheMap()
+		{
+			// the first mission's harder difficulties are won already: one win more completes it
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("quests.json", root =>
+				{
+					var levels = JsonData.Arr((JsonObject)JsonData.Arr(ServerDataCopy.Record(root, "mission_template", 3), "quests")[0], "mastery_levels");
+					for (int i = 1; i < levels.Count; i++)
+					{
+						levels[i]["locked"] = false;
+						JsonData.Obj((JsonObject)levels[i], "progress")["goal_progress"] = 1;
+					}
+				});
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("HUD/btnSectorMap"));
+					host.Wait(2f);
+					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
+					host.Wait(3f);
+					Assert.Null(host.Click("MissionResponsePanel/confirmBtn"));
+					host.Wait(2f);
+					string accepted = host.Screen();
+					Assert.Contains("factionNameTxt \"Federation\"", accepted);
+					Assert.DoesNotContain("is victorious", accepted);
+
+					Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+					Assert.Null(host.Click("QuestPopup/actionBtn"));
+					host.Wait(10f);
+					Assert.Null(host.Click("startButton/button"));
+					host.Wait(2f);
+					TakeOnChallenge(host, 1);
+					Assert.Null(host.Click("RewardsPanel/actionBtn"));
+					host.Wait(3f);
+					Assert.Null(host.Click("HUD/btnSectorMap"));
+					host.Wait(2f);
+					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
+					host.Wait(3f);
+
+					Assert.Null(host.Click("resolveBtns0/btn"));
+					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+					host.Wait(10f);
+					Assert.Contains("titleTxt \"Peace Talks\"", host.Screen());
+					Assert.Null(host.Click("startButton/button"));
+					host.Wait(2f);
+					TakeOnChallenge(host, 1);
+
+					string resolved = host.Screen();
+					Assert.Contains("DisputeResolutionPopup [panel", resolved);
+					Assert.Contains("titleTxt \"Federation is victorious\"", resolved);
+					Assert.Contains("subtitleTxt \"Episode 2 complete\"", resolved);
+					Assert.Null(Game(host).Store.Get("dispute", 1));
+					Assert.Equal(1, JsonData.Long(Game(host).Store.Get("dispute_history", 1), "faction_id"));
+					Assert.Empty(Account.Instance.character.disputes);
+					// the map then shows the resolution at the dispute's system, which it draws though inactive
+					Assert.Null(host.Click("DisputeResolutionPopup/continueBtn"));
+					host.Wait(3f);
+					Assert.NotNull(host.Find("Bajor"));
+				}
+			}
+		}
+
+		[Fact]
 		public void TodaysCadetChallengeOpensItsMissionAndTakesACadetTicket()
 		{
 			using (var host = Started())

@@ -14,6 +14,7 @@ namespace Stubs.Server.Handlers
 		const int MissionUnstarted = 0;
 		const int MissionStarted = 1;
 		const int MissionCompleted = 2;
+		const int MissionResolved = 3;
 		const int QuestUnstarted = 0;
 		const int QuestStarted = 1;
 		const int ConflictStarted = 1;
@@ -130,7 +131,7 @@ namespace Stubs.Server.Handlers
 			var found = new List<JsonObject>();
 			foreach (var id in ids)
 			{
-				var mission = request.Player.Store.Get("mission", id) ?? request.Server.World.Get("mission_template", id);
+				var mission = request.Player.Store.Get("mission", id) ?? Offered(request, request.Server.World.Get("mission_template", id));
 				if (mission == null)
 				{
 					return Reply.Error(404, "mission_id", "There is no mission " + id + ".");
@@ -141,7 +142,7 @@ namespace Stubs.Server.Handlers
 			if (symbol != null)
 			{
 				var mission = request.Player.Store.Find("mission", m => JsonData.Str(m, "symbol") == symbol)
-					?? request.Server.World.Find("mission_template", m => JsonData.Str(m, "symbol") == symbol);
+					?? Offered(request, request.Server.World.Find("mission_template", m => JsonData.Str(m, "symbol") == symbol));
 				if (mission == null)
 				{
 					return Reply.Error(404, "mission_symbol", "There is no mission '" + symbol + "'.");
@@ -155,6 +156,21 @@ namespace Stubs.Server.Handlers
 			// the client looks fetched missions up among the Character's missions
 			var character = request.Player.Character;
 			return new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "accepted_missions", JsonData.Array(found))).Reply();
+		}
+
+		// A mission the world offers, as the player sees it before taking it on; a dispute's resolution mission not taken
+		// shows as not the one under way (RESOLVED, no quest to play: the client looks for the resolution under way among
+		// them).
+		static JsonObject Offered(Request request, JsonObject template)
+		{
+			if (template == null || DisputeResolvedBy(request.Player, JsonData.Long(template, "id")) == null)
+			{
+				return template;
+			}
+			var shown = (JsonObject)template.DeepClone();
+			shown["state"] = MissionResolved;
+			shown["current_quest"] = null;
+			return shown;
 		}
 
 		// The mission's current quest starts (and the mission with it): upd mission (current_quest whole, status started).
@@ -212,7 +228,7 @@ namespace Stubs.Server.Handlers
 			var actions = new Actions();
 			if (screen + 1 >= screens.Count)
 			{
-				CompleteQuest(request, mission, quest, Quest(mission, questId, 0), actions, null);
+				CompleteQuest(request, mission, quest, Quest(mission, questId, 0), holdings, actions, null);
 			}
 			MissionUpdate(actions, request.Player, mission);
 			holdings.AddTo(actions);
@@ -242,8 +258,11 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "quest_id", "Quest " + questId + " is not a cutscene under way.");
 			}
 			var actions = new Actions();
-			CompleteQuest(request, mission, quest, Quest(mission, questId, 0), actions, null);
-			return MissionUpdate(actions, request.Player, mission).Reply();
+			var holdings = new Holdings(request);
+			CompleteQuest(request, mission, quest, Quest(mission, questId, 0), holdings, actions, null);
+			MissionUpdate(actions, request.Player, mission);
+			holdings.AddTo(actions);
+			return (holdings.Loot.Count > 0 ? holdings.AddLoot(actions) : actions).Reply();
 		}
 
 		static JsonObject Quest(JsonObject mission, long questId, int masteryLevel)
@@ -261,8 +280,8 @@ namespace Stubs.Server.Handlers
 
 		// A quest won at a mastery level: the level's progress goes up (a level filled opens the next one); the first win
 		// of the mission's current quest marks it done and makes the next undone quest current (none left: the mission is
-		// completed). Adds the mastery progress the reply shows.
-		public static void CompleteQuest(Request request, JsonObject mission, JsonObject quest, JsonObject level, Actions actions, JsonObject masteryProgress)
+		// completed, and a dispute it resolves with it). Adds the mastery progress the reply shows.
+		public static void CompleteQuest(Request request, JsonObject mission, JsonObject quest, JsonObject level, Holdings holdings, Actions actions, JsonObject masteryProgress)
 		{
 			long questId = JsonData.Long(quest, "id");
 			if (level != null)
@@ -306,6 +325,7 @@ namespace Stubs.Server.Handlers
 			{
 				mission["current_quest"] = null;
 				mission["state"] = MissionCompleted;
+				CompleteDispute(request, mission, holdings, actions);
 				return;
 			}
 			var definition = Definition(request, JsonData.Long(next, "id"));
@@ -560,7 +580,7 @@ namespace Stubs.Server.Handlers
 				var level = Quest(mission, conflictId, JsonData.Int(conflict, "mastery_level"));
 				holdings.GiveAll(JsonData.Arr(level, "rewards"));
 				holdings.GiveCharacterXp(JsonData.Long(level, "character_xp"));
-				CompleteQuest(request, mission, quest, level, actions, masteryProgress);
+				CompleteQuest(request, mission, quest, level, holdings, actions, masteryProgress);
 				mission["last_rewards"] = JsonData.Object("quest_id", conflictId, "rewards", JsonData.Arr(level, "rewards") == null ? new JsonArray() : JsonData.Arr(level, "rewards").DeepClone(), "doubled", false);
 				MissionUpdate(actions, request.Player, mission);
 			}
@@ -679,6 +699,53 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(404, "mission_id", "There is no mission " + missionId + ".");
 			}
 			return MissionUpdate(new Actions().Update("character", DisputeUpdate(request.Player, dispute)), request.Player, mission).Reply();
+		}
+
+		// The player's dispute that mission resolves (one of its factions' resolution_mission_id), or null.
+		static JsonObject DisputeResolvedBy(PlayerState player, long missionId)
+		{
+			return player.Store.Find("dispute", d => Resolution(d, missionId) != null);
+		}
+
+		// The faction of a dispute whose resolution mission that is.
+		static JsonObject Resolution(JsonObject dispute, long missionId)
+		{
+			foreach (var node in JsonData.Arr(dispute, "factions") ?? new JsonArray())
+			{
+				if (JsonData.Long((JsonObject)node, "resolution_mission_id") == missionId)
+				{
+					return (JsonObject)node;
+				}
+			}
+			return null;
+		}
+
+		// A started dispute's resolution mission done ends the dispute, won by that mission's faction: it becomes one of
+		// the player's dispute histories (its desc_id, the winner, its two missions and their stars), the faction's reward
+		// and the dispute's rewards are handed out, and it leaves the Character's disputes (delete of the part, which runs
+		// the client's Dispute.AfterDelete: the map shows the resolution).
+		static void CompleteDispute(Request request, JsonObject mission, Holdings holdings, Actions actions)
+		{
+			long missionId = JsonData.Long(mission, "id");
+			var dispute = DisputeResolvedBy(request.Player, missionId);
+			if (dispute == null || !JsonData.Bool(dispute, "started"))
+			{
+				return;
+			}
+			var winner = Resolution(dispute, missionId);
+			var first = request.Player.Store.Get("mission", JsonData.Long(dispute, "first_mission"));
+			var history = JsonData.Object("id", JsonData.Long(dispute, "desc_id"), "symbol", JsonData.Str(dispute, "symbol"), "name", JsonData.Str(dispute, "name"),
+				"episode", JsonData.Int(dispute, "episode"), "marker", dispute["marker"], "completed", true, "faction_id", JsonData.Long(winner, "id"),
+				"mission_ids", new JsonArray(JsonData.Long(dispute, "first_mission"), missionId), "exclude_from_timeline", false,
+				"stars_earned", JsonData.Int(first, "stars_earned") + JsonData.Int(mission, "stars_earned"),
+				"total_stars", JsonData.Int(first, "total_stars") + JsonData.Int(mission, "total_stars"));
+			request.Player.Store.Put("dispute_history", history);
+			request.Player.Store.Remove("dispute", JsonData.Long(dispute, "id"));
+			holdings.Give(JsonData.Obj(winner, "reward"));
+			holdings.GiveAll(JsonData.Arr(dispute, "rewards"));
+			long characterId = JsonData.Long(request.Player.Character, "id");
+			actions.Update("character", JsonData.Object("id", characterId, "dispute_histories", JsonData.Array(new[] { history })));
+			actions.DeletePart("character", JsonData.Object("id", characterId, "disputes", new JsonArray(JsonData.Object("id", JsonData.Long(dispute, "id")))));
 		}
 
 		// The game keeps its disputes in the Character's list (they are not root objects it looks up by id).

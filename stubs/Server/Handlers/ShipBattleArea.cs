@@ -234,14 +234,11 @@ namespace Stubs.Server.Handlers
 			var mastery = (JsonObject)JsonData.Arr(quest, "mastery_levels")[level];
 			holdings.GiveAll(JsonData.Arr(mastery, "rewards"));
 			holdings.GiveCharacterXp(JsonData.Long(mastery, "character_xp"));
-			var actions = holdings.Actions();
+			var actions = new Actions();
 			var masteryProgress = new JsonObject();
-			MissionsArea.CompleteQuest(request, mission, quest, mastery, actions, masteryProgress);
+			MissionsArea.CompleteQuest(request, mission, quest, mastery, holdings, actions, masteryProgress);
 			MissionsArea.MissionUpdate(actions, request.Player, mission);
-			if (holdings.Loot.Count == 0)
-			{
-				actions.Ephemeral("rewards", JsonData.Object("loot", new JsonArray()));
-			}
+			holdings.AddLoot(holdings.AddTo(actions));
 			foreach (var pair in masteryProgress)
 			{
 				actions.Ephemeral(pair.Key, pair.Value.DeepClone());

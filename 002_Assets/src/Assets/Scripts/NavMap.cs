@@ -133,9 +133,9 @@ public class NavMap : ISerializable
 		return system == null ? new List<Place>() : places.FindAll(place => place.system == system.symbol);
 	}
 
-	// the systems the player has found: those the server lists as active
+	// the systems the player has found: all the server lists (the map draws the inactive ones greyed, without places)
 	public List<System> GetKnownSystems()
 	{
-		return systems.FindAll(system => system.active);
+		return new List<System>(systems);
 	}
 }
