@@ -210,6 +210,7 @@ namespace Game.Tests
 					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
 					host.Wait(3f);
 
+					Assert.Contains("factionTitle \"Side with Federation\"", host.Screen());
 					Assert.Null(host.Click("resolveBtns0/btn"));
 					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
 					host.Wait(10f);
