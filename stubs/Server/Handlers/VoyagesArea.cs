@@ -452,10 +452,15 @@ namespace Stubs.Server.Handlers
 		static Reply Recall(Request request)
 		{
 			Reply refusal;
-			var voyage = FindVoyage(request, v => { Advance(request, v); return IsState(v, "started"); }, "Only a voyage under way can be recalled.", out refusal);
+			var voyage = FindVoyage(request, out refusal);
 			if (voyage == null)
 			{
 				return refusal;
+			}
+			Advance(request, voyage);
+			if (!IsState(voyage, "started"))
+			{
+				return Reply.Error(400, "voyage_status_id", "Only a voyage under way can be recalled.");
 			}
 			voyage["voyage_duration"] = JsonData.Double(Shown(request, voyage), "voyage_duration");
 			voyage["state"] = "recalled";
