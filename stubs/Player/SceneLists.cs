@@ -122,6 +122,10 @@ namespace Stubs.Player
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");
+			// a dispute: a row, a resolve button and a reward for each of up to two factions
+			SceneTable.ListLength(typeof(DisputePanel), "factionItems", 2);
+			SceneTable.ListLength(typeof(DisputePanel), "resolveBtns", 2);
+			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 		}

@@ -27,7 +27,7 @@ namespace Game.Tests
 
 					string screen = host.Screen();
 					Assert.Contains("creditsTxt \"25500\"", screen);
-					Assert.Contains("status \"claimed\"", screen);
+					Assert.Contains("status \"Claimed\"", screen);
 					Assert.Equal(0, JsonData.Arr(Game(host).Store.Get("daily_activity", 2), "rewards").Count);
 				}
 			}
@@ -47,7 +47,7 @@ namespace Game.Tests
 				}));
 
 				Assert.Null(host.Click("HUD/btnActivities"));
-				Assert.Contains("description \"Send out 2 shuttles.\"\n        status \"claimed\"", host.Screen());
+				Assert.Contains("description \"Send out 2 shuttles.\"\n        status \"Claimed\"", host.Screen());
 			}
 		}
 
@@ -57,6 +57,9 @@ namespace Game.Tests
 			using (var host = Started())
 			{
 				Assert.Null(host.Click("HUD/btnActivities"));
+				string activities = host.Screen();
+				Assert.Contains("description \"Get the Monthly Card\"", activities);
+				Assert.Contains("status \"In progress\"", activities);
 				Assert.Null(host.Click("dailyReward(Clone)/_claimButton"));
 				Assert.Contains("DailyRewardsPanel [panel Panel]", host.Screen());
 

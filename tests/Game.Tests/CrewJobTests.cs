@@ -9,9 +9,9 @@ namespace Game.Tests
 	// stand-in.
 	public class CrewJobTests : JobTest
 	{
-		internal static Host AtCrew(string shortName)
+		internal static Host AtCrew(string shortName, ServerDataCopy data = null)
 		{
-			var host = Started();
+			var host = Started(data);
 			Assert.Null(host.Click("HUD/btnCrew"));
 			Assert.Null(host.Click("prefab(Clone)[" + shortName + "]/button"));
 			return host;
@@ -76,6 +76,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TrainingPastTheNextLevelsExperienceLevelsTheCrewMemberUp()
+		{
+			using (var host = AtCrew("Yar"))
+			{
+				Assert.Null(host.Click("CrewDetailsPanel/xpBtn"));
+				Assert.Null(host.Click("itemsRoot/displayPrefab(Clone)/btn"));
+				host.Wait(1);
+
+				string screen = host.Screen();
+				Assert.Contains("levelTxt \"13\"", screen);
+				Assert.Contains("slider [slider 0.1]", screen);
+				var yar = Game(host).Store.Get("crew", 702);
+				Assert.Equal(13, JsonData.Int(yar, "level"));
+				Assert.Equal(4400, JsonData.Long(yar, "xp_for_next_level"));
+			}
+		}
+
+		[Fact]
 		public void ThreeCrewOfARarityAreExchangedForANewCrewMember()
 		{
 			using (var host = AtCrew("Crusher"))
@@ -108,6 +126,9 @@ namespace Game.Tests
 
 				Assert.Contains("progressTxt \"1/3\"", host.Screen());
 				Assert.Equal(170, JsonData.Long(Game(host).Player, "premium_purchasable"));
+				// the next milestone's reward in place of the one claimed
+				var rewards = Account.Instance.character.cryoCollections[0].currentMilestone.rewards;
+				Assert.Equal(new[] { "honor" }, rewards.ConvertAll(r => r.symbol).ToArray());
 			}
 		}
 	}

@@ -155,5 +155,26 @@ namespace Game.Tests
 				Assert.Contains("donationLimitTxt \"1/20\"", host.Screen());
 			}
 		}
+
+		[Fact]
+		public void ARoomsUpgradeIsSpedUpByWhatItsButtonOffersForItsPrice()
+		{
+			using (var host = InTheFleetHub())
+			{
+				Assert.Null(host.Click("starbaseBtn"));
+				Assert.Null(host.Click("prefab(Clone)[Science Lab]/upgradeBtn"));
+				string room = host.Screen();
+				Assert.Contains("upgradeTimerTxt \"2h 0m\"", room);
+				Assert.Contains("actionTxt \"Speed up the build by 3600\"", room);
+				Assert.Contains("costTxt \"10 Dilithium\"", room);
+
+				Assert.Null(host.Click("prefab(Clone)[Science Lab]/speedUpBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				host.Wait(1);
+				string screen = host.Screen();
+				Assert.Contains("dilithiumTxt \"110\"", screen);
+				Assert.Contains("upgradeTimerTxt \"59m", screen);
+			}
+		}
 	}
 }

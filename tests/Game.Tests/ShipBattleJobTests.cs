@@ -35,6 +35,37 @@ namespace Game.Tests
 				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
 				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[0];
 				Assert.Equal(1, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
+
+				// the battle won counts as the quest won: a star more on the episode's marker
+				Assert.Null(host.Click("RewardsPanel/actionBtn"));
+				host.Wait(2);
+				Assert.Null(host.Click("CrewDetailsPanel/btnClose"));
+				Assert.Null(host.Click("HUD/btnSectorMap"));
+				host.Wait(2);
+				Assert.Contains("completionTxt \"5/9\"", host.Screen());
+			}
+		}
+
+		[Fact]
+		public void TooFewChronitonsForTheBattleAreBoughtWithDilithiumAtTheExchangesPrice()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => JsonData.Obj(root, "character")["replay_energy_overflow"] = 0);
+				using (var host = ShipJobTests.AtBattleStart(data))
+				{
+					Assert.Contains("difficultyTitle \"Normal\"", host.Screen());
+					Assert.Null(host.Click("opponentItem/btn/button"));
+					string offer = host.Screen();
+					Assert.Contains("initialTxt \"You need 6 more Chronitons.", offer);
+					Assert.Contains("costTxt \"30 Dilithium\"", offer);
+					Assert.DoesNotContain("Watch video", offer);
+
+					Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+					host.Wait(2);
+					Assert.Contains("currentEnergy \"100\"", host.Screen());
+					Assert.Equal(90, JsonData.Long(Game(host).Player, "premium_purchasable"));
+				}
 			}
 		}
 
