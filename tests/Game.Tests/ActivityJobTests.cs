@@ -52,6 +52,26 @@ namespace Game.Tests
 			}
 		}
 
+		// Before today's boost window (the last second of the day: the window is read from the device's clock) a
+		// watched video claims the boost's chronitons.
+		[Fact]
+		public void BeforeTheBoostWindowAWatchedVideoClaimsTheChronitonBoost()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => ((JsonObject)JsonData.Arr(JsonData.Obj(root, "character"), "boost_windows")[0])["window"] = new JsonArray(86399, 86400));
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("HUD/btnActivities"));
+					Assert.Null(host.Click("energyBoostWindow(Clone)/actionBtnAd"));
+					host.Wait(VideoAdProvider.AdSeconds + 1);
+
+					Assert.Contains("SpecialRewardPopup [panel", host.Screen());
+					Assert.Equal(90, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
+				}
+			}
+		}
+
 		[Fact]
 		public void ClaimingASeasonsTierRewardsHandsOutTheTierReached()
 		{

@@ -109,6 +109,12 @@ namespace Game.Tests
 				Assert.Contains("actionTxt \"Cooling down\"", screen);
 				Assert.Equal(25500, JsonData.Long(Game(host).Player, "money"));
 				Assert.True(JsonData.IsTimer(JsonData.Obj(Game(host).Character, "seconds_to_scan_cooldown")));
+
+				// while it cools down, a watched video scans once more
+				Assert.Null(host.Click("ConfirmationScanningPopupPanel/videoBtn"));
+				host.Wait(VideoAdProvider.AdSeconds + 1);
+				Assert.Contains("txtAmountBonus \"+250\"", host.Screen());
+				Assert.Equal(25750, JsonData.Long(Game(host).Player, "money"));
 			}
 		}
 
@@ -131,6 +137,29 @@ namespace Game.Tests
 				Assert.Contains("txtAmountBonus \"+150\"", screen);
 				Assert.Equal(25150, JsonData.Long(Game(host).Player, "money"));
 				Assert.Equal(54, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
+			}
+		}
+
+		[Fact]
+		public void AWarpForAWatchedVideoCostsNoChronitonsAndAnotherVideoDoublesItsRewards()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnSectorMap"));
+				host.Wait(2f);
+				Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
+				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+
+				Assert.Null(host.Click("QuestPopup/warpButtons/warpVideoBtn/button"));
+				host.Wait(VideoAdProvider.AdSeconds + 5f);
+				Assert.Contains("txtAmountBonus \"+150\"", host.Screen());
+				Assert.Equal(25150, JsonData.Long(Game(host).Player, "money"));
+				Assert.Equal(60, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
+
+				Assert.Null(host.Click("RewardsPanel/doubleRewardsBtn"));
+				host.Wait(VideoAdProvider.AdSeconds + 5f);
+				Assert.Contains("txtAmountBonus \"+300\"", host.Screen());
+				Assert.Equal(25300, JsonData.Long(Game(host).Player, "money"));
 			}
 		}
 

@@ -46,6 +46,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AShuttleOnAMissionIsBackAtOnceForAWatchedVideo()
+		{
+			using (var host = InTheShuttleBay())
+			{
+				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Geological Survey]/actionButton"));
+
+				Assert.Null(host.Click("watchVideoBtn/button"));
+				host.Wait(VideoAdProvider.AdSeconds + 1);
+
+				string screen = host.Screen();
+				Assert.Contains("storyTxt \"The away team of Geological Survey succeeded.\"", screen);
+				Assert.Contains("dilithiumTxt \"120\"", screen);
+				Assert.Equal(4, JsonData.Int(ItemOf(host, 201), "quantity"));
+			}
+		}
+
+		[Fact]
 		public void AFactionsTransmissionOpensANewShuttleMission()
 		{
 			// a Federation transmission in the hold

@@ -112,15 +112,30 @@ namespace Game.Tests
 			}
 		}
 
+		// The server grants one ad of a campaign per period, until the ads console resets the limits.
 		[Fact]
-		public void TheAdsConsoleReportsNoVideoAdOfferedOnThisDevice()
+		public void AFreeDaboSpinIsAWatchedVideoThatTheServerGrantsOncePerPeriodUntilTheAdsAreReset()
 		{
 			using (var host = Started())
 			{
-				string info = host.Command("ads info");
+				Assert.Null(host.Click("HUD/btnShop"));
+				Assert.Null(host.Click("DaboStorePrefab(Clone)/spin_button"));
+				Assert.Null(host.Click("DaboWheelPanel/spinWithAdButton"));
+				host.Wait(VideoAdProvider.AdSeconds + 10);
 
-				Assert.StartsWith("Provider ready: False", info);
-				Assert.Contains("stt_rewarded_dabo: chance (not offered)", info);
+				Assert.Equal(27500, Wallet(host, "money"));
+				Assert.DoesNotContain("spinWithAdButton", host.Screen());
+				bool refused = false;
+				DaboMessages.Spin(r => { }, r => refused = true, true);
+				host.Wait(1);
+				Assert.True(refused);
+				Assert.Equal(27500, Wallet(host, "money"));
+
+				Assert.Equal("Video Ad Reset sent", host.Command("ads reset"));
+				Assert.Contains("spinWithAdButton [button]", host.Screen());
+				Assert.Null(host.Click("DaboWheelPanel/spinWithAdButton"));
+				host.Wait(VideoAdProvider.AdSeconds + 10);
+				Assert.True(JsonData.Bool((JsonObject)JsonData.Arr(Game(host).Store.First("dabo"), "drops")[1], "claimed"));
 			}
 		}
 

@@ -146,6 +146,11 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "boost", "The chroniton boost is claimed for today.");
 			}
+			var refusal = VideoAdViews.Refusal(request, "stt_rewarded_chroniton_boost");
+			if (refusal != null)
+			{
+				return refusal;
+			}
 			var holdings = new Holdings(request);
 			holdings.Give(reward);
 			character["last_boost_claim"] = JsonData.Timer(request.Clock, Day);

@@ -8,6 +8,8 @@ namespace Stubs.Server.Handlers
 	public sealed class MapArea : IArea
 	{
 		const string PremiumPurchasable = "3";
+		// Mission.Kind as the client numbers it
+		const int CadetChallenge = 1;
 
 		public void Register(GameServer server)
 		{
@@ -141,7 +143,7 @@ namespace Stubs.Server.Handlers
 		// A scan a watched video pays for: no cooldown asked or started.
 		static Reply DoScanWithAd(Request request)
 		{
-			return Scan(request, false);
+			return VideoAdViews.Refusal(request, "stt_rewarded_scan") ?? Scan(request, false);
 		}
 
 		// What the place's next unscanned record holds: eph scan + its rewards (none left: no scan, the client's "failed").
@@ -201,6 +203,11 @@ namespace Stubs.Server.Handlers
 			}
 			var character = request.Player.Character;
 			var actions = new Actions();
+			var refusal = paid ? null : VideoAdViews.Refusal(request, JsonData.Int(mission, "type") == CadetChallenge ? "stt_cadet_warp" : "stt_rewarded_warp");
+			if (refusal != null)
+			{
+				return refusal;
+			}
 			if (paid)
 			{
 				if (!Energy.Spend(character, JsonData.Int(level, "energy_cost") * factor))
@@ -213,6 +220,10 @@ namespace Stubs.Server.Handlers
 			foreach (var reward in JsonData.Arr(level, "rewards") ?? new JsonArray())
 			{
 				holdings.Give(reward as JsonObject, factor);
+			}
+			if (factor == 1)
+			{
+				MissionsArea.KeepLastRewards(mission, questId, level);
 			}
 			holdings.AddTo(actions);
 			return holdings.AddLoot(actions).Reply();

@@ -560,7 +560,7 @@ namespace Stubs.Server.Handlers
 				var level = Quest(mission, conflictId, JsonData.Int(conflict, "mastery_level"));
 				holdings.GiveAll(JsonData.Arr(level, "rewards"));
 				CompleteQuest(request, mission, quest, level, actions, masteryProgress);
-				mission["last_rewards"] = JsonData.Object("quest_id", conflictId, "rewards", JsonData.Arr(level, "rewards") == null ? new JsonArray() : JsonData.Arr(level, "rewards").DeepClone(), "doubled", false);
+				KeepLastRewards(mission, conflictId, level);
 				MissionUpdate(actions, request.Player, mission);
 			}
 			character["active_conflict"] = null;
@@ -575,6 +575,13 @@ namespace Stubs.Server.Handlers
 		}
 
 		// A watched video doubles the rewards of the quest just won, once: eph rewards (the same again).
+		// What mission/double_rewards doubles: the rewards of the quest last won or warped once.
+		public static void KeepLastRewards(JsonObject mission, long questId, JsonObject level)
+		{
+			var rewards = JsonData.Arr(level, "rewards");
+			mission["last_rewards"] = JsonData.Object("quest_id", questId, "rewards", rewards == null ? new JsonArray() : rewards.DeepClone(), "doubled", false);
+		}
+
 		static Reply DoubleRewards(Request request)
 		{
 			long questId = request.Long("quest_id");
@@ -584,6 +591,11 @@ namespace Stubs.Server.Handlers
 			if (last == null || JsonData.Long(last, "quest_id") != questId || JsonData.Bool(last, "doubled"))
 			{
 				return Reply.Error(400, "quest_id", "There are no rewards of quest " + questId + " to double.");
+			}
+			var refusal = VideoAdViews.Refusal(request, "stt_rewarded_double_rewards");
+			if (refusal != null)
+			{
+				return refusal;
 			}
 			last["doubled"] = true;
 			var holdings = new Holdings(request);

@@ -259,7 +259,7 @@ namespace Stubs.Server.Handlers
 		// After a watched ad: the shuttle is back at once.
 		static Reply SpeedupWithAd(Request request)
 		{
-			return OnMission(request, (adventure, shuttle) => Finish(request, adventure, shuttle, new Holdings(request)));
+			return OnMission(request, (adventure, shuttle) => VideoAdViews.Refusal(request, "stt_rewarded_shuttle") ?? Finish(request, adventure, shuttle, new Holdings(request)));
 		}
 
 		static Reply RentalCost(Request request)

@@ -412,6 +412,11 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "dabo", "There is no spin left until the wheel resets.");
 			}
 			var holdings = new Holdings(request);
+			var refusal = request.Bool("with_ad") ? VideoAdViews.Refusal(request, "stt_rewarded_dabo") : null;
+			if (refusal != null)
+			{
+				return refusal;
+			}
 			if (!request.Bool("with_ad") && !holdings.Pay(cost))
 			{
 				return Reply.NotEnoughCurrency();

@@ -66,9 +66,10 @@ namespace JalvoLio.Ads
 			}
 		}
 
+		// A channel whose offer is shown without a reservation (warp, shuttle) is reserved when its video is asked for.
 		public bool TryWatch(VideoAds channel, Action<bool> onComplete)
 		{
-			if (!IsActive(channel))
+			if (!TryReserve(channel))
 			{
 				return false;
 			}
