@@ -36,6 +36,9 @@ namespace Stubs.Player
 			_server.Start(port);
 			Config.SetString("server", _server.GameUrl);
 			Config.SetString("platform", _server.PlatformUrl);
+			// the phone the game is built for, whose app store sells the products the server's config names
+			EngineLoop.devicePlatform = RuntimePlatform.Android;
+			StockAppStore(_server);
 			// a new process starts with the game's static view state fresh, as a restart (GameInit.ForceRestart) resets it
 			RenderingStack.Reset();
 			CallToActionManager.Reset();
@@ -44,9 +47,20 @@ namespace Stubs.Player
 			NetMsg.Reset();
 			Account.FullReset();
 			CrewNotificationManager.Reset();
+			TalreRia.Payments.TransactionManager.Reset();
 			Scenes.Register();
 			SceneManager.LoadScene(StartScene);
 			Settle();
+		}
+
+		static void StockAppStore(GameServer server)
+		{
+			var commerce = JsonData.Obj(JsonData.Obj(server.World.First("config"), "platform"), "commerce");
+			foreach (var node in JsonData.Arr(commerce, "provider_skus") ?? new System.Text.Json.Nodes.JsonArray())
+			{
+				var sku = (System.Text.Json.Nodes.JsonObject)node;
+				Unibill.Unibiller.StockProduct(JsonData.Str(JsonData.Obj(sku, "productIds"), "googleplay"), (decimal)JsonData.Double(sku, "realPrice"));
+			}
 		}
 
 		public void Dispose()

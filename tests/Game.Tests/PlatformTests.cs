@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using TalreRia;
-using TalreRia.Payments;
 using TMPro;
-using Unibill;
 using UnityEngine;
 using Xunit;
 
@@ -14,12 +12,6 @@ namespace Game.Tests
 	{
 		class CoroutineHost : MonoBehaviour
 		{
-		}
-
-		static LocalServer.Request Last(LocalServer server)
-		{
-			var received = server.Received();
-			return received[received.Count - 1];
 		}
 
 		static AccessToken Token(string value)
@@ -101,82 +93,6 @@ namespace Game.Tests
 
 			Assert.Equal("Editor", received.Provider);
 			Assert.Equal(SystemInfo.deviceUniqueIdentifier, service.Identifier);
-		}
-
-		[Fact]
-		public void UnpaidStorePurchaseIsCancelledAndAPaidOneWaitsOnTheDeviceUntilDelivered()
-		{
-			bool serverDown = true;
-			using (var platform = new LocalServer(r =>
-			{
-				if (r.path.EndsWith("/transaction/begin"))
-				{
-					return LocalServer.Answer(200, "{\"txid\": 7}");
-				}
-				if (r.path.EndsWith("/fulfill") && serverDown)
-				{
-					return LocalServer.Answer(503, "{}");
-				}
-				return LocalServer.Answer(200, "{\"success\": true}");
-			}, "platform/"))
-			{
-				var manager = TransactionManager.instance;
-				manager.Initialize(platform.host, 1, "game");
-				var delivered = new List<long>();
-				var failed = new List<long>();
-				Action<CompletedTransaction> onDelivered = t => delivered.Add(t.Txid);
-				Action<ErrorCode, CompletedTransaction> onFailed = (e, t) => failed.Add(t.Txid);
-				Action<PurchaseEvent> onPaid = e =>
-				{
-					var pending = manager.PopFromPendingPurchases(e.PurchasedItem.Id);
-					manager.AddToPendingFulfillment(new CompletedTransaction(pending.Txid, e.Receipt, "4.99", "USD", pending.ListingSymbol, e.PurchasedItem.Id, false));
-				};
-				Action<PurchaseFailedEvent> onRefused = e =>
-				{
-					var pending = manager.PopFromPendingPurchases(e.PurchasedItem.Id);
-					Assert.Equal(PurchaseFailureReason.UserCancelled, e.Reason);
-					manager.CancelPurchase(pending.Txid, () => { }, error => { });
-				};
-				manager.OnFulfillmentComplete += onDelivered;
-				manager.OnFulfillmentFailed += onFailed;
-				Unibiller.onPurchaseCompleteEvent += onPaid;
-				Unibiller.onPurchaseFailed += onRefused;
-				try
-				{
-					Unibiller.Initialise(new List<ProductDefinition> { new ProductDefinition("dilithium_small", "dilithium_small", PurchaseType.Consumable) });
-					long txid = 0;
-					manager.BeginPurchase("offer_small", id => txid = id, error => { });
-					EngineLoop.RunUntilIdle(10f);
-					Assert.Equal(7L, txid);
-
-					manager.AddToPendingPurchases(txid, "offer_small", "dilithium_small");
-					Unibiller.initiatePurchase("dilithium_small", txid.ToString());
-					EngineLoop.RunUntilIdle(10f);
-					Assert.EndsWith("/transaction/7/cancel", Last(platform).path);
-					Assert.Empty(delivered);
-
-					manager.AddToPendingPurchases(txid, "offer_small", "dilithium_small");
-					Unibiller.PayNextPurchase("dilithium_small", "receipt-7");
-					Unibiller.initiatePurchase("dilithium_small", txid.ToString());
-					EngineLoop.RunUntilIdle(10f);
-					Assert.Equal(new[] { 7L }, failed);
-					Assert.Contains("receipt-7", PlayerPrefs.GetString("payments.unfulfilled"));
-
-					serverDown = false;
-					manager.Initialize(platform.host, 1, "game");
-					EngineLoop.RunUntilIdle(10f);
-					Assert.Equal(new[] { 7L }, delivered);
-					Assert.Contains("receipt=receipt-7", Last(platform).body);
-					Assert.DoesNotContain("receipt-7", PlayerPrefs.GetString("payments.unfulfilled"));
-				}
-				finally
-				{
-					manager.OnFulfillmentComplete -= onDelivered;
-					manager.OnFulfillmentFailed -= onFailed;
-					Unibiller.onPurchaseCompleteEvent -= onPaid;
-					Unibiller.onPurchaseFailed -= onRefused;
-				}
-			}
 		}
 
 		[Fact]

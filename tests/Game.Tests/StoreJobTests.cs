@@ -1,8 +1,8 @@
-using System.Reflection;
 using System.Text.Json.Nodes;
 using Stubs.Player;
 using Stubs.Server;
-using TalreRia.Payments;
+using Unibill;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -17,7 +17,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ABundleBoughtForDilithiumGivesItsCrewAndWithTooLittleLeftTheStoreOffersDilithiumThatCannotBePaidHere()
+		public void ABundleBoughtForDilithiumGivesItsCrewAndWithTooLittleLeftTheStoreOffersDilithiumForRealMoney()
 		{
 			using (var host = Started())
 			{
@@ -36,7 +36,7 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("initialTxt \"You need 60 more Dilithium.\"", screen);
 				Assert.Contains("title_text \"100 Dilithium\"", screen);
-				Assert.Contains("primary_button [button, off]", screen);
+				Assert.Contains("actionTxt \"$4.99\"", screen);
 				Assert.Equal(30, Wallet(host, "premium_purchasable"));
 			}
 		}
@@ -160,33 +160,54 @@ namespace Game.Tests
 			}
 		}
 
-		// Rules: a real-money purchase begins a transaction, and with no store to take the payment it fails, the
-		// transaction is closed unpaid and no currency is given.
+		// Real money goes through the phone's app store, which nobody pays here: the transaction begun on the server is
+		// cancelled while the loading panel waits, and nothing is given.
 		[Fact]
-		public void ARealMoneyPurchaseBeginsATransactionThatFailsUnpaid()
+		public void ADilithiumBundleForRealMoneyIsCancelledUnpaidAndGivesNothing()
 		{
 			using (var host = Started())
 			{
-				bool failed = false;
-				bool paid = false;
-				try
-				{
-					PaymentDelegate.InitPurchasableItems(1);
-					PaymentDelegate.startPurchase("dilithium_small", "dilithium_small", t => paid = true, e => failed = true, () => { }, () => { });
-					host.Wait(1);
+				bool loadingWhileTheStoreAnswers = false;
+				Unibiller.onPurchaseFailed += e => loadingWhileTheStoreAnswers = UIMgr.Instance.FindPanel<LoadingServerPanel>().gameObject.activeInHierarchy;
+				Assert.Null(host.Click("topHudBar/dilithiumBtn"));
+				Assert.Contains("actionTxt \"$4.99\"", host.Screen());
 
-					Assert.True(failed);
-					Assert.False(paid);
-					var transaction = host.Server.World.First("payment_transaction");
-					Assert.Equal("dilithium_small", JsonData.Str(transaction, "listing"));
-					Assert.Equal("failed", JsonData.Str(transaction, "state"));
-					Assert.Equal(120, Wallet(host, "premium_purchasable"));
-				}
-				finally
-				{
-					// the next run starts a new app, with a transaction manager of its own
-					typeof(TransactionManager).GetField("sInstance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-				}
+				Assert.Null(host.Click("currency_primary(Clone)/primary_button"));
+
+				Assert.True(loadingWhileTheStoreAnswers);
+				string screen = host.Screen();
+				Assert.Contains("titleTxt \"Purchase cancelled\"", screen);
+				Assert.DoesNotContain("LoadingServerPanel", screen);
+				var transaction = host.Server.World.First("payment_transaction");
+				Assert.Equal("dilithium_small", JsonData.Str(transaction, "listing"));
+				Assert.Equal("cancelled", JsonData.Str(transaction, "state"));
+				Assert.Equal(120, Wallet(host, "premium_purchasable"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+			}
+		}
+
+		// Only a test pays: a paid purchase that the server does not deliver yet waits on the phone, and the next
+		// start delivers it.
+		[Fact]
+		public void APaidDilithiumBundleWaitsOnThePhoneUntilTheServerDeliversIt()
+		{
+			using (var host = Started())
+			{
+				Unibiller.PayNextPurchase("dilithium_small", "receipt-7");
+				Assert.Null(host.Click("topHudBar/dilithiumBtn"));
+				Assert.Null(host.Click("currency_primary(Clone)/primary_button"));
+
+				Assert.Contains("titleTxt \"Purchase failed\"", host.Screen());
+				Assert.Equal(120, Wallet(host, "premium_purchasable"));
+				Assert.Contains("receipt-7", PlayerPrefs.GetString("payments.unfulfilled"));
+
+				host.Server.Purchases.PayNext();
+				GameInit.ForceRestart(true);
+				host.Settle();
+
+				Assert.Equal(220, Wallet(host, "premium_purchasable"));
+				Assert.Equal("fulfilled", JsonData.Str(host.Server.World.First("payment_transaction"), "state"));
+				Assert.DoesNotContain("receipt-7", PlayerPrefs.GetString("payments.unfulfilled"));
 			}
 		}
 	}

@@ -1,4 +1,6 @@
-// Stands in for the Unibill in-app purchase library: its PurchasableItem, a product of the store, under the namespace the game names it by (TalreRia.Payments.PurchasableItem). With no store account on this machine a product has no store price and is not available to buy.
+// Stands in for the Unibill in-app purchase library: its PurchasableItem, a product of the store, under the namespace the game names it by (TalreRia.Payments.PurchasableItem). A product the device's app store sells has its price there and is available to buy; any other has no price and is not.
+using System.Globalization;
+
 namespace TalreRia.Payments
 {
 	public class PurchasableItem
@@ -7,6 +9,15 @@ namespace TalreRia.Payments
 		{
 			Id = id;
 			isoCurrencySymbol = string.Empty;
+		}
+
+		internal PurchasableItem(string id, decimal price, string isoCurrency)
+		{
+			Id = id;
+			AvailableToPurchase = true;
+			isoCurrencySymbol = isoCurrency;
+			priceInLocalCurrency = price;
+			localizedPriceString = price.ToString("C", CultureInfo.GetCultureInfo("en-US"));
 		}
 
 		public string Id { get; private set; }

@@ -1,4 +1,4 @@
-// Stands in for the Unibill in-app purchase library (Unibill.Unibiller): the store behind the game's real-money purchases. No store account is on this machine: the products are known but have no store price, and every purchase is refused as cancelled by the user, unless a test has paid for it with Unibiller.PayNextPurchase.
+// Stands in for the Unibill in-app purchase library (Unibill.Unibiller): the store behind the game's real-money purchases. A product the device's app store sells (Unibiller.StockProduct, by its store id: the Player stocks the products the game server names) has its price in US dollars; no one pays here: every purchase is refused as cancelled by the user, unless a test has paid for it with Unibiller.PayNextPurchase.
 using System;
 using System.Collections.Generic;
 using TalreRia.Payments;
@@ -9,6 +9,7 @@ namespace Unibill
 	{
 		static readonly List<PurchasableItem> sItems = new List<PurchasableItem>();
 		static readonly Dictionary<string, string> sPaidByTest = new Dictionary<string, string>();
+		static readonly Dictionary<string, decimal> sStorePrices = new Dictionary<string, decimal>();
 
 		public static event Action<UnibillState> onBillerReady;
 		public static event Action<bool> onTransactionsRestored;
@@ -27,6 +28,7 @@ namespace Unibill
 			{
 				sItems.Clear();
 				sPaidByTest.Clear();
+				sStorePrices.Clear();
 				Initialised = false;
 				onBillerReady = null;
 				onTransactionsRestored = null;
@@ -48,7 +50,8 @@ namespace Unibill
 			sItems.Clear();
 			foreach (var product in products)
 			{
-				sItems.Add(new PurchasableItem(product.Id));
+				decimal price;
+				sItems.Add(product.StoreSpecificId != null && sStorePrices.TryGetValue(product.StoreSpecificId, out price) ? new PurchasableItem(product.Id, price, "USD") : new PurchasableItem(product.Id));
 			}
 			Initialised = true;
 			if (onBillerReady != null)
@@ -60,6 +63,12 @@ namespace Unibill
 		public static PurchasableItem GetPurchasableItemById(string id)
 		{
 			return sItems.Find(item => item.Id == id);
+		}
+
+		// The device's app store sells this product (its store id) at this price.
+		public static void StockProduct(string storeSpecificId, decimal price)
+		{
+			sStorePrices[storeSpecificId] = price;
 		}
 
 		// A test's own call: the next purchase of this product is paid, and the store answers with this receipt.

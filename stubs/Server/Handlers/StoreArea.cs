@@ -507,10 +507,12 @@ namespace Stubs.Server.Handlers
 		}
 
 		// The receipt is never paid here unless a test has called Purchases.PayNext; a paid one gives the bundle's currency.
+		// A transaction whose delivery failed (the client reports it failed and keeps the receipt) is delivered later.
 		static Reply FulfillTransaction(Request request)
 		{
 			var transaction = Transaction(request);
-			if (transaction == null || JsonData.Str(transaction, "state") != "begun" || !request.Server.Purchases.TakePaid())
+			var state = transaction == null ? null : JsonData.Str(transaction, "state");
+			if ((state != "begun" && state != "failed") || !request.Server.Purchases.TakePaid())
 			{
 				return Reply.Json(JsonData.Object("success", false));
 			}

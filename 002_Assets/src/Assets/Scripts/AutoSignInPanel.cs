@@ -69,6 +69,7 @@ public class AutoSignInPanel : UIPanel
 	private void OnPlayerLoaded(NetMsg.Response response)
 	{
 		PlatformUser.LoadCurrentUser(this, null, null);
+		TalreRia.Payments.PaymentDelegate.InitPurchasableItems((int)DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 		new TutorialInitializer().Initialize(OnLoadComplete);
 	}
 

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: UnityEngine.Application. The player runs as a Linux player; OpenURL is recorded
-// in EngineLoop.openedUrls and printed, as the device would open a browser.
+// Stand-in for the Unity engine: UnityEngine.Application. The platform is the device the Player plays
+// (EngineLoop.devicePlatform, a Linux player until it names one); OpenURL is recorded in EngineLoop.openedUrls and
+// printed, as the device would open a browser.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -76,7 +77,7 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform
 		{
-			get { return RuntimePlatform.LinuxPlayer; }
+			get { return EngineLoop.devicePlatform; }
 		}
 
 		public static bool isEditor

@@ -43,6 +43,7 @@ namespace UnityEngine
 		public static event Action onReset;
 		public static readonly List<string> openedUrls = new List<string>();
 		public static bool quitRequested;
+		public static RuntimePlatform devicePlatform = RuntimePlatform.LinuxPlayer;
 
 		internal static int sFrameCount;
 		internal static float sTime;
@@ -166,6 +167,7 @@ namespace UnityEngine
 			sTimeScale = 1f;
 			openedUrls.Clear();
 			quitRequested = false;
+			devicePlatform = RuntimePlatform.LinuxPlayer;
 			SceneManager.ResetScenes();
 			Random.InitState(0);
 			Application.ForgetPersistentDataPath();

@@ -639,7 +639,7 @@ public class StoreContentPrefab : MonoBehaviour
 					purchaseButton.buyBtn.button.interactable = true;
 					purchaseButton.buyBtn.button.onClick.AddListener(delegate
 					{
-						RMTPurchase(purchaseButton.purchaseSymbol, null, titleTxt.text);
+						RMTPurchase(purchaseButton.purchaseSymbol, purchaseButton.purchaseSymbol, titleTxt.text);
 					});
 				}
 				else

@@ -37,6 +37,11 @@ namespace TalreRia.Payments
 			}
 		}
 
+		public static void Reset()
+		{
+			sInstance = null;
+		}
+
 		public PaymentService paymentService
 		{
 			get { return _paymentService; }
