@@ -27,7 +27,8 @@ namespace Stubs.Player
 		}
 
 		// Starts the server stand-in (port 0: a free one; dataPath null: its data files beside it), points the game's
-		// `server` and `platform` settings at it, registers the scenes, loads the start scene and runs until idle.
+		// `server`, `platform` and `automation_server` settings at it, plays the phone, registers the scenes, loads the
+		// start scene and runs until idle.
 		public void Start(int port = 0, string dataPath = null)
 		{
 			var started = DateTime.UtcNow;
@@ -36,6 +37,7 @@ namespace Stubs.Player
 			_server.Start(port);
 			Config.SetString("server", _server.GameUrl);
 			Config.SetString("platform", _server.PlatformUrl);
+			Config.SetString("automation_server", _server.GameUrl + "automation/crew_to_test");
 			// the phone the game is built for, whose app store sells the products the server's config names
 			EngineLoop.devicePlatform = RuntimePlatform.Android;
 			StockAppStore(_server);

@@ -1,6 +1,6 @@
 // Stand-in for Unity's player: what the scenes' and prefabs' list fields hold, as their files would (the engine
 // stand-in fills a list field with that many placeholders): owner kind, field, count; and the component fields that
-// point at a component on the owner's own object or that the file leaves empty.
+// point at a component on the owner's own object or that the file leaves empty; and what the asset bundles hold.
 using UnityEngine.SceneManagement;
 
 namespace Stubs.Player
@@ -9,6 +9,8 @@ namespace Stubs.Player
 	{
 		public static void Register()
 		{
+			// an image a WebSprite shows by its file comes from the bundle images_<file>, which holds its texture
+			SceneTable.BundleHolds("images_", typeof(UnityEngine.Texture2D));
 			// the galaxy map: a star's three places; a battle's rewards: three difficulty stars
 			SceneTable.ListLength(typeof(SectorMapStar), "mapPlaces", 3);
 			SceneTable.ListLength(typeof(RewardsPanel), "difficultyStars", 3);

@@ -250,11 +250,11 @@ namespace Stubs.Server
 				string text;
 				lock (Lock)
 				{
-					text = JsonData.Render(reply.Body, Clock);
+					text = reply.PlainText ?? JsonData.Render(reply.Body, Clock);
 				}
 				var bytes = Encoding.UTF8.GetBytes(text);
 				context.Response.StatusCode = reply.Status;
-				context.Response.ContentType = "application/json; charset=utf-8";
+				context.Response.ContentType = reply.PlainText != null ? "text/plain; charset=utf-8" : "application/json; charset=utf-8";
 				foreach (var header in reply.Headers)
 				{
 					context.Response.Headers[header.Key] = header.Value;

@@ -9,6 +9,7 @@ namespace Stubs.Server
 	{
 		public int Status = 200;
 		public JsonNode Body;
+		public string PlainText;
 		public readonly Dictionary<string, string> Headers = new Dictionary<string, string>();
 
 		public static Reply Json(JsonNode body)
@@ -19,6 +20,12 @@ namespace Stubs.Server
 		public static Reply Json(int status, JsonNode body)
 		{
 			return new Reply { Status = status, Body = body };
+		}
+
+		// a text/plain body, as a service that is not the game server answers
+		public static Reply Plain(string text)
+		{
+			return new Reply { PlainText = text };
 		}
 
 		public static Reply Empty()

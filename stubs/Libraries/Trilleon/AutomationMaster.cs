@@ -283,7 +283,9 @@ namespace TrilleonAutomation
 					else
 					{
 						float started = Time.realtimeSinceStartup;
+						result.Running = true;
 						yield return StartCoroutine(RunTest(component, test, result));
+						result.Running = false;
 						result.Seconds = Time.realtimeSinceStartup - started;
 					}
 					if (result.Status != TestStatus.Passed && test.dependencyOrder != int.MaxValue)

@@ -17,6 +17,7 @@ namespace TrilleonAutomation
 		public string TestName;
 		public List<string> Categories = new List<string>();
 		public TestStatus Status = TestStatus.Passed;
+		public bool Running;
 		public List<string> Failures = new List<string>();
 		public List<string> Warnings = new List<string>();
 		public float Seconds;
@@ -28,7 +29,7 @@ namespace TrilleonAutomation
 
 		public override string ToString()
 		{
-			return string.Format("{0}.{1}: {2}{3}", ClassName, TestName, Status, Failures.Count > 0 ? " (" + Message + ")" : string.Empty);
+			return string.Format("{0}.{1}: {2}{3}", ClassName, TestName, Running ? "Running" : Status.ToString(), Failures.Count > 0 ? " (" + Message + ")" : string.Empty);
 		}
 	}
 }

@@ -31,6 +31,15 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("*", "admin/give_intel", GiveIntel);
 			server.Router.Game("*", "admin/calculate_shuttle_speedup_cost", CalculateShuttleSpeedupCost);
 			server.Router.Game("*", "admin/reset_video_ads", ResetVideoAds);
+			server.Router.Game("*", "admin/give_character_xp", GiveCharacterXp);
+		}
+
+		// The Character's experience grows by xp.
+		static Reply GiveCharacterXp(Request request)
+		{
+			var character = request.Player.Character;
+			character["xp"] = JsonData.Long(character, "xp") + request.Long("xp");
+			return new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "xp", JsonData.Long(character, "xp"))).Reply();
 		}
 
 		// <currency>=<amount>, one or more: upd player with the new balances; a balance may not go below 0.

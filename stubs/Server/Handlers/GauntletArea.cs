@@ -28,6 +28,8 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("POST", "gauntlet/claim_rank_rewards", ClaimRankRewards);
 			server.Router.Game("*", "admin/end_players_gauntlet", EndGauntlet);
 			server.Router.Game("*", "admin/expire_players_gauntlet", EndGauntlet);
+			server.Router.Game("*", "admin/fill_daily_gauntlet", FillDailyGauntlet);
+			server.Router.Game("*", "admin/seed_gauntlet", SeedGauntlet);
 		}
 
 		// gauntlet_id -1 (or none): the player's active gauntlet, the first.
@@ -471,6 +473,14 @@ namespace Stubs.Server.Handlers
 					break;
 				}
 			}
+			OpenNext(request, gauntlet, 3600);
+			var actions = Gauntlets(request, holdings.AddTo(new Actions()));
+			return holdings.AddLoot(actions).Ephemeral("description", description).Reply();
+		}
+
+		// The next gauntlet, open to join for half an hour, ending after that many seconds.
+		static void OpenNext(Request request, JsonObject gauntlet, double seconds)
+		{
 			gauntlet["gauntlet_id"] = JsonData.Long(gauntlet, "gauntlet_id") + 1;
 			gauntlet["bracket_id"] = "daily_" + JsonData.Long(gauntlet, "gauntlet_id");
 			gauntlet["state"] = "WAITING_FOR_PERMISSION";
@@ -480,9 +490,36 @@ namespace Stubs.Server.Handlers
 			gauntlet["opponents"] = new JsonArray();
 			JsonData.Obj(gauntlet, "contest_data")["crew"] = new JsonArray();
 			gauntlet["seconds_to_join"] = JsonData.Timer(request.Clock, 1800);
-			gauntlet["seconds_to_end"] = JsonData.Timer(request.Clock, 3600);
-			var actions = Gauntlets(request, holdings.AddTo(new Actions()));
-			return holdings.AddLoot(actions).Ephemeral("description", description).Reply();
+			gauntlet["seconds_to_end"] = JsonData.Timer(request.Clock, seconds);
+		}
+
+		// Cheats: a daily gauntlet of that many days opens unless one is open to join or running (or has rewards to claim).
+		static Reply FillDailyGauntlet(Request request)
+		{
+			foreach (var gauntlet in request.Player.Store.All("gauntlet"))
+			{
+				Advance(request, gauntlet);
+				var state = JsonData.Str(gauntlet, "state");
+				if (state == "UNSTARTED" || state == "ENDED")
+				{
+					OpenNext(request, gauntlet, Math.Max(1, request.Int("days", 1)) * 86400.0);
+				}
+			}
+			return Gauntlets(request, new Actions()).Reply();
+		}
+
+		// Cheats: a running gauntlet gets fresh opponents from the pool.
+		static Reply SeedGauntlet(Request request)
+		{
+			foreach (var gauntlet in request.Player.Store.All("gauntlet"))
+			{
+				Advance(request, gauntlet);
+				if (JsonData.Str(gauntlet, "state") == "STARTED")
+				{
+					DrawOpponents(request, gauntlet);
+				}
+			}
+			return Gauntlets(request, new Actions()).Reply();
 		}
 
 		// Cheats: the player's running gauntlet ends now.

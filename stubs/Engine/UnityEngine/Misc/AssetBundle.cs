@@ -208,6 +208,7 @@ namespace UnityEngine
 			{
 				return null;
 			}
+			type = SceneManagement.SceneTable.KindIn(this.name, type);
 			var key = type.FullName + ":" + name;
 			Object asset;
 			if (!m_Assets.TryGetValue(key, out asset) || !asset)

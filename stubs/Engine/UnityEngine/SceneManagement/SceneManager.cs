@@ -193,6 +193,30 @@ namespace UnityEngine.SceneManagement
 			return false;
 		}
 
+		// What the asset bundles whose names start with a prefix hold: an asset asked for by its name alone is a blank one of that kind.
+		internal static readonly Dictionary<string, Type> sBundleKinds = new Dictionary<string, Type>();
+
+		public static void BundleHolds(string bundlePrefix, Type kind)
+		{
+			sBundleKinds[bundlePrefix] = kind;
+		}
+
+		internal static Type KindIn(string bundleName, Type asked)
+		{
+			if (asked != typeof(Object) || bundleName == null)
+			{
+				return asked;
+			}
+			foreach (var pair in sBundleKinds)
+			{
+				if (bundleName.StartsWith(pair.Key, StringComparison.Ordinal))
+				{
+					return pair.Value;
+				}
+			}
+			return asked;
+		}
+
 		// A list field (array or List) of objects that a scene or prefab file fills: that kind's field holds that many placeholders.
 		internal static readonly Dictionary<string, int> sListLengths = new Dictionary<string, int>();
 
