@@ -55,6 +55,10 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerReactions", 3);
 			// crew details: the big card's four equipment slots; the battle start panel's five battle stations
 			SceneTable.ListLength(typeof(CrewCardXL), "eqpSlots", 4);
+			// with collections on, crew details show a crew member's three skills, base and buffed
+			SceneTable.ListLength(typeof(CrewDetailsPanel), "_baseSkillDisplays", 3);
+			SceneTable.ListLength(typeof(CrewDetailsPanel), "_buffedSkillDisplays", 3);
+			SceneTable.ListLength(typeof(CrewDetailsPanel), "_skillDisplayHolders", 3);
 			SceneTable.ListLength(typeof(BattleStationsDisplay), "actionSlots", 5);
 			// a battle action's look by the stat it boosts (attack, evasion, accuracy); the battle's music tracks; the
 			// battle panel's action buttons, the player's and the enemy's

@@ -94,6 +94,25 @@ namespace Game.Tests
 			}
 		}
 
+		// With collections on, the crew screen leads to the stasis vault (and back) and to the time portal.
+		[Fact]
+		public void TheCrewScreensVaultAndTimePortalButtonsOpenTheirScreens()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnCrew"));
+				Assert.Null(host.Click("CrewDetailsPanel/cryostasisBtn"));
+				Assert.Contains("StasisVaultPanel [panel Fullscreen]", host.Screen());
+
+				Assert.Null(host.Click("StasisVaultPanel/closeButton"));
+				Assert.Null(host.Click("CrewDetailsPanel/timeportalBtn"));
+
+				string screen = host.Screen();
+				Assert.Contains("StoreFront [panel Store]", screen);
+				Assert.DoesNotContain("CrewDetailsPanel", screen);
+			}
+		}
+
 		[Fact]
 		public void RankingUpTakesFullSlotsAndFavoritesAndBusyCrewAreNotDismissed()
 		{
