@@ -205,15 +205,18 @@ namespace Game.Tests
 			}
 		}
 
+		// After the first start-up the AppsFlyer SDK delivers the install's conversion data (an organic install's here),
+		// which goes to the server with the player loaded.
 		[Fact]
-		public void AttributionDataGoesToTheServerWithThePlayerLoaded()
+		public void TheInstallsAttributionGoesToTheServerAfterStartUp()
 		{
 			using (var host = Started())
 			{
-				GameInit.instance.OnReceivedAttribution("{\"media_source\": \"organic\"}");
-				host.Settle();
+				host.Wait(2);
 
-				Assert.Equal("{\"media_source\": \"organic\"}", JsonData.Str(Game(host).Player, "attribution_data"));
+				var data = JsonData.Str(Game(host).Player, "attribution_data");
+				Assert.Contains("\"af_status\":\"Organic\"", data);
+				Assert.Contains("\"is_first_launch\":true", data);
 			}
 		}
 	}

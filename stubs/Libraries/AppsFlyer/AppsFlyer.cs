@@ -1,4 +1,4 @@
-// Stands in for the AppsFlyer Unity SDK (AppsFlyer): install attribution and event tracking. No AppsFlyer service is on this machine: the settings are kept, tracked events are queued as the SDK queues them before a send and go no further, and no conversion data ever arrives.
+// Stands in for the AppsFlyer Unity SDK (AppsFlyer): install attribution and event tracking. No AppsFlyer service is on this machine: the settings are kept, tracked events are queued as the SDK queues them before a send and go no further; the install's conversion data arrives through AppsFlyerTrackerCallbacks.
 using System.Collections.Generic;
 
 public static class AppsFlyer
