@@ -27,7 +27,8 @@ namespace Stubs.Player
 		}
 
 		// Starts the server stand-in (port 0: a free one; dataPath null: its data files beside it), points the game's
-		// `server` and `platform` settings at it, registers the scenes, loads the start scene and runs until idle.
+		// `server`, `platform` and `automation_server` settings at it, plays the phone, registers the scenes, loads the
+		// start scene and runs until idle.
 		public void Start(int port = 0, string dataPath = null)
 		{
 			var started = DateTime.UtcNow;
@@ -36,6 +37,10 @@ namespace Stubs.Player
 			_server.Start(port);
 			Config.SetString("server", _server.GameUrl);
 			Config.SetString("platform", _server.PlatformUrl);
+			Config.SetString("automation_server", _server.GameUrl + "automation/crew_to_test");
+			// the phone the game is built for, whose app store sells the products the server's config names
+			EngineLoop.devicePlatform = RuntimePlatform.Android;
+			StockAppStore(_server);
 			// a new process starts with the game's static view state fresh, as a restart (GameInit.ForceRestart) resets it
 			RenderingStack.Reset();
 			CallToActionManager.Reset();
@@ -44,9 +49,20 @@ namespace Stubs.Player
 			NetMsg.Reset();
 			Account.FullReset();
 			CrewNotificationManager.Reset();
+			TalreRia.Payments.TransactionManager.Reset();
 			Scenes.Register();
 			SceneManager.LoadScene(StartScene);
 			Settle();
+		}
+
+		static void StockAppStore(GameServer server)
+		{
+			var commerce = JsonData.Obj(JsonData.Obj(server.World.First("config"), "platform"), "commerce");
+			foreach (var node in JsonData.Arr(commerce, "provider_skus") ?? new System.Text.Json.Nodes.JsonArray())
+			{
+				var sku = (System.Text.Json.Nodes.JsonObject)node;
+				Unibill.Unibiller.StockProduct(JsonData.Str(JsonData.Obj(sku, "productIds"), "googleplay"), (decimal)JsonData.Double(sku, "realPrice"));
+			}
 		}
 
 		public void Dispose()

@@ -1,6 +1,6 @@
 // Stand-in for Unity's player: what the scenes' and prefabs' list fields hold, as their files would (the engine
 // stand-in fills a list field with that many placeholders): owner kind, field, count; and the component fields that
-// point at a component on the owner's own object or that the file leaves empty.
+// point at a component on the owner's own object or that the file leaves empty; and what the asset bundles hold.
 using UnityEngine.SceneManagement;
 
 namespace Stubs.Player
@@ -9,6 +9,8 @@ namespace Stubs.Player
 	{
 		public static void Register()
 		{
+			// an image a WebSprite shows by its file comes from the bundle images_<file>, which holds its texture
+			SceneTable.BundleHolds("images_", typeof(UnityEngine.Texture2D));
 			// the galaxy map: a star's three places; a battle's rewards: three difficulty stars
 			SceneTable.ListLength(typeof(SectorMapStar), "mapPlaces", 3);
 			SceneTable.ListLength(typeof(RewardsPanel), "difficultyStars", 3);
@@ -55,6 +57,10 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(CrewCardXL), "eqpSlots", 4);
 			// a crew card shows a crew member's three skills
 			SceneTable.ListLength(typeof(CrewCard), "skillDisplays", 3);
+			// with collections on, crew details show a crew member's three skills, base and buffed
+			SceneTable.ListLength(typeof(CrewDetailsPanel), "_baseSkillDisplays", 3);
+			SceneTable.ListLength(typeof(CrewDetailsPanel), "_buffedSkillDisplays", 3);
+			SceneTable.ListLength(typeof(CrewDetailsPanel), "_skillDisplayHolders", 3);
 			SceneTable.ListLength(typeof(BattleStationsDisplay), "actionSlots", 5);
 			// a battle action's look by the stat it boosts (attack, evasion, accuracy); the battle's music tracks; the
 			// battle panel's action buttons, the player's and the enemy's

@@ -164,7 +164,8 @@ namespace Game.Tests
 				Assert.Null(host.Click("starbaseBtn"));
 				Assert.Null(host.Click("prefab(Clone)[Science Lab]/upgradeBtn"));
 				string room = host.Screen();
-				Assert.Contains("upgradeTimerTxt \"2h 0m\"", room);
+				// two hours, less the moments the steps took
+				Assert.Matches("upgradeTimerTxt \"(2h 0m|1h 59m)\"", room);
 				Assert.Contains("actionTxt \"Speed up the build by 3600\"", room);
 				Assert.Contains("costTxt \"10 Dilithium\"", room);
 
