@@ -1,9 +1,10 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-public partial class ConfirmationPopupPanel : UIPanel
+public class ConfirmationPopupPanel : UIPanel
 {
 	[Serializable]
 	public class ButtonGroup
@@ -26,6 +27,9 @@ public partial class ConfirmationPopupPanel : UIPanel
 	public TextMeshProUGUI messageTxt;
 	public ButtonGroup normalConfirm;
 	public ButtonGroup bigConfirm;
+	public RewardScrollView rewardScrollView;
+	public RectTransform fuelTankRoot;
+	public ItemDisplay fuelItemPrefab;
 
 	Action _onConfirm;
 	Action _onCancel;
@@ -94,9 +98,30 @@ public partial class ConfirmationPopupPanel : UIPanel
 		SetItems(builder);
 	}
 
-	partial void SetItems(Builder builder);
+	void SetItems(Builder builder)
+	{
+		rewardScrollView.gameObject.SetActive(builder._rewards != null);
+		if (builder._rewards != null)
+		{
+			rewardScrollView.Set(builder._rewards.ToArray(), builder._animateRewards);
+		}
+		fuelTankRoot.ClearChildren();
+		fuelTankRoot.gameObject.SetActive(builder._fuelComponents != null);
+		if (builder._fuelComponents == null)
+		{
+			return;
+		}
+		foreach (FuelComponentDisplay component in builder._fuelComponents)
+		{
+			if (component.FuelTankQuantity > 0)
+			{
+				ItemDisplay display = Instantiate(fuelItemPrefab, fuelTankRoot, false);
+				display.Set(component.Item, component.FuelTankQuantity, UIConfig.UIColor.White, component.FuelTankQuantity.ToString(), false);
+			}
+		}
+	}
 
-	public partial class Builder
+	public class Builder
 	{
 		internal string _title = string.Empty;
 		internal string _message = string.Empty;
@@ -105,6 +130,9 @@ public partial class ConfirmationPopupPanel : UIPanel
 		internal Action _onConfirm;
 		internal Action _onCancel;
 		internal bool _useBigConfirm;
+		internal List<Reward> _rewards;
+		internal bool _animateRewards;
+		internal List<FuelComponentDisplay> _fuelComponents;
 
 		public Builder Title(string title)
 		{
@@ -157,6 +185,19 @@ public partial class ConfirmationPopupPanel : UIPanel
 		public Builder UseBigConfirm(bool useBigConfirm = true)
 		{
 			_useBigConfirm = useBigConfirm;
+			return this;
+		}
+
+		public Builder Rewards(List<Reward> rewards, bool animate)
+		{
+			_rewards = rewards;
+			_animateRewards = animate;
+			return this;
+		}
+
+		public Builder FuelTank(List<FuelComponentDisplay> fuelComponents)
+		{
+			_fuelComponents = fuelComponents;
 			return this;
 		}
 

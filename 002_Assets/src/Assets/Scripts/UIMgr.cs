@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public partial class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
+public class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
 {
 	// Bottom to top: a panel draws over the panels of the layers before its own.
 	public enum LayerNames
@@ -406,6 +406,11 @@ public partial class UIMgr : SingletonMonoBehaviour<UIMgr, CreateOnRequest>
 				OnCoveredChanged(covering);
 			}
 		}
+	}
+
+	public static void UnlockUIOnResponse(NetMsg.Response response)
+	{
+		Instance.IsUILocked = false;
 	}
 
 	sealed class PanelFuture : IPanelFuture

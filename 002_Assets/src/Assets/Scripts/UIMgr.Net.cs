@@ -1,7 +1,0 @@
-public partial class UIMgr
-{
-	public static void UnlockUIOnResponse(NetMsg.Response response)
-	{
-		Instance.IsUILocked = false;
-	}
-}
