@@ -482,7 +482,7 @@ public abstract class Crew : ISerializable, IDeletable
 			Skill skill;
 			if (pair.Value != null && Enum.TryParse(pair.Key, out skill))
 			{
-				entries.Add(new SkillEntry(skill, pair.Value.core));
+				entries.Add(new SkillEntry(skill, pair.Value));
 			}
 		}
 		SkillEntry[] result = entries.ToArray();

@@ -180,6 +180,13 @@ public struct SkillEntry : IComparable<SkillEntry>
         this.proficiencyModifier = 0f;
     }
 
+    // a skill with no proficiency range is its core alone; the proficiency's middle adds its share of the core
+    internal SkillEntry( Skill skill, SkillValue skillValue ) : this( skill, skillValue.core )
+    {
+        this.isCoreSkill = skillValue.range_max == 0;
+        this.proficiencyModifier = skillValue.core > 0 ? ( skillValue.range_min + skillValue.range_max ) / 2f / skillValue.core : 0f;
+    }
+
     public int CompareTo( SkillEntry other )
     {
         return -value.CompareTo(other.value);
