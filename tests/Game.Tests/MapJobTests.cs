@@ -17,6 +17,15 @@ namespace Game.Tests
 			return JsonData.Str(JsonData.Obj(Game(host).Character, "location"), "place");
 		}
 
+		// The episode's marker on the map opens its timeline, where the first quest (won already) is chosen.
+		static void OpenTheFirstQuest(Host host)
+		{
+			Assert.Null(host.Click("HUD/btnSectorMap"));
+			host.Wait(2f);
+			Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
+			Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+		}
+
 		// The map opens (its fade-in takes half a second), a place on a star is clicked, the travel is confirmed.
 		static void TravelFromTheMap(Host host, string placeRing)
 		{
@@ -124,10 +133,7 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
-				Assert.Null(host.Click("HUD/btnSectorMap"));
-				host.Wait(2f);
-				Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
-				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+				OpenTheFirstQuest(host);
 				Assert.Contains("questName \"Distress Call\"", host.Screen());
 
 				Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
@@ -149,10 +155,7 @@ namespace Game.Tests
 				data.Change("player.json", root => JsonData.Obj(root, "character")["xp"] = 6000);
 				using (var host = Started(data))
 				{
-					Assert.Null(host.Click("HUD/btnSectorMap"));
-					host.Wait(2f);
-					Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
-					Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+					OpenTheFirstQuest(host);
 					Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
 					host.Wait(5f);
 					Assert.Null(host.Click("RewardsPanel/actionBtn"));
@@ -173,10 +176,7 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
-				Assert.Null(host.Click("HUD/btnSectorMap"));
-				host.Wait(2f);
-				Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
-				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+				OpenTheFirstQuest(host);
 
 				Assert.Null(host.Click("QuestPopup/warpButtons/warpVideoBtn/button"));
 				host.Wait(VideoAdProvider.AdSeconds + 5f);
@@ -199,10 +199,7 @@ namespace Game.Tests
 				data.Change("player.json", root => JsonData.Obj(root, "character")["replay_energy_overflow"] = 6);
 				using (var host = Started(data))
 				{
-					Assert.Null(host.Click("HUD/btnSectorMap"));
-					host.Wait(2f);
-					Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
-					Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+					OpenTheFirstQuest(host);
 					Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
 					host.Wait(5f);
 					Assert.Equal(-1, JsonData.Double(Game(host).Character, "seconds_from_replay_energy_basis"));
