@@ -11,6 +11,8 @@ namespace UnityEngine
 	public static class EngineLoop
 	{
 		public const float FrameTime = 1f / 30f;
+		// a wait runs at most ten minutes' worth of frames; a longer one stretches each frame to fit, as a device slow to draw
+		const int MaxFramesPerRun = 18000;
 
 		internal interface IPending
 		{
@@ -21,7 +23,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour owner;
 			public string method;
-			public float due;
+			public double due;
 			public float rate;
 			public int frame;
 		}
@@ -29,7 +31,7 @@ namespace UnityEngine
 		sealed class DestroyEntry
 		{
 			public Object target;
-			public float due;
+			public double due;
 		}
 
 		static readonly List<GameObject> sGameObjects = new List<GameObject>();
@@ -46,11 +48,12 @@ namespace UnityEngine
 		public static RuntimePlatform devicePlatform = RuntimePlatform.LinuxPlayer;
 
 		internal static int sFrameCount;
-		internal static float sTime;
-		internal static float sUnscaledTime;
-		internal static float sRealtime;
+		internal static double sTime;
+		internal static double sUnscaledTime;
+		internal static double sRealtime;
 		internal static float sTimeScale = 1f;
-		internal static float sLevelLoadTime;
+		internal static double sLevelLoadTime;
+		internal static float sFrameDelta = FrameTime;
 
 		public static int PendingRequests
 		{
@@ -65,9 +68,9 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			sFrameCount++;
-			sTime += FrameTime * sTimeScale;
-			sUnscaledTime += FrameTime;
-			sRealtime += FrameTime;
+			sTime += sFrameDelta * sTimeScale;
+			sUnscaledTime += sFrameDelta;
+			sRealtime += sFrameDelta;
 
 			PollPending();
 			SceneManager.ProcessLoads();
@@ -117,7 +120,20 @@ namespace UnityEngine
 		public static void Run(float seconds)
 		{
 			int frames = Mathf.CeilToInt(seconds / FrameTime - 0.0001f);
-			Frames(Math.Max(frames, 1));
+			if (frames <= MaxFramesPerRun)
+			{
+				Frames(Math.Max(frames, 1));
+				return;
+			}
+			sFrameDelta = seconds / MaxFramesPerRun;
+			try
+			{
+				Frames(MaxFramesPerRun);
+			}
+			finally
+			{
+				sFrameDelta = FrameTime;
+			}
 		}
 
 		// The app in the background for that long, as a device sends it there: OnApplicationPause(true), no frames
@@ -163,8 +179,9 @@ namespace UnityEngine
 			sDestroyQueue.Clear();
 			sPending.Clear();
 			sFrameCount = 0;
-			sTime = sUnscaledTime = sRealtime = sLevelLoadTime = 0f;
+			sTime = sUnscaledTime = sRealtime = sLevelLoadTime = 0;
 			sTimeScale = 1f;
+			sFrameDelta = FrameTime;
 			openedUrls.Clear();
 			quitRequested = false;
 			devicePlatform = RuntimePlatform.LinuxPlayer;

@@ -5,12 +5,12 @@ namespace UnityEngine
 	{
 		public static float time
 		{
-			get { return EngineLoop.sTime; }
+			get { return (float)EngineLoop.sTime; }
 		}
 
 		public static float deltaTime
 		{
-			get { return EngineLoop.FrameTime * EngineLoop.sTimeScale; }
+			get { return EngineLoop.sFrameDelta * EngineLoop.sTimeScale; }
 		}
 
 		public static float smoothDeltaTime
@@ -20,17 +20,17 @@ namespace UnityEngine
 
 		public static float unscaledDeltaTime
 		{
-			get { return EngineLoop.FrameTime; }
+			get { return EngineLoop.sFrameDelta; }
 		}
 
 		public static float unscaledTime
 		{
-			get { return EngineLoop.sUnscaledTime; }
+			get { return (float)EngineLoop.sUnscaledTime; }
 		}
 
 		public static float realtimeSinceStartup
 		{
-			get { return EngineLoop.sRealtime; }
+			get { return (float)EngineLoop.sRealtime; }
 		}
 
 		public static float fixedDeltaTime
@@ -52,7 +52,7 @@ namespace UnityEngine
 
 		public static float timeSinceLevelLoad
 		{
-			get { return EngineLoop.sTime - EngineLoop.sLevelLoadTime; }
+			get { return (float)(EngineLoop.sTime - EngineLoop.sLevelLoadTime); }
 		}
 	}
 }
