@@ -46,8 +46,18 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(Game.Activities.SeasonDisplay), "_rarityStars", 5);
 			// a shuttle mission: up to three crew slots
 			SceneTable.ListLength(typeof(ShuttlePanel), "crewSlots", 3);
-			// a gather event: a goal to choose for each of up to three factions
+			// a gather event: a goal to choose for each of up to three factions, in the group that shows the choice; the
+			// adventures' list in its own group
 			SceneTable.ListLength(typeof(GatherQuestPanel), "gatherFactionItems", 3);
+			SceneTable.Under(typeof(GatherQuestPanel), "gatherAdventuresGroup", "gatherAdventureList");
+			SceneTable.Sets(typeof(GatherQuestPanel), panel =>
+			{
+				var gather = (GatherQuestPanel)panel;
+				foreach (var item in gather.gatherFactionItems)
+				{
+					item.transform.SetParent(gather.factionItemsGroup.transform, false);
+				}
+			});
 			// the store: ten reward slots of a purchase's results; the anti-macro question's three crew to choose from
 			SceneTable.ListLength(typeof(PurchaseResultsPanel), "rewardList", 10);
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerSprites", 3);
@@ -134,6 +144,40 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
+			// a skirmish ship's battle stations and actions clone their slots from prefab files; the crew list and the action
+			// preview stand beside them, not among the slots, which the displays clear
+			SceneTable.Under(typeof(SkirmishBattleStationsDisplay), "_abilityContianer", "_abilityContainerButton", "_shipActionPreviewPrefab");
+			SceneTable.Under(typeof(SkirmishShipActionDisplay), "_abilityContianer", "_abilityContainerButton", "_shipActionPreviewPrefab");
+			SceneTable.Sets(typeof(SkirmishBattleStationsDisplay), display => SlotsFromPrefab(display, "_selectCrewPanel", "_abilityContianer"));
+			SceneTable.Sets(typeof(SkirmishShipActionDisplay), display => SlotsFromPrefab(display, "_abilityContianer"));
+			// the ship list's event offer is the skirmish's ship store; a ship's antimatter text stands in its own stat row
+			SceneTable.Sets(typeof(ShipSelectPanel), ShipStore);
+			SceneTable.Sets(typeof(ShipPreviewItem), item =>
+			{
+				var row = new UnityEngine.GameObject("antimatterStat");
+				row.transform.SetParent(item.transform, false);
+				((ShipPreviewItem)item).antimatterStatTxt.transform.SetParent(row.transform, false);
+			});
+		}
+
+		static void SlotsFromPrefab(UnityEngine.Component display, params string[] beside)
+		{
+			SceneTable.PrefabField(display, "_actionSlotPrefab");
+			foreach (var field in beside)
+			{
+				var value = display.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(display);
+				var go = value is UnityEngine.Component ? ((UnityEngine.Component)value).gameObject : (UnityEngine.GameObject)value;
+				go.transform.SetParent(display.transform.parent, false);
+			}
+		}
+
+		static void ShipStore(UnityEngine.Component panel)
+		{
+			var select = (ShipSelectPanel)panel;
+			UnityEngine.Object.DestroyImmediate(select.eventModule.gameObject);
+			var store = (StoreEventModule)SceneTable.MakeObject("eventModule", select.eventOffer.transform, typeof(StoreEventModule)).GetComponent(typeof(StoreEventModule));
+			store.layout = "event_ships";
+			select.eventModule = store;
 		}
 
 		// The battle panel's scene: its canvas draws through its own camera (the panel's particle camera, which the

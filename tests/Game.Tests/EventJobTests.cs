@@ -20,6 +20,34 @@ namespace Game.Tests
 			return host;
 		}
 
+		// The shipped events follow one another on the server's clock, three days each: the shuttle event, a skirmish, an
+		// expedition, a gather event. The player waits each one before out; the shuttle event's results are claimed, the
+		// others (no points) end as the app comes back from the background; then it continues into the event's content.
+		static Host InScheduledEvent(int index)
+		{
+			var host = Started();
+			for (int i = 0; i < index; i++)
+			{
+				host.Wait(259300);
+				if (i == 0)
+				{
+					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+					host.Wait(1);
+					Assert.Null(host.Click("EventResolutionPanel/claimBtn"));
+					host.Wait(3);
+				}
+				else
+				{
+					host.Background(1);
+				}
+			}
+			Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+			host.Wait(1);
+			Assert.Null(host.Click("EventsPanel/continueEventBtn"));
+			host.Wait(1);
+			return host;
+		}
+
 		[Fact]
 		public void TheEventsHubShowsTheEventAndContinuesIntoItsShuttleMissions()
 		{
@@ -40,20 +68,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ThresholdRewardsAreClaimedAndOnceTheEventEndsItsRankRewards()
+		public void OnceTheEventEndsItsRankRewardsAreClaimedAndTheNextEventComes()
 		{
-			// the event ends a minute after the start
-			using (var data = new ServerDataCopy())
+			// the shipped event ends three days after the start
+			using (var host = AtTheEvent())
 			{
-				data.Change("events.json", root => ServerDataCopy.Record(root, "event", 1)["seconds_to_end"] = JsonData.Object("$in", 60));
-				using (var host = AtTheEvent(data))
+				Assert.Equal(0, ExceptionsDuring(() =>
 				{
 					Assert.Null(host.Click("thresholdProgress/claimBtn"));
 					host.Wait(1);
 					Assert.Equal(26000, JsonData.Int(Game(host).Player, "money"));
 					Assert.Contains("goalPointAmount \"500\"", host.Screen());
 
-					host.Wait(61);
+					host.Wait(259300);
 					Assert.Null(host.Click("EventsPanel/btnClose"));
 					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
 					host.Wait(1);
@@ -65,12 +92,15 @@ namespace Game.Tests
 
 					Assert.True(JsonData.Bool(Game(host).Store.Get("event", 1), "rank_rewards_claimed"));
 					Assert.Equal(160, JsonData.Int(Game(host).Player, "premium_purchasable"));
-				}
+					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+					host.Wait(1);
+					Assert.Contains("eventHeaderTxt \"Dominion Skirmish\"", host.Screen());
+				}));
 			}
 		}
 
 		[Fact]
-		public void TheEventLeaderboardPlacesThePlayerAmongTheOthers()
+		public void TheEventLeaderboardPlacesThePlayerAmongTheOthersWhoCanBeInspected()
 		{
 			using (var host = AtTheEvent())
 			{
@@ -78,53 +108,116 @@ namespace Game.Tests
 				host.Wait(1);
 
 				string board = host.Screen();
-				Assert.Contains("playerName \"Commander Shelby\"", board);
+				Assert.Contains("playerName \"Captain Sato\"", board);
 				Assert.Contains("eventPointsTxt \"120\"", board);
 				int own = board.IndexOf("eventPointsTxt \"120\"", StringComparison.Ordinal);
-				Assert.True(board.IndexOf("\"Lieutenant Barclay\"", StringComparison.Ordinal) < own);
-				Assert.True(own < board.IndexOf("\"Ensign Ro\"", StringComparison.Ordinal));
+				Assert.True(board.IndexOf("\"Admiral Kell\"", StringComparison.Ordinal) < own);
+				Assert.True(own < board.IndexOf("\"Commander Tovan\"", StringComparison.Ordinal));
 				Assert.Contains("rank \"3\"", board.Substring(board.LastIndexOf("prefab(Clone)", own, StringComparison.Ordinal)));
+
+				Assert.Null(host.Click("prefab(Clone)[Captain Sato]/avatarButton"));
+				host.Wait(1);
+				string inspected = host.Screen();
+				Assert.Contains("PlayerInspectorPanel [panel", inspected);
+				Assert.Contains("captainName \"Captain Sato\"", inspected);
 			}
 		}
 
-		// The event as a gather event: one pool for the Federation's goal, whose adventures ask for items.
-		static void AsGatherEvent(JsonObject root)
+		[Fact]
+		public void ASkirmishRunStartsForIntelAndItsFirstBattleWonGivesItsLoot()
 		{
-			var gameEvent = ServerDataCopy.Record(root, "event", 1);
-			gameEvent["content"] = JsonData.Parse(@"{""content_type"": ""gather"", ""refresh_cost"": {""currency"": 3, ""amount"": 10},
-				""gather_pools"": [{""id"": 1, ""goal_index"": 0, ""golden_octopus_rewards"": [],
-					""rewards"": [{""type"": 11, ""symbol"": ""event_vp"", ""name"": ""Victory Points"", ""quantity"": 50}, {""type"": 3, ""symbol"": ""nonpremium"", ""name"": ""Credits"", ""quantity"": 200}],
-					""adventures"": [
-						{""id"": 11, ""name"": ""Tribble Roundup"", ""description"": ""Gather chips for the traps."", ""demands"": [{""archetype_id"": 301, ""count"": 2}]},
-						{""id"": 12, ""name"": ""Quadrotriticale Run"", ""description"": ""Scan the grain."", ""demands"": [{""archetype_id"": 201, ""count"": 1}]}]}]}");
-			var phase = (JsonObject)((JsonArray)gameEvent["phases"])[0];
-			phase["goals"] = JsonData.Parse(@"[{""faction_id"": 1, ""flavor"": ""Round up the tribbles."", ""victory_points"": 0, ""rewards"": []}]");
+			using (var host = InScheduledEvent(1))
+			{
+				Assert.Equal(0, ExceptionsDuring(() =>
+				{
+					Assert.Contains("headerTxt \"Dominion Skirmish\"", host.Screen());
+					Assert.Null(host.Click("SkirmishEventDashboard/_shipSelectButton"));
+					host.Wait(1);
+					Assert.Null(host.Click("prefab(Clone)[U.S.S. Enterprise-D]/actionBtn"));
+					host.Wait(1);
+					Assert.Null(host.Click("skirmishStartBtn/button"));
+					host.Wait(1);
+					Assert.Contains("_battleNumber \"1/2\"", host.Screen());
+					Assert.Null(host.Click("_battleStationsDisplay/_actionSlotPrefab(Clone)#1/button"));
+					Assert.Null(host.Click("_selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+					Assert.Null(host.Click("_selectCrewPanel/closeBtn"));
+					Assert.Null(host.Click("engageBtn/button"));
+					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+					host.Wait(40);
+
+					Assert.Contains("_headerText \"Skirmish battle win\"", host.Screen());
+					Assert.Null(host.Click("EventRewardsPanel/_chooseRewardButton"));
+					host.Wait(2);
+					var game = Game(host);
+					Assert.Equal(100, JsonData.Long(game.Store.Get("event", 2), "victory_points"));
+					Assert.Equal(26500, JsonData.Int(game.Player, "money"));
+					Assert.Contains("intelTxt \"2\"", host.Screen());
+					Assert.Null(host.Click("EventRewardsPanel/closeBtn"));
+					host.Wait(1);
+					Assert.Contains("_battleNumber \"2/2\"", host.Screen());
+
+					// given up, the run keeps its difficulty for the next; the cheat gives intel above its max
+					Assert.Null(host.Click("resetSkirmishBtn"));
+					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+					host.Wait(1);
+					Assert.Contains("difficultySettingTxt \"Skirmish normal\"", host.Screen());
+					host.Command("INTEL 5");
+					Assert.Contains("Current Intel: 7", host.Command("SKIRMISH details"));
+				}));
+			}
+		}
+
+		[Fact]
+		public void AnExpeditionsAttemptPlaysItsMissionForStarsAndVictoryPoints()
+		{
+			using (var host = InScheduledEvent(2))
+			{
+				Assert.Contains("narratorName \"Benjamin Sisko\"", host.Screen());
+				Assert.Null(host.Click("engageBtn/button"));
+				host.Wait(1);
+				Assert.Contains("disputeTxt \"Into the Gamma Quadrant\"", host.Screen());
+				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+				Assert.Null(host.Click("QuestPopup/actionBtn"));
+				host.Wait(10);
+				Assert.Null(host.Click("startButton/button"));
+				host.Wait(2);
+				Assert.Null(host.Click("crewCardTemplate(Clone)#1/button"));
+				Assert.Null(host.Click("conflictButtonTemplate(Clone)#1/button"));
+				host.Wait(10);
+				Assert.Null(host.Click("challengeResult/btn"));
+				host.Wait(5);
+
+				Assert.Contains("successTxt \"Success\"", host.Screen());
+				var game = Game(host);
+				var expedition = game.Store.Get("event", 3);
+				Assert.Equal(1, JsonData.Int(JsonData.Obj(expedition, "content"), "total_stars"));
+				Assert.Equal(80, JsonData.Long(expedition, "victory_points"));
+				Assert.Equal(2, JsonData.Int(JsonData.Obj(game.Character, "event_tickets"), "current"));
+			}
 		}
 
 		[Fact]
 		public void AGatherEventsAdventureUsesUpItsItemsForItsRewards()
 		{
-			using (var data = new ServerDataCopy())
+			using (var host = InScheduledEvent(3))
 			{
-				data.Change("events.json", AsGatherEvent);
-				using (var host = AtTheEvent(data))
-				{
-					Assert.Null(host.Click("EventsPanel/continueEventBtn"));
-					host.Wait(1);
-					Assert.Null(host.Click("gatherFactionItems0/openQuestListButton"));
-					host.Wait(1);
-					Assert.Contains("questTitleText \"Tribble Roundup\"", host.Screen());
+				Assert.Null(host.Click("gatherFactionItems0/openQuestListButton"));
+				host.Wait(1);
+				Assert.Contains("questTitleText \"Tribble Roundup\"", host.Screen());
 
-					Assert.Null(host.Click("prefab(Clone)[Tribble Roundup]/completeButton"));
-					host.Wait(1);
+				Assert.Null(host.Click("prefab(Clone)[Tribble Roundup]/completeButton"));
+				host.Wait(1);
 
-					string screen = host.Screen();
-					Assert.Contains("currentPointAmount \"170/\"", screen);
-					Assert.DoesNotContain("\"Tribble Roundup\"", screen);
-					var game = Game(host);
-					Assert.Equal(25200, JsonData.Int(game.Player, "money"));
-					Assert.Equal(12, JsonData.Int(game.Store.Find("item", i => JsonData.Long(i, "archetype_id") == 301), "quantity"));
-				}
+				// the pool's list shows instead of the choice of goals, which shows the goal's points again
+				string screen = host.Screen();
+				Assert.Contains("currentPointAmount \"50/\"", screen);
+				Assert.DoesNotContain("\"Tribble Roundup\"", screen);
+				Assert.DoesNotContain("factionVPText", screen);
+				var game = Game(host);
+				Assert.Equal(12, JsonData.Int(game.Store.Find("item", i => JsonData.Long(i, "archetype_id") == 301), "quantity"));
+				Assert.Null(host.Click("GatherQuestPanel/backBtn"));
+				host.Wait(1);
+				Assert.Contains("factionVPText \"50\"", host.Screen());
 			}
 		}
 

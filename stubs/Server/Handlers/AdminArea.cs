@@ -28,7 +28,6 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("*", "admin/give_crew", GiveCrew);
 			server.Router.Game("*", "admin/immortalize_owned_crew", ImmortalizeOwnedCrew);
 			server.Router.Game("*", "admin/force_dirty_collections", ForceDirtyCollections);
-			server.Router.Game("*", "admin/give_intel", GiveIntel);
 			server.Router.Game("*", "admin/calculate_shuttle_speedup_cost", CalculateShuttleSpeedupCost);
 			server.Router.Game("*", "admin/reset_video_ads", ResetVideoAds);
 			server.Router.Game("*", "admin/give_character_xp", GiveCharacterXp);
@@ -205,26 +204,6 @@ namespace Stubs.Server.Handlers
 		{
 			var collections = request.Player.Store.All("cryo_collection");
 			return new Actions().Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "cryo_collections", JsonData.Array(collections))).Reply();
-		}
-
-		// instance_id, amount: the event's intel (its skirmish content's currency) grows by the amount.
-		static Reply GiveIntel(Request request)
-		{
-			long instanceId = request.Long("instance_id");
-			var gameEvent = request.Player.Store.Find("event", e => JsonData.Long(e, "instance_id") == instanceId);
-			var content = JsonData.Obj(gameEvent, "content");
-			if (gameEvent == null || JsonData.Str(content, "content_type") != "skirmish")
-			{
-				return Reply.Error(404, "instance_id", "There is no skirmish event " + instanceId + ".");
-			}
-			var currency = JsonData.Obj(content, "currency");
-			if (currency == null)
-			{
-				currency = JsonData.Object("currency", "intel", "max", 0, "rate", 0, "seconds_from_basis", -1, "overflow", 0);
-				content["currency"] = currency;
-			}
-			currency["overflow"] = JsonData.Long(currency, "overflow") + request.Long("amount");
-			return new Actions().Update("event", JsonData.Object("id", JsonData.Long(gameEvent, "id"), "content", JsonData.Object("content_type", "skirmish", "currency", currency))).Reply();
 		}
 
 		// seconds, version: eph cost, from the config's shuttle speed-up prices (1: by the minute started, 2: by the hour).

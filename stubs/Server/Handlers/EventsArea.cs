@@ -1,7 +1,8 @@
-// Stand-in for the game server: events (type event, the Character's "events", found by instance_id): victory points,
-// threshold and rank rewards, the leaderboards (the event's own board of other players, with the player placed by
-// score), the resolution once it has ended, what its content type offers: skirmish battles, expeditions, gather pools;
-// and the crew a squadron shares for its events.
+// Stand-in for the game server: events (type event, the Character's "events", found by instance_id), one after another
+// on the server's clock, each sent with its status: victory points, threshold and rank rewards, the leaderboards (the
+// event's own board of public players, with the player placed by score), the resolution once it has ended, what its
+// content type offers: skirmish runs and battles for intel, expeditions, gather pools; and the crew a squadron shares for
+// its events.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -12,6 +13,15 @@ namespace Stubs.Server.Handlers
 	{
 		// Reward.Type.Event: victory points of the event
 		const int EventPoints = 11;
+		const int StatusOver = 0;
+		const int StatusComing = 1;
+		const int StatusRunning = 2;
+		const int StatusToClaim = 3;
+		// ShipBattle.BattleType.Skirmish; the battle log's actor 0 (the player) and its entry types Hit, HullRegen, RepairHull
+		const int SkirmishBattle = 3;
+		const int LogHit = 1;
+		const int LogHullRegen = 5;
+		const int LogRepairHull = 6;
 
 		public void Register(GameServer server)
 		{
@@ -30,6 +40,9 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("POST", "event/skirmish_reroll_loot", SkirmishRerollLoot);
 			server.Router.Game("POST", "event/skirmish_hull_repair", SkirmishHullRepair);
 			server.Router.Game("POST", "event/reset_skirmish_progression", ResetSkirmishProgression);
+			server.Router.Game("POST", "ship_battle/start_for_event", StartForEvent);
+			server.Router.Game("POST", "ship_battle/start_for_event_cheat", StartForEvent);
+			server.Router.Game("*", "admin/give_intel", GiveIntel);
 			server.Router.Game("GET", "gather/refresh", GatherRefresh);
 			server.Router.Game("POST", "gather/complete", GatherComplete);
 			server.Router.Game("POST", "crew/share", CrewShare);
@@ -104,11 +117,27 @@ namespace Stubs.Server.Handlers
 			gameEvent["unclaimed_threshold_rewards"] = unclaimed;
 		}
 
-		// The event as the client reads it (without the board and loot the server keeps).
-		static JsonObject Shown(JsonObject gameEvent)
+		// The client shows the event of the highest status first: an ended event whose rank rewards wait to be claimed,
+		// then the running one, then those to come; last those over.
+		static int Status(JsonObject gameEvent, ServerClock clock)
+		{
+			if (JsonData.SecondsLeft(gameEvent, "seconds_to_start", clock) > 0)
+			{
+				return StatusComing;
+			}
+			if (JsonData.SecondsLeft(gameEvent, "seconds_to_end", clock) > 0)
+			{
+				return StatusRunning;
+			}
+			return JsonData.Long(gameEvent, "victory_points") > 0 && !JsonData.Bool(gameEvent, "rank_rewards_claimed") ? StatusToClaim : StatusOver;
+		}
+
+		// The event as the client reads it (without the board, loot and rules the server keeps), with its status.
+		public static JsonObject Shown(JsonObject gameEvent, ServerClock clock)
 		{
 			UpdateThresholds(gameEvent);
 			var shown = (JsonObject)gameEvent.DeepClone();
+			shown["status"] = Status(gameEvent, clock);
 			shown.Remove("leaderboard");
 			shown.Remove("squadron_leaderboard");
 			shown.Remove("rank_rewards_claimed");
@@ -118,33 +147,52 @@ namespace Stubs.Server.Handlers
 				content.Remove("loot");
 				content.Remove("loot_options");
 				content.Remove("completed_adventures");
+				var intel = JsonData.Obj(content, "currency");
+				if (intel != null)
+				{
+					intel["seconds_from_basis"] = intel.ContainsKey("basis_at") ? clock.Seconds - JsonData.Double(intel, "basis_at") : -1;
+					intel.Remove("basis_at");
+				}
+				foreach (var node in JsonData.Arr(content, "battles") ?? new JsonArray())
+				{
+					foreach (var battle in JsonData.Arr((JsonObject)node, "battles") ?? new JsonArray())
+					{
+						((JsonObject)battle).Remove("loot");
+					}
+				}
 			}
 			return shown;
 		}
 
 		// The event merges into the client's; replace: it replaces the client's lists (a claim or a done adventure
 		// leaves them shorter).
-		static Actions EventUpdate(Actions actions, JsonObject gameEvent, bool replace = false)
+		static Actions EventUpdate(Actions actions, Request request, JsonObject gameEvent, bool replace = false)
 		{
-			return replace ? actions.Replace("event", Shown(gameEvent)) : actions.Update("event", Shown(gameEvent));
+			var shown = Shown(gameEvent, request.Clock);
+			return replace ? actions.Replace("event", shown) : actions.Update("event", shown);
 		}
 
-		static Reply Refresh(Request request)
+		// All the player's events, as the Character lists them (the client orders them by status again).
+		static Actions AllEvents(Actions actions, Request request)
 		{
 			var events = new List<JsonObject>();
 			foreach (var gameEvent in request.Player.Store.All("event"))
 			{
-				events.Add(Shown(gameEvent));
+				events.Add(Shown(gameEvent, request.Clock));
 			}
-			var update = JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "events", JsonData.Array(events));
-			return new Actions().Update("character", update).Reply();
+			return actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "events", JsonData.Array(events)));
+		}
+
+		static Reply Refresh(Request request)
+		{
+			return AllEvents(new Actions(), request).Reply();
 		}
 
 		static Reply RefreshCurrentPhase(Request request)
 		{
 			Reply refusal;
 			var gameEvent = FindEvent(request, out refusal);
-			return gameEvent == null ? refusal : EventUpdate(new Actions(), gameEvent).Reply();
+			return gameEvent == null ? refusal : EventUpdate(new Actions(), request, gameEvent).Reply();
 		}
 
 		static Reply RefreshVictoryPoints(Request request)
@@ -167,16 +215,28 @@ namespace Stubs.Server.Handlers
 			return new Actions().Update("event", update).Reply();
 		}
 
-		// The board: the event's other entries and the player (its victory points), best score first, ranked 1..n.
+		// The board: the event's other entries (public players by dbid: their name, level, face and player id) and the
+		// player (its victory points), best score first, ranked 1..n.
 		static List<JsonObject> SoloBoard(Request request, JsonObject gameEvent)
 		{
 			var board = new List<JsonObject>();
 			foreach (var node in JsonData.Arr(gameEvent, "leaderboard") ?? new JsonArray())
 			{
-				board.Add((JsonObject)node.DeepClone());
+				var entry = (JsonObject)node.DeepClone();
+				var other = request.Server.World.Get("public_player", JsonData.Long(entry, "dbid"));
+				if (other != null)
+				{
+					entry["pid"] = JsonData.Long(other, "dbid");
+					entry["display_name"] = JsonData.Str(other, "display_name");
+					entry["level"] = JsonData.Int(other, "level");
+					var portrait = JsonData.Obj(JsonData.Obj(other, "crew_avatar"), "portrait");
+					entry["avatar"] = portrait == null ? null : portrait.DeepClone();
+					entry["squad_id"] = JsonData.Long(other, "squad_id");
+				}
+				board.Add(entry);
 			}
 			var character = request.Player.Character;
-			board.Add(JsonData.Object("dbid", request.Player.Dbid, "display_name", JsonData.Str(character, "display_name"),
+			board.Add(JsonData.Object("dbid", request.Player.Dbid, "pid", JsonData.Long(request.Player.Player, "id"), "display_name", JsonData.Str(character, "display_name"),
 				"level", JsonData.Int(character, "level"), "score", JsonData.Long(gameEvent, "victory_points"),
 				"squad_id", JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id")));
 			return Ranked(board);
@@ -281,7 +341,7 @@ namespace Stubs.Server.Handlers
 				return Reply.Error(400, "instance_id", "There are no threshold rewards to claim.");
 			}
 			var actions = holdings.AddTo(new Actions());
-			return holdings.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
+			return holdings.AddLoot(EventUpdate(actions, request, gameEvent, true)).Reply();
 		}
 
 		static int SoloRank(Request request, JsonObject gameEvent)
@@ -333,7 +393,7 @@ namespace Stubs.Server.Handlers
 			holdings.GiveAll(BracketRewards(gameEvent, "ranked_brackets", SoloRank(request, gameEvent)));
 			holdings.GiveAll(BracketRewards(gameEvent, "squadron_ranked_brackets", SquadRank(request, gameEvent)));
 			gameEvent["rank_rewards_claimed"] = true;
-			return holdings.AddLoot(holdings.AddTo(new Actions())).Reply();
+			return holdings.AddLoot(AllEvents(holdings.AddTo(new Actions()), request)).Reply();
 		}
 
 		// eph final_rank, final_squad_rank, no_squad_reason, winning_faction_id: where the ended event left the player.
@@ -400,7 +460,7 @@ namespace Stubs.Server.Handlers
 			tickets["current"] = JsonData.Int(tickets, "current") - 1;
 			content["attempt_ends_in"] = JsonData.Timer(request.Clock, Math.Max(1, JsonData.Double(content, "attempt_seconds")));
 			var actions = new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "event_tickets", tickets));
-			return EventUpdate(actions, gameEvent).Reply();
+			return EventUpdate(actions, request, gameEvent).Reply();
 		}
 
 		// The running attempt ends now, for the content's speedup cost.
@@ -423,22 +483,54 @@ namespace Stubs.Server.Handlers
 				return Reply.NotEnoughCurrency();
 			}
 			content["attempt_ends_in"] = 0;
-			return EventUpdate(holdings.AddTo(new Actions()), gameEvent).Reply();
+			return EventUpdate(holdings.AddTo(new Actions()), request, gameEvent).Reply();
 		}
 
-		// The event's intel (a Chargeable: the part above its max is its overflow, which is what a run's start spends here).
-		static JsonObject SkirmishCurrency(JsonObject content)
+		// The event's intel (a Chargeable): one more every rate seconds up to max, and an overflow above max. The server
+		// keeps when it began to refill (basis_at, unix seconds; none when full), which the client reads as seconds_from_basis.
+		static int IntelBalance(JsonObject intel, ServerClock clock)
 		{
-			var currency = JsonData.Obj(content, "currency");
-			if (currency == null)
+			int max = JsonData.Int(intel, "max");
+			if (!intel.ContainsKey("basis_at"))
 			{
-				currency = JsonData.Object("currency", "intel", "overflow", 0);
-				content["currency"] = currency;
+				return max + JsonData.Int(intel, "overflow");
 			}
-			return currency;
+			return Math.Min(max, (int)((clock.Seconds - JsonData.Double(intel, "basis_at")) / JsonData.Int(intel, "rate")));
 		}
 
-		// A run at that difficulty starts (its start_cost in the event's intel), from the first battle with a whole hull.
+		// The intel at that balance: above max as overflow, else refilling from it (the time towards the next one kept).
+		static void SetIntel(JsonObject intel, int balance, ServerClock clock)
+		{
+			int max = JsonData.Int(intel, "max");
+			int rate = JsonData.Int(intel, "rate");
+			double partial = intel.ContainsKey("basis_at") && IntelBalance(intel, clock) < max ? (clock.Seconds - JsonData.Double(intel, "basis_at")) % rate : 0;
+			if (balance >= max)
+			{
+				intel["overflow"] = balance - max;
+				intel.Remove("basis_at");
+				return;
+			}
+			intel["overflow"] = 0;
+			intel["basis_at"] = clock.Seconds - balance * rate - partial;
+		}
+
+		// Cheat: instance_id, amount: the skirmish event's intel grows by the amount.
+		static Reply GiveIntel(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			var intel = JsonData.Obj(content, "currency");
+			if (content == null || intel == null)
+			{
+				return refusal ?? Reply.Error(400, "instance_id", "This event has no intel.");
+			}
+			SetIntel(intel, IntelBalance(intel, request.Clock) + request.Int("amount"), request.Clock);
+			return EventUpdate(new Actions(), request, gameEvent).Reply();
+		}
+
+		// A run at that difficulty starts (its start_cost in the event's intel), from the first battle with the hull of the
+		// difficulty's ship and its hull bonus.
 		static Reply SkirmishDifficulty(Request request)
 		{
 			JsonObject gameEvent;
@@ -449,37 +541,192 @@ namespace Stubs.Server.Handlers
 				return refusal;
 			}
 			var difficulty = request.Get("difficulty");
-			var configs = JsonData.Obj(content, "configs");
-			if (string.IsNullOrEmpty(difficulty) || configs == null || !configs.ContainsKey(difficulty))
+			var config = JsonData.Obj(JsonData.Obj(content, "configs"), difficulty ?? "");
+			if (config == null)
 			{
 				return Reply.Error(400, "difficulty", "There is no difficulty '" + difficulty + "'.");
 			}
-			var intel = SkirmishCurrency(content);
+			var ship = request.Player.Store.Get("ship", JsonData.Long(config, "current_ship_id"));
+			if (ship == null)
+			{
+				return Reply.Error(400, "difficulty", "No ship is chosen for this difficulty.");
+			}
+			var intel = JsonData.Obj(content, "currency");
+			int balance = IntelBalance(intel, request.Clock);
 			int cost = JsonData.Int(content, "start_cost");
-			if (JsonData.Int(intel, "overflow") < cost)
+			if (balance < cost)
 			{
 				return Reply.NotEnoughCurrency();
 			}
-			intel["overflow"] = JsonData.Int(intel, "overflow") - cost;
-			NewRun(content, difficulty, "started");
-			return EventUpdate(new Actions(), gameEvent).Reply();
+			SetIntel(intel, balance - cost, request.Clock);
+			content["current_difficulty"] = difficulty;
+			content["max_hull"] = JsonData.Int(ship, "hull") + JsonData.Int(config, "hull_bonus");
+			NewRun(content, "battling");
+			return EventUpdate(new Actions(), request, gameEvent).Reply();
 		}
 
-		// A run (at that difficulty, or none) from the first battle with a whole hull.
-		static void NewRun(JsonObject content, string difficulty, string progress)
+		// A run (of the difficulty chosen last) from the first battle with a whole hull; progress "available": none under way.
+		static void NewRun(JsonObject content, string progress)
 		{
-			content["current_difficulty"] = difficulty;
 			content["progress"] = progress;
 			content["battle_index"] = 0;
 			content["hull"] = JsonData.Int(content, "max_hull");
 			content.Remove("loot");
+			content.Remove("loot_options");
 		}
 
 		// The battle's loot is dealt with: the run moves on to the next battle.
 		static void NextBattle(JsonObject content)
 		{
 			content.Remove("loot");
+			content.Remove("loot_options");
+			content["progress"] = "battling";
 			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
+		}
+
+		// The battle the running skirmish is at (its opponent, vp, traits and loot), or null.
+		static JsonObject CurrentBattle(JsonObject content)
+		{
+			foreach (var node in JsonData.Arr(content, "battles") ?? new JsonArray())
+			{
+				var battles = JsonData.Arr((JsonObject)node, "battles");
+				int index = JsonData.Int(content, "battle_index");
+				if (JsonData.Str((JsonObject)node, "difficulty") == JsonData.Str(content, "current_difficulty") && index < battles.Count)
+				{
+					return (JsonObject)battles[index];
+				}
+			}
+			return null;
+		}
+
+		// ship_battle/start_for_event (and its cheat): the running skirmish's current battle, the difficulty's ship (with
+		// the run's hull, and the crew at its event battle stations or roster_ids) against the battle's opponent.
+		static Reply StartForEvent(Request request)
+		{
+			JsonObject gameEvent;
+			Reply refusal;
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
+			{
+				return refusal;
+			}
+			var battle = CurrentBattle(content);
+			var config = JsonData.Obj(JsonData.Obj(content, "configs"), JsonData.Str(content, "current_difficulty") ?? "");
+			var ship = request.Player.Store.Get("ship", JsonData.Long(config, "current_ship_id"));
+			if (JsonData.Str(content, "progress") != "battling" || battle == null || ship == null)
+			{
+				return Reply.Error(400, "instance_id", "No skirmish battle is waiting.");
+			}
+			var roster = new List<JsonObject>();
+			if (request.Has("roster_ids") && request.Longs("roster_ids").Count > 0)
+			{
+				foreach (var id in request.Longs("roster_ids"))
+				{
+					roster.Add(request.Player.Store.Get("crew", id));
+				}
+			}
+			else
+			{
+				foreach (var node in JsonData.Arr(config, "battle_stations") ?? new JsonArray())
+				{
+					roster.Add(request.Player.Store.Get("crew", JsonData.Long((JsonObject)node, "crew_id")));
+				}
+			}
+			roster.RemoveAll(c => c == null);
+			var player = ShipBattleArea.PlayerUnit(ship, roster);
+			player["max_hull"] = JsonData.Int(content, "max_hull");
+			player["hull"] = JsonData.Int(content, "hull");
+			var opponent = JsonData.Obj(battle, "opponent");
+			var started = JsonData.Object("type", SkirmishBattle, "context_id", JsonData.Long(gameEvent, "instance_id"),
+				"opponent_name", JsonData.Str(opponent, "name"), "opponent_icon", opponent["icon"], "player", player,
+				"enemy", ShipBattleArea.PlayerUnit(opponent, new List<JsonObject>()), "time_limit", ShipBattleArea.DefaultTimeLimit,
+				"config", ShipBattleArea.BattleConfig(request));
+			ShipBattleArea.Begin(request.Player, started, JsonData.Object("instance_id", JsonData.Long(gameEvent, "instance_id")));
+			return new Actions().Ephemeral("ship_battle", started).Reply();
+		}
+
+		// ship_battle/complete of a skirmish battle. A win: the battle's victory points, the hull left (less the hull damage
+		// the log shows the player's ship took, plus what it repaired), and its loot to take (progress "success"), or, after
+		// the last battle, its loot handed out (progress "complete"). A loss ends the run (progress "failure").
+		public static Reply CompleteSkirmishBattle(Request request, JsonObject source, bool won)
+		{
+			var gameEvent = request.Player.Store.Find("event", e => JsonData.Long(e, "instance_id") == JsonData.Long(source, "instance_id"));
+			var content = JsonData.Obj(gameEvent, "content");
+			var battle = CurrentBattle(content);
+			var holdings = new Holdings(request);
+			if (battle == null)
+			{
+				return holdings.Actions().Ephemeral("rewards", JsonData.Object("loot", new JsonArray())).Reply();
+			}
+			if (!won)
+			{
+				content["progress"] = "failure";
+				content["hull"] = 0;
+				return EventUpdate(holdings.Actions(), request, gameEvent).Ephemeral("rewards", JsonData.Object("loot", new JsonArray())).Reply();
+			}
+			long points = JsonData.Long(battle, "vp");
+			AddVictoryPoints(gameEvent, -1, points);
+			holdings.Loot.Add(JsonData.Object("type", EventPoints, "symbol", "event_vp", "name", "Victory Points", "quantity", points));
+			content["hull"] = Math.Max(1, Math.Min(JsonData.Int(content, "max_hull"), JsonData.Int(content, "hull") - HullLost(request.File("log"))));
+			var loot = JsonData.Arr(battle, "loot") ?? new JsonArray();
+			var dealt = loot.Count > 0 ? (JsonArray)loot[0].DeepClone() : new JsonArray();
+			if (CurrentBattleIsLast(content))
+			{
+				holdings.GiveAll(dealt);
+				content["progress"] = "complete";
+			}
+			else
+			{
+				content["progress"] = "success";
+				content["loot"] = dealt;
+				var options = new JsonArray();
+				for (int i = 1; i < loot.Count; i++)
+				{
+					options.Add(loot[i].DeepClone());
+				}
+				content["loot_options"] = options;
+			}
+			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), request, gameEvent)).Reply();
+		}
+
+		static bool CurrentBattleIsLast(JsonObject content)
+		{
+			foreach (var node in JsonData.Arr(content, "battles") ?? new JsonArray())
+			{
+				if (JsonData.Str((JsonObject)node, "difficulty") == JsonData.Str(content, "current_difficulty"))
+				{
+					return JsonData.Int(content, "battle_index") >= JsonData.Arr((JsonObject)node, "battles").Count - 1;
+				}
+			}
+			return true;
+		}
+
+		// The hull the player's ship lost in a battle by its log: the hull damage of its hits, less its repairs and regeneration.
+		static int HullLost(UploadedFile log)
+		{
+			var entries = log == null ? null : JsonData.Parse(log.Text) as JsonArray;
+			int lost = 0;
+			foreach (var node in entries ?? new JsonArray())
+			{
+				var entry = node as JsonObject;
+				if (entry == null || JsonData.Int(entry, "a") != 0)
+				{
+					continue;
+				}
+				switch (JsonData.Int(entry, "e"))
+				{
+					case LogHit:
+						lost += JsonData.Int(entry, "hd");
+						break;
+					case LogHullRegen:
+						lost -= JsonData.Int(entry, "h");
+						break;
+					case LogRepairHull:
+						lost -= JsonData.Int(entry, "r");
+						break;
+				}
+			}
+			return lost;
 		}
 
 		// The loot of the running skirmish's won battle, with the event and its content; null and the refusal when there
@@ -488,7 +735,7 @@ namespace Stubs.Server.Handlers
 		{
 			content = Content(request, "skirmish", out gameEvent, out refusal);
 			var loot = JsonData.Arr(content, "loot");
-			if (content != null && (loot == null || loot.Count == 0))
+			if (content != null && (loot == null || JsonData.Str(content, "progress") != "success"))
 			{
 				refusal = Reply.Error(400, "instance_id", "There is no battle loot to take.");
 			}
@@ -509,7 +756,7 @@ namespace Stubs.Server.Handlers
 			var holdings = new Holdings(request);
 			holdings.GiveAll(loot);
 			NextBattle(content);
-			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), gameEvent)).Reply();
+			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), request, gameEvent)).Reply();
 		}
 
 		// The battle's loot is swapped for the next of its loot_options (reroll_cost dilithium, one of rerolls_available).
@@ -540,7 +787,7 @@ namespace Stubs.Server.Handlers
 			content["rerolls_available"] = JsonData.Int(content, "rerolls_available") - 1;
 			var actions = holdings.AddTo(new Actions());
 			actions.Ephemeral("rewards", JsonData.Object("loot", next.DeepClone()));
-			return EventUpdate(actions, gameEvent).Reply();
+			return EventUpdate(actions, request, gameEvent).Reply();
 		}
 
 		// After a won battle, instead of its loot: the hull gets back exp_hull_repair, and the run moves on.
@@ -555,9 +802,10 @@ namespace Stubs.Server.Handlers
 			}
 			content["hull"] = Math.Min(JsonData.Int(content, "max_hull"), JsonData.Int(content, "hull") + JsonData.Int(content, "exp_hull_repair"));
 			NextBattle(content);
-			return EventUpdate(new Actions(), gameEvent).Reply();
+			return EventUpdate(new Actions(), request, gameEvent).Reply();
 		}
 
+		// The run is given up: none under way, the difficulty chosen last kept for the next.
 		static Reply ResetSkirmishProgression(Request request)
 		{
 			JsonObject gameEvent;
@@ -567,8 +815,32 @@ namespace Stubs.Server.Handlers
 			{
 				return refusal;
 			}
-			NewRun(content, null, null);
-			return EventUpdate(new Actions(), gameEvent).Reply();
+			NewRun(content, "available");
+			return EventUpdate(new Actions(), request, gameEvent).Reply();
+		}
+
+		// A star the mission of a running expedition earns counts for it (total_stars), and the victory points among the
+		// mastery level's rewards for the event.
+		public static void ExpeditionStar(Request request, JsonObject mission, JsonObject level, Actions actions)
+		{
+			long missionId = JsonData.Long(mission, "id");
+			foreach (var gameEvent in request.Player.Store.All("event"))
+			{
+				var content = JsonData.Obj(gameEvent, "content");
+				if (JsonData.Str(content, "content_type") != "expedition" || JsonData.Long(content, "mission_id") != missionId || Status(gameEvent, request.Clock) != StatusRunning)
+				{
+					continue;
+				}
+				content["total_stars"] = JsonData.Int(content, "total_stars") + 1;
+				foreach (var node in JsonData.Arr(level, "rewards") ?? new JsonArray())
+				{
+					if (JsonData.Int((JsonObject)node, "type") == EventPoints)
+					{
+						AddVictoryPoints(gameEvent, -1, JsonData.Long((JsonObject)node, "quantity"));
+					}
+				}
+				EventUpdate(actions, request, gameEvent);
+			}
 		}
 
 		static JsonObject Pool(JsonObject content, long poolId)
@@ -613,7 +885,7 @@ namespace Stubs.Server.Handlers
 				}
 				pool.Remove("completed_adventures");
 			}
-			return EventUpdate(holdings.AddTo(new Actions()), gameEvent, true).Reply();
+			return EventUpdate(holdings.AddTo(new Actions()), request, gameEvent, true).Reply();
 		}
 
 		// An adventure whose demands the player's items meet: they are used up, the pool's rewards (its golden ones for a
@@ -687,7 +959,7 @@ namespace Stubs.Server.Handlers
 			{
 				actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "items", JsonData.Array(used)));
 			}
-			return holdings.AddLoot(EventUpdate(actions, gameEvent, true)).Reply();
+			return holdings.AddLoot(EventUpdate(actions, request, gameEvent, true)).Reply();
 		}
 
 		// Victory points count for the event and for that goal of its open phase.
@@ -740,7 +1012,7 @@ namespace Stubs.Server.Handlers
 				return refusal;
 			}
 			change(gameEvent);
-			return EventUpdate(new Actions(), gameEvent).Reply();
+			return EventUpdate(new Actions(), request, gameEvent).Reply();
 		}
 
 		static Reply StartEventNow(Request request)

@@ -306,6 +306,7 @@ namespace Stubs.Server.Handlers
 				if (JsonData.Int(before, "goal_progress") < JsonData.Int(progress, "goal_progress"))
 				{
 					mission["stars_earned"] = JsonData.Int(mission, "stars_earned") + 1;
+					EventsArea.ExpeditionStar(request, mission, level, actions);
 				}
 			}
 			if (!IsCurrent(mission, questId))

@@ -39,13 +39,17 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("POST", "tutorial/set_state", TutorialSetState);
 		}
 
-		// The Character with its lists filled from the store.
-		public static JsonObject WholeCharacter(PlayerState player)
+		// The Character with its lists filled from the store (the events as the client reads them).
+		public static JsonObject WholeCharacter(PlayerState player, ServerClock clock)
 		{
 			var character = (JsonObject)player.Character.DeepClone();
 			foreach (var list in CharacterLists)
 			{
 				var objects = player.Store.All(list.Key);
+				if (list.Key == "event")
+				{
+					objects = objects.ConvertAll(e => EventsArea.Shown(e, clock));
+				}
 				if (objects.Count > 0 || !character.ContainsKey(list.Value))
 				{
 					character[list.Value] = JsonData.Array(objects);
@@ -54,10 +58,10 @@ namespace Stubs.Server.Handlers
 			return character;
 		}
 
-		public static JsonObject WholeAccount(PlayerState player)
+		public static JsonObject WholeAccount(PlayerState player, ServerClock clock)
 		{
 			var account = (JsonObject)player.Player.DeepClone();
-			account["character"] = WholeCharacter(player);
+			account["character"] = WholeCharacter(player, clock);
 			return account;
 		}
 
@@ -70,7 +74,7 @@ namespace Stubs.Server.Handlers
 			{
 				actions.Update("config", config);
 			}
-			actions.Update("player", WholeAccount(player));
+			actions.Update("player", WholeAccount(player, server.Clock));
 			return actions;
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in for the game server: ship battles. A start (for a mission's ship battle quest at a mastery level, or for
 // a boss fight) takes its energy and answers the battle: the current ship (with the crew at its battle stations: their
 // ship bonuses and actions) against the quest's opponent; the server keeps it as the player's "ship_battle" object
-// until complete (a win hands out the mastery level's rewards and counts as the quest won) or resign.
+// until complete (a win hands out the mastery level's rewards and counts as the quest won) or resign. A skirmish
+// event's battles start and end in the events area.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -10,7 +11,7 @@ namespace Stubs.Server.Handlers
 {
 	public sealed class ShipBattleArea : IArea
 	{
-		const int DefaultTimeLimit = 180;
+		public const int DefaultTimeLimit = 180;
 		const int BattleId = 1;
 
 		public void Register(GameServer server)
@@ -106,7 +107,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// The world config's battle settings ("ship"), as each battle carries them ({}: the client's defaults).
-		static JsonObject BattleConfig(Request request)
+		public static JsonObject BattleConfig(Request request)
 		{
 			var config = JsonData.Obj(request.Server.World.First("config"), "ship");
 			return config == null ? new JsonObject() : (JsonObject)config.DeepClone();
@@ -149,7 +150,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// The ship with its own actions, then each stationed crew member's action; their ship_battle bonuses add up.
-		static JsonObject PlayerUnit(JsonObject ship, List<JsonObject> roster)
+		public static JsonObject PlayerUnit(JsonObject ship, List<JsonObject> roster)
 		{
 			var actions = new JsonArray();
 			foreach (var action in JsonData.Arr(ship, "actions") ?? new JsonArray())
@@ -223,6 +224,10 @@ namespace Stubs.Server.Handlers
 			if (source != null && source.ContainsKey("division_id"))
 			{
 				return PvpArea.Complete(request, source, result == "player_won");
+			}
+			if (source != null && source.ContainsKey("instance_id"))
+			{
+				return EventsArea.CompleteSkirmishBattle(request, source, result == "player_won");
 			}
 			JsonObject mission = null;
 			var quest = source != null && source.ContainsKey("quest_id") ? MissionsArea.FindQuest(request.Player, JsonData.Long(source, "quest_id"), out mission) : null;
