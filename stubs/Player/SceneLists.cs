@@ -144,6 +144,12 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
+			// the events hub's modules under their root; the squadron module's sections hold their parts
+			SceneTable.Sets(typeof(EventsPanel), EventModules);
+			SceneTable.Under(typeof(SquadronFactionEventModule), "noSquadSection", "joinButton");
+			SceneTable.Under(typeof(SquadronFactionEventModule), "memberRoot", "memberTitleText", "memberDescriptionText");
+			SceneTable.Under(typeof(SquadronFactionEventModule), "leaderRoot", "bonusPointsText");
+			SceneTable.Under(typeof(SquadronFactionEventModule), "inSquadSection", "changeCrewButton", "crewCard", "memberRoot", "leaderRoot", "addIndicator");
 			// a skirmish ship's battle stations and actions clone their slots from prefab files; the crew list and the action
 			// preview stand beside them, not among the slots, which the displays clear
 			SceneTable.Under(typeof(SkirmishBattleStationsDisplay), "_abilityContianer", "_abilityContainerButton", "_shipActionPreviewPrefab");
@@ -158,6 +164,19 @@ namespace Stubs.Player
 				row.transform.SetParent(item.transform, false);
 				((ShipPreviewItem)item).antimatterStatTxt.transform.SetParent(row.transform, false);
 			});
+		}
+
+		// The events hub's modules: the squadron's shared crew, the featured crew, the event's store, the expedition's
+		// phases and the community's goal rewards.
+		static void EventModules(UnityEngine.Component panel)
+		{
+			var hub = (EventsPanel)panel;
+			var kinds = new[] { typeof(SquadronFactionEventModule), typeof(FeaturedCrewEventModule), typeof(StoreEventModule), typeof(ExpeditionEventModule), typeof(CommunalRewardEventModule) };
+			hub.modules = new EventModule[kinds.Length];
+			for (int i = 0; i < kinds.Length; i++)
+			{
+				hub.modules[i] = (EventModule)SceneTable.MakeObject(kinds[i].Name, hub.moduleRoot, kinds[i]).GetComponent(kinds[i]);
+			}
 		}
 
 		static void SlotsFromPrefab(UnityEngine.Component display, params string[] beside)

@@ -49,7 +49,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheEventsHubShowsTheEventAndContinuesIntoItsShuttleMissions()
+		public void TheEventsHubShowsTheEventWithItsModulesAndContinuesIntoItsShuttleMissions()
 		{
 			using (var host = AtTheEvent())
 			{
@@ -57,6 +57,9 @@ namespace Game.Tests
 				Assert.Contains("EventsPanel [panel Fullscreen]", hub);
 				Assert.Contains("eventHeaderTxt \"The Trouble with Tribbles\"", hub);
 				Assert.Contains("currentPointAmount \"120/\"", hub);
+				Assert.Contains("SquadronFactionEventModule/noSquadSection/joinButton [button]", hub);
+				Assert.Contains("FeaturedCrewEventModule/nameText \"Captain Benjamin Sisko\"", hub);
+				Assert.Contains("rewardName \"Basic Training\"", hub);
 
 				Assert.Null(host.Click("EventsPanel/continueEventBtn"));
 				host.Wait(1);
@@ -64,6 +67,62 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("ShuttleBayPanel [panel Fullscreen]", screen);
 				Assert.DoesNotContain("EventsPanel [panel", screen);
+				Assert.Contains("missionName \"Tribble Census\"", screen);
+			}
+		}
+
+		[Fact]
+		public void ASquadronMemberBorrowsTheCrewItsMatesShareForTheEventsShuttle()
+		{
+			using (var host = AtTheEvent())
+			{
+				Assert.Null(host.Click("SquadronFactionEventModule/noSquadSection/joinButton"));
+				host.Wait(2);
+				Assert.Null(host.Click("prefab(Clone)[Squad join]/joinGrp/joinSquadronBtn"));
+				Assert.Null(host.Click("confirmBtn"));
+				Assert.Null(host.Click("FleetHubPanel/closeBtn"));
+				Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+				host.Wait(1);
+				Assert.Contains("crewName \"Sisko\"", host.Screen());
+
+				Assert.Null(host.Click("btnClose"));
+				Assert.Null(host.Click("locationInfoPanel/shuttleBtn"));
+				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Tribble Census]/actionButton"));
+				host.Wait(1);
+				Assert.Null(host.Click("crewSlots0/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Sisko]/button"));
+				Assert.Null(host.Click("crewSlots1/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Picard]/button"));
+				Assert.Null(host.Click("sendOwnedShuttleBtn/button"));
+				host.Wait(1);
+
+				var borrowed = (JsonObject)JsonData.Arr(Game(host).Character, "crew_borrows")[0];
+				Assert.Equal(9001, JsonData.Long(borrowed, "id"));
+				Assert.Equal(3, JsonData.Long(borrowed, "active_id"));
+				Assert.Equal(9001, Account.Instance.character.FindCrewOnShuttle(3)[1].id);
+			}
+		}
+
+		[Fact]
+		public void ASquadronLeaderSharesACrewMemberWithItsSquadron()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("btnFleet"));
+				Assert.Null(host.Click("createGrp/createSquadronBtn"));
+				Assert.Null(host.Type("squadCreateNameInputComp", "Tribble Hunters"));
+				Assert.Null(host.Click("createSquadBtn"));
+				host.Wait(1);
+				Assert.Null(host.Click("FleetHubPanel/closeBtn"));
+				Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+				host.Wait(1);
+
+				Assert.Null(host.Click("SquadronFactionEventModule/inSquadSection/changeCrewButton"));
+				Assert.Null(host.Click("prefab(Clone)[Worf]/button"));
+				host.Wait(1);
+
+				Assert.Contains("crewName \"Worf\"", host.Screen());
+				Assert.Equal(3, JsonData.Long((JsonObject)JsonData.Arr(Game(host).Character, "crew_shares")[0], "id"));
 			}
 		}
 

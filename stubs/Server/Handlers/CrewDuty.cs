@@ -45,7 +45,8 @@ namespace Stubs.Server.Handlers
 			Set(actions, member, 0, 0, 0);
 		}
 
-		static void Set(Actions actions, JsonObject member, int status, long activityId, int index)
+		// The crew member on the activity in that slot (idle: status 0): upd crew.
+		public static void Set(Actions actions, JsonObject member, int status, long activityId, int index)
 		{
 			member["active_status"] = status;
 			member["active_id"] = activityId;

@@ -1,8 +1,7 @@
 // Stand-in for the game server: events (type event, the Character's "events", found by instance_id), one after another
 // on the server's clock, each sent with its status: victory points, threshold and rank rewards, the leaderboards (the
 // event's own board of public players, with the player placed by score), the resolution once it has ended, what its
-// content type offers: skirmish runs and battles for intel, expeditions, gather pools; and the crew a squadron shares for
-// its events.
+// content type offers: skirmish runs and battles for intel, expeditions, gather pools; and the crew a squadron shares.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -996,10 +995,44 @@ namespace Stubs.Server.Handlers
 			return new Actions().Replace("character", JsonData.Object("id", JsonData.Long(character, "id"), "crew_shares", shares)).Reply();
 		}
 
-		// eph borrowable_crew: the crew the player's squadron mates share (borrowable_crew records).
+		// The crew the player's squadron mates share (borrowable_crew records, shared_by a public player of its squadron).
+		static List<JsonObject> SharedCrew(Request request)
+		{
+			long squadId = JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id");
+			return request.Player.Store.FindAll("borrowable_crew", c =>
+			{
+				var mate = request.Server.World.Get("public_player", JsonData.Long(c, "shared_by"));
+				return squadId != 0 && JsonData.Long(mate, "squad_id") == squadId;
+			});
+		}
+
 		static Reply BorrowableCrew(Request request)
 		{
-			return new Actions().Ephemeral("borrowable_crew", JsonData.Array(request.Player.Store.All("borrowable_crew"))).Reply();
+			return new Actions().Ephemeral("borrowable_crew", JsonData.Array(SharedCrew(request))).Reply();
+		}
+
+		// Of the crew ids sent on a shuttle of that faction, those the player borrows: shared by its squadron mates, while a
+		// running shuttle event lets that faction's shuttles borrow (allow_borrow). They leave the ids.
+		public static List<JsonObject> Borrowed(Request request, long factionId, List<long> ids)
+		{
+			var borrowed = new List<JsonObject>();
+			long token = JsonData.Long(request.Player.Store.Get("faction", factionId), "shuttle_token_id");
+			var running = request.Player.Store.Find("event", e => Status(e, request.Clock) == StatusRunning && JsonData.Str(JsonData.Obj(e, "content"), "content_type") == "shuttles");
+			foreach (var node in JsonData.Arr(JsonData.Obj(running, "content"), "shuttles") ?? new JsonArray())
+			{
+				if (JsonData.Long((JsonObject)node, "token") != token || !JsonData.Bool((JsonObject)node, "allow_borrow"))
+				{
+					continue;
+				}
+				foreach (var crew in SharedCrew(request))
+				{
+					if (ids.Remove(JsonData.Long(crew, "id")))
+					{
+						borrowed.Add((JsonObject)crew.DeepClone());
+					}
+				}
+			}
+			return borrowed;
 		}
 
 		// Cheats: the event instance_id changes so, and the client is told.

@@ -1,7 +1,9 @@
 // Stand-in for the game server: shuttle missions. Shuttles sit in the player's shuttle adventures (type
 // shuttle_adventure, "shuttles"); state 0 open, 1 in process, 2 completed. Starting one puts its crew on it for the
-// adventure's completes_in_seconds; completing it frees the crew and, on success, hands out its rewards.
+// adventure's completes_in_seconds (with a crew member borrowed from a squadron mate where a shuttle event lets it);
+// completing it frees the crew and, on success, hands out its rewards.
 using System;
+using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
 namespace Stubs.Server.Handlers
@@ -92,13 +94,15 @@ namespace Stubs.Server.Handlers
 			var slots = JsonData.Arr(shuttle, "slots") ?? new JsonArray();
 			var ids = request.Longs("crew_ids");
 			ids.RemoveAll(i => i == 0);
+			var sent = new List<long>(ids);
+			var borrowed = EventsArea.Borrowed(request, JsonData.Long(adventure, "faction_id"), ids);
 			Reply refusal;
 			var crew = CrewDuty.Idle(player, ids, out refusal);
 			if (crew == null)
 			{
 				return refusal;
 			}
-			if (crew.Count == 0 || crew.Count > slots.Count)
+			if (crew.Count + borrowed.Count == 0 || crew.Count + borrowed.Count > slots.Count)
 			{
 				return Reply.Error(400, "crew_ids", "Send one crew member for each slot of the shuttle.");
 			}
@@ -135,9 +139,26 @@ namespace Stubs.Server.Handlers
 			{
 				crewIds.Add(JsonData.Long(member, "id"));
 			}
+			var borrows = JsonData.Arr(player.Character, "crew_borrows") ?? new JsonArray();
+			foreach (var member in borrowed)
+			{
+				crewIds.Add(JsonData.Long(member, "id"));
+				member["active_status"] = OnShuttle;
+				member["active_id"] = id;
+				member["active_index"] = sent.IndexOf(JsonData.Long(member, "id"));
+				borrows.Add(member);
+			}
+			player.Character["crew_borrows"] = borrows;
 			shuttle["crew_ids"] = crewIds;
 			var actions = holdings.AddTo(new Actions());
-			CrewDuty.Send(actions, crew, OnShuttle, id);
+			foreach (var member in crew)
+			{
+				CrewDuty.Set(actions, member, OnShuttle, id, sent.IndexOf(JsonData.Long(member, "id")));
+			}
+			if (borrowed.Count > 0)
+			{
+				actions.Update("character", JsonData.Object("id", JsonData.Long(player.Character, "id"), "crew_borrows", borrows));
+			}
 			if (usedItem != null)
 			{
 				actions.Update("character", JsonData.Object("id", JsonData.Long(player.Character, "id"), "items", JsonData.Array(new[] { usedItem })));
@@ -170,12 +191,22 @@ namespace Stubs.Server.Handlers
 			bool success = Succeeds(shuttle);
 			var actions = new Actions();
 			var crewIds = JsonData.Arr(shuttle, "crew_ids") ?? new JsonArray();
+			var borrows = JsonData.Arr(player.Character, "crew_borrows");
 			foreach (var node in crewIds)
 			{
 				var member = player.Store.Get("crew", node.GetValue<long>());
 				if (member != null)
 				{
 					CrewDuty.Free(actions, member);
+				}
+				// a borrowed crew member goes back to its squadron mate
+				for (int i = borrows == null ? 0 : borrows.Count - 1; i >= 0; i--)
+				{
+					if (JsonData.Long((JsonObject)borrows[i], "id") == node.GetValue<long>())
+					{
+						borrows.RemoveAt(i);
+						actions.DeletePart("character", JsonData.Object("id", JsonData.Long(player.Character, "id"), "crew_borrows", new JsonArray(JsonData.Object("id", node.GetValue<long>()))));
+					}
 				}
 			}
 			if (success)
