@@ -48,6 +48,13 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(ShuttlePanel), "crewSlots", 3);
 			// a gather event: a goal to choose for each of up to three factions
 			SceneTable.ListLength(typeof(GatherQuestPanel), "gatherFactionItems", 3);
+			// a narrative quest's screen offers up to three answers
+			SceneTable.ListLength(typeof(MissionResponsePanel.UIElements), "optionButtons", 3);
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "optionBtnGroup", "optionButtons");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "confirmBtnGroup", "confirmBtn", "cancelBtn");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "continueGroup", "panelBtn");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "rewardGroup", "rewardScroller");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "disputePointsGroup", "disputePoints");
 			// the store: ten reward slots of a purchase's results; the anti-macro question's three crew to choose from
 			SceneTable.ListLength(typeof(PurchaseResultsPanel), "rewardList", 10);
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerSprites", 3);

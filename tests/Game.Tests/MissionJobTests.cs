@@ -94,7 +94,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void WinningTheConflictShowsItsRewardsAndCompletesTheMission()
+		public void WinningTheConflictShowsItsRewardsAndMakesTheEpisodesNarrativeCurrent()
 		{
 			using (var host = Started())
 			{
@@ -110,9 +110,44 @@ namespace Game.Tests
 				Assert.Contains("txtAmount \"200\"", screen);
 				Assert.Equal(25200, JsonData.Long(Game(host).Player, "money"));
 				var mission = Mission(host, 1);
+				Assert.Equal(1, JsonData.Int(mission, "state"));
+				Assert.Equal(14, JsonData.Long(JsonData.Obj(mission, "current_quest"), "id"));
+				Assert.Null(JsonData.Obj(Game(host).Character, "active_conflict"));
+			}
+		}
+
+		// The episode goes on with its narrative: each answer is sent as it is chosen, with its rewards, and the last one
+		// completes the episode.
+		[Fact]
+		public void TheEpisodesNarrativeAfterTheConflictTakesTheCaptainsAnswersAndCompletesTheMission()
+		{
+			using (var host = Started())
+			{
+				StartTheCure(host);
+				Assert.Null(host.Click("startButton/button"));
+				host.Wait(2f);
+				TakeOnChallenge(host, 1);
+				TakeOnChallenge(host, 2);
+				Assert.Null(host.Click("RewardsPanel/actionBtn"));
+				host.Wait(2f);
+
+				string first = host.Screen();
+				Assert.Contains("speakerNameTxt \"Dr. Crusher\"", first);
+				Assert.Contains("Title \"Seal them and send them to Starfleet Medical.\"", first);
+				Assert.DoesNotContain("confirmBtn", first);
+				Assert.Null(host.Click("optionBtnGroup/optionButtons1/Button"));
+
+				string second = host.Screen();
+				Assert.Contains("speakerNameTxt \"Admiral Nechayev\"", second);
+				Assert.Contains("confirmTxt \"On our way.\"", second);
+				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
+
+				Assert.DoesNotContain("MissionResponsePanel", host.Screen());
+				var mission = Mission(host, 1);
 				Assert.Equal(2, JsonData.Int(mission, "state"));
 				Assert.Null(mission["current_quest"]);
-				Assert.Null(JsonData.Obj(Game(host).Character, "active_conflict"));
+				Assert.Equal(125, JsonData.Long(Game(host).Player, "premium_purchasable"));
+				Assert.Equal(15, JsonData.Int(Game(host).Store.Find("item", i => JsonData.Str(i, "symbol") == "isolinear_component"), "quantity"));
 			}
 		}
 
@@ -182,7 +217,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
 				host.Wait(3f);
 				Assert.Contains("speakerNameTxt \"Major Kira\"", host.Screen());
-				Assert.Null(host.Click("MissionResponsePanel/confirmBtn"));
+				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
 				host.Wait(2f);
 				Assert.Contains("disputeTxt \"The Bajoran Border\"", host.Screen());
 
@@ -229,7 +264,7 @@ namespace Game.Tests
 					host.Wait(2f);
 					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
 					host.Wait(3f);
-					Assert.Null(host.Click("MissionResponsePanel/confirmBtn"));
+					Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
 					host.Wait(2f);
 					string accepted = host.Screen();
 					Assert.Contains("factionNameTxt \"Federation\"", accepted);

@@ -74,7 +74,7 @@ namespace Stubs.Server.Handlers
 		static JsonObject FullQuest(Request request, JsonObject mission, JsonObject quest)
 		{
 			long questId = JsonData.Long(quest, "id");
-			var definition = Definition(request, questId);
+			var definition = Definition(request, questId) ?? request.Server.World.Get("narrative_quest", questId);
 			var full = definition != null ? (JsonObject)definition.DeepClone() : JsonData.Object("id", questId);
 			foreach (var key in new[] { "symbol", "name", "quest_type", "action", "locked", "mastery_levels" })
 			{
@@ -200,8 +200,9 @@ namespace Stubs.Server.Handlers
 			return MissionUpdate(new Actions(), request.Player, mission).Reply();
 		}
 
-		// A narrative quest's answer: the screen's response is kept on the quest's path and its rewards handed out; an
-		// answer on the last screen completes the quest.
+		// A narrative quest's answer: the screen's response (the screen id names the responses it offers, the index is
+		// among them) is kept on the quest's path and its rewards handed out; a path that no compiled path goes on from
+		// completes the quest.
 		static Reply QuestChoice(Request request)
 		{
 			JsonObject mission;
@@ -217,22 +218,46 @@ namespace Stubs.Server.Handlers
 			int screen = ScreenIndex(screenId);
 			var responses = screen >= 0 && screen < screens.Count ? JsonData.Arr(screens[screen] as JsonObject, "responses") : null;
 			int index = request.Int("response_index");
-			if (responses == null || index < 0 || index >= responses.Count)
+			var offered = ResponsesOffered(screenId);
+			int response = index >= 0 && index < offered.Count ? offered[index] : index;
+			if (responses == null || response < 0 || response >= responses.Count)
 			{
 				return Reply.Error(400, "response_index", "There is no such answer on screen " + screenId + ".");
 			}
 			var holdings = new Holdings(request);
-			holdings.GiveAll(JsonData.Arr(responses[index] as JsonObject, "loot_rewards"));
+			holdings.GiveAll(JsonData.Arr(responses[response] as JsonObject, "loot_rewards"));
 			var path = JsonData.Str(current, "current_quest_path");
-			current["current_quest_path"] = (string.IsNullOrEmpty(path) ? "" : path + ",") + screenId + "r" + index;
+			path = (string.IsNullOrEmpty(path) || path.IndexOf(',') < 0 ? "" : path + ",") + screenId + ",r" + index;
+			current["current_quest_path"] = path;
+			bool goesOn = false;
+			foreach (var compiled in JsonData.Arr(current, "compiled_paths") ?? new JsonArray())
+			{
+				var way = (string)compiled;
+				goesOn |= way.Length > path.Length && way.StartsWith(path + ",", StringComparison.Ordinal);
+			}
 			var actions = new Actions();
-			if (screen + 1 >= screens.Count)
+			if (!goesOn)
 			{
 				CompleteQuest(request, mission, quest, Quest(mission, questId, 0), holdings, actions, null);
 			}
 			MissionUpdate(actions, request.Player, mission);
 			holdings.AddTo(actions);
 			return holdings.AddLoot(actions).Reply();
+		}
+
+		static List<int> ResponsesOffered(string screenId)
+		{
+			var offered = new List<int>();
+			var parts = screenId.Split('r');
+			for (int i = 1; i < parts.Length; i++)
+			{
+				int response;
+				if (int.TryParse(parts[i], out response))
+				{
+					offered.Add(response);
+				}
+			}
+			return offered;
 		}
 
 		static int ScreenIndex(string screenId)
@@ -328,10 +353,19 @@ namespace Stubs.Server.Handlers
 				CompleteDispute(request, mission, holdings, actions);
 				return;
 			}
-			var definition = Definition(request, JsonData.Long(next, "id"));
+			var definition = Definition(request, JsonData.Long(next, "id")) ?? request.Server.World.Get("narrative_quest", JsonData.Long(next, "id"));
 			mission["current_quest"] = JsonData.Object("id", JsonData.Long(next, "id"), "quest_type", JsonData.Str(next, "quest_type"),
 				"symbol", JsonData.Str(next, "symbol"), "name", JsonData.Str(next, "name"), "action", JsonData.Str(next, "action"),
 				"place", JsonData.Str(definition, "place"), "status", QuestUnstarted);
+			var ways = JsonData.Arr(definition, "compiled_paths");
+			if (ways != null && ways.Count > 0)
+			{
+				// a narrative opens before the server answers its start: it comes with its screens, on its first one
+				var current = JsonData.Obj(mission, "current_quest");
+				current["screens"] = definition["screens"].DeepClone();
+				current["compiled_paths"] = ways.DeepClone();
+				current["current_quest_path"] = ((string)ways[0]).Split(',')[0];
+			}
 		}
 
 		// ---- away-team conflicts ----

@@ -221,6 +221,12 @@ namespace UnityEngine.SceneManagement
 					{
 						item.transform.SetParent(container.transform, false);
 					}
+					// a list field named: each of its objects
+					var list = Array.IndexOf(entry.Value, f.Name, 1) > 0 ? f.GetValue(owner) as Component[] : null;
+					foreach (var element in list ?? new Component[0])
+					{
+						element.transform.SetParent(container.transform, false);
+					}
 				}
 			}
 		}
