@@ -46,6 +46,36 @@ namespace Game.Tests
 			}
 		}
 
+		// Tomalak's warbird outguns the Enterprise-D at Elite: the battle is lost, nothing is won, and the result leads
+		// to the ships in the store.
+		[Fact]
+		public void AnEliteBattleAgainstAStrongerShipIsLostAndItsResultLeadsToTheStore()
+		{
+			using (var host = ShipJobTests.AtBattleStart())
+			{
+				Assert.Null(host.Click("ShipBattleStartPanel/nextLevelBtn"));
+				Assert.Contains("difficultyTitle \"Elite\"", host.Screen());
+				Assert.Null(host.Click("opponentItem/btn/button"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(60);
+
+				string screen = host.Screen();
+				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
+				Assert.Contains("failBtnTitle \"Improve ship\"", screen);
+				Assert.DoesNotContain("successTxt", screen);
+				var game = Game(host);
+				Assert.Null(game.Store.Get("ship_battle", 1));
+				Assert.Equal(25000, JsonData.Long(game.Player, "money"));
+				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
+				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[1];
+				Assert.Equal(0, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
+
+				Assert.Null(host.Click("RewardsPanel/failShipShopBtn"));
+				host.Wait(2);
+				Assert.Contains("StoreFront", host.Screen());
+			}
+		}
+
 		[Fact]
 		public void TooFewChronitonsForTheBattleAreBoughtWithDilithiumAtTheExchangesPrice()
 		{
