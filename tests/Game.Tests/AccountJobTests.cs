@@ -123,6 +123,7 @@ namespace Game.Tests
 
 				// the restart gives the same game as a first start, its panels loading as they did
 				Assert.Null(host.Click("playBtn"));
+				Assert.Null(host.Click("SpecialOfferPanel/storeCloseButton"));
 				Assert.Equal(Badges(firstStart), Badges(host.Screen()));
 				Assert.Null(host.Click("HUD/btnCrew"));
 				Assert.Contains("CrewDetailsPanel [panel", host.Screen());

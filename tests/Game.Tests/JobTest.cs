@@ -36,6 +36,8 @@ namespace Game.Tests
 			var host = new Host();
 			host.Start(0, data == null ? null : data.Folder);
 			Assert.Null(host.Click("playBtn"));
+			// the adaptive offer pops up once on the HUD: closed
+			host.Click("SpecialOfferPanel/storeCloseButton");
 			return host;
 		}
 	}

@@ -17,6 +17,12 @@ namespace Game.Tests
 				Assert.Contains("playBtn [button]", signIn);
 
 				Assert.Null(host.Click("playBtn"));
+				// the adaptive offer, for real money, pops up once on the way in
+				string offer = host.Screen();
+				Assert.Contains("SpecialOfferPanel [panel Store]", offer);
+				Assert.Contains("title_text \"Starter Pack\"", offer);
+				Assert.Contains("actionTxt \"$9.99\"", offer);
+				Assert.Null(host.Click("SpecialOfferPanel/storeCloseButton"));
 
 				string hud = host.Screen();
 				Assert.Contains("HUD [panel Hud]", hud);
@@ -25,8 +31,10 @@ namespace Game.Tests
 				Assert.Contains("txtPlayerName \"Guest ", hud);
 				Assert.Contains("creditsTxt \"25000\"", hud);
 				Assert.Contains("txtOrbitalName \"ShiKahr\"", hud);
-				// no offer on the HUD while the server has none
-				Assert.DoesNotContain("OfferPopup", hud);
+				// the HUD keeps its special offer and the adaptive one
+				Assert.Contains("specialOfferGroup/specialOfferPopup", hud);
+				Assert.Contains("titleTxt \"Captain's Kit\"", hud);
+				Assert.Contains("adaptiveOfferGroup/adaptiveOfferPopup", hud);
 			}
 		}
 
@@ -37,6 +45,7 @@ namespace Game.Tests
 			{
 				host.Start();
 				host.Click("playBtn");
+				host.Click("SpecialOfferPanel/storeCloseButton");
 				host.Click("HUD/btnTutorialMenu");
 				Assert.Null(host.Type("SwitchAccountPanel(Clone)/emailField", "captain@example.com"));
 				Assert.Null(host.Type("SwitchAccountPanel(Clone)/passwordField", "not-the-password"));

@@ -44,6 +44,73 @@ namespace Game.Tests
 			}
 		}
 
+		// The HUD's special offer, for dilithium, sells as many as its purchase limit.
+		[Fact]
+		public void TheHudsSpecialOfferIsBoughtForDilithiumUpToItsLimit()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("specialOfferPopup/mainBtn"));
+				Assert.Contains("title_text \"Captain's Kit\"", host.Screen());
+				Assert.Null(host.Click("offer_primary(Clone)/primary_button"));
+				host.Wait(10);
+
+				Assert.Contains("PurchaseResultsPanel [panel Store]", host.Screen());
+				Assert.Equal(70, Wallet(host, "premium_purchasable"));
+				Assert.Equal(15, JsonData.Int(Game(host).Store.Find("item", i => JsonData.Str(i, "symbol") == "training_basic"), "quantity"));
+
+				Assert.Null(host.Click("PurchaseResultsPanel/displayPurchaseBtn/continueBtn"));
+				string again = host.Screen();
+				Assert.Contains("actionTxt \"Purchased\"", again);
+				Assert.Contains("primary_button [button, off]", again);
+			}
+		}
+
+		// The adaptive offer and the season's premium pass sell for real money, which nobody pays here.
+		[Fact]
+		public void TheAdaptiveOfferAndTheSeasonPassForRealMoneyAreCancelledUnpaid()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("adaptiveOfferPopup/mainBtn"));
+				Assert.Null(host.Click("adaptive_offer_3x2(Clone)/primary_button"));
+				Assert.Contains("titleTxt \"Purchase cancelled\"", host.Screen());
+				Assert.Equal("cancelled", JsonData.Str(host.Server.World.First("payment_transaction"), "state"));
+				Assert.Equal(120, Wallet(host, "premium_purchasable"));
+				Assert.Equal(1, JsonData.Int(JsonData.Obj(Game(host).Player, "adaptive_offer"), "purchases_remaining"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				Assert.Null(host.Click("SpecialOfferPanel/storeCloseButton"));
+
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Null(host.Click("ActivitiesPanel/_seasonTab"));
+				Assert.Contains("_buttonText \"$9.99\"", host.Screen());
+				Assert.Null(host.Click("_premiumTierOfferDisplay/_buyButton/_button"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				Assert.Contains("titleTxt \"Purchase cancelled\"", host.Screen());
+				Assert.Empty(JsonData.Arr(JsonData.Obj(Game(host).Player, "entitlements"), "claimed"));
+			}
+		}
+
+		// A test pays the season pass: its entitlement is claimed and the premium track unlocks.
+		[Fact]
+		public void APaidSeasonPassUnlocksThePremiumTrack()
+		{
+			using (var host = Started())
+			{
+				Unibiller.PayNextPurchase("season_1_premium_pass", "receipt-9");
+				host.Server.Purchases.PayNext();
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Null(host.Click("ActivitiesPanel/_seasonTab"));
+				Assert.Null(host.Click("_premiumTierOfferDisplay/_buyButton/_button"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(2);
+
+				var claimed = (JsonObject)JsonData.Arr(JsonData.Obj(Game(host).Player, "entitlements"), "claimed")[0];
+				Assert.Equal("season_1_premium_pass", JsonData.Str(claimed, "symbol"));
+				Assert.DoesNotContain("_premiumTierOfferDisplay", host.Screen());
+			}
+		}
+
 		[Fact]
 		public void AnHonorHallPurchaseTakesItsHonorAndBuyingAgainWithTooLittleHonorLeftIsRefused()
 		{

@@ -26,8 +26,11 @@ namespace Stubs.Server.Handlers
 			var grids = (JsonArray)(JsonData.Arr(layout, "grids") ?? new JsonArray()).DeepClone();
 			foreach (var grid in grids)
 			{
-				Obtained(request, JsonData.Obj((JsonObject)grid, "primary_content"));
-				Obtained(request, JsonData.Obj((JsonObject)grid, "secondary_content"));
+				foreach (var key in new[] { "primary_content", "secondary_content" })
+				{
+					Obtained(request, JsonData.Obj((JsonObject)grid, key));
+					StoreArea.PurchasesLeft(request.Player, JsonData.Obj((JsonObject)grid, key));
+				}
 			}
 			return new Actions()
 				.Ephemeral("symbol", symbol)

@@ -93,7 +93,34 @@ namespace Stubs.Server.Handlers
 			{
 				rewards = new JsonArray(JsonData.Obj(offer, "game_item").DeepClone());
 			}
-			return Buy(request, offerSymbol, JsonData.Obj(offer, "cost"), rewards);
+			var shown = (JsonObject)content.DeepClone();
+			PurchasesLeft(request.Player, shown);
+			if (JsonData.Int(offer, "purchase_limit") > 0 && JsonData.Int(JsonData.Obj(shown, "offer"), "purchase_avail") <= 0)
+			{
+				return Reply.Error(400, "symbol", "'" + offerSymbol + "' is sold out.");
+			}
+			var reply = Buy(request, offerSymbol, JsonData.Obj(offer, "cost"), rewards);
+			if (reply.Status == 200)
+			{
+				var bought = request.Player.Store.Find("offer_purchase", p => JsonData.Str(p, "symbol") == offerSymbol)
+					?? request.Player.Store.Put("offer_purchase", JsonData.Object("symbol", offerSymbol, "count", 0));
+				bought["count"] = JsonData.Int(bought, "count") + 1;
+			}
+			return reply;
+		}
+
+		// An offer with a purchase limit shows how many of it the player may still buy (purchase_avail).
+		public static void PurchasesLeft(PlayerState player, JsonObject content)
+		{
+			var offer = JsonData.Obj(content, "offer");
+			int limit = JsonData.Int(offer, "purchase_limit");
+			if (limit <= 0)
+			{
+				return;
+			}
+			var symbol = JsonData.Str(content, "symbol");
+			var bought = player.Store.Find("offer_purchase", p => JsonData.Str(p, "symbol") == symbol);
+			offer["purchase_avail"] = Math.Max(0, limit - JsonData.Int(bought, "count"));
 		}
 
 		// symbol: the hash_key of a content's game item; the content's cost buys it.
@@ -530,8 +557,37 @@ namespace Stubs.Server.Handlers
 						break;
 					}
 				}
+				Deliver(request, player, holdings, JsonData.Str(transaction, "listing"));
 			}
 			return Reply.Json(JsonData.Object("success", true));
+		}
+
+		// What a paid listing brings besides its bundle: the adaptive offer's items (one purchase fewer left), a platform
+		// listing's entitlements (claimed).
+		static void Deliver(Request request, PlayerState player, Holdings holdings, string listing)
+		{
+			var adaptive = JsonData.Obj(player.Player, "adaptive_offer");
+			if (adaptive != null && JsonData.Str(adaptive, "symbol") == listing)
+			{
+				holdings.GiveAll(JsonData.Arr(adaptive, "items"));
+				adaptive["purchases_remaining"] = Math.Max(0, JsonData.Int(adaptive, "purchases_remaining") - 1);
+			}
+			foreach (var store in request.Server.World.All("commerce_store"))
+			{
+				foreach (var node in JsonData.Arr(store, "listings") ?? new JsonArray())
+				{
+					if (JsonData.Str(node as JsonObject, "symbol") != listing)
+					{
+						continue;
+					}
+					var entitlements = JsonData.Obj(player.Player, "entitlements");
+					foreach (var obtain in JsonData.Arr(JsonData.Obj((JsonObject)node, "offer"), "obtain") ?? new JsonArray())
+					{
+						JsonData.Arr(entitlements, "claimed").Add(JsonData.Object("symbol", JsonData.Str((JsonObject)obtain, "ent"),
+							"specialization", JsonData.Str((JsonObject)obtain, "spec"), "state", "claimed"));
+					}
+				}
+			}
 		}
 
 		// Steam: an order is started but never confirmed as paid (unless a test paid it).

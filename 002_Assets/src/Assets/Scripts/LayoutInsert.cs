@@ -60,6 +60,12 @@ public class LayoutInsert : MonoBehaviour
 			return;
 		}
 		int request = ++_request;
+		// the adaptive offer's layout is made from the offer the Account holds
+		if (_layoutName == "adaptive_offer" && Account.Instance.adaptiveOffer != null)
+		{
+			Show(AdaptiveOffer.GenerateStoreLayout());
+			return;
+		}
 		CommerceMessages.GetStoreLayout(_layoutName, response =>
 		{
 			if (request == _request)
@@ -73,6 +79,20 @@ public class LayoutInsert : MonoBehaviour
 	{
 		StoreLayout layout = new StoreLayout();
 		response.DeserializeInto(layout);
+		Show(layout);
+		if (_onRestock != null)
+		{
+			Restock restock = new Restock();
+			response.DeserializeInto(restock);
+			if (restock.refresh_cost != null)
+			{
+				_onRestock(restock.refresh_cost, restock.refresh_in);
+			}
+		}
+	}
+
+	void Show(StoreLayout layout)
+	{
 		Clear();
 		for (int i = 0; i < layout.grids.Count; i++)
 		{
@@ -89,15 +109,6 @@ public class LayoutInsert : MonoBehaviour
 			_items.Add(item);
 		}
 		Root.sizeDelta = new Vector2(_items.Count * (CellSize().x + _gutterSize), Root.sizeDelta.y);
-		if (_onRestock != null)
-		{
-			Restock restock = new Restock();
-			response.DeserializeInto(restock);
-			if (restock.refresh_cost != null)
-			{
-				_onRestock(restock.refresh_cost, restock.refresh_in);
-			}
-		}
 	}
 
 	// A grid names the prefab that shows it by its format; a grid without a known format takes the first prefab.
