@@ -57,6 +57,9 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "disputePointsGroup", "disputePoints");
 			// the store: ten reward slots of a purchase's results; the anti-macro question's three crew to choose from
 			SceneTable.ListLength(typeof(PurchaseResultsPanel), "rewardList", 10);
+			SceneTable.ListLength(typeof(PurchaseResultsPanel), "crewChoices", 3);
+			SceneTable.ListLength(typeof(PurchaseResultsPanel), "uiSounds", 1);
+			SceneTable.Under(typeof(PurchaseResultsPanel), "pickThreeCanvas", "crewChoices");
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerSprites", 3);
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerButtons", 3);
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerReactions", 3);

@@ -44,6 +44,33 @@ namespace Game.Tests
 			}
 		}
 
+		// A pack holds three crew to choose from: the one chosen joins the crew.
+		[Fact]
+		public void APackBoughtForDilithiumGivesTheOneOfItsThreeCrewThatIsChosen()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnShop"));
+				Assert.Null(host.Click("pack_primary(Clone)/primary_button"));
+				host.Wait(5);
+				string choice = host.Screen();
+				Assert.Contains("crewName \"Worf\"", choice);
+				Assert.Contains("crewName \"Kira\"", choice);
+				Assert.Single(JsonData.Arr(Game(host).Character, "open_packs"));
+
+				Assert.Null(host.Click("pickThreeCanvas/selectionBtn#2"));
+				host.Wait(5);
+
+				string screen = host.Screen();
+				Assert.Contains("rewardName \"Odo\"", screen);
+				Assert.DoesNotContain("pickThreeCanvas", screen);
+				Assert.Equal(60, Wallet(host, "premium_purchasable"));
+				Assert.Empty(JsonData.Arr(Game(host).Character, "open_packs"));
+				Assert.NotNull(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "odo_crew"));
+				Assert.Null(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "kira_crew"));
+			}
+		}
+
 		// The HUD's special offer, for dilithium, sells as many as its purchase limit.
 		[Fact]
 		public void TheHudsSpecialOfferIsBoughtForDilithiumUpToItsLimit()

@@ -180,6 +180,7 @@ namespace Stubs.Server.Handlers
 					id = Math.Max(id, JsonData.Long(pack as JsonObject, "id") + 1);
 				}
 				packs.Add(JsonData.Object("id", id, "bundle", JsonData.Str(reward, "symbol"), "choices", JsonData.Arr(reward, "choices")));
+				holdings.CharacterChanged("open_packs");
 				var loot = (JsonObject)reward.DeepClone();
 				loot.Remove("choices");
 				loot["instance"] = JsonData.Object("bucket", "open_packs", "id", id);

@@ -221,11 +221,24 @@ namespace UnityEngine.SceneManagement
 					{
 						item.transform.SetParent(container.transform, false);
 					}
-					// a list field named: each of its objects
-					var list = Array.IndexOf(entry.Value, f.Name, 1) > 0 ? f.GetValue(owner) as Component[] : null;
-					foreach (var element in list ?? new Component[0])
+					// a list field named: each of its objects (of a serializable class: each of theirs)
+					var list = Array.IndexOf(entry.Value, f.Name, 1) > 0 ? f.GetValue(owner) as Array : null;
+					foreach (var element in list ?? new object[0])
 					{
-						element.transform.SetParent(container.transform, false);
+						var own = element as Component;
+						if (own != null)
+						{
+							own.transform.SetParent(container.transform, false);
+							continue;
+						}
+						foreach (var part in element == null ? new System.Reflection.FieldInfo[0] : element.GetType().GetFields(Fields))
+						{
+							var partObject = ObjectOf(element, part);
+							if (partObject != null && !container.transform.IsChildOf(partObject.transform))
+							{
+								partObject.transform.SetParent(container.transform, false);
+							}
+						}
 					}
 				}
 			}
