@@ -17,6 +17,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheMenusHelpCenterButtonOpensTheHelpCenter()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnMenu"));
+				Assert.Null(host.Click("MenuPanel/helpCenterButton"));
+				Assert.Contains("https://helpcenter.example/hc/en-us", UnityEngine.EngineLoop.openedUrls);
+			}
+		}
+
+		[Fact]
 		public void ALaunchMessageIsShownBeforeSignIn()
 		{
 			using (var data = new ServerDataCopy())
@@ -123,6 +134,7 @@ namespace Game.Tests
 
 				// the restart gives the same game as a first start, its panels loading as they did
 				Assert.Null(host.Click("playBtn"));
+				Assert.Null(host.Click("MOTDPanel/closeButton"));
 				Assert.Null(host.Click("SpecialOfferPanel/storeCloseButton"));
 				Assert.Equal(Badges(firstStart), Badges(host.Screen()));
 				Assert.Null(host.Click("HUD/btnCrew"));

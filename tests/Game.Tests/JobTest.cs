@@ -36,8 +36,9 @@ namespace Game.Tests
 			var host = new Host();
 			host.Start(0, data == null ? null : data.Folder);
 			Assert.Null(host.Click("playBtn"));
-			// the adaptive offer pops up once on the HUD: closed
-			host.Click("SpecialOfferPanel/storeCloseButton");
+			// the message of the day greets the captain, then the adaptive offer pops up: both closed
+			Assert.Null(host.Click("MOTDPanel/closeButton"));
+			Assert.Null(host.Click("SpecialOfferPanel/storeCloseButton"));
 			return host;
 		}
 	}

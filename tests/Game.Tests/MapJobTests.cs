@@ -110,12 +110,25 @@ namespace Game.Tests
 				Assert.Contains("actionTxt \"Cooling down\"", screen);
 				Assert.Equal(25500, JsonData.Long(Game(host).Player, "money"));
 				Assert.True(JsonData.IsTimer(JsonData.Obj(Game(host).Character, "seconds_to_scan_cooldown")));
+				double readyAt = host.Server.Clock.Seconds + JsonData.SecondsLeft(Game(host).Character, "seconds_to_scan_cooldown", host.Server.Clock);
 
 				// while it cools down, a watched video scans once more
 				Assert.Null(host.Click("ConfirmationScanningPopupPanel/videoBtn"));
 				host.Wait(VideoAdProvider.AdSeconds + 2);
 				Assert.Contains("txtAmount \"250\"", host.Screen());
 				Assert.Equal(25750, JsonData.Long(Game(host).Player, "money"));
+
+				// the game says in play when the scanners are ready again
+				Assert.Null(host.Click("ConfirmationScanningPopupPanel/confirmBtn"));
+				host.Wait((float)(readyAt - host.Server.Clock.Seconds) - 5);
+				string ready = host.Screen();
+				for (int i = 0; i < 10 && !ready.Contains("NotificationPopupPanel"); i++)
+				{
+					host.Wait(1);
+					ready = host.Screen();
+				}
+				Assert.Contains("NotificationPopupPanel [panel PopupInner]", ready);
+				Assert.Contains("titleTxt \"Your scanners are ready.\"", ready);
 			}
 		}
 

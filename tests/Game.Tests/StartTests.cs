@@ -17,7 +17,15 @@ namespace Game.Tests
 				Assert.Contains("playBtn [button]", signIn);
 
 				Assert.Null(host.Click("playBtn"));
-				// the adaptive offer, for real money, pops up once on the way in
+				// the message of the day greets the captain on the way in, with its news
+				string motd = host.Screen();
+				Assert.Contains("MOTDPanel [panel Popup]", motd);
+				Assert.Contains("titleTxt \"Welcome back, Captain\"", motd);
+				Assert.Contains("subjectTxt \"The Season of the Borg has begun\"", motd);
+				Assert.Null(host.Click("additionalPrefab(Clone)[Read more]/actionButton"));
+				Assert.Contains("https://news.example/season-of-the-borg", UnityEngine.EngineLoop.openedUrls);
+				Assert.Null(host.Click("MOTDPanel/closeButton"));
+				// then the adaptive offer, for real money, pops up once
 				string offer = host.Screen();
 				Assert.Contains("SpecialOfferPanel [panel Store]", offer);
 				Assert.Contains("title_text \"Starter Pack\"", offer);
@@ -45,6 +53,7 @@ namespace Game.Tests
 			{
 				host.Start();
 				host.Click("playBtn");
+				host.Click("MOTDPanel/closeButton");
 				host.Click("SpecialOfferPanel/storeCloseButton");
 				host.Click("HUD/btnTutorialMenu");
 				Assert.Null(host.Type("SwitchAccountPanel(Clone)/emailField", "captain@example.com"));

@@ -80,6 +80,7 @@ namespace Game.Tests
 				{
 					host.Start();
 					host.Wait(15);
+					Assert.Null(host.Click("MOTDPanel/closeButton"));
 					Assert.Null(host.Click("SpecialOfferPanel/storeCloseButton"));
 
 					string screen = host.Screen();

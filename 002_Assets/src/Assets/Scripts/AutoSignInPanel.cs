@@ -95,5 +95,10 @@ public class AutoSignInPanel : UIPanel
 		TutorialStateMachineManager.Instance.FireEvent(new Dictionary<string, string> { { "event", "GameStarted" } });
 		Close();
 		SceneManager.LoadSceneAsync("Navigation");
+		// the message of the day greets the captain on the way in
+		if (!Account.Instance.motd.IsEmpty)
+		{
+			UIMgr.Instance.GotoPanel(typeof(MOTDPanel));
+		}
 	}
 }

@@ -20,6 +20,8 @@ public class MOTDPanel : UIPanel
 	protected override void OnEnter()
 	{
 		base.OnEnter();
+		// the world waits while the message is read
+		BlockWorld = true;
 		closeButton.onClick.AddListener(Close);
 		linkButton.onClick.AddListener(OpenLink);
 		Show(Account.Instance.motd);
@@ -28,6 +30,7 @@ public class MOTDPanel : UIPanel
 	protected override void OnExit()
 	{
 		base.OnExit();
+		BlockWorld = false;
 		closeButton.onClick.RemoveListener(Close);
 		linkButton.onClick.RemoveListener(OpenLink);
 	}
