@@ -34,6 +34,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnActivitysButtonGoesWhereItIsDone()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Null(host.Click("basic(Clone)[Complete 3 missions.]/actionBtn"));
+				host.Wait(2);
+
+				string screen = host.Screen();
+				Assert.Contains("SectorMapUIPanel [panel GalaxyMap]", screen);
+				Assert.Contains("infoTxt \"Unnatural Selection\"", screen);
+				Assert.DoesNotContain("ActivitiesPanel", screen);
+			}
+		}
+
+		[Fact]
 		public void AClaimGoesOnWhenThePanelIsClosedDuringIt()
 		{
 			using (var host = Started())
