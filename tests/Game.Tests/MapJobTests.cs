@@ -18,7 +18,7 @@ namespace Game.Tests
 		}
 
 		// The map opens (its fade-in takes half a second), a place on a star is clicked, the travel is confirmed.
-		static void TravelFromTheMap(Host host, string placeRing)
+		internal static void TravelFromTheMap(Host host, string placeRing)
 		{
 			Assert.Null(host.Click("HUD/btnSectorMap"));
 			host.Wait(2f);

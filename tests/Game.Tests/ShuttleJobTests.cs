@@ -42,6 +42,30 @@ namespace Game.Tests
 				Assert.Contains("dilithiumTxt \"75\"", screen);
 				Assert.Equal(4, JsonData.Int(ItemOf(host, 201), "quantity"));
 				Assert.Equal(0, JsonData.Int(Game(host).Store.Get("crew", 3), "active_status"));
+				// during the shuttle event: its victory points, and the faction's reputation
+				Assert.Contains("rewardName \"Victory Points\"", screen);
+				Assert.Equal(220, JsonData.Long(Game(host).Store.Get("event", 1), "victory_points"));
+				Assert.Equal(220, global::Account.Instance.character.events[0].victory_points);
+				Assert.Equal(1225, JsonData.Long(Game(host).Store.Get("faction", 1), "reputation"));
+			}
+		}
+
+		// The bays all busy, a shuttle bay is bought for its dilithium, and the next one costs more.
+		[Fact]
+		public void AShuttleBayIsBoughtForDilithiumAndTheNextCostsMore()
+		{
+			using (var host = InTheShuttleBay())
+			{
+				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Escort Duty]/actionButton"));
+				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
+				Assert.Contains("initialTxt \"Shuttle bay purchase prompt\\n\\nSpend 100 Dilithium?\"", host.Screen());
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				host.Wait(1);
+
+				Assert.Contains("shuttleCountText \"2/3\"", host.Screen());
+				Assert.Equal(20, JsonData.Long(Game(host).Player, "premium_purchasable"));
+				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
+				Assert.Contains("Spend 200 Dilithium?", host.Screen());
 			}
 		}
 
@@ -102,6 +126,31 @@ namespace Game.Tests
 				Assert.Contains("PurchaseResultsPanel [panel", screen);
 				Assert.Contains("honorTxt \"700\"", screen);
 				Assert.Equal(1, JsonData.Int(ItemOf(host, 701), "quantity"));
+			}
+		}
+
+		// Each faction's store is its own (its shop_layout), with a paid refresh before it restocks by itself.
+		[Fact]
+		public void TheFactionStoreIsThatOfTheFactionAtHomeWhereThePlayerIsAndOffersAPaidRefresh()
+		{
+			using (var host = Started())
+			{
+				Assert.Null(host.Click("factionStoreBtn/factionShopBtn"));
+				host.Wait(1);
+				Assert.Contains("refreshTimerTxt \"23h 59m\"", host.Screen());
+				Assert.Null(host.Click("FactionStorePanel/refreshButton"));
+				Assert.Contains("Spend 10 Dilithium?", host.Screen());
+				Assert.Null(host.Click("PurchasePopupPanel/cancelBtn"));
+				Assert.Null(host.Click("FactionStorePanel/storeCloseButton"));
+
+				MapJobTests.TravelFromTheMap(host, "Qo'noS/mapPlaces2/ring");
+				host.Wait(20);
+				Assert.Null(host.Click("factionStoreBtn/factionShopBtn"));
+				host.Wait(1);
+				string screen = host.Screen();
+				Assert.Contains("headerText \"Klingon Empire Faction store\"", screen);
+				Assert.Contains("rewardName \"Klingon Empire Transmission\"", screen);
+				Assert.DoesNotContain("Federation Transmission", screen);
 			}
 		}
 

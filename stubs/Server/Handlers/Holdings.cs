@@ -14,6 +14,8 @@ namespace Stubs.Server.Handlers
 		public const int CrewReward = 1;
 		public const int ItemReward = 2;
 		public const int CurrencyReward = 3;
+		public const int FactionReward = 4;
+		public const int VictoryPointsReward = 11;
 
 		// the Account's currencies; pvp tickets ({current}) and chronitons ("energy") are the Character's
 		static readonly string[] sWallet = { "money", "premium_earnable", "premium_purchasable", "honor", "shuttle_rental_tokens" };
@@ -32,6 +34,7 @@ namespace Stubs.Server.Handlers
 		readonly List<JsonObject> _crew = new List<JsonObject>();
 		readonly List<long> _goneCrew = new List<long>();
 		readonly List<JsonObject> _ships = new List<JsonObject>();
+		readonly List<JsonObject> _factions = new List<JsonObject>();
 		readonly JsonArray _loot = new JsonArray();
 		readonly JsonArray _levelLoot = new JsonArray();
 		long _characterXp;
@@ -302,7 +305,8 @@ namespace Stubs.Server.Handlers
 		}
 
 		// A reward (its quantity times factor) added to the holdings, and to the loot as the reply shows it: a currency
-		// (by symbol, else by its id as the Currency number), an item (id = archetype id) or a new crew member.
+		// (by symbol, else by its id as the Currency number), an item (id = archetype id), a new crew member or a
+		// faction's reputation (faction_id).
 		public void Give(JsonObject reward, int factor = 1)
 		{
 			if (reward == null)
@@ -327,6 +331,18 @@ namespace Stubs.Server.Handlers
 			{
 				var crew = NewCrew(reward);
 				given["instance"] = JsonData.Object("bucket", "crew", "id", JsonData.Long(crew, "id"));
+			}
+			else if (type == FactionReward)
+			{
+				var faction = Store.Get("faction", JsonData.Long(reward, "faction_id"));
+				if (faction != null)
+				{
+					faction["reputation"] = JsonData.Long(faction, "reputation") + quantity;
+					if (!_factions.Contains(faction))
+					{
+						_factions.Add(faction);
+					}
+				}
 			}
 			_loot.Add(given);
 		}
@@ -515,6 +531,10 @@ namespace Stubs.Server.Handlers
 			foreach (var ship in _ships)
 			{
 				actions.Update("ship", ship);
+			}
+			foreach (var faction in _factions)
+			{
+				actions.Update("faction", JsonData.Object("id", JsonData.Long(faction, "id"), "reputation", JsonData.Long(faction, "reputation")));
 			}
 			if (_goneItems.Count > 0 || _goneCrew.Count > 0)
 			{

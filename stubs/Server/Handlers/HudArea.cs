@@ -14,11 +14,11 @@ namespace Stubs.Server.Handlers
 			server.Router.Game("GET", "mailbox/fleet_invite_count", FleetInviteCount);
 		}
 
-		// eph symbol, grids: the world's store_layout of that symbol.
+		// eph symbol, grids (refresh_cost, refresh_in): the world's store_layout of that symbol.
 		static Reply StoreLayout(Request request)
 		{
 			var symbol = request.Get("layout");
-			var layout = request.Server.World.Find("store_layout", l => JsonData.Str(l, "symbol") == symbol);
+			var layout = StoreArea.Layout(request, symbol);
 			if (layout == null)
 			{
 				return Reply.Message(404, "There is no store layout '" + symbol + "'.");
@@ -32,10 +32,13 @@ namespace Stubs.Server.Handlers
 					StoreArea.PurchasesLeft(request.Player, JsonData.Obj((JsonObject)grid, key));
 				}
 			}
-			return new Actions()
-				.Ephemeral("symbol", symbol)
-				.Ephemeral("grids", grids)
-				.Reply();
+			var actions = new Actions().Ephemeral("symbol", symbol).Ephemeral("grids", grids);
+			// a store that restocks: what restocking now costs, and when it restocks by itself
+			if (layout.ContainsKey("refresh_cost"))
+			{
+				actions.Ephemeral("refresh_cost", layout["refresh_cost"]).Ephemeral("refresh_in", layout["refresh_in"]);
+			}
+			return actions.Reply();
 		}
 
 		// A currency bundle's content names the dilithium its bundle (the config's currency_bundles) obtains: its title

@@ -178,17 +178,42 @@ namespace Stubs.Server.Handlers
 					CrewDuty.Free(actions, member);
 				}
 			}
-			if (success)
+			var gameEvent = success ? RunningShuttleEvent(request) : null;
+			foreach (var node in success ? JsonData.Arr(shuttle, "rewards") ?? new JsonArray() : new JsonArray())
 			{
-				holdings.GiveAll(JsonData.Arr(shuttle, "rewards"));
+				var reward = (JsonObject)node;
+				if (JsonData.Int(reward, "type") != Holdings.VictoryPointsReward)
+				{
+					holdings.Give(reward);
+				}
+				else if (gameEvent != null)
+				{
+					// victory points count while the shuttle event runs
+					gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + JsonData.Long(reward, "quantity");
+					EventsArea.UpdateThresholds(gameEvent);
+					holdings.Loot.Add(reward.DeepClone());
+				}
 			}
 			Reopen(request, shuttle);
 			holdings.AddTo(actions);
+			if (gameEvent != null)
+			{
+				actions.Update("event", JsonData.Object("id", JsonData.Long(gameEvent, "id"), "victory_points", JsonData.Long(gameEvent, "victory_points"),
+					"last_threshold_points", gameEvent["last_threshold_points"], "next_threshold_points", gameEvent["next_threshold_points"],
+					"unclaimed_threshold_rewards", gameEvent["unclaimed_threshold_rewards"], "next_threshold_rewards", gameEvent["next_threshold_rewards"]));
+			}
 			ShuttleUpdates(actions, adventure, shuttle);
 			holdings.AddLoot(actions);
 			var message = success ? "The away team of " + JsonData.Str(shuttle, "name") + " succeeded." : "The away team of " + JsonData.Str(shuttle, "name") + " failed.";
 			actions.Ephemeral("shuttle_results", JsonData.Object("success", success, "message", message, "crew", crewIds.DeepClone()));
 			return actions.Reply();
+		}
+
+		// The player's shuttle event under way (content_type shuttles), if any.
+		static JsonObject RunningShuttleEvent(Request request)
+		{
+			return request.Player.Store.Find("event", e => JsonData.Str(JsonData.Obj(e, "content"), "content_type") == "shuttles"
+				&& JsonData.SecondsLeft(e, "seconds_to_start", request.Clock) <= 0 && JsonData.SecondsLeft(e, "seconds_to_end", request.Clock) > 0);
 		}
 
 		// The shuttle is open for its next mission, a day from now.
@@ -297,12 +322,32 @@ namespace Stubs.Server.Handlers
 				return Reply.NotEnoughCurrency();
 			}
 			character["shuttle_bays"] = JsonData.Int(character, "shuttle_bays") + 1;
+			// the next bay costs what the config's schedule asks for it; none listed: no more bays
+			var next = NextBayCost(request.Server, JsonData.Int(character, "shuttle_bays") + 1);
+			if (next != null)
+			{
+				character["next_shuttle_bay_cost"] = next.DeepClone();
+			}
+			character["can_purchase_shuttle_bay"] = next != null;
 			var actions = holdings.AddTo(new Actions());
 			actions.Update("character", JsonData.Object("id", JsonData.Long(character, "id"),
 				"shuttle_bays", JsonData.Int(character, "shuttle_bays"),
 				"next_shuttle_bay_cost", JsonData.Obj(character, "next_shuttle_bay_cost"),
 				"can_purchase_shuttle_bay", JsonData.Bool(character, "can_purchase_shuttle_bay")));
 			return actions.Reply();
+		}
+
+		static JsonObject NextBayCost(GameServer server, int bays)
+		{
+			var config = JsonData.Obj(server.World.First("config"), "shuttle_adventures");
+			foreach (var node in JsonData.Arr(config, "shuttle_bay_costs") ?? new JsonArray())
+			{
+				if (JsonData.Int((JsonObject)node, "bays") == bays)
+				{
+					return JsonData.Obj((JsonObject)node, "cost");
+				}
+			}
+			return null;
 		}
 
 		// Uses one faction token (an item): the adventure of that token offers a new open shuttle, like its first one.

@@ -34,13 +34,26 @@ namespace Stubs.Server.Handlers
 			server.Router.Platform("GET", "object/commerce/{dbid}/offers", Offers);
 		}
 
+		// A store layout by its symbol; "faction" is the store of the faction whose home system the player is in (its
+		// shop_layout).
+		public static JsonObject Layout(Request request, string symbol)
+		{
+			if (symbol == "faction")
+			{
+				var system = JsonData.Str(JsonData.Obj(request.Player.Character, "location"), "system");
+				symbol = JsonData.Str(request.Player.Store.Find("faction", f => JsonData.Str(f, "home_system") == system), "shop_layout");
+			}
+			return request.Server.World.Find("store_layout", l => JsonData.Str(l, "symbol") == symbol);
+		}
+
 		// The content of a store layout (that layout's, or any's) that the match picks.
 		static JsonObject FindContent(Request request, Predicate<JsonObject> match)
 		{
 			var layoutName = request.Get("layout");
+			var named = string.IsNullOrEmpty(layoutName) ? null : Layout(request, layoutName);
 			foreach (var layout in request.Server.World.All("store_layout"))
 			{
-				if (!string.IsNullOrEmpty(layoutName) && JsonData.Str(layout, "symbol") != layoutName)
+				if (!string.IsNullOrEmpty(layoutName) && layout != named)
 				{
 					continue;
 				}
