@@ -163,6 +163,8 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("starbaseBtn"));
 				Assert.Null(host.Click("prefab(Clone)[Science Lab]/upgradeBtn"));
+				// the room's timer shows at the game's next second
+				host.Wait(1);
 				string room = host.Screen();
 				// two hours, less the moments the steps took
 				Assert.Matches("upgradeTimerTxt \"(2h 0m|1h 59m)\"", room);
