@@ -144,6 +144,10 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
+			// a dispute's map marker: its button holds the glow a tutorial's highlight shows
+			SceneTable.Sets(typeof(DisputeInfoPrefab), marker => SceneTable.MakeObject("tutorialHighlight", ((DisputeInfoPrefab)marker).button.transform, typeof(TutorialHighlight)));
+			// the tutorial mask's canvas scales to the screen it covers
+			SceneTable.Sets(typeof(TutorialMaskPanel), panel => panel.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>().referenceResolution = new UnityEngine.Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height));
 		}
 
 		// The battle panel's scene: its canvas draws through its own camera (the panel's particle camera, which the

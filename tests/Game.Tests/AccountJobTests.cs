@@ -135,7 +135,8 @@ namespace Game.Tests
 				// the restart gives the same game as a first start, its panels loading as they did
 				Assert.Null(host.Click("playBtn"));
 				Assert.Null(host.Click("MOTDPanel/closeButton"));
-				Assert.Null(host.Click("SpecialOfferPanel/storeCloseButton"));
+				// at this start the captain's log asks to go on with The Cure
+				Assert.Null(host.Click("TravelConfirmationPopup/btnCancel"));
 				Assert.Equal(Badges(firstStart), Badges(host.Screen()));
 				Assert.Null(host.Click("HUD/btnCrew"));
 				Assert.Contains("CrewDetailsPanel [panel", host.Screen());

@@ -141,8 +141,14 @@ namespace Game.Tests
 				Assert.Contains("speakerNameTxt \"Admiral Nechayev\"", second);
 				Assert.Contains("confirmTxt \"On our way.\"", second);
 				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
+				host.Wait(2f);
 
-				Assert.DoesNotContain("MissionResponsePanel", host.Screen());
+				// the episode's tutorial shows the next one on the map
+				string map = host.Screen();
+				Assert.DoesNotContain("MissionResponsePanel", map);
+				Assert.Contains("SectorMapUIPanel [panel GalaxyMap]", map);
+				var marker = UnityEngine.Object.FindObjectOfType<DisputeInfoPrefab>();
+				Assert.True(marker.GetComponentInChildren<TutorialHighlight>().glow.gameObject.activeSelf);
 				var mission = Mission(host, 1);
 				Assert.Equal(2, JsonData.Int(mission, "state"));
 				Assert.Null(mission["current_quest"]);
@@ -303,6 +309,11 @@ namespace Game.Tests
 					Assert.Null(host.Click("DisputeResolutionPopup/continueBtn"));
 					host.Wait(3f);
 					Assert.NotNull(host.Find("Bajor"));
+
+					// the dispute's tutorial then sends the captain on to the Klingons' mission
+					Assert.Contains("characterTxt \"Captain, the Klingon High Council summons you to Qo'noS.\"", host.Screen());
+					Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+					Assert.Contains("txtInfo \"Travel to First City?\"", host.Screen());
 				}
 			}
 		}

@@ -76,6 +76,37 @@ namespace Game.Tests
 			}
 		}
 
+		// A crew member put at a battle station starts the battle stations tutorial: Worf explains, the first battle's
+		// first action is pointed out once ready, and that battle's rewards come without their panel.
+		[Fact]
+		public void TheBattleStationsTutorialPointsOutTheFirstActionOfTheNextBattle()
+		{
+			using (var host = ShipJobTests.AtBattleStart())
+			{
+				Assert.Null(host.Click("battleStations/actionSlots0/button"));
+				Assert.Null(host.Click("crewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+				Assert.Contains("characterNameTxt \"Worf\"", host.Screen());
+				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				Assert.Null(host.Click("battleStations/crewPanel/closeBtn"));
+				Assert.Null(host.Click("opponentItem/btn/button"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(3);
+
+				string ready = host.Screen();
+				Assert.Contains("tooltipTxt \"Your first action is ready: fire it!\"", ready);
+				Assert.Contains("TutorialMaskPanel [panel TutorialMask]", ready);
+				Assert.Null(host.Click("ShipBattlePanel/actionButtons0"));
+				host.Wait(1);
+				Assert.DoesNotContain("TutorialMaskPanel", host.Screen());
+
+				host.Wait(40);
+				Assert.DoesNotContain("RewardsPanel", host.Screen());
+				Assert.Equal(25300, JsonData.Long(Game(host).Player, "money"));
+				var progress = Game(host).Character["tutorials"].AsArray();
+				Assert.Contains(progress, p => JsonData.Str((System.Text.Json.Nodes.JsonObject)p, "symbol") == "battle_stations" && JsonData.Str((System.Text.Json.Nodes.JsonObject)p, "state") == "completed");
+			}
+		}
+
 		[Fact]
 		public void TooFewChronitonsForTheBattleAreBoughtWithDilithiumAtTheExchangesPrice()
 		{

@@ -68,6 +68,12 @@ namespace Game.Tests
 				Assert.Empty(JsonData.Arr(Game(host).Character, "open_packs"));
 				Assert.NotNull(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "odo_crew"));
 				Assert.Null(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "kira_crew"));
+
+				// the new officer's tutorial: Odo introduces himself and shows the store's special offer
+				Assert.Contains("characterNameTxt \"Odo\"", screen);
+				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				host.Wait(2);
+				Assert.Contains("title_text \"Captain's Kit\"", host.Screen());
 			}
 		}
 

@@ -48,6 +48,31 @@ namespace Game.Tests
 			}
 		}
 
+		// The captain's log enters on the game's start; at the next start the states whose conditions are met (the first
+		// mission done, at ShiKahr, no pack to choose from) catch up, and the state reached reminds of The Cure.
+		[Fact]
+		public void TheCaptainsLogCatchesUpAtTheNextStartAndRemindsOfTheEpisodesQuest()
+		{
+			using (var host = Started())
+			{
+				Assert.Equal("aboard", SavedState(host, "captains_log"));
+
+				GameInit.ForceRestart(true);
+				host.Settle();
+				Assert.Null(host.Click("playBtn"));
+				Assert.Null(host.Click("MOTDPanel/closeButton"));
+
+				// the honor hall not visited yet, the log stops before its state
+				Assert.Equal("packs_chosen", SavedState(host, "captains_log"));
+				string screen = host.Screen();
+				Assert.Contains("TravelConfirmationPopup [panel PopupInner]", screen);
+				Assert.Contains("txtInfo \"Travel to Vulcan Orbit?\"", screen);
+				Assert.Null(host.Click("TravelConfirmationPopup/btnEngage"));
+				host.Wait(10);
+				Assert.Contains("titleTxt \"The Cure\"", host.Screen());
+			}
+		}
+
 		[Fact]
 		public void ResettingTheGameSignsInAsANewGuestAndAsksForARestart()
 		{
