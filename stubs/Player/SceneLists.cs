@@ -58,8 +58,18 @@ namespace Stubs.Player
 					item.transform.SetParent(gather.factionItemsGroup.transform, false);
 				}
 			});
+			// a narrative quest's screen offers up to three answers
+			SceneTable.ListLength(typeof(MissionResponsePanel.UIElements), "optionButtons", 3);
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "optionBtnGroup", "optionButtons");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "confirmBtnGroup", "confirmBtn", "cancelBtn");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "continueGroup", "panelBtn");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "rewardGroup", "rewardScroller");
+			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "disputePointsGroup", "disputePoints");
 			// the store: ten reward slots of a purchase's results; the anti-macro question's three crew to choose from
 			SceneTable.ListLength(typeof(PurchaseResultsPanel), "rewardList", 10);
+			SceneTable.ListLength(typeof(PurchaseResultsPanel), "crewChoices", 3);
+			SceneTable.ListLength(typeof(PurchaseResultsPanel), "uiSounds", 1);
+			SceneTable.Under(typeof(PurchaseResultsPanel), "pickThreeCanvas", "crewChoices");
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerSprites", 3);
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerButtons", 3);
 			SceneTable.ListLength(typeof(AntiMacroPopup), "answerReactions", 3);
@@ -164,6 +174,10 @@ namespace Stubs.Player
 				row.transform.SetParent(item.transform, false);
 				((ShipPreviewItem)item).antimatterStatTxt.transform.SetParent(row.transform, false);
 			});
+			// a dispute's map marker: its button holds the glow a tutorial's highlight shows
+			SceneTable.Sets(typeof(DisputeInfoPrefab), marker => SceneTable.MakeObject("tutorialHighlight", ((DisputeInfoPrefab)marker).button.transform, typeof(TutorialHighlight)));
+			// the tutorial mask's canvas scales to the screen it covers
+			SceneTable.Sets(typeof(TutorialMaskPanel), panel => panel.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>().referenceResolution = new UnityEngine.Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height));
 		}
 
 		// The events hub's modules: the squadron's shared crew, the featured crew, the event's store, the expedition's

@@ -163,7 +163,7 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("starbaseBtn"));
 				Assert.Null(host.Click("prefab(Clone)[Science Lab]/upgradeBtn"));
-				// the room's timer shows from the panel's next tick of the second
+				// the room's timer shows at the game's next second
 				host.Wait(1);
 				string room = host.Screen();
 				// two hours, less the moments the steps took

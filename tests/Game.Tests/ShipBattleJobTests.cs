@@ -46,6 +46,67 @@ namespace Game.Tests
 			}
 		}
 
+		// Tomalak's warbird outguns the Enterprise-D at Elite: the battle is lost, nothing is won, and the result leads
+		// to the ships in the store.
+		[Fact]
+		public void AnEliteBattleAgainstAStrongerShipIsLostAndItsResultLeadsToTheStore()
+		{
+			using (var host = ShipJobTests.AtBattleStart())
+			{
+				Assert.Null(host.Click("ShipBattleStartPanel/nextLevelBtn"));
+				Assert.Contains("difficultyTitle \"Elite\"", host.Screen());
+				Assert.Null(host.Click("opponentItem/btn/button"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(60);
+
+				string screen = host.Screen();
+				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
+				Assert.Contains("failBtnTitle \"Improve ship\"", screen);
+				Assert.DoesNotContain("successTxt", screen);
+				var game = Game(host);
+				Assert.Null(game.Store.Get("ship_battle", 1));
+				Assert.Equal(25000, JsonData.Long(game.Player, "money"));
+				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
+				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[1];
+				Assert.Equal(0, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
+
+				Assert.Null(host.Click("RewardsPanel/failShipShopBtn"));
+				host.Wait(2);
+				Assert.Contains("StoreFront", host.Screen());
+			}
+		}
+
+		// A crew member put at a battle station starts the battle stations tutorial: Worf explains, the first battle's
+		// first action is pointed out once ready, and that battle's rewards come without their panel.
+		[Fact]
+		public void TheBattleStationsTutorialPointsOutTheFirstActionOfTheNextBattle()
+		{
+			using (var host = ShipJobTests.AtBattleStart())
+			{
+				Assert.Null(host.Click("battleStations/actionSlots0/button"));
+				Assert.Null(host.Click("crewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+				Assert.Contains("characterNameTxt \"Worf\"", host.Screen());
+				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				Assert.Null(host.Click("battleStations/crewPanel/closeBtn"));
+				Assert.Null(host.Click("opponentItem/btn/button"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(3);
+
+				string ready = host.Screen();
+				Assert.Contains("tooltipTxt \"Your first action is ready: fire it!\"", ready);
+				Assert.Contains("TutorialMaskPanel [panel TutorialMask]", ready);
+				Assert.Null(host.Click("ShipBattlePanel/actionButtons0"));
+				host.Wait(1);
+				Assert.DoesNotContain("TutorialMaskPanel", host.Screen());
+
+				host.Wait(40);
+				Assert.DoesNotContain("RewardsPanel", host.Screen());
+				Assert.Equal(25300, JsonData.Long(Game(host).Player, "money"));
+				var progress = Game(host).Character["tutorials"].AsArray();
+				Assert.Contains(progress, p => JsonData.Str((System.Text.Json.Nodes.JsonObject)p, "symbol") == "battle_stations" && JsonData.Str((System.Text.Json.Nodes.JsonObject)p, "state") == "completed");
+			}
+		}
+
 		[Fact]
 		public void TooFewChronitonsForTheBattleAreBoughtWithDilithiumAtTheExchangesPrice()
 		{

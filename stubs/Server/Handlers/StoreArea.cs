@@ -34,13 +34,26 @@ namespace Stubs.Server.Handlers
 			server.Router.Platform("GET", "object/commerce/{dbid}/offers", Offers);
 		}
 
+		// A store layout by its symbol; "faction" is the store of the faction whose home system the player is in (its
+		// shop_layout).
+		public static JsonObject Layout(Request request, string symbol)
+		{
+			if (symbol == "faction")
+			{
+				var system = JsonData.Str(JsonData.Obj(request.Player.Character, "location"), "system");
+				symbol = JsonData.Str(request.Player.Store.Find("faction", f => JsonData.Str(f, "home_system") == system), "shop_layout");
+			}
+			return request.Server.World.Find("store_layout", l => JsonData.Str(l, "symbol") == symbol);
+		}
+
 		// The content of a store layout (that layout's, or any's) that the match picks.
 		static JsonObject FindContent(Request request, Predicate<JsonObject> match)
 		{
 			var layoutName = request.Get("layout");
+			var named = string.IsNullOrEmpty(layoutName) ? null : Layout(request, layoutName);
 			foreach (var layout in request.Server.World.All("store_layout"))
 			{
-				if (!string.IsNullOrEmpty(layoutName) && JsonData.Str(layout, "symbol") != layoutName)
+				if (!string.IsNullOrEmpty(layoutName) && layout != named)
 				{
 					continue;
 				}
@@ -93,7 +106,34 @@ namespace Stubs.Server.Handlers
 			{
 				rewards = new JsonArray(JsonData.Obj(offer, "game_item").DeepClone());
 			}
-			return Buy(request, offerSymbol, JsonData.Obj(offer, "cost"), rewards);
+			var shown = (JsonObject)content.DeepClone();
+			PurchasesLeft(request.Player, shown);
+			if (JsonData.Int(offer, "purchase_limit") > 0 && JsonData.Int(JsonData.Obj(shown, "offer"), "purchase_avail") <= 0)
+			{
+				return Reply.Error(400, "symbol", "'" + offerSymbol + "' is sold out.");
+			}
+			var reply = Buy(request, offerSymbol, JsonData.Obj(offer, "cost"), rewards);
+			if (reply.Status == 200)
+			{
+				var bought = request.Player.Store.Find("offer_purchase", p => JsonData.Str(p, "symbol") == offerSymbol)
+					?? request.Player.Store.Put("offer_purchase", JsonData.Object("symbol", offerSymbol, "count", 0));
+				bought["count"] = JsonData.Int(bought, "count") + 1;
+			}
+			return reply;
+		}
+
+		// An offer with a purchase limit shows how many of it the player may still buy (purchase_avail).
+		public static void PurchasesLeft(PlayerState player, JsonObject content)
+		{
+			var offer = JsonData.Obj(content, "offer");
+			int limit = JsonData.Int(offer, "purchase_limit");
+			if (limit <= 0)
+			{
+				return;
+			}
+			var symbol = JsonData.Str(content, "symbol");
+			var bought = player.Store.Find("offer_purchase", p => JsonData.Str(p, "symbol") == symbol);
+			offer["purchase_avail"] = Math.Max(0, limit - JsonData.Int(bought, "count"));
 		}
 
 		// symbol: the hash_key of a content's game item; the content's cost buys it.
@@ -153,6 +193,7 @@ namespace Stubs.Server.Handlers
 					id = Math.Max(id, JsonData.Long(pack as JsonObject, "id") + 1);
 				}
 				packs.Add(JsonData.Object("id", id, "bundle", JsonData.Str(reward, "symbol"), "choices", JsonData.Arr(reward, "choices")));
+				holdings.CharacterChanged("open_packs");
 				var loot = (JsonObject)reward.DeepClone();
 				loot.Remove("choices");
 				loot["instance"] = JsonData.Object("bucket", "open_packs", "id", id);
@@ -530,8 +571,37 @@ namespace Stubs.Server.Handlers
 						break;
 					}
 				}
+				Deliver(request, player, holdings, JsonData.Str(transaction, "listing"));
 			}
 			return Reply.Json(JsonData.Object("success", true));
+		}
+
+		// What a paid listing brings besides its bundle: the adaptive offer's items (one purchase fewer left), a platform
+		// listing's entitlements (claimed).
+		static void Deliver(Request request, PlayerState player, Holdings holdings, string listing)
+		{
+			var adaptive = JsonData.Obj(player.Player, "adaptive_offer");
+			if (adaptive != null && JsonData.Str(adaptive, "symbol") == listing)
+			{
+				holdings.GiveAll(JsonData.Arr(adaptive, "items"));
+				adaptive["purchases_remaining"] = Math.Max(0, JsonData.Int(adaptive, "purchases_remaining") - 1);
+			}
+			foreach (var store in request.Server.World.All("commerce_store"))
+			{
+				foreach (var node in JsonData.Arr(store, "listings") ?? new JsonArray())
+				{
+					if (JsonData.Str(node as JsonObject, "symbol") != listing)
+					{
+						continue;
+					}
+					var entitlements = JsonData.Obj(player.Player, "entitlements");
+					foreach (var obtain in JsonData.Arr(JsonData.Obj((JsonObject)node, "offer"), "obtain") ?? new JsonArray())
+					{
+						JsonData.Arr(entitlements, "claimed").Add(JsonData.Object("symbol", JsonData.Str((JsonObject)obtain, "ent"),
+							"specialization", JsonData.Str((JsonObject)obtain, "spec"), "state", "claimed"));
+					}
+				}
+			}
 		}
 
 		// Steam: an order is started but never confirmed as paid (unless a test paid it).
