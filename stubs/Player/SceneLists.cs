@@ -81,6 +81,24 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(CrewDetailsPanel), "_baseSkillDisplays", 3);
 			SceneTable.ListLength(typeof(CrewDetailsPanel), "_buffedSkillDisplays", 3);
 			SceneTable.ListLength(typeof(CrewDetailsPanel), "_skillDisplayHolders", 3);
+			SceneTable.Under(typeof(CrewDetailsPanel), "_baseSkillPanel", "_skillDisplayHolders");
+			// each skill's base and buffed displays stand in its holder, which the panel shows and hides
+			SceneTable.Sets(typeof(CrewDetailsPanel), panel =>
+			{
+				var details = (CrewDetailsPanel)panel;
+				for (int i = 0; i < details._skillDisplayHolders.Length; i++)
+				{
+					details._baseSkillDisplays[i].transform.SetParent(details._skillDisplayHolders[i].transform, false);
+					details._buffedSkillDisplays[i].transform.SetParent(details._skillDisplayHolders[i].transform, false);
+				}
+			});
+			// the details' groups hold their texts and buttons, a button its text; the big card's overflow group its texts
+			SceneTable.Under(typeof(CrewDetailsPanel), "infoDetailsGroup", "infoText", "detailsCloseBtn");
+			SceneTable.Under(typeof(CrewDetailsPanel), "actionBtn", "actionBtnText");
+			SceneTable.Under(typeof(CrewDetailsPanel), "unlockCrewGrp", "unlockCrewBtn");
+			SceneTable.Under(typeof(CrewDetailsPanel), "maxObject", "_maxText");
+			SceneTable.Under(typeof(CrewDetailsPanel), "buybackNoneObj", "buybackNoneSprite");
+			SceneTable.Under(typeof(CrewCardXL), "overflowGroup", "overflowText", "overflowTimer", "overflowTraitText");
 			SceneTable.ListLength(typeof(BattleStationsDisplay), "actionSlots", 5);
 			// a battle action's look by the stat it boosts (attack, evasion, accuracy); the battle's music tracks; the
 			// battle panel's action buttons, the player's and the enemy's

@@ -80,6 +80,8 @@ namespace Game.Tests
 		{
 			using (var host = AtCrew("Yar"))
 			{
+				// one skill: the second's holder, shown for Spock before her, is hidden
+				Assert.DoesNotContain("SkillDisplays1", host.Screen());
 				Assert.Null(host.Click("CrewDetailsPanel/xpBtn"));
 				Assert.Null(host.Click("itemsRoot/displayPrefab(Clone)/btn"));
 				host.Wait(1);
