@@ -89,6 +89,8 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("levelTxt \"13\"", screen);
 				Assert.Contains("slider [slider 0.1]", screen);
+				// her cards, the big one and the list's, follow
+				Assert.DoesNotContain("level \"12\"", screen);
 				var yar = Game(host).Store.Get("crew", 702);
 				Assert.Equal(13, JsonData.Int(yar, "level"));
 				Assert.Equal(4400, JsonData.Long(yar, "xp_for_next_level"));

@@ -35,12 +35,32 @@ public class CrewCard : MonoBehaviour
 		get { return _crew; }
 		set
 		{
+			if (_crew != null)
+			{
+				_crew.Changed -= UpdateCrewUI;
+			}
 			_crew = value;
+			if (_crew != null)
+			{
+				_crew.Changed += UpdateCrewUI;
+			}
+			if (traitTxt != null)
+			{
+				traitTxt.text = string.Empty;
+			}
 			UpdateCrewUI();
 			if (OnCrewSet != null)
 			{
 				OnCrewSet();
 			}
+		}
+	}
+
+	private void OnDestroy()
+	{
+		if (_crew != null)
+		{
+			_crew.Changed -= UpdateCrewUI;
 		}
 	}
 
@@ -152,10 +172,6 @@ public class CrewCard : MonoBehaviour
 		if (immortalImg != null)
 		{
 			immortalImg.gameObject.SetActive(_crew != null && _crew.IsImmortal());
-		}
-		if (traitTxt != null)
-		{
-			traitTxt.text = string.Empty;
 		}
 		UpdateMutableCrewUI();
 	}
