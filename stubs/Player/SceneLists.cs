@@ -143,6 +143,8 @@ namespace Stubs.Player
 			SceneTable.StartsHidden(typeof(ItemDisplay), "amountObjBonus");
 			SceneTable.Under(typeof(ItemDisplay), "amountObjBonus", "txtAmountBonus");
 			SceneTable.Under(typeof(ItemDisplay), "amountObj", "txtAmount");
+			// a special reward's amount stands in the group it fades out for a crew member or a ship
+			SceneTable.Under(typeof(SpecialRewardPopup), "amountObj", "txtAmount");
 			// a squadron list row: a group for each kind of row, which the row's kind shows
 			SceneTable.Under(typeof(MemberActivityPrefab), "squadronGrp", "squadNameTxt", "squadScoreTxt", "squadManageBtn");
 			SceneTable.Under(typeof(MemberActivityPrefab), "memberGrp", "avatar", "rankSprite", "memberNameTxt", "memberScoreTxt", "memberRankTxt", "inviteToSquadBtn", "activeObj", "squadLeaderObj");

@@ -50,6 +50,10 @@ namespace Game.Tests
 				Assert.Contains("overflowText \"Buy back Crusher?\"", host.Screen());
 				Assert.Null(host.Click("buybackBtn/button"));
 				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				// the crew member's reward shows no amount, none left from the honor's before it
+				string reward = host.Screen();
+				Assert.Contains("bigText \"Crusher\"", reward);
+				Assert.DoesNotContain("txtAmount", reward);
 				host.Wait(3);
 
 				Assert.Contains("honorTxt \"800\"", host.Screen());
