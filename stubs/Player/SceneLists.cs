@@ -99,6 +99,15 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(CrewDetailsPanel), "maxObject", "_maxText");
 			SceneTable.Under(typeof(CrewDetailsPanel), "buybackNoneObj", "buybackNoneSprite");
 			SceneTable.Under(typeof(CrewCardXL), "overflowGroup", "overflowText", "overflowTimer", "overflowTraitText");
+			// a confirmation's buttons and an item's equip, build and replicate buttons hold their texts; the items that a
+			// confirmation's fuel tank and a reward list clone come from prefab files
+			SceneTable.Under(typeof(ConfirmationPopupPanel.ButtonGroup), "confirmBtn", "confirmTxt");
+			SceneTable.Under(typeof(ConfirmationPopupPanel.ButtonGroup), "cancelBtn", "cancelTxt");
+			SceneTable.Under(typeof(EquipItemPanel), "equipBtn", "equipTxt");
+			SceneTable.Under(typeof(EquipItemPanel), "actionBtn", "actionTxt");
+			SceneTable.Under(typeof(EquipItemPanel), "replicateButton", "replicateTxt");
+			SceneTable.Sets(typeof(ConfirmationPopupPanel), panel => SceneTable.PrefabField(panel, "fuelItemPrefab"));
+			SceneTable.Sets(typeof(RewardScrollView), view => SceneTable.PrefabField(view, "rewardItemPrefab"));
 			SceneTable.ListLength(typeof(BattleStationsDisplay), "actionSlots", 5);
 			// a battle action's look by the stat it boosts (attack, evasion, accuracy); the battle's music tracks; the
 			// battle panel's action buttons, the player's and the enemy's

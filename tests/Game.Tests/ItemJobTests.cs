@@ -52,6 +52,20 @@ namespace Game.Tests
 				Assert.Equal(1, Count(host, 203));
 				Assert.Equal(0, Count(host, 302));
 				Assert.Equal(13, Count(host, 301));
+
+				// equipped, a second PADD lacks its circuit board: the popup's big buttons show none of the built one's
+				// texts, nor the equip panel its hidden button's
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				Assert.Null(host.Click("equipItemPanel/equipBtn"));
+				Assert.Null(host.Click("prefab(Clone)[Picard]/button"));
+				Assert.Null(host.Click("detailCrewCard/eqpSlots2/button"));
+				Assert.Null(host.Click("equipItemPanel/actionBtn"));
+				Assert.Null(host.Click("craftBtn/button"));
+				string missing = host.Screen();
+				Assert.Contains("titleTxt \"Missing components\"", missing);
+				Assert.DoesNotContain("Not now", missing);
+				Assert.DoesNotContain("Understood", missing);
+				Assert.DoesNotContain("fuelItemPrefab", missing);
 			}
 		}
 
