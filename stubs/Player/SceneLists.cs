@@ -174,6 +174,31 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(RewardsPanel), "displayObjects.failureHeader", "failureTxt");
 			SceneTable.Under(typeof(RewardsPanel), "displayObjects.critSuccessGroup", "critSuccessTxt");
 			SceneTable.Under(typeof(PurchasePopupPanel), "watchVideoContainer", "watchVideoBtn");
+			// the rewards panel's other groups hold their parts (a failure's buttons, the difficulty's, the warp buttons, the
+			// story, the level-up's, the arena's, the crew's and each reward list), a button its text
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.failureInfo", "failBtnTitle", "failCrewBtn", "failCrewShopBtn", "failShipShopBtn");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.difficultyInfo", "difficultyUnlockedTxt", "difficultyTxt", "difficultyImg", "jackpotGroup", "difficultyPlayBtn", "difficultyChallengeGroup");
+			SceneTable.Under(typeof(RewardsPanel), "difficultyChallengeGroup", "difficultyStars", "jackpotCompletionTxt");
+			SceneTable.Under(typeof(RewardsPanel), "jackpotGroup", "difficultyJackpotTxt", "difficultyJackpotMaxTxt");
+			SceneTable.Under(typeof(RewardsPanel), "warpButtonsGroup", "warpButtons");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.storyContent", "storyTxt");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.levelUpInfo", "levelUpNumber", "levelUpFeatureUnlockRoot");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.pvpResults", "pvpBigLabel", "pvpSmallLabel", "pvpRankTxt");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.crewRewards", "crewCardRoot");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.characterRewards", "characterRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "characterRewardGroup", "characterRewards");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.itemRewards", "itemRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "itemRewardGroup", "rewardsScroller");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.bonusRewards", "bonusRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "bonusRewardGroup", "bonusrewardsScroller");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.factionWinnerRewards", "factionwinnerRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "factionwinnerRewardGroup", "factionwinScroller");
+			SceneTable.Under(typeof(RewardsPanel), "actionBtn", "actionTxt");
+			SceneTable.Under(typeof(RewardsPanel), "secondaryBtn", "secondaryTxt");
+			SceneTable.Under(typeof(RewardsPanel), "levelActionBtn", "levelActionTxt");
+			SceneTable.Under(typeof(RewardsPanel), "levelSecondaryBtn", "levelSecondaryTxt");
+			SceneTable.Under(typeof(RewardsPanel), "difficultyPlayBtn", "difficultyPlayTxt");
+			SceneTable.Sets(typeof(RewardsPanel), RewardsParts);
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");
@@ -219,6 +244,27 @@ namespace Stubs.Player
 			for (int i = 0; i < kinds.Length; i++)
 			{
 				hub.modules[i] = (EventModule)SceneTable.MakeObject(kinds[i].Name, hub.moduleRoot, kinds[i]).GetComponent(kinds[i]);
+			}
+		}
+
+		// The rewards panel: the arena battle's stats (each side's ship and stat bars) stand in their group; the crew cards,
+		// xp bars and feature unlocks it clones come from prefab files.
+		static void RewardsParts(UnityEngine.Component panel)
+		{
+			var rewards = (RewardsPanel)panel;
+			var stats = rewards.displayObjects.battleStats.transform;
+			foreach (var side in new[] { rewards.playerPVPStats, rewards.enemyPVPStats })
+			{
+				side.shipIcon.transform.SetParent(stats, false);
+				foreach (var bar in side.pvpSlider)
+				{
+					bar.slider.transform.SetParent(stats, false);
+					bar.value.transform.SetParent(stats, false);
+				}
+			}
+			foreach (var field in new[] { "crewCardPrefab", "crewXpSliderPrefab", "levelUpFeatureUnlockPrefab" })
+			{
+				SceneTable.PrefabField(panel, field);
 			}
 		}
 

@@ -29,6 +29,7 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
 				Assert.Contains("successTxt \"Success\"", screen);
+				Assert.DoesNotContain("failCrewBtn", screen);
 				Assert.Contains("creditsTxt \"25300\"", screen);
 				var game = Game(host);
 				Assert.Null(game.Store.Get("ship_battle", 1));
@@ -63,6 +64,8 @@ namespace Game.Tests
 				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
 				Assert.Contains("failBtnTitle \"Improve ship\"", screen);
 				Assert.DoesNotContain("successTxt", screen);
+				Assert.DoesNotContain("difficultyPlayBtn", screen);
+				Assert.DoesNotContain("warpButtons", screen);
 				var game = Game(host);
 				Assert.Null(game.Store.Get("ship_battle", 1));
 				Assert.Equal(25000, JsonData.Long(game.Player, "money"));
@@ -70,7 +73,7 @@ namespace Game.Tests
 				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[1];
 				Assert.Equal(0, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
 
-				Assert.Null(host.Click("RewardsPanel/failShipShopBtn"));
+				Assert.Null(host.Click("RewardsPanel/failureInfo/failShipShopBtn"));
 				host.Wait(2);
 				Assert.Contains("StoreFront", host.Screen());
 			}
