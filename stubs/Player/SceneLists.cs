@@ -122,6 +122,10 @@ namespace Stubs.Player
 			SceneTable.Sets(typeof(FleetHubPanel), FleetHub);
 			// the tutorial tooltip's continue button carries its tutorial id, which the tutorial runner looks for
 			SceneTable.Sets(typeof(TutorialTooltipPanel), panel => ((TutorialTooltipPanel)panel).characterContinueBtn.gameObject.AddComponent<TutorialID>().tutorial_id = "tutorial_tooltip_continue");
+			// the tutorial dialog's parts stand in its character group, the plain tooltip's in its tooltip group
+			SceneTable.Under(typeof(TutorialTooltipPanel), "characterGroup", "characterContinueBtn", "characterTxt", "characterNameTxt", "characterImage");
+			SceneTable.Under(typeof(TutorialTooltipPanel), "tooltipGroup", "tooltipRect");
+			SceneTable.Under(typeof(TutorialTooltipPanel), "tooltipRect", "tooltipTxt", "tooltipIntructionTxt");
 			// toggles the file puts in one toggle group: the settings' languages, the timeline's difficulties
 			SceneTable.Sets(typeof(SettingsPanel), panel =>
 			{

@@ -312,7 +312,7 @@ namespace Game.Tests
 
 					// the dispute's tutorial then sends the captain on to the Klingons' mission
 					Assert.Contains("characterTxt \"Captain, the Klingon High Council summons you to Qo'noS.\"", host.Screen());
-					Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+					Assert.Null(host.Click("TutorialTooltipPanel/characterGroup/characterContinueBtn"));
 					Assert.Contains("txtInfo \"Travel to First City?\"", host.Screen());
 				}
 			}

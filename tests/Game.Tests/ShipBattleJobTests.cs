@@ -89,7 +89,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("battleStations/actionSlots0/button"));
 				Assert.Null(host.Click("crewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
 				Assert.Contains("characterNameTxt \"Worf\"", host.Screen());
-				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				Assert.Null(host.Click("TutorialTooltipPanel/characterGroup/characterContinueBtn"));
 				Assert.Null(host.Click("battleStations/crewPanel/closeBtn"));
 				Assert.Null(host.Click("opponentItem/btn/button"));
 				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
@@ -97,6 +97,8 @@ namespace Game.Tests
 
 				string ready = host.Screen();
 				Assert.Contains("tooltipTxt \"Your first action is ready: fire it!\"", ready);
+				// a plain tooltip: the dialog before it, with its continue button, is gone
+				Assert.DoesNotContain("characterContinueBtn", ready);
 				Assert.Contains("TutorialMaskPanel [panel TutorialMask]", ready);
 				Assert.Null(host.Click("ShipBattlePanel/actionButtons0"));
 				host.Wait(1);

@@ -71,7 +71,7 @@ namespace Game.Tests
 
 				// the new officer's tutorial: Odo introduces himself and shows the store's special offer
 				Assert.Contains("characterNameTxt \"Odo\"", screen);
-				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				Assert.Null(host.Click("TutorialTooltipPanel/characterGroup/characterContinueBtn"));
 				host.Wait(2);
 				Assert.Contains("title_text \"Captain's Kit\"", host.Screen());
 			}

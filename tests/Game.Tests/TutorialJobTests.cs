@@ -36,7 +36,7 @@ namespace Game.Tests
 				Assert.Contains("characterNameTxt \"Quark\"", dialog);
 				Assert.Equal("intro", SavedState(host, "honor_hall"));
 
-				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				Assert.Null(host.Click("TutorialTooltipPanel/characterGroup/characterContinueBtn"));
 				Assert.DoesNotContain("TutorialTooltipPanel", host.Screen());
 				Assert.Equal("completed", SavedState(host, "honor_hall"));
 
