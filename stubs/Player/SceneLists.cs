@@ -203,6 +203,12 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(RewardsPanel), "levelSecondaryBtn", "levelSecondaryTxt");
 			SceneTable.Under(typeof(RewardsPanel), "difficultyPlayBtn", "difficultyPlayTxt");
 			SceneTable.Sets(typeof(RewardsPanel), RewardsParts);
+			// the purchase popup's shortage offer stands in its offer group, its confirm button in its confirm group, the
+			// exchange's amount in its content
+			SceneTable.Under(typeof(PurchasePopupPanel), "offerObj", "storeLayout");
+			SceneTable.Under(typeof(PurchasePopupPanel), "confirmObj", "confirmBtn");
+			SceneTable.Under(typeof(PurchasePopupPanel), "contentObj", "contentGroup");
+			SceneTable.Under(typeof(PurchasePopupPanel), "contentGroup", "obtainCountTxt", "targetCurrencyImg");
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");

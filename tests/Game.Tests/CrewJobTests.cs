@@ -49,7 +49,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("CrewDetailsPanel/buybackToggle"));
 				Assert.Contains("overflowText \"Buy back Crusher?\"", host.Screen());
 				Assert.Null(host.Click("buybackBtn/button"));
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 				// the crew member's reward shows no amount, none left from the honor's before it
 				string reward = host.Screen();
 				Assert.Contains("bigText \"Crusher\"", reward);

@@ -172,7 +172,7 @@ namespace Game.Tests
 				Assert.Contains("costTxt \"10 Dilithium\"", room);
 
 				Assert.Null(host.Click("prefab(Clone)[Science Lab]/speedUpBtn/button"));
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 				host.Wait(1);
 				string screen = host.Screen();
 				Assert.Contains("dilithiumTxt \"110\"", screen);

@@ -96,7 +96,7 @@ namespace Game.Tests
 
 				Assert.Null(host.Click("btnRevive/button"));
 				Assert.Contains("Spend 10 Merits?", host.Screen());
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 				host.Wait(2);
 				Assert.Contains("meritsTxt \"30\"", host.Screen());
 				var crew = JsonData.Arr(JsonData.Obj(Gauntlet(host), "contest_data"), "crew");

@@ -127,7 +127,7 @@ namespace Game.Tests
 					Assert.Contains("costTxt \"30 Dilithium\"", offer);
 					Assert.DoesNotContain("Watch video", offer);
 
-					Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+					Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 					host.Wait(2);
 					Assert.Contains("currentEnergy \"100\"", host.Screen());
 					Assert.Equal(90, JsonData.Long(Game(host).Player, "premium_purchasable"));

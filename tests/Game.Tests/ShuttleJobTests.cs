@@ -34,7 +34,7 @@ namespace Game.Tests
 				Assert.Contains("costTxt \"45 Dilithium\"", host.Screen());
 
 				Assert.Null(host.Click("speedUpBtn/button"));
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 				host.Wait(1);
 
 				string screen = host.Screen();
@@ -59,13 +59,20 @@ namespace Game.Tests
 				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Escort Duty]/actionButton"));
 				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
 				Assert.Contains("initialTxt \"Shuttle bay purchase prompt\\n\\nSpend 100 Dilithium?\"", host.Screen());
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 				host.Wait(1);
 
 				Assert.Contains("shuttleCountText \"2/3\"", host.Screen());
 				Assert.Equal(20, JsonData.Long(Game(host).Player, "premium_purchasable"));
 				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
 				Assert.Contains("Spend 200 Dilithium?", host.Screen());
+
+				// too little left: the store's offer, which the next confirmation no longer shows
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
+				Assert.Contains("actionTxt \"$4.99\"", host.Screen());
+				Assert.Null(host.Click("PurchasePopupPanel/cancelBtn"));
+				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
+				Assert.DoesNotContain("$4.99", host.Screen());
 			}
 		}
 

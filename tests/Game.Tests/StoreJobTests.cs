@@ -178,14 +178,14 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("topHudBar/creditsBtn"));
 				Assert.Contains("exchangeLimitTxt \"Exchanges today: 0 of 1\"", host.Screen());
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 
 				Assert.Equal(26000, Wallet(host, "money"));
 				Assert.Equal(110, Wallet(host, "premium_purchasable"));
 
 				Assert.Null(host.Click("topHudBar/creditsBtn"));
 				Assert.Contains("titleTxt \"Credits exchange limit reached\"", host.Screen());
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 
 				string screen = host.Screen();
 				Assert.Contains("VipPanel [panel Panel]", screen);

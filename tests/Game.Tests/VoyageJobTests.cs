@@ -158,7 +158,7 @@ namespace Game.Tests
 					Assert.Equal("failed", JsonData.Str(Game(host).Store.Get("voyage", 1), "state"));
 
 					Assert.Null(host.Click("VoyageDetailsPanel/buyButton/button"));
-					Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+					Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 					host.Wait(3);
 					string revived = host.Screen();
 					Assert.Contains("healthText \"2500\"", revived);
