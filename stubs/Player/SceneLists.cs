@@ -81,6 +81,33 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(CrewDetailsPanel), "_baseSkillDisplays", 3);
 			SceneTable.ListLength(typeof(CrewDetailsPanel), "_buffedSkillDisplays", 3);
 			SceneTable.ListLength(typeof(CrewDetailsPanel), "_skillDisplayHolders", 3);
+			SceneTable.Under(typeof(CrewDetailsPanel), "_baseSkillPanel", "_skillDisplayHolders");
+			// each skill's base and buffed displays stand in its holder, which the panel shows and hides
+			SceneTable.Sets(typeof(CrewDetailsPanel), panel =>
+			{
+				var details = (CrewDetailsPanel)panel;
+				for (int i = 0; i < details._skillDisplayHolders.Length; i++)
+				{
+					details._baseSkillDisplays[i].transform.SetParent(details._skillDisplayHolders[i].transform, false);
+					details._buffedSkillDisplays[i].transform.SetParent(details._skillDisplayHolders[i].transform, false);
+				}
+			});
+			// the details' groups hold their texts and buttons, a button its text; the big card's overflow group its texts
+			SceneTable.Under(typeof(CrewDetailsPanel), "infoDetailsGroup", "infoText", "detailsCloseBtn");
+			SceneTable.Under(typeof(CrewDetailsPanel), "actionBtn", "actionBtnText");
+			SceneTable.Under(typeof(CrewDetailsPanel), "unlockCrewGrp", "unlockCrewBtn");
+			SceneTable.Under(typeof(CrewDetailsPanel), "maxObject", "_maxText");
+			SceneTable.Under(typeof(CrewDetailsPanel), "buybackNoneObj", "buybackNoneSprite");
+			SceneTable.Under(typeof(CrewCardXL), "overflowGroup", "overflowText", "overflowTimer", "overflowTraitText");
+			// a confirmation's buttons and an item's equip, build and replicate buttons hold their texts; the items that a
+			// confirmation's fuel tank and a reward list clone come from prefab files
+			SceneTable.Under(typeof(ConfirmationPopupPanel.ButtonGroup), "confirmBtn", "confirmTxt");
+			SceneTable.Under(typeof(ConfirmationPopupPanel.ButtonGroup), "cancelBtn", "cancelTxt");
+			SceneTable.Under(typeof(EquipItemPanel), "equipBtn", "equipTxt");
+			SceneTable.Under(typeof(EquipItemPanel), "actionBtn", "actionTxt");
+			SceneTable.Under(typeof(EquipItemPanel), "replicateButton", "replicateTxt");
+			SceneTable.Sets(typeof(ConfirmationPopupPanel), panel => SceneTable.PrefabField(panel, "fuelItemPrefab"));
+			SceneTable.Sets(typeof(RewardScrollView), view => SceneTable.PrefabField(view, "rewardItemPrefab"));
 			SceneTable.ListLength(typeof(BattleStationsDisplay), "actionSlots", 5);
 			// a battle action's look by the stat it boosts (attack, evasion, accuracy); the battle's music tracks; the
 			// battle panel's action buttons, the player's and the enemy's
@@ -95,6 +122,10 @@ namespace Stubs.Player
 			SceneTable.Sets(typeof(FleetHubPanel), FleetHub);
 			// the tutorial tooltip's continue button carries its tutorial id, which the tutorial runner looks for
 			SceneTable.Sets(typeof(TutorialTooltipPanel), panel => ((TutorialTooltipPanel)panel).characterContinueBtn.gameObject.AddComponent<TutorialID>().tutorial_id = "tutorial_tooltip_continue");
+			// the tutorial dialog's parts stand in its character group, the plain tooltip's in its tooltip group
+			SceneTable.Under(typeof(TutorialTooltipPanel), "characterGroup", "characterContinueBtn", "characterTxt", "characterNameTxt", "characterImage");
+			SceneTable.Under(typeof(TutorialTooltipPanel), "tooltipGroup", "tooltipRect");
+			SceneTable.Under(typeof(TutorialTooltipPanel), "tooltipRect", "tooltipTxt", "tooltipIntructionTxt");
 			// toggles the file puts in one toggle group: the settings' languages, the timeline's difficulties
 			SceneTable.Sets(typeof(SettingsPanel), panel =>
 			{
@@ -125,6 +156,8 @@ namespace Stubs.Player
 			SceneTable.StartsHidden(typeof(ItemDisplay), "amountObjBonus");
 			SceneTable.Under(typeof(ItemDisplay), "amountObjBonus", "txtAmountBonus");
 			SceneTable.Under(typeof(ItemDisplay), "amountObj", "txtAmount");
+			// a special reward's amount stands in the group it fades out for a crew member or a ship
+			SceneTable.Under(typeof(SpecialRewardPopup), "amountObj", "txtAmount");
 			// a squadron list row: a group for each kind of row, which the row's kind shows
 			SceneTable.Under(typeof(MemberActivityPrefab), "squadronGrp", "squadNameTxt", "squadScoreTxt", "squadManageBtn");
 			SceneTable.Under(typeof(MemberActivityPrefab), "memberGrp", "avatar", "rankSprite", "memberNameTxt", "memberScoreTxt", "memberRankTxt", "inviteToSquadBtn", "activeObj", "squadLeaderObj");
@@ -145,6 +178,37 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(RewardsPanel), "displayObjects.failureHeader", "failureTxt");
 			SceneTable.Under(typeof(RewardsPanel), "displayObjects.critSuccessGroup", "critSuccessTxt");
 			SceneTable.Under(typeof(PurchasePopupPanel), "watchVideoContainer", "watchVideoBtn");
+			// the rewards panel's other groups hold their parts (a failure's buttons, the difficulty's, the warp buttons, the
+			// story, the level-up's, the arena's, the crew's and each reward list), a button its text
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.failureInfo", "failBtnTitle", "failCrewBtn", "failCrewShopBtn", "failShipShopBtn");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.difficultyInfo", "difficultyUnlockedTxt", "difficultyTxt", "difficultyImg", "jackpotGroup", "difficultyPlayBtn", "difficultyChallengeGroup");
+			SceneTable.Under(typeof(RewardsPanel), "difficultyChallengeGroup", "difficultyStars", "jackpotCompletionTxt");
+			SceneTable.Under(typeof(RewardsPanel), "jackpotGroup", "difficultyJackpotTxt", "difficultyJackpotMaxTxt");
+			SceneTable.Under(typeof(RewardsPanel), "warpButtonsGroup", "warpButtons");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.storyContent", "storyTxt");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.levelUpInfo", "levelUpNumber", "levelUpFeatureUnlockRoot");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.pvpResults", "pvpBigLabel", "pvpSmallLabel", "pvpRankTxt");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.crewRewards", "crewCardRoot");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.characterRewards", "characterRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "characterRewardGroup", "characterRewards");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.itemRewards", "itemRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "itemRewardGroup", "rewardsScroller");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.bonusRewards", "bonusRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "bonusRewardGroup", "bonusrewardsScroller");
+			SceneTable.Under(typeof(RewardsPanel), "displayObjects.factionWinnerRewards", "factionwinnerRewardGroup");
+			SceneTable.Under(typeof(RewardsPanel), "factionwinnerRewardGroup", "factionwinScroller");
+			SceneTable.Under(typeof(RewardsPanel), "actionBtn", "actionTxt");
+			SceneTable.Under(typeof(RewardsPanel), "secondaryBtn", "secondaryTxt");
+			SceneTable.Under(typeof(RewardsPanel), "levelActionBtn", "levelActionTxt");
+			SceneTable.Under(typeof(RewardsPanel), "levelSecondaryBtn", "levelSecondaryTxt");
+			SceneTable.Under(typeof(RewardsPanel), "difficultyPlayBtn", "difficultyPlayTxt");
+			SceneTable.Sets(typeof(RewardsPanel), RewardsParts);
+			// the purchase popup's shortage offer stands in its offer group, its confirm button in its confirm group, the
+			// exchange's amount in its content
+			SceneTable.Under(typeof(PurchasePopupPanel), "offerObj", "storeLayout");
+			SceneTable.Under(typeof(PurchasePopupPanel), "confirmObj", "confirmBtn");
+			SceneTable.Under(typeof(PurchasePopupPanel), "contentObj", "contentGroup");
+			SceneTable.Under(typeof(PurchasePopupPanel), "contentGroup", "obtainCountTxt", "targetCurrencyImg");
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");
@@ -190,6 +254,27 @@ namespace Stubs.Player
 			for (int i = 0; i < kinds.Length; i++)
 			{
 				hub.modules[i] = (EventModule)SceneTable.MakeObject(kinds[i].Name, hub.moduleRoot, kinds[i]).GetComponent(kinds[i]);
+			}
+		}
+
+		// The rewards panel: the arena battle's stats (each side's ship and stat bars) stand in their group; the crew cards,
+		// xp bars and feature unlocks it clones come from prefab files.
+		static void RewardsParts(UnityEngine.Component panel)
+		{
+			var rewards = (RewardsPanel)panel;
+			var stats = rewards.displayObjects.battleStats.transform;
+			foreach (var side in new[] { rewards.playerPVPStats, rewards.enemyPVPStats })
+			{
+				side.shipIcon.transform.SetParent(stats, false);
+				foreach (var bar in side.pvpSlider)
+				{
+					bar.slider.transform.SetParent(stats, false);
+					bar.value.transform.SetParent(stats, false);
+				}
+			}
+			foreach (var field in new[] { "crewCardPrefab", "crewXpSliderPrefab", "levelUpFeatureUnlockPrefab" })
+			{
+				SceneTable.PrefabField(panel, field);
 			}
 		}
 

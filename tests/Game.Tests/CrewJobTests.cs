@@ -49,7 +49,11 @@ namespace Game.Tests
 				Assert.Null(host.Click("CrewDetailsPanel/buybackToggle"));
 				Assert.Contains("overflowText \"Buy back Crusher?\"", host.Screen());
 				Assert.Null(host.Click("buybackBtn/button"));
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
+				// the crew member's reward shows no amount, none left from the honor's before it
+				string reward = host.Screen();
+				Assert.Contains("bigText \"Crusher\"", reward);
+				Assert.DoesNotContain("txtAmount", reward);
 				host.Wait(3);
 
 				Assert.Contains("honorTxt \"800\"", host.Screen());
@@ -80,6 +84,8 @@ namespace Game.Tests
 		{
 			using (var host = AtCrew("Yar"))
 			{
+				// one skill: the second's holder, shown for Spock before her, is hidden
+				Assert.DoesNotContain("SkillDisplays1", host.Screen());
 				Assert.Null(host.Click("CrewDetailsPanel/xpBtn"));
 				Assert.Null(host.Click("itemsRoot/displayPrefab(Clone)/btn"));
 				host.Wait(1);
@@ -87,6 +93,8 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("levelTxt \"13\"", screen);
 				Assert.Contains("slider [slider 0.1]", screen);
+				// her cards, the big one and the list's, follow
+				Assert.DoesNotContain("level \"12\"", screen);
 				var yar = Game(host).Store.Get("crew", 702);
 				Assert.Equal(13, JsonData.Int(yar, "level"));
 				Assert.Equal(4400, JsonData.Long(yar, "xp_for_next_level"));

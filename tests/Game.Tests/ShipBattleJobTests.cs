@@ -29,6 +29,7 @@ namespace Game.Tests
 				string screen = host.Screen();
 				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
 				Assert.Contains("successTxt \"Success\"", screen);
+				Assert.DoesNotContain("failCrewBtn", screen);
 				Assert.Contains("creditsTxt \"25300\"", screen);
 				var game = Game(host);
 				Assert.Null(game.Store.Get("ship_battle", 1));
@@ -63,6 +64,8 @@ namespace Game.Tests
 				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
 				Assert.Contains("failBtnTitle \"Improve ship\"", screen);
 				Assert.DoesNotContain("successTxt", screen);
+				Assert.DoesNotContain("difficultyPlayBtn", screen);
+				Assert.DoesNotContain("warpButtons", screen);
 				var game = Game(host);
 				Assert.Null(game.Store.Get("ship_battle", 1));
 				Assert.Equal(25000, JsonData.Long(game.Player, "money"));
@@ -70,7 +73,7 @@ namespace Game.Tests
 				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[1];
 				Assert.Equal(0, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
 
-				Assert.Null(host.Click("RewardsPanel/failShipShopBtn"));
+				Assert.Null(host.Click("RewardsPanel/failureInfo/failShipShopBtn"));
 				host.Wait(2);
 				Assert.Contains("StoreFront", host.Screen());
 			}
@@ -86,7 +89,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("battleStations/actionSlots0/button"));
 				Assert.Null(host.Click("crewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
 				Assert.Contains("characterNameTxt \"Worf\"", host.Screen());
-				Assert.Null(host.Click("TutorialTooltipPanel/characterContinueBtn"));
+				Assert.Null(host.Click("TutorialTooltipPanel/characterGroup/characterContinueBtn"));
 				Assert.Null(host.Click("battleStations/crewPanel/closeBtn"));
 				Assert.Null(host.Click("opponentItem/btn/button"));
 				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
@@ -94,6 +97,8 @@ namespace Game.Tests
 
 				string ready = host.Screen();
 				Assert.Contains("tooltipTxt \"Your first action is ready: fire it!\"", ready);
+				// a plain tooltip: the dialog before it, with its continue button, is gone
+				Assert.DoesNotContain("characterContinueBtn", ready);
 				Assert.Contains("TutorialMaskPanel [panel TutorialMask]", ready);
 				Assert.Null(host.Click("ShipBattlePanel/actionButtons0"));
 				host.Wait(1);
@@ -122,7 +127,7 @@ namespace Game.Tests
 					Assert.Contains("costTxt \"30 Dilithium\"", offer);
 					Assert.DoesNotContain("Watch video", offer);
 
-					Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+					Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 					host.Wait(2);
 					Assert.Contains("currentEnergy \"100\"", host.Screen());
 					Assert.Equal(90, JsonData.Long(Game(host).Player, "premium_purchasable"));
