@@ -90,7 +90,7 @@ namespace Game.Tests
 		}
 
 		// Before today's boost window (the last second of the day: the window is read from the device's clock) a
-		// watched video claims the boost's chronitons.
+		// watched video claims the boost's chronitons, once a day.
 		[Fact]
 		public void BeforeTheBoostWindowAWatchedVideoClaimsTheChronitonBoost()
 		{
@@ -105,6 +105,15 @@ namespace Game.Tests
 
 					Assert.Contains("SpecialRewardPopup [panel", host.Screen());
 					Assert.Equal(90, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
+
+					// claimed for today: once the ad's period is over it is not offered again
+					Assert.Null(host.Click("ActivitiesPanel/_closeButton"));
+					host.Wait(1900);
+					Assert.Null(host.Click("HUD/btnActivities"));
+					string later = host.Screen();
+					Assert.DoesNotContain("energyBoostWindow(Clone)\n        actionBtnAd", later);
+					Assert.Contains("_timerDisplay/_valueTxt \"Next boost window in ", later);
+					Assert.DoesNotContain("in_progress", later);
 				}
 			}
 		}

@@ -113,6 +113,8 @@ namespace Game.Tests
 				Assert.Equal(1, JsonData.Int(mission, "state"));
 				Assert.Equal(14, JsonData.Long(JsonData.Obj(mission, "current_quest"), "id"));
 				Assert.Null(JsonData.Obj(Game(host).Character, "active_conflict"));
+				// a mission won counts toward the daily "Complete 3 missions"
+				Assert.Equal(2, Account.Instance.character.dailyActivities.Find(a => a.id == 1).progress);
 			}
 		}
 

@@ -31,8 +31,8 @@ namespace Stubs.Server.Handlers
 			return update;
 		}
 
-		// Once the daily reset has passed, the daily activities start over (progress 0, their rewards back) and the next
-		// reset is a day on.
+		// Once the daily reset has passed, the daily activities start over (progress 0, their rewards back), so does the
+		// chroniton ad boost, and the next reset is a day on.
 		static void ResetIfDue(Request request)
 		{
 			var character = request.Player.Character;
@@ -41,6 +41,12 @@ namespace Stubs.Server.Handlers
 				return;
 			}
 			character["next_daily_activity_reset"] = JsonData.Timer(request.Clock, Day);
+			var claimedBoost = JsonData.Obj(character, "claimed_boost_reward");
+			if (claimedBoost != null)
+			{
+				character["video_ad_chroniton_boost_reward"] = claimedBoost.DeepClone();
+				character.Remove("claimed_boost_reward");
+			}
 			foreach (var activity in request.Player.Store.All("daily_activity"))
 			{
 				if (JsonData.Str(activity, "lifetime") != "daily")
@@ -58,13 +64,14 @@ namespace Stubs.Server.Handlers
 			}
 		}
 
-		// upd character: its daily activities and the time of the next reset.
+		// upd character: its daily activities, the time of the next reset and what is left of the chroniton ad boost.
 		static Reply ActivityRefresh(Request request)
 		{
 			ResetIfDue(request);
 			var update = CharacterUpdate(request.Player,
 				"daily_activities", JsonData.Array(request.Player.Store.All("daily_activity")),
-				"next_daily_activity_reset", request.Player.Character["next_daily_activity_reset"]);
+				"next_daily_activity_reset", request.Player.Character["next_daily_activity_reset"],
+				"video_ad_chroniton_boost_reward", request.Player.Character["video_ad_chroniton_boost_reward"]);
 			return new Actions().Update("character", update).Reply();
 		}
 
@@ -117,12 +124,32 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "id", "Only a one-time activity moves this way.");
 			}
+			Step(activity);
+			return new Actions().Update("daily_activity", Shown(activity)).Reply();
+		}
+
+		static void Step(JsonObject activity)
+		{
 			activity["progress"] = Math.Min(JsonData.Double(activity, "goal"), JsonData.Double(activity, "progress") + 1);
 			if (JsonData.Double(activity, "progress") >= JsonData.Double(activity, "goal"))
 			{
 				activity["status"] = "Completed";
 			}
-			return new Actions().Update("daily_activity", Shown(activity)).Reply();
+		}
+
+		// Today's daily activities of that area (map: a mission won, shuttle_adventure: a shuttle sent) move one step
+		// toward their goal where their action happens: upd daily_activity.
+		public static void Progress(Request request, string area, Actions actions)
+		{
+			ResetIfDue(request);
+			foreach (var activity in request.Player.Store.All("daily_activity"))
+			{
+				if (JsonData.Str(activity, "lifetime") == "daily" && JsonData.Str(activity, "area") == area && JsonData.Double(activity, "progress") < JsonData.Double(activity, "goal"))
+				{
+					Step(activity);
+					actions.Update("daily_activity", Shown(activity));
+				}
+			}
 		}
 
 		// The activity as the client reads it (without what the server keeps for the next reset).
@@ -133,18 +160,19 @@ namespace Stubs.Server.Handlers
 			return shown;
 		}
 
-		// After a watched ad: the chroniton boost reward the Character names, and the claim's time (now).
+		// After a watched ad: the chroniton boost reward the Character names, once a day (what is left of it is none
+		// until the daily reset), and the claim's time (now).
 		static Reply BoostChronitonsWithAd(Request request)
 		{
 			var character = request.Player.Character;
 			var reward = JsonData.Obj(character, "video_ad_chroniton_boost_reward");
+			if (JsonData.Obj(character, "claimed_boost_reward") != null)
+			{
+				return Reply.Error(400, "boost", "The chroniton boost is claimed for today.");
+			}
 			if (reward == null || JsonData.Int(reward, "quantity") <= 0)
 			{
 				return Reply.Error(400, "boost", "There is no chroniton boost to claim.");
-			}
-			if (JsonData.Obj(character, "last_boost_claim") != null && JsonData.SecondsLeft(character, "last_boost_claim", request.Clock) > 0)
-			{
-				return Reply.Error(400, "boost", "The chroniton boost is claimed for today.");
 			}
 			var refusal = VideoAdViews.Refusal(request, "stt_rewarded_chroniton_boost");
 			if (refusal != null)
@@ -153,11 +181,12 @@ namespace Stubs.Server.Handlers
 			}
 			var holdings = new Holdings(request);
 			holdings.Give(reward);
-			character["last_boost_claim"] = JsonData.Timer(request.Clock, Day);
+			character["claimed_boost_reward"] = reward.DeepClone();
+			reward["quantity"] = 0;
 			var actions = holdings.AddTo(new Actions());
 			actions.Update("character", CharacterUpdate(request.Player,
 				"replay_energy_overflow", JsonData.Long(character, "replay_energy_overflow"),
-				"seconds_from_last_boost_claim", 0));
+				"seconds_from_last_boost_claim", 0, "video_ad_chroniton_boost_reward", reward));
 			return holdings.AddLoot(actions).Reply();
 		}
 

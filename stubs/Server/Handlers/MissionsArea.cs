@@ -309,6 +309,7 @@ namespace Stubs.Server.Handlers
 		public static void CompleteQuest(Request request, JsonObject mission, JsonObject quest, JsonObject level, Holdings holdings, Actions actions, JsonObject masteryProgress)
 		{
 			long questId = JsonData.Long(quest, "id");
+			ActivitiesArea.Progress(request, "map", actions);
 			if (level != null)
 			{
 				var progress = JsonData.Obj(level, "progress") ?? JsonData.Object("goal_progress", 0, "goals", 1);

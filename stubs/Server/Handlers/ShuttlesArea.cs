@@ -151,6 +151,7 @@ namespace Stubs.Server.Handlers
 			player.Character["crew_borrows"] = borrows;
 			shuttle["crew_ids"] = crewIds;
 			var actions = holdings.AddTo(new Actions());
+			ActivitiesArea.Progress(request, "shuttle_adventure", actions);
 			foreach (var member in crew)
 			{
 				CrewDuty.Set(actions, member, OnShuttle, id, sent.IndexOf(JsonData.Long(member, "id")));
