@@ -129,7 +129,8 @@ namespace Game.Tests
 			}
 		}
 
-		// Each faction's store is its own (its shop_layout), with a paid refresh before it restocks by itself.
+		// Each faction's store is its own (its shop_layout), with a paid refresh before it restocks by itself: either
+		// sells its gear again and starts the timer over.
 		[Fact]
 		public void TheFactionStoreIsThatOfTheFactionAtHomeWhereThePlayerIsAndOffersAPaidRefresh()
 		{
@@ -137,10 +138,24 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("factionStoreBtn/factionShopBtn"));
 				host.Wait(1);
-				Assert.Contains("refreshTimerTxt \"23h 59m\"", host.Screen());
+				Assert.Null(host.Click("StoreContentPrefab(Clone)[Tricorder]/primary_button"));
+				host.Wait(2);
+				Assert.Null(host.Click("PurchaseResultsPanel/displayPurchaseBtn/continueBtn"));
+				host.Wait(120);
+				string bought = host.Screen();
+				Assert.Contains("actionTxt \"Purchased\"", bought);
+				Assert.Contains("refreshTimerTxt \"23h 57m\"", bought);
 				Assert.Null(host.Click("FactionStorePanel/refreshButton"));
 				Assert.Contains("Spend 10 Dilithium?", host.Screen());
-				Assert.Null(host.Click("PurchasePopupPanel/cancelBtn"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				host.Wait(1);
+				string restocked = host.Screen();
+				Assert.Contains("dilithiumTxt \"110\"", restocked);
+				Assert.Contains("refreshTimerTxt \"23h 59m\"", restocked);
+				Assert.DoesNotContain("Purchased", restocked);
+				host.Wait(86400);
+				Assert.Contains("refreshTimerTxt \"1d 0h\"", host.Screen());
+				Assert.Equal(110, JsonData.Long(Game(host).Player, "premium_purchasable"));
 				Assert.Null(host.Click("FactionStorePanel/storeCloseButton"));
 
 				MapJobTests.TravelFromTheMap(host, "Qo'noS/mapPlaces2/ring");

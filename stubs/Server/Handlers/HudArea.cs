@@ -1,5 +1,5 @@
 // Stand-in for the game server: what the main HUD asks for on its way in (store layouts for its offers, the adaptive
-// offer, ship schematics, the fleet-invite count).
+// offer, ship schematics, the fleet-invite count) and a store's restock (the faction stores).
 using System.Text.Json.Nodes;
 
 namespace Stubs.Server.Handlers
@@ -9,6 +9,7 @@ namespace Stubs.Server.Handlers
 		public void Register(GameServer server)
 		{
 			server.Router.Game("GET", "commerce/store_layout", StoreLayout);
+			server.Router.Game("POST", "commerce/refresh_store_layout", RefreshStoreLayout);
 			server.Router.Game("GET", "adaptive_offers/get_offer", AdaptiveOffer);
 			server.Router.Game("GET", "ship_schematic/list", ShipSchematics);
 			server.Router.Game("GET", "mailbox/fleet_invite_count", FleetInviteCount);
@@ -23,6 +24,48 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Message(404, "There is no store layout '" + symbol + "'.");
 			}
+			return LayoutActions(request, symbol, layout, new Actions()).Reply();
+		}
+
+		// A store that restocks, restocked: paid (its refresh_cost) while the player's timer runs, free once it has run
+		// out; the purchases of its offers start over and the timer starts again. upd player money; eph as store_layout.
+		static Reply RefreshStoreLayout(Request request)
+		{
+			var symbol = request.Get("layout");
+			var layout = StoreArea.Layout(request, symbol);
+			if (layout == null || !layout.ContainsKey("refresh_cost"))
+			{
+				return Reply.Message(404, "There is no store layout '" + symbol + "' that restocks.");
+			}
+			var restock = Restock(request, layout);
+			var holdings = new Holdings(request);
+			if (JsonData.SecondsLeft(restock, "refresh_in", request.Clock) > 0 && !holdings.Pay(JsonData.Obj(layout, "refresh_cost")))
+			{
+				return Reply.NotEnoughCurrency();
+			}
+			restock["refresh_in"] = JsonData.Timer(request.Clock, JsonData.Double(layout, "refresh_in"));
+			foreach (var grid in JsonData.Arr(layout, "grids") ?? new JsonArray())
+			{
+				var offer = JsonData.Str(JsonData.Obj((JsonObject)grid, "primary_content"), "symbol");
+				var bought = request.Player.Store.Find("offer_purchase", p => JsonData.Str(p, "symbol") == offer);
+				if (bought != null)
+				{
+					request.Player.Store.Remove("offer_purchase", JsonData.Long(bought, "id"));
+				}
+			}
+			return LayoutActions(request, symbol, layout, holdings.AddTo(new Actions())).Reply();
+		}
+
+		// The player's restock timer of a store layout (refresh_in: the seconds between restocks), from the first look.
+		static JsonObject Restock(Request request, JsonObject layout)
+		{
+			var symbol = JsonData.Str(layout, "symbol");
+			return request.Player.Store.Find("store_restock", r => JsonData.Str(r, "symbol") == symbol)
+				?? request.Player.Store.Put("store_restock", JsonData.Object("symbol", symbol, "refresh_in", JsonData.Timer(request.Clock, JsonData.Double(layout, "refresh_in"))));
+		}
+
+		static Actions LayoutActions(Request request, string symbol, JsonObject layout, Actions actions)
+		{
 			var grids = (JsonArray)(JsonData.Arr(layout, "grids") ?? new JsonArray()).DeepClone();
 			foreach (var grid in grids)
 			{
@@ -32,13 +75,13 @@ namespace Stubs.Server.Handlers
 					StoreArea.PurchasesLeft(request.Player, JsonData.Obj((JsonObject)grid, key));
 				}
 			}
-			var actions = new Actions().Ephemeral("symbol", symbol).Ephemeral("grids", grids);
+			actions.Ephemeral("symbol", symbol).Ephemeral("grids", grids);
 			// a store that restocks: what restocking now costs, and when it restocks by itself
 			if (layout.ContainsKey("refresh_cost"))
 			{
-				actions.Ephemeral("refresh_cost", layout["refresh_cost"]).Ephemeral("refresh_in", layout["refresh_in"]);
+				actions.Ephemeral("refresh_cost", layout["refresh_cost"]).Ephemeral("refresh_in", Restock(request, layout)["refresh_in"]);
 			}
-			return actions.Reply();
+			return actions;
 		}
 
 		// A currency bundle's content names the dilithium its bundle (the config's currency_bundles) obtains: its title

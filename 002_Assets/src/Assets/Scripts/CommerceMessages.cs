@@ -6,6 +6,12 @@ public static class CommerceMessages
 			"layout", layoutName);
 	}
 
+	public static void RefreshStoreLayout(string layoutName, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error)
+	{
+		NetMsg.Post("commerce/refresh_store_layout", success, error,
+			"layout", layoutName);
+	}
+
 	public static void ExecuteItemBundlePurchase(string symbol, bool isGift, string parentLayoutName, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error)
 	{
 		Purchase("commerce/buy_item_bundle", symbol, isGift, parentLayoutName, success, error);

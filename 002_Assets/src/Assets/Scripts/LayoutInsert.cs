@@ -43,7 +43,7 @@ public class LayoutInsert : MonoBehaviour
 	public void Open()
 	{
 		_open = true;
-		RefreshLayout();
+		Load(CommerceMessages.GetStoreLayout);
 	}
 
 	public void Close()
@@ -53,7 +53,13 @@ public class LayoutInsert : MonoBehaviour
 		Clear();
 	}
 
+	// A store that restocks on a timer restocks now (paid while its timer runs).
 	public void RefreshLayout()
+	{
+		Load(CommerceMessages.RefreshStoreLayout);
+	}
+
+	void Load(Action<string, NetMsg.CallbackDelegate, NetMsg.CallbackDelegate> ask)
 	{
 		if (!_open || string.IsNullOrEmpty(_layoutName))
 		{
@@ -66,7 +72,7 @@ public class LayoutInsert : MonoBehaviour
 			Show(AdaptiveOffer.GenerateStoreLayout());
 			return;
 		}
-		CommerceMessages.GetStoreLayout(_layoutName, response =>
+		ask(_layoutName, response =>
 		{
 			if (request == _request)
 			{
