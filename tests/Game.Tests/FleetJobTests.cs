@@ -49,6 +49,13 @@ namespace Game.Tests
 				Assert.Null(host.Type("fleetSearchInput", "Borg"));
 				Assert.Null(host.Click("searchBtn"));
 				Assert.Contains("fleetNameTxt \"BORG HUNTERS\"", host.Screen());
+				// every fleet found shows its leader's level
+				Assert.Equal(0, ExceptionsDuring(() =>
+				{
+					Assert.Null(host.Type("fleetSearchInput", "section"));
+					Assert.Null(host.Click("searchBtn"));
+				}));
+				Assert.Contains("fleetNameTxt \"SECTION 31\"", host.Screen());
 
 				Assert.Null(host.Type("fleetCreateNameInputComp", "Klingon Defense Force"));
 				Assert.Null(host.Click("createFleetBtn"));
