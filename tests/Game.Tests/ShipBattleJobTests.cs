@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.Json.Nodes;
 using Stubs.Player;
 using Stubs.Server;
 using UnityEngine;
@@ -30,11 +31,14 @@ namespace Game.Tests
 				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
 				Assert.Contains("successTxt \"Success\"", screen);
 				Assert.Contains("creditsTxt \"25300\"", screen);
+				// the next difficulty opens with the win
+				Assert.Contains("difficultyPlayTxt \"Play Elite\"", screen);
 				var game = Game(host);
 				Assert.Null(game.Store.Get("ship_battle", 1));
-				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
-				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[0];
+				var quest = (JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
+				var level = (JsonObject)JsonData.Arr(quest, "mastery_levels")[0];
 				Assert.Equal(1, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
+				Assert.False(JsonData.Bool((JsonObject)JsonData.Arr(quest, "mastery_levels")[1], "locked"));
 
 				// the battle won counts as the quest won: a star more on the episode's marker
 				Assert.Null(host.Click("RewardsPanel/actionBtn"));
@@ -46,34 +50,43 @@ namespace Game.Tests
 			}
 		}
 
-		// Tomalak's warbird outguns the Enterprise-D at Elite: the battle is lost, nothing is won, and the result leads
-		// to the ships in the store.
+		// Tomalak's warbird outguns the Enterprise-D at Epic (open once Elite is won): the battle is lost, nothing is won,
+		// and the result leads to the ships in the store.
 		[Fact]
-		public void AnEliteBattleAgainstAStrongerShipIsLostAndItsResultLeadsToTheStore()
+		public void AnEpicBattleAgainstAStrongerShipIsLostAndItsResultLeadsToTheStore()
 		{
-			using (var host = ShipJobTests.AtBattleStart())
+			using (var data = new ServerDataCopy())
 			{
-				Assert.Null(host.Click("ShipBattleStartPanel/nextLevelBtn"));
-				Assert.Contains("difficultyTitle \"Elite\"", host.Screen());
-				Assert.Null(host.Click("opponentItem/btn/button"));
-				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
-				host.Wait(60);
+				data.Change("missions.json", root => Epic((JsonObject)JsonData.Arr(ServerDataCopy.Record(root, "mission", 1), "quests")[1])["locked"] = false);
+				using (var host = ShipJobTests.AtBattleStart(data))
+				{
+					Assert.Null(host.Click("ShipBattleStartPanel/nextLevelBtn"));
+					Assert.Null(host.Click("ShipBattleStartPanel/nextLevelBtn"));
+					Assert.Contains("difficultyTitle \"Epic\"", host.Screen());
+					Assert.Null(host.Click("opponentItem/btn/button"));
+					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+					host.Wait(60);
 
-				string screen = host.Screen();
-				Assert.Contains("RewardsPanel [panel HudPanel]", screen);
-				Assert.Contains("failBtnTitle \"Improve ship\"", screen);
-				Assert.DoesNotContain("successTxt", screen);
-				var game = Game(host);
-				Assert.Null(game.Store.Get("ship_battle", 1));
-				Assert.Equal(25000, JsonData.Long(game.Player, "money"));
-				var quest = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
-				var level = (System.Text.Json.Nodes.JsonObject)JsonData.Arr(quest, "mastery_levels")[1];
-				Assert.Equal(0, JsonData.Int(JsonData.Obj(level, "progress"), "goal_progress"));
+					string screen = host.Screen();
+					Assert.Contains("RewardsPanel [panel HudPanel]", screen);
+					Assert.Contains("failBtnTitle \"Improve ship\"", screen);
+					Assert.DoesNotContain("successTxt", screen);
+					var game = Game(host);
+					Assert.Null(game.Store.Get("ship_battle", 1));
+					Assert.Equal(25000, JsonData.Long(game.Player, "money"));
+					var quest = (JsonObject)JsonData.Arr(game.Store.Get("mission", 1), "quests")[1];
+					Assert.Equal(0, JsonData.Int(JsonData.Obj(Epic(quest), "progress"), "goal_progress"));
 
-				Assert.Null(host.Click("RewardsPanel/failShipShopBtn"));
-				host.Wait(2);
-				Assert.Contains("StoreFront", host.Screen());
+					Assert.Null(host.Click("RewardsPanel/failShipShopBtn"));
+					host.Wait(2);
+					Assert.Contains("StoreFront", host.Screen());
+				}
 			}
+		}
+
+		static JsonObject Epic(JsonObject quest)
+		{
+			return (JsonObject)JsonData.Arr(quest, "mastery_levels")[2];
 		}
 
 		// A crew member put at a battle station starts the battle stations tutorial: Worf explains, the first battle's
@@ -103,7 +116,7 @@ namespace Game.Tests
 				Assert.DoesNotContain("RewardsPanel", host.Screen());
 				Assert.Equal(25300, JsonData.Long(Game(host).Player, "money"));
 				var progress = Game(host).Character["tutorials"].AsArray();
-				Assert.Contains(progress, p => JsonData.Str((System.Text.Json.Nodes.JsonObject)p, "symbol") == "battle_stations" && JsonData.Str((System.Text.Json.Nodes.JsonObject)p, "state") == "completed");
+				Assert.Contains(progress, p => JsonData.Str((JsonObject)p, "symbol") == "battle_stations" && JsonData.Str((JsonObject)p, "state") == "completed");
 			}
 		}
 
