@@ -83,7 +83,9 @@ namespace Game.Tests
 				Assert.Null(host.Click("FleetHubPanel/closeBtn"));
 				Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
 				host.Wait(1);
-				Assert.Contains("crewName \"Sisko\"", host.Screen());
+				string hub = host.Screen();
+				Assert.Contains("crewName \"Sisko\"", hub);
+				Assert.Contains("memberTitleText \"Crew shared by your squadron\"", hub);
 
 				Assert.Null(host.Click("btnClose"));
 				Assert.Null(host.Click("locationInfoPanel/shuttleBtn"));
@@ -231,7 +233,9 @@ namespace Game.Tests
 		{
 			using (var host = InScheduledEvent(2))
 			{
-				Assert.Contains("narratorName \"Benjamin Sisko\"", host.Screen());
+				string panel = host.Screen();
+				Assert.Contains("narratorName \"Benjamin Sisko\"", panel);
+				Assert.Contains("costTxt \"1 Event tickets\"", panel);
 				Assert.Null(host.Click("engageBtn/button"));
 				host.Wait(1);
 				Assert.Contains("disputeTxt \"Into the Gamma Quadrant\"", host.Screen());
@@ -251,7 +255,8 @@ namespace Game.Tests
 				var expedition = game.Store.Get("event", 3);
 				Assert.Equal(1, JsonData.Int(JsonData.Obj(expedition, "content"), "total_stars"));
 				Assert.Equal(80, JsonData.Long(expedition, "victory_points"));
-				Assert.Equal(2, JsonData.Int(JsonData.Obj(game.Character, "event_tickets"), "current"));
+				// the tickets were back up to ten at their reset, a day after the start
+				Assert.Equal(9, JsonData.Int(JsonData.Obj(game.Character, "event_tickets"), "current"));
 			}
 		}
 

@@ -138,6 +138,12 @@ namespace Game.Tests
 				}
 				Assert.Contains("NotificationPopupPanel [panel PopupInner]", ready);
 				Assert.Contains("titleTxt \"Your scanners are ready.\"", ready);
+
+				// the place scanned out, a scan finds nothing
+				Assert.Null(host.Click("locationInfoPanel/openScanBtn"));
+				Assert.Null(host.Click("scanBuyBtn/button"));
+				host.Wait(2f);
+				Assert.Contains("messageTxt \"The scan found nothing here.\"", host.Screen());
 			}
 		}
 

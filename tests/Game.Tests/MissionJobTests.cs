@@ -228,6 +228,9 @@ namespace Game.Tests
 				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
 				host.Wait(2f);
 				Assert.Contains("disputeTxt \"The Bajoran Border\"", host.Screen());
+				Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
+				Assert.Contains("messageTxt \"The resolution is open: side with a faction to end the episode.\"", host.Screen());
+				Assert.Null(host.Click("ConfirmationPopupPanel/cancelBtn"));
 
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
 				Assert.Null(host.Click("QuestPopup/actionBtn"));

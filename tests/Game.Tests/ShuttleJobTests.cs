@@ -57,6 +57,7 @@ namespace Game.Tests
 			using (var host = InTheShuttleBay())
 			{
 				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Escort Duty]/actionButton"));
+				Assert.Contains("costTxt \"1 Rental shuttle tokens\"", host.Screen());
 				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
 				Assert.Contains("initialTxt \"Shuttle bay purchase prompt\\n\\nSpend 100 Dilithium?\"", host.Screen());
 				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));

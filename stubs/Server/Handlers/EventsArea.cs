@@ -452,6 +452,12 @@ namespace Stubs.Server.Handlers
 			}
 			var character = request.Player.Character;
 			var tickets = JsonData.Obj(character, "event_tickets");
+			// once reset_in has come the tickets are back up to their max (as the client counts them), for a day more
+			if (tickets.ContainsKey("reset_in") && JsonData.SecondsLeft(tickets, "reset_in", request.Clock) <= 0)
+			{
+				tickets["current"] = Math.Max(JsonData.Int(tickets, "current"), JsonData.Int(tickets, "max"));
+				tickets["reset_in"] = JsonData.Timer(request.Clock, 86400);
+			}
 			if (JsonData.Int(tickets, "current") < 1)
 			{
 				return Reply.NotEnoughCurrency();
