@@ -89,7 +89,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("HUD/btnMenu"));
 				Assert.Null(host.Click("MenuPanel/inventoryButton"));
 				string list = host.Screen();
-				Assert.Contains("currentTotalAmount \"9\"", list);
+				Assert.Contains("currentTotalAmount \"10\"", list);
 				Assert.Contains("rewardName \"Isolinear Chip\"\n      componentName \"Isolinear Chip\"\n      amountObj/txtAmount \"14\"", list);
 				Assert.DoesNotContain("txtAmountBonus", list);
 				Assert.Contains("rewardName \"Defiant Class Schematic\"", list);

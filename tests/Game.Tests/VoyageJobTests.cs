@@ -139,9 +139,11 @@ namespace Game.Tests
 		[Fact]
 		public void AVoyageOutOfAntimatterFailsAndIsRevivedForItsCost()
 		{
+			// no voyage consumable held
 			using (var data = new ServerDataCopy())
 			{
 				data.Change("voyages.json", root => ServerDataCopy.Record(root, "voyage", 1)["hp"] = 40);
+				data.Change("items.json", root => ((JsonArray)root["item"]).RemoveAt(6));
 				using (var host = OnTheMap(data))
 				{
 					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
@@ -175,8 +177,6 @@ namespace Game.Tests
 			using (var data = new ServerDataCopy())
 			{
 				data.Change("voyages.json", root => ServerDataCopy.Record(root, "voyage", 1)["hp"] = 40);
-				data.Change("items.json", root => ((JsonArray)root["item"]).Add(JsonData.Object("id", 90, "type", 13, "symbol", "voyage_revival", "name", "Emergency Antimatter",
-					"archetype_id", 990, "quantity", 1, "rarity", 2, "icon", JsonData.Object("file", "items_voyage_revival"))));
 				using (var host = OnTheMap(data))
 				{
 					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
@@ -190,9 +190,9 @@ namespace Game.Tests
 					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
 					host.Wait(3);
 					Assert.Contains("healthText \"2500\"", host.Screen());
-					Assert.Null(Game(host).Store.Get("item", 90));
+					Assert.Null(Game(host).Store.Get("item", 7));
 					Assert.Equal(120, JsonData.Long(Game(host).Player, "premium_purchasable"));
-					Assert.DoesNotContain(Account.Instance.character.items, i => i.id == 90);
+					Assert.DoesNotContain(Account.Instance.character.items, i => i.id == 7);
 				}
 			}
 		}
