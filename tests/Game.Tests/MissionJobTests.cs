@@ -113,6 +113,8 @@ namespace Game.Tests
 				Assert.Equal(1, JsonData.Int(mission, "state"));
 				Assert.Equal(14, JsonData.Long(JsonData.Obj(mission, "current_quest"), "id"));
 				Assert.Null(JsonData.Obj(Game(host).Character, "active_conflict"));
+				// a mission won counts toward the daily "Complete 3 missions"
+				Assert.Equal(2, Account.Instance.character.dailyActivities.Find(a => a.id == 1).progress);
 			}
 		}
 
@@ -226,6 +228,9 @@ namespace Game.Tests
 				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
 				host.Wait(2f);
 				Assert.Contains("disputeTxt \"The Bajoran Border\"", host.Screen());
+				Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
+				Assert.Contains("messageTxt \"The resolution is open: side with a faction to end the episode.\"", host.Screen());
+				Assert.Null(host.Click("ConfirmationPopupPanel/cancelBtn"));
 
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
 				Assert.Null(host.Click("QuestPopup/actionBtn"));
