@@ -155,7 +155,7 @@ namespace Game.Tests
 				Assert.Contains("refreshTimerTxt \"23h 57m\"", bought);
 				Assert.Null(host.Click("FactionStorePanel/refreshButton"));
 				Assert.Contains("Spend 10 Dilithium?", host.Screen());
-				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
+				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
 				host.Wait(1);
 				string restocked = host.Screen();
 				Assert.Contains("dilithiumTxt \"110\"", restocked);
