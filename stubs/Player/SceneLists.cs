@@ -46,6 +46,13 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(Game.Activities.SeasonDisplay), "_rarityStars", 5);
 			// a shuttle mission: up to three crew slots
 			SceneTable.ListLength(typeof(ShuttlePanel), "crewSlots", 3);
+			// its groups: the video speed-up, the progress, the chance bar, the boost chosen, the event's bonus
+			SceneTable.Under(typeof(ShuttlePanel), "watchVideoSpeedUpGroup", "watchVideoTxt", "watchVideoBtn", "normalSpeedUpTxt", "normalSpeedUpBtn");
+			SceneTable.Under(typeof(ShuttlePanel), "progressGroup", "progressText");
+			SceneTable.Under(typeof(ShuttlePanel), "chanceBarGroup", "chanceSlider", "boostSlider", "chanceText");
+			SceneTable.Under(typeof(ShuttlePanel), "consumableGroup", "boostHeaderText", "boostBodyText", "itemSlotControl");
+			SceneTable.Under(typeof(ShuttlePanel), "eventInfoGroup", "eventBonusText");
+			SceneTable.Under(typeof(ShuttlePanel), "rewardConsumableTextGroup", "rewardConsumableText");
 			// a gather event: a goal to choose for each of up to three factions, in the group that shows the choice; the
 			// adventures' list in its own group
 			SceneTable.ListLength(typeof(GatherQuestPanel), "gatherFactionItems", 3);
@@ -145,6 +152,7 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(RewardsPanel), "displayObjects.failureHeader", "failureTxt");
 			SceneTable.Under(typeof(RewardsPanel), "displayObjects.critSuccessGroup", "critSuccessTxt");
 			SceneTable.Under(typeof(PurchasePopupPanel), "watchVideoContainer", "watchVideoBtn");
+			SceneTable.Under(typeof(DaboStorePrefab), "videoContainer", "watchVideoBtn");
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");

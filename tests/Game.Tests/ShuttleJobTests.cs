@@ -31,7 +31,12 @@ namespace Game.Tests
 			using (var host = InTheShuttleBay())
 			{
 				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Geological Survey]/actionButton"));
-				Assert.Contains("costTxt \"45 Dilithium\"", host.Screen());
+				string panel = host.Screen();
+				Assert.Contains("costTxt \"45 Dilithium\"", panel);
+				// under way: no video offered (its group is off), no chance bar, no boost to choose
+				Assert.DoesNotContain("watchVideoBtn", panel);
+				Assert.DoesNotContain("chanceText", panel);
+				Assert.DoesNotContain("boostHeaderText", panel);
 
 				Assert.Null(host.Click("speedUpBtn/button"));
 				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
@@ -57,6 +62,7 @@ namespace Game.Tests
 			using (var host = InTheShuttleBay())
 			{
 				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Escort Duty]/actionButton"));
+				Assert.DoesNotContain("progressText", host.Screen());
 				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
 				Assert.Contains("initialTxt \"Shuttle bay purchase prompt\\n\\nSpend 100 Dilithium?\"", host.Screen());
 				Assert.Null(host.Click("PurchasePopupPanel/confirmBtn/button"));
@@ -66,23 +72,6 @@ namespace Game.Tests
 				Assert.Equal(20, JsonData.Long(Game(host).Player, "premium_purchasable"));
 				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
 				Assert.Contains("Spend 200 Dilithium?", host.Screen());
-			}
-		}
-
-		[Fact]
-		public void AShuttleOnAMissionIsBackAtOnceForAWatchedVideo()
-		{
-			using (var host = InTheShuttleBay())
-			{
-				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Geological Survey]/actionButton"));
-
-				Assert.Null(host.Click("watchVideoBtn/button"));
-				host.Wait(VideoAdProvider.AdSeconds + 1);
-
-				string screen = host.Screen();
-				Assert.Contains("storyTxt \"The away team of Geological Survey succeeded.\"", screen);
-				Assert.Contains("dilithiumTxt \"120\"", screen);
-				Assert.Equal(4, JsonData.Int(ItemOf(host, 201), "quantity"));
 			}
 		}
 

@@ -202,6 +202,8 @@ namespace Game.Tests
 			using (var host = Started())
 			{
 				Assert.Null(host.Click("HUD/btnShop"));
+				// the Dabo cell offers no video: its container is hidden
+				Assert.DoesNotContain("watchVideoBtn", host.Screen());
 				Assert.Null(host.Click("DaboStorePrefab(Clone)/spin_button"));
 				string wheel = host.Screen();
 				Assert.Contains("featureName \"Leeta\"", wheel);
