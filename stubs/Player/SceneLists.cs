@@ -160,10 +160,38 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(DisputePanel), "factionItems", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "resolveBtns", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
+			// the fleet hub: the fleet's view (its left panel, the starbase) and the leave button's label; the popups wait hidden
+			SceneTable.Under(typeof(FleetHubPanel), "leaveFleetBtn", "leaveFleetBtnText");
+			SceneTable.Under(typeof(FleetHubPanel), "starbaseGroup", "starbaseBtn", "starbaseLevelTxt");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetHubActivityContainer", "fleetName", "fleetRank", "writeMOTDBtn", "motdText", "fleetInfoBtn", "fleetMgmtBtn", "fleetSplashImg", "admiralAvatar", "starbaseGroup");
+			// out of a fleet: the promo, or the search and creation of a fleet, under the intro
+			SceneTable.Under(typeof(FleetHubPanel), "fleetPromoContainer", "promoSprite", "autoJoinBtn", "showFleetJoinStateBtn");
+			SceneTable.Under(typeof(FleetHubPanel), "createAndJoinContainer", "filterAllBtn", "filterOpenBtn", "searchBtn", "createFleetBtn", "fleetListRoot", "fleetSearchInput",
+				"fleetSearchInputPlaceholder", "fleetCreateNameInput", "fleetCreateNameInputPlaceholder", "fleetCreateNameInputComp", "fleetNameAvail", "fleetHubSearchableList",
+				"fleetEnrollmentFlipper", "fleetLevelRestrictionFlipper", "fleetIconFlipper");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetHubIntroContainer", "fleetPromoContainer", "createAndJoinContainer", "openPromoBtn", "closeIntroBtn");
+			foreach (var popup in new[] { "motdPopup", "fleetInfoPopup", "fleetInviteMemberPopup", "fleetManagePopup", "squadAddMemberPopup", "squadronCreatePopup", "squadronSettingsPopup" })
+			{
+				SceneTable.StartsHidden(typeof(FleetHubPanel), popup);
+			}
+			SceneTable.Under(typeof(FleetHubPanel), "motdPopup", "closeMotdBtn", "submitMotdBtn", "motdField", "motdFieldPlaceholder");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetInfoPopup", "guestViewContainer", "guestJoinBtn", "guestJoinRequestTxt", "guestBackBtn");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetInviteMemberPopup", "fleetInviteMemberInput", "fleetInviteMemberInputPlaceholder", "fleetInviteMemberInviteBtn",
+				"fleetInviteMemberCloseBtn", "fleetInviteMemberNote");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetManagePopup", "mgmtInviteBtn", "mgmtCloseBtn", "actionsLeader", "actionsAnyMember");
+			SceneTable.Under(typeof(FleetHubPanel), "actionsLeader", "mgmtEnrollmentFlipper", "mgmtChangeBtn");
+			SceneTable.Under(typeof(FleetHubPanel), "squadAddMemberPopup", "squadAddMemberCloseBtn");
+			// the player inspector: the fleet's rank and actions in their group, the bridge crew in theirs
+			SceneTable.Under(typeof(PlayerInspectorPanel), "fleetModuleGrp", "currentRankSprite", "currentRankTxt", "fleetModuleTitleTxt", "promoteBtn", "promoteLeaderBtn",
+				"promoteSquadLeaderBtn", "demoteBtn", "dismissSquadBtn", "dimissFleetBtn");
+			SceneTable.Under(typeof(PlayerInspectorPanel), "bridgeCrewObj", "bridgeCrewRoot", "bridgeCrew");
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 			// the events hub's modules under their root; the squadron module's sections hold their parts
 			SceneTable.Sets(typeof(EventsPanel), EventModules);
+			SceneTable.Under(typeof(EventsPanel), "mainEventScreen", "moduleRoot", "leaderboardsBtn", "allRewardsBtn", "continueEventBtn", "thresholdProgress");
+			SceneTable.Under(typeof(EventLeaderboardPage), "rankingPage");
+			SceneTable.Under(typeof(EventRewardsPage), "rewardsPage");
 			SceneTable.Under(typeof(SquadronFactionEventModule), "noSquadSection", "joinButton");
 			SceneTable.Under(typeof(SquadronFactionEventModule), "memberRoot", "memberTitleText", "memberDescriptionText");
 			SceneTable.Under(typeof(SquadronFactionEventModule), "leaderRoot", "bonusPointsText");

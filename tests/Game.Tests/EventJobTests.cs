@@ -43,7 +43,7 @@ namespace Game.Tests
 			}
 			Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
 			host.Wait(1);
-			Assert.Null(host.Click("EventsPanel/continueEventBtn"));
+			Assert.Null(host.Click("mainEventScreen/continueEventBtn"));
 			host.Wait(1);
 			return host;
 		}
@@ -61,7 +61,7 @@ namespace Game.Tests
 				Assert.Contains("FeaturedCrewEventModule/nameText \"Captain Benjamin Sisko\"", hub);
 				Assert.Contains("rewardName \"Basic Training\"", hub);
 
-				Assert.Null(host.Click("EventsPanel/continueEventBtn"));
+				Assert.Null(host.Click("mainEventScreen/continueEventBtn"));
 				host.Wait(1);
 
 				string screen = host.Screen();
@@ -163,10 +163,12 @@ namespace Game.Tests
 		{
 			using (var host = AtTheEvent())
 			{
-				Assert.Null(host.Click("EventsPanel/leaderboardsBtn"));
+				Assert.DoesNotContain("yourRankButton", host.Screen());
+				Assert.Null(host.Click("mainEventScreen/leaderboardsBtn"));
 				host.Wait(1);
 
 				string board = host.Screen();
+				Assert.DoesNotContain("continueEventBtn", board);
 				Assert.Contains("playerName \"Captain Sato\"", board);
 				Assert.Contains("eventPointsTxt \"120\"", board);
 				int own = board.IndexOf("eventPointsTxt \"120\"", StringComparison.Ordinal);

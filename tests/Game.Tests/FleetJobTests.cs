@@ -25,7 +25,11 @@ namespace Game.Tests
 				Assert.Null(host.Click("leaveFleetBtn"));
 				Assert.Null(host.Click("confirmBtn"));
 				Assert.Null(host.Click("confirmBtn"));
-				Assert.Contains("fleetNameTxt \"BORG HUNTERS\"", host.Screen());
+				string left = host.Screen();
+				Assert.Contains("fleetNameTxt \"BORG HUNTERS\"", left);
+				// the fleet's view and the leave button are gone with the fleet
+				Assert.DoesNotContain("fleetName \"Starfleet Irregulars\"", left);
+				Assert.DoesNotContain("leaveFleetBtnText", left);
 				Assert.Null(host.Server.World.Get("fleet", 77));
 
 				Assert.Null(host.Click("listRoot/fleetListBoxPrefab(Clone)/fleetJoinButton"));
@@ -64,6 +68,7 @@ namespace Game.Tests
 		{
 			using (var host = InTheFleetHub())
 			{
+				Assert.DoesNotContain("fleetInviteMemberInviteBtn", host.Screen());
 				Assert.Null(host.Click("fleetMgmtBtn"));
 				Assert.Null(host.Click("mgmtInviteBtn"));
 				Assert.Null(host.Type("fleetInviteMemberInput", "2004"));

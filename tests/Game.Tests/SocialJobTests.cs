@@ -83,6 +83,7 @@ namespace Game.Tests
 				Assert.Contains("captainName \"Admiral Kell\"", inspector);
 				Assert.Contains("lastSeenLabel \"Last seen 2h ago\"", inspector);
 				Assert.Contains("friendBtn \"Add friend\"", inspector);
+				Assert.DoesNotContain("promoteBtn", inspector);
 
 				Assert.Null(host.Click("friendBtn"));
 
