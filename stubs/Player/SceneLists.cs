@@ -185,6 +185,29 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(PlayerInspectorPanel), "fleetModuleGrp", "currentRankSprite", "currentRankTxt", "fleetModuleTitleTxt", "promoteBtn", "promoteLeaderBtn",
 				"promoteSquadLeaderBtn", "demoteBtn", "dismissSquadBtn", "dimissFleetBtn");
 			SceneTable.Under(typeof(PlayerInspectorPanel), "bridgeCrewObj", "bridgeCrewRoot", "bridgeCrew");
+			// templates the code clones: prefab files, or (the activities' rows, which the list shows) hidden in the scene
+			SceneTable.Sets(typeof(MOTDPanel), panel => SceneTable.PrefabField(panel, "additionalPrefab"));
+			SceneTable.Sets(typeof(LevelUpPanel), panel =>
+			{
+				SceneTable.PrefabField(panel, "rewardItemPrefab");
+				SceneTable.PrefabField(panel, "levelUpFeatureUnlockPrefab");
+			});
+			SceneTable.Sets(typeof(RewardScrollView), view => SceneTable.PrefabField(view, "rewardItemPrefab"));
+			SceneTable.Sets(typeof(DailyActivityPanel), panel => SceneTable.PrefabField(panel, "activityItemPrefab"));
+			SceneTable.Sets(typeof(FleetHubSearchableList), list =>
+			{
+				SceneTable.PrefabField(list, "fleetListBoxPrefab");
+				SceneTable.PrefabField(list, "playerListPrefab");
+			});
+			SceneTable.Sets(typeof(FleetActivitiesModule), module =>
+			{
+				SceneTable.PrefabField(module, "fleetActivityPrefab");
+				SceneTable.PrefabField(module, "memberListPrefab");
+			});
+			foreach (var row in new[] { "basic", "dailyReward", "energyBoostWindow", "monthlyCard" })
+			{
+				SceneTable.StartsHidden(typeof(Game.Activities.DailyActivitiesDisplay.ActivityPrefabConfig), row);
+			}
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 			// the events hub's modules under their root; the squadron module's sections hold their parts
@@ -267,13 +290,14 @@ namespace Stubs.Player
 		}
 
 		// The fleet hub reads what is typed from the texts its input fields write it into (the search and invite fields'
-		// input fields stand on their texts' objects, as the file names none).
+		// input fields stand on their texts' objects, as the file names none); its list box template is a prefab file.
 		static void FleetHub(UnityEngine.Component panel)
 		{
 			var hub = (FleetHubPanel)panel;
 			TypedInto(hub.fleetCreateNameInputComp, hub.fleetCreateNameInput, hub.fleetCreateNameInputPlaceholder);
 			TypedInto(null, hub.fleetSearchInput, hub.fleetSearchInputPlaceholder);
 			TypedInto(null, hub.fleetInviteMemberInput, hub.fleetInviteMemberInputPlaceholder);
+			SceneTable.PrefabField(hub, "fleetListBoxPrefab");
 		}
 
 		static void TypedInto(UnityEngine.UI.InputField field, UnityEngine.UI.Text text, UnityEngine.UI.Text placeholder)

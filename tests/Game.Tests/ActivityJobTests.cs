@@ -21,6 +21,7 @@ namespace Game.Tests
 				{
 					Assert.Null(host.Click("HUD/btnActivities"));
 					Assert.Contains("DailyActivityPanel [panel Panel]", host.Screen());
+					Assert.Null(host.Find("DailyActivityPanel/activityItemPrefab"));
 
 					Assert.Null(host.Click("activityItemPrefab(Clone)[Send out 2 shuttles.]/actionBtn"));
 					host.Wait(2);
@@ -39,6 +40,8 @@ namespace Game.Tests
 			using (var host = Started())
 			{
 				Assert.Null(host.Click("HUD/btnActivities"));
+				// the rows' templates stay hidden: only their clones show
+				Assert.Null(host.Find("_dailyDisplay/dailyReward"));
 				Assert.Null(host.Click("basic(Clone)[Complete 3 missions.]/actionBtn"));
 				host.Wait(2);
 

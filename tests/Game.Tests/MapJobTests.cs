@@ -178,6 +178,7 @@ namespace Game.Tests
 					Assert.Contains("LevelUpPanel [panel HudPanel]", screen);
 					Assert.Contains("levelUpNumber \"13\"", screen);
 					Assert.Contains("txtAmount \"10\"", screen);
+					Assert.Null(host.Find("LevelUpPanel/rewardItemPrefab"));
 					Assert.Equal(6300, JsonData.Long(Game(host).Character, "xp"));
 					Assert.Equal(130, JsonData.Long(Game(host).Player, "premium_purchasable"));
 				}

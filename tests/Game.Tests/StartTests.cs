@@ -22,6 +22,7 @@ namespace Game.Tests
 				Assert.Contains("MOTDPanel [panel Popup]", motd);
 				Assert.Contains("titleTxt \"Welcome back, Captain\"", motd);
 				Assert.Contains("subjectTxt \"The Season of the Borg has begun\"", motd);
+				Assert.Null(host.Find("MOTDPanel/additionalPrefab"));
 				Assert.Null(host.Click("additionalPrefab(Clone)[Read more]/actionButton"));
 				Assert.Contains("https://news.example/season-of-the-borg", UnityEngine.EngineLoop.openedUrls);
 				Assert.Null(host.Click("MOTDPanel/closeButton"));
