@@ -21,6 +21,9 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(GauntletInfoState), "lootBoxes", 3);
 			SceneTable.OnOwnObject(typeof(GauntletCrewPrefab), "crewCard");
 			SceneTable.LeftEmpty(typeof(GauntletCrewPrefab), "parent");
+			SceneTable.Under(typeof(GauntletCrewPrefab), "fatigueObject", "fatigueTxt");
+			SceneTable.Under(typeof(GauntletCrewPrefab), "disableObject", "reviveBtn");
+			SceneTable.Under(typeof(GauntletCrewPrefab), "timerBox", "timerTxt", "timerInfoTxt");
 			SceneTable.ListLength(typeof(GauntletCrewPrefab), "featuredSkillImg", 3);
 			SceneTable.ListLength(typeof(GauntletCrewPrefab), "traits", 3);
 			SceneTable.ListLength(typeof(GauntletOpponentsPanel), "opponentList", 3);

@@ -55,6 +55,10 @@ namespace Game.Tests
 		static void Contest(Host host, int opponent, int crew)
 		{
 			Assert.Null(host.Click("opponentList" + opponent + "/selectButton"));
+			// no crew member has fought yet: none offers a revive, a revival timer or fatigue
+			string cards = host.Screen();
+			Assert.DoesNotContain("reviveBtn", cards);
+			Assert.DoesNotContain("fatigueTxt", cards);
 			Assert.Null(host.Click("crewList" + crew + "/button"));
 			Assert.Null(host.Click("btnEngage"));
 			host.Wait(6);
