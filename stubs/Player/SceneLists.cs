@@ -211,6 +211,13 @@ namespace Stubs.Player
 			{
 				SceneTable.StartsHidden(typeof(Game.Activities.DailyActivitiesDisplay.ActivityPrefabConfig), row);
 			}
+			// a voyage dilemma: the dilemma (each option's text and crew on its button), its outcome, the locked option's note
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "option1Button", "option1txt", "option1crew");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "option2Button", "option2txt", "option2crew");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "option3Button", "option3txt", "option3crew");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "dilemmaPanel", "dilemmaHeaderTxt", "dilemmaSynopsisTxt");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "resolutionPanel", "resolutionHeaderTxt", "resolutionSynopsisTxt", "okButton");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "notifyPanel", "notifyCloseButton");
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 			// the events hub's modules under their root; the squadron module's sections hold their parts

@@ -101,7 +101,7 @@ namespace Stubs.Player
 		}
 
 		// The voyage dilemma panel and its animation: each option's row (the animation's button1..3, which it shows one by
-		// one) holds the option's button, then the button shown when the option is locked.
+		// one) holds the option's button, then the button shown when the option is locked; the rows stand in the dilemma's group.
 		static void ArrangeVoyageDilemma(GameObject[] roots)
 		{
 			foreach (var root in roots)
@@ -116,6 +116,7 @@ namespace Stubs.Player
 					{
 						options[i].transform.SetParent(rows[i].transform, false);
 						locked[i].transform.SetParent(rows[i].transform, false);
+						rows[i].transform.SetParent(panel.dilemmaPanel.transform, false);
 					}
 				}
 			}

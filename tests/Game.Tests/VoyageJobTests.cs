@@ -74,12 +74,16 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
 				host.Wait(4);
-				Assert.Contains("dilemmaHeaderTxt \"Dilemma: A Derelict Borg Cube\"", host.Screen());
+				string dilemma = host.Screen();
+				Assert.Contains("dilemmaHeaderTxt \"Dilemma: A Derelict Borg Cube\"", dilemma);
+				Assert.DoesNotContain("okButton", dilemma);
 
 				Assert.Null(host.Click("button1/option1Button"));
 				host.Wait(3);
-				Assert.Contains("resolutionSynopsisTxt \"Data recovers a trove of Borg nanoprobes.\"", host.Screen());
-				Assert.Null(host.Click("VoyageDilemmaPanel/okButton"));
+				string outcome = host.Screen();
+				Assert.Contains("resolutionSynopsisTxt \"Data recovers a trove of Borg nanoprobes.\"", outcome);
+				Assert.DoesNotContain("dilemmaHeaderTxt", outcome);
+				Assert.Null(host.Click("resolutionPanel/okButton"));
 				host.Wait(2);
 				Assert.Contains("narrativeText \"Data recovers a trove of Borg nanoprobes.\"", host.Screen());
 				Assert.Null(host.Click("VoyageDetailsPanel/switchButton"));
@@ -148,7 +152,7 @@ namespace Game.Tests
 					host.Wait(4);
 					Assert.Null(host.Click("button1/option1Button"));
 					host.Wait(3);
-					Assert.Null(host.Click("VoyageDilemmaPanel/okButton"));
+					Assert.Null(host.Click("resolutionPanel/okButton"));
 					host.Wait(600);
 
 					string failed = host.Screen();
@@ -183,7 +187,7 @@ namespace Game.Tests
 					host.Wait(4);
 					Assert.Null(host.Click("button1/option1Button"));
 					host.Wait(3);
-					Assert.Null(host.Click("VoyageDilemmaPanel/okButton"));
+					Assert.Null(host.Click("resolutionPanel/okButton"));
 					host.Wait(600);
 
 					Assert.Null(host.Click("VoyageDetailsPanel/buyButton/button"));
