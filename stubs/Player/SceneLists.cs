@@ -11,6 +11,17 @@ namespace Stubs.Player
 		{
 			// an image a WebSprite shows by its file comes from the bundle images_<file>, which holds its texture
 			SceneTable.BundleHolds("images_", typeof(UnityEngine.Texture2D));
+			// an icon an ImageRef names in an atlas comes from the bundle of that atlas, which holds its SpriteAtlasInfo
+			SceneTable.BundleHolds("atlas_stt_icons_info", typeof(SpriteAtlasInfo), Atlas("bug_icon", "cadet_icon", "captain_xp_icon", "checkmark_full_icon", "energy_icon",
+				"event_attn_icon", "event_end_icon", "event_expedition_ticket_icon", "event_faction_missions_icon", "exclamation_icon", "fleet_rank_admiral_icon",
+				"fleet_rank_ensign_icon", "fleet_rank_lt_icon", "fleetmarker_icon", "honor_currency", "icon_command_skill", "icon_diplomacy_skill",
+				"icon_engineering_skill", "icon_medicine_skill", "icon_science_skill", "icon_security_skill", "lock_icon", "loot_crate_open",
+				"mastery_highest_icon", "mastery_lowest_icon", "mastery_medium_icon", "pe_currency_icon", "pp_currency_icon", "question_icon",
+				"recommended_empty", "recommended_full", "reward_consumable_icon", "sb_accuracy", "sb_advantage", "sb_boarding", "sb_cloak", "sb_crit_bonus",
+				"sb_crit_chance_increase", "sb_evasion", "sb_hull_repair", "sb_phaser_torpedo_attack", "sb_shield_regeneration", "sb_shields",
+				"sb_torpedo_attack", "ship_icon", "shuttle_icon", "soft_currency_icon", "starfleet_icon", "supply_kit_equipment", "video_icon"));
+			SceneTable.BundleHolds("atlas_stt_icons_features_info", typeof(SpriteAtlasInfo), Atlas("pvp_division_high", "pvp_division_low", "pvp_division_med"));
+			SceneTable.BundleHolds("atlas_stt_icons2_info", typeof(SpriteAtlasInfo), Atlas("icon_shipability_blockedBoarding", "icon_shipability_disruptShield"));
 			// the galaxy map: a star's three places; a battle's rewards: three difficulty stars
 			SceneTable.ListLength(typeof(SectorMapStar), "mapPlaces", 3);
 			SceneTable.ListLength(typeof(RewardsPanel), "difficultyStars", 3);
@@ -308,6 +319,21 @@ namespace Stubs.Player
 			TypedInto(null, hub.fleetSearchInput, hub.fleetSearchInputPlaceholder);
 			TypedInto(null, hub.fleetInviteMemberInput, hub.fleetInviteMemberInputPlaceholder);
 			SceneTable.PrefabField(hub, "fleetListBoxPrefab");
+		}
+
+		// An atlas of the game's icons: a sprite for each icon it holds.
+		static System.Action<UnityEngine.Object> Atlas(params string[] icons)
+		{
+			return asset =>
+			{
+				var atlas = (SpriteAtlasInfo)asset;
+				atlas.sprites = new UnityEngine.Sprite[icons.Length];
+				for (int i = 0; i < icons.Length; i++)
+				{
+					atlas.sprites[i] = UnityEngine.Sprite.Create(new UnityEngine.Texture2D(2, 2), new UnityEngine.Rect(0f, 0f, 2f, 2f), UnityEngine.Vector2.zero);
+					atlas.sprites[i].name = icons[i];
+				}
+			};
 		}
 
 		static void TypedInto(UnityEngine.UI.InputField field, UnityEngine.UI.Text text, UnityEngine.UI.Text placeholder)

@@ -14,11 +14,12 @@ namespace Game.Tests
 			return host.Server.FindPlayer(Account.Instance.dbid);
 		}
 
-		// How many exceptions the game logs while the steps run (the event system and the frame loop log and go on).
-		protected static int ExceptionsDuring(System.Action steps)
+		// How many exceptions (or logs of the kind named) the game logs while the steps run (the event system and the frame
+		// loop log and go on).
+		protected static int ExceptionsDuring(System.Action steps, UnityEngine.LogType kind = UnityEngine.LogType.Exception)
 		{
 			int exceptions = 0;
-			UnityEngine.Application.LogCallback count = (condition, stackTrace, type) => exceptions += type == UnityEngine.LogType.Exception ? 1 : 0;
+			UnityEngine.Application.LogCallback count = (condition, stackTrace, type) => exceptions += type == kind ? 1 : 0;
 			UnityEngine.Application.logMessageReceived += count;
 			try
 			{

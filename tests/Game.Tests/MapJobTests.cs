@@ -146,7 +146,8 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
-				OpenTheFirstQuest(host);
+				// the map's icons come from their atlas: none is missing
+				Assert.Equal(0, ExceptionsDuring(() => OpenTheFirstQuest(host), UnityEngine.LogType.Error));
 				Assert.Contains("questName \"Distress Call\"", host.Screen());
 
 				Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));

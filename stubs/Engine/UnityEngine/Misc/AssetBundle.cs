@@ -214,6 +214,7 @@ namespace UnityEngine
 			if (!m_Assets.TryGetValue(key, out asset) || !asset)
 			{
 				asset = BlankAsset(name, type);
+				SceneManagement.SceneTable.FillFromBundle(this.name, asset);
 				m_Assets[key] = asset;
 			}
 			return asset;

@@ -299,6 +299,26 @@ namespace UnityEngine.SceneManagement
 			sBundleKinds[bundlePrefix] = kind;
 		}
 
+		// What such an asset holds beyond its blank fields (an atlas's sprites): run when its bundle makes it.
+		internal static readonly Dictionary<string, Action<Object>> sBundleContents = new Dictionary<string, Action<Object>>();
+
+		public static void BundleHolds(string bundlePrefix, Type kind, Action<Object> content)
+		{
+			BundleHolds(bundlePrefix, kind);
+			sBundleContents[bundlePrefix] = content;
+		}
+
+		internal static void FillFromBundle(string bundleName, Object asset)
+		{
+			foreach (var pair in sBundleContents)
+			{
+				if (asset != null && bundleName != null && bundleName.StartsWith(pair.Key, StringComparison.Ordinal) && sBundleKinds[pair.Key].IsInstanceOfType(asset))
+				{
+					pair.Value(asset);
+				}
+			}
+		}
+
 		internal static Type KindIn(string bundleName, Type asked)
 		{
 			if (asked != typeof(Object) || bundleName == null)
