@@ -11,6 +11,17 @@ namespace Stubs.Player
 		{
 			// an image a WebSprite shows by its file comes from the bundle images_<file>, which holds its texture
 			SceneTable.BundleHolds("images_", typeof(UnityEngine.Texture2D));
+			// an icon an ImageRef names in an atlas comes from the bundle of that atlas, which holds its SpriteAtlasInfo
+			SceneTable.BundleHolds("atlas_stt_icons_info", typeof(SpriteAtlasInfo), Atlas("bug_icon", "cadet_icon", "captain_xp_icon", "checkmark_full_icon", "energy_icon",
+				"event_attn_icon", "event_end_icon", "event_expedition_ticket_icon", "event_faction_missions_icon", "exclamation_icon", "fleet_rank_admiral_icon",
+				"fleet_rank_ensign_icon", "fleet_rank_lt_icon", "fleetmarker_icon", "honor_currency", "icon_command_skill", "icon_diplomacy_skill",
+				"icon_engineering_skill", "icon_medicine_skill", "icon_science_skill", "icon_security_skill", "lock_icon", "loot_crate_open",
+				"mastery_highest_icon", "mastery_lowest_icon", "mastery_medium_icon", "pe_currency_icon", "pp_currency_icon", "question_icon",
+				"recommended_empty", "recommended_full", "reward_consumable_icon", "sb_accuracy", "sb_advantage", "sb_boarding", "sb_cloak", "sb_crit_bonus",
+				"sb_crit_chance_increase", "sb_evasion", "sb_hull_repair", "sb_phaser_torpedo_attack", "sb_shield_regeneration", "sb_shields",
+				"sb_torpedo_attack", "ship_icon", "shuttle_icon", "soft_currency_icon", "starfleet_icon", "supply_kit_equipment", "video_icon"));
+			SceneTable.BundleHolds("atlas_stt_icons_features_info", typeof(SpriteAtlasInfo), Atlas("pvp_division_high", "pvp_division_low", "pvp_division_med"));
+			SceneTable.BundleHolds("atlas_stt_icons2_info", typeof(SpriteAtlasInfo), Atlas("icon_shipability_blockedBoarding", "icon_shipability_disruptShield"));
 			// the galaxy map: a star's three places; a battle's rewards: three difficulty stars
 			SceneTable.ListLength(typeof(SectorMapStar), "mapPlaces", 3);
 			SceneTable.ListLength(typeof(RewardsPanel), "difficultyStars", 3);
@@ -21,6 +32,9 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(GauntletInfoState), "lootBoxes", 3);
 			SceneTable.OnOwnObject(typeof(GauntletCrewPrefab), "crewCard");
 			SceneTable.LeftEmpty(typeof(GauntletCrewPrefab), "parent");
+			SceneTable.Under(typeof(GauntletCrewPrefab), "fatigueObject", "fatigueTxt");
+			SceneTable.Under(typeof(GauntletCrewPrefab), "disableObject", "reviveBtn");
+			SceneTable.Under(typeof(GauntletCrewPrefab), "timerBox", "timerTxt", "timerInfoTxt");
 			SceneTable.ListLength(typeof(GauntletCrewPrefab), "featuredSkillImg", 3);
 			SceneTable.ListLength(typeof(GauntletCrewPrefab), "traits", 3);
 			SceneTable.ListLength(typeof(GauntletOpponentsPanel), "opponentList", 3);
@@ -46,6 +60,13 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(Game.Activities.SeasonDisplay), "_rarityStars", 5);
 			// a shuttle mission: up to three crew slots
 			SceneTable.ListLength(typeof(ShuttlePanel), "crewSlots", 3);
+			// its groups: the video speed-up, the progress, the chance bar, the boost chosen, the event's bonus
+			SceneTable.Under(typeof(ShuttlePanel), "watchVideoSpeedUpGroup", "watchVideoTxt", "watchVideoBtn", "normalSpeedUpTxt", "normalSpeedUpBtn");
+			SceneTable.Under(typeof(ShuttlePanel), "progressGroup", "progressText");
+			SceneTable.Under(typeof(ShuttlePanel), "chanceBarGroup", "chanceSlider", "boostSlider", "chanceText");
+			SceneTable.Under(typeof(ShuttlePanel), "consumableGroup", "boostHeaderText", "boostBodyText", "itemSlotControl");
+			SceneTable.Under(typeof(ShuttlePanel), "eventInfoGroup", "eventBonusText");
+			SceneTable.Under(typeof(ShuttlePanel), "rewardConsumableTextGroup", "rewardConsumableText");
 			// a gather event: a goal to choose for each of up to three factions, in the group that shows the choice; the
 			// adventures' list in its own group
 			SceneTable.ListLength(typeof(GatherQuestPanel), "gatherFactionItems", 3);
@@ -209,6 +230,7 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(PurchasePopupPanel), "confirmObj", "confirmBtn");
 			SceneTable.Under(typeof(PurchasePopupPanel), "contentObj", "contentGroup");
 			SceneTable.Under(typeof(PurchasePopupPanel), "contentGroup", "obtainCountTxt", "targetCurrencyImg");
+			SceneTable.Under(typeof(DaboStorePrefab), "videoContainer", "watchVideoBtn");
 			// the crew gallery: its view waits hidden until the gallery opens
 			SceneTable.StartsHidden(typeof(CrewDetailsGallery), "galleryObj");
 			SceneTable.Under(typeof(CrewDetailsGallery), "galleryObj");
@@ -216,10 +238,67 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(DisputePanel), "factionItems", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "resolveBtns", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
+			// the fleet hub: the fleet's view (its left panel, the starbase) and the leave button's label; the popups wait hidden
+			SceneTable.Under(typeof(FleetHubPanel), "leaveFleetBtn", "leaveFleetBtnText");
+			SceneTable.Under(typeof(FleetHubPanel), "starbaseGroup", "starbaseBtn", "starbaseLevelTxt");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetHubActivityContainer", "fleetName", "fleetRank", "writeMOTDBtn", "motdText", "fleetInfoBtn", "fleetMgmtBtn", "fleetSplashImg", "admiralAvatar", "starbaseGroup");
+			// out of a fleet: the promo, or the search and creation of a fleet, under the intro
+			SceneTable.Under(typeof(FleetHubPanel), "fleetPromoContainer", "promoSprite", "autoJoinBtn", "showFleetJoinStateBtn");
+			SceneTable.Under(typeof(FleetHubPanel), "createAndJoinContainer", "filterAllBtn", "filterOpenBtn", "searchBtn", "createFleetBtn", "fleetListRoot", "fleetSearchInput",
+				"fleetSearchInputPlaceholder", "fleetCreateNameInput", "fleetCreateNameInputPlaceholder", "fleetCreateNameInputComp", "fleetNameAvail", "fleetHubSearchableList",
+				"fleetEnrollmentFlipper", "fleetLevelRestrictionFlipper", "fleetIconFlipper");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetHubIntroContainer", "fleetPromoContainer", "createAndJoinContainer", "openPromoBtn", "closeIntroBtn");
+			foreach (var popup in new[] { "motdPopup", "fleetInfoPopup", "fleetInviteMemberPopup", "fleetManagePopup", "squadAddMemberPopup", "squadronCreatePopup", "squadronSettingsPopup" })
+			{
+				SceneTable.StartsHidden(typeof(FleetHubPanel), popup);
+			}
+			SceneTable.Under(typeof(FleetHubPanel), "motdPopup", "closeMotdBtn", "submitMotdBtn", "motdField", "motdFieldPlaceholder");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetInfoPopup", "guestViewContainer", "guestJoinBtn", "guestJoinRequestTxt", "guestBackBtn");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetInviteMemberPopup", "fleetInviteMemberInput", "fleetInviteMemberInputPlaceholder", "fleetInviteMemberInviteBtn",
+				"fleetInviteMemberCloseBtn", "fleetInviteMemberNote");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetManagePopup", "mgmtInviteBtn", "mgmtCloseBtn", "actionsLeader", "actionsAnyMember");
+			SceneTable.Under(typeof(FleetHubPanel), "actionsLeader", "mgmtEnrollmentFlipper", "mgmtChangeBtn");
+			SceneTable.Under(typeof(FleetHubPanel), "squadAddMemberPopup", "squadAddMemberCloseBtn");
+			// the player inspector: the fleet's rank and actions in their group, the bridge crew in theirs
+			SceneTable.Under(typeof(PlayerInspectorPanel), "fleetModuleGrp", "currentRankSprite", "currentRankTxt", "fleetModuleTitleTxt", "promoteBtn", "promoteLeaderBtn",
+				"promoteSquadLeaderBtn", "demoteBtn", "dismissSquadBtn", "dimissFleetBtn");
+			SceneTable.Under(typeof(PlayerInspectorPanel), "bridgeCrewObj", "bridgeCrewRoot", "bridgeCrew");
+			// templates the code clones: prefab files, or (the activities' rows, which the list shows) hidden in the scene
+			SceneTable.Sets(typeof(MOTDPanel), panel => SceneTable.PrefabField(panel, "additionalPrefab"));
+			SceneTable.Sets(typeof(LevelUpPanel), panel =>
+			{
+				SceneTable.PrefabField(panel, "rewardItemPrefab");
+				SceneTable.PrefabField(panel, "levelUpFeatureUnlockPrefab");
+			});
+			SceneTable.Sets(typeof(DailyActivityPanel), panel => SceneTable.PrefabField(panel, "activityItemPrefab"));
+			SceneTable.Sets(typeof(FleetHubSearchableList), list =>
+			{
+				SceneTable.PrefabField(list, "fleetListBoxPrefab");
+				SceneTable.PrefabField(list, "playerListPrefab");
+			});
+			SceneTable.Sets(typeof(FleetActivitiesModule), module =>
+			{
+				SceneTable.PrefabField(module, "fleetActivityPrefab");
+				SceneTable.PrefabField(module, "memberListPrefab");
+			});
+			foreach (var row in new[] { "basic", "dailyReward", "energyBoostWindow", "monthlyCard" })
+			{
+				SceneTable.StartsHidden(typeof(Game.Activities.DailyActivitiesDisplay.ActivityPrefabConfig), row);
+			}
+			// a voyage dilemma: the dilemma (each option's text and crew on its button), its outcome, the locked option's note
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "option1Button", "option1txt", "option1crew");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "option2Button", "option2txt", "option2crew");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "option3Button", "option3txt", "option3crew");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "dilemmaPanel", "dilemmaHeaderTxt", "dilemmaSynopsisTxt");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "resolutionPanel", "resolutionHeaderTxt", "resolutionSynopsisTxt", "okButton");
+			SceneTable.Under(typeof(VoyageDilemmaPanel), "notifyPanel", "notifyCloseButton");
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 			// the events hub's modules under their root; the squadron module's sections hold their parts
 			SceneTable.Sets(typeof(EventsPanel), EventModules);
+			SceneTable.Under(typeof(EventsPanel), "mainEventScreen", "moduleRoot", "leaderboardsBtn", "allRewardsBtn", "continueEventBtn", "thresholdProgress");
+			SceneTable.Under(typeof(EventLeaderboardPage), "rankingPage");
+			SceneTable.Under(typeof(EventRewardsPage), "rewardsPage");
 			SceneTable.Under(typeof(SquadronFactionEventModule), "noSquadSection", "joinButton");
 			SceneTable.Under(typeof(SquadronFactionEventModule), "memberRoot", "memberTitleText", "memberDescriptionText");
 			SceneTable.Under(typeof(SquadronFactionEventModule), "leaderRoot", "bonusPointsText");
@@ -316,13 +395,29 @@ namespace Stubs.Player
 		}
 
 		// The fleet hub reads what is typed from the texts its input fields write it into (the search and invite fields'
-		// input fields stand on their texts' objects, as the file names none).
+		// input fields stand on their texts' objects, as the file names none); its list box template is a prefab file.
 		static void FleetHub(UnityEngine.Component panel)
 		{
 			var hub = (FleetHubPanel)panel;
 			TypedInto(hub.fleetCreateNameInputComp, hub.fleetCreateNameInput, hub.fleetCreateNameInputPlaceholder);
 			TypedInto(null, hub.fleetSearchInput, hub.fleetSearchInputPlaceholder);
 			TypedInto(null, hub.fleetInviteMemberInput, hub.fleetInviteMemberInputPlaceholder);
+			SceneTable.PrefabField(hub, "fleetListBoxPrefab");
+		}
+
+		// An atlas of the game's icons: a sprite for each icon it holds.
+		static System.Action<UnityEngine.Object> Atlas(params string[] icons)
+		{
+			return asset =>
+			{
+				var atlas = (SpriteAtlasInfo)asset;
+				atlas.sprites = new UnityEngine.Sprite[icons.Length];
+				for (int i = 0; i < icons.Length; i++)
+				{
+					atlas.sprites[i] = UnityEngine.Sprite.Create(new UnityEngine.Texture2D(2, 2), new UnityEngine.Rect(0f, 0f, 2f, 2f), UnityEngine.Vector2.zero);
+					atlas.sprites[i].name = icons[i];
+				}
+			};
 		}
 
 		static void TypedInto(UnityEngine.UI.InputField field, UnityEngine.UI.Text text, UnityEngine.UI.Text placeholder)

@@ -152,7 +152,8 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
-				OpenTheFirstQuest(host);
+				// the map's icons come from their atlas: none is missing
+				Assert.Equal(0, ExceptionsDuring(() => OpenTheFirstQuest(host), UnityEngine.LogType.Error));
 				Assert.Contains("questName \"Distress Call\"", host.Screen());
 
 				Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
@@ -184,6 +185,7 @@ namespace Game.Tests
 					Assert.Contains("LevelUpPanel [panel HudPanel]", screen);
 					Assert.Contains("levelUpNumber \"13\"", screen);
 					Assert.Contains("txtAmount \"10\"", screen);
+					Assert.Null(host.Find("LevelUpPanel/rewardItemPrefab"));
 					Assert.Equal(6300, JsonData.Long(Game(host).Character, "xp"));
 					Assert.Equal(130, JsonData.Long(Game(host).Player, "premium_purchasable"));
 				}
