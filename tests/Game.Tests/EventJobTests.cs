@@ -211,6 +211,10 @@ namespace Game.Tests
 					Assert.Equal(100, JsonData.Long(game.Store.Get("event", 2), "victory_points"));
 					Assert.Equal(26500, JsonData.Int(game.Player, "money"));
 					Assert.Contains("intelTxt \"2\"", host.Screen());
+					Assert.Null(host.Click("EventRewardsPanel/_rerollButton/button"));
+					host.Wait(1);
+					Assert.Contains("rewardName \"Isolinear Chip\"", host.Screen());
+					Assert.Equal(150, JsonData.Int(Game(host).Player, "premium_purchasable"));
 					Assert.Null(host.Click("EventRewardsPanel/closeBtn"));
 					host.Wait(1);
 					Assert.Contains("_battleNumber \"2/2\"", host.Screen());

@@ -145,6 +145,7 @@ namespace Stubs.Server.Handlers
 			{
 				content.Remove("loot");
 				content.Remove("loot_options");
+				content.Remove("loot_taken");
 				content.Remove("completed_adventures");
 				var intel = JsonData.Obj(content, "currency");
 				if (intel != null)
@@ -572,6 +573,7 @@ namespace Stubs.Server.Handlers
 			content["hull"] = JsonData.Int(content, "max_hull");
 			content.Remove("loot");
 			content.Remove("loot_options");
+			content.Remove("loot_taken");
 		}
 
 		// The battle's loot is dealt with: the run moves on to the next battle.
@@ -612,10 +614,13 @@ namespace Stubs.Server.Handlers
 			var battle = CurrentBattle(content);
 			var config = JsonData.Obj(JsonData.Obj(content, "configs"), JsonData.Str(content, "current_difficulty") ?? "");
 			var ship = request.Player.Store.Get("ship", JsonData.Long(config, "current_ship_id"));
-			if (JsonData.Str(content, "progress") != "battling" || battle == null || ship == null)
+			if ((JsonData.Str(content, "progress") != "battling" && !JsonData.Bool(content, "loot_taken")) || battle == null || ship == null)
 			{
 				return Reply.Error(400, "instance_id", "No skirmish battle is waiting.");
 			}
+			content["progress"] = "battling";
+			content.Remove("loot_taken");
+			content.Remove("loot_options");
 			var roster = new List<JsonObject>();
 			if (request.Has("roster_ids") && request.Longs("roster_ids").Count > 0)
 			{
@@ -741,7 +746,8 @@ namespace Stubs.Server.Handlers
 			return refusal == null ? loot : null;
 		}
 
-		// After a won battle: its loot is handed out and the run moves on to the next battle.
+		// After a won battle: its loot is handed out (loot_taken: a reroll may follow until the next battle starts)
+		// and the run moves on to the next battle, still in progress success.
 		static Reply SkirmishClaimLoot(Request request)
 		{
 			JsonObject gameEvent;
@@ -754,23 +760,25 @@ namespace Stubs.Server.Handlers
 			}
 			var holdings = new Holdings(request);
 			holdings.GiveAll(loot);
-			NextBattle(content);
+			content.Remove("loot");
+			content["loot_taken"] = true;
+			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
 			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), request, gameEvent)).Reply();
 		}
 
-		// The battle's loot is swapped for the next of its loot_options (reroll_cost dilithium, one of rerolls_available).
+		// After the loot is taken: the next of its loot_options is handed out as well (reroll_cost dilithium, one of
+		// rerolls_available).
 		static Reply SkirmishRerollLoot(Request request)
 		{
 			JsonObject gameEvent;
-			JsonObject content;
 			Reply refusal;
-			var loot = BattleLoot(request, out gameEvent, out content, out refusal);
-			if (loot == null)
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
 			{
 				return refusal;
 			}
 			var options = JsonData.Arr(content, "loot_options");
-			if (JsonData.Int(content, "rerolls_available") <= 0 || options == null || options.Count == 0)
+			if (!JsonData.Bool(content, "loot_taken") || JsonData.Int(content, "rerolls_available") <= 0 || options == null || options.Count == 0)
 			{
 				return Reply.Error(400, "instance_id", "No reroll is left.");
 			}
@@ -779,14 +787,11 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.NotEnoughCurrency();
 			}
-			var next = options[0].DeepClone();
+			var next = (JsonArray)options[0];
 			options.RemoveAt(0);
-			options.Add(loot.DeepClone());
-			content["loot"] = next;
 			content["rerolls_available"] = JsonData.Int(content, "rerolls_available") - 1;
-			var actions = holdings.AddTo(new Actions());
-			actions.Ephemeral("rewards", JsonData.Object("loot", next.DeepClone()));
-			return EventUpdate(actions, request, gameEvent).Reply();
+			holdings.GiveAll(next);
+			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), request, gameEvent)).Reply();
 		}
 
 		// After a won battle, instead of its loot: the hull gets back exp_hull_repair, and the run moves on.
