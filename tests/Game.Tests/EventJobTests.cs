@@ -198,7 +198,7 @@ namespace Game.Tests
 					host.Wait(1);
 					Assert.Contains("_battleNumber \"1/2\"", host.Screen());
 					Assert.Null(host.Click("_battleStationsDisplay/_actionSlotPrefab(Clone)#1/button"));
-					Assert.Null(host.Click("_selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+					Assert.Null(host.Click("_selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Picard]/button"));
 					Assert.Null(host.Click("_selectCrewPanel/closeBtn"));
 					Assert.Null(host.Click("engageBtn/button"));
 					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
