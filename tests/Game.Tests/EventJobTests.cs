@@ -239,6 +239,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("engageBtn/button"));
 				host.Wait(1);
 				Assert.Contains("disputeTxt \"Into the Gamma Quadrant\"", host.Screen());
+				Assert.Contains("expeditionTimer/timerText \"59m 59s\"", host.Screen());
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
 				Assert.Null(host.Click("QuestPopup/actionBtn"));
 				host.Wait(10);
@@ -256,6 +257,16 @@ namespace Game.Tests
 				Assert.Equal(1, JsonData.Int(JsonData.Obj(expedition, "content"), "total_stars"));
 				Assert.Equal(80, JsonData.Long(expedition, "victory_points"));
 				Assert.Equal(2, JsonData.Int(JsonData.Obj(game.Character, "event_tickets"), "current"));
+
+				// the first phase ends halfway; the app back from the background shows the second open
+				host.Wait(200000);
+				host.Background(1);
+				Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+				host.Wait(1);
+				string hub = host.Screen();
+				Assert.Contains("timerTitleTxt \"Phase 2 of 2 ends in\"", hub);
+				Assert.Contains("starsText \"1/3\"", hub);
+				Assert.DoesNotContain("futurePhasePrefab", hub);
 			}
 		}
 

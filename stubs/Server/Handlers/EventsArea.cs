@@ -131,9 +131,42 @@ namespace Stubs.Server.Handlers
 			return JsonData.Long(gameEvent, "victory_points") > 0 && !JsonData.Bool(gameEvent, "rank_rewards_claimed") ? StatusToClaim : StatusOver;
 		}
 
-		// The event as the client reads it (without the board, loot and rules the server keeps), with its status.
-		public static JsonObject Shown(JsonObject gameEvent, ServerClock clock)
+		// The phase open now: once the open one's seconds_to_end has passed, the next. An expedition's phase left behind
+		// moves from its future_phases to its completed_phases (the stars earned in it, of its mission's total_stars).
+		static bool OpenPhase(JsonObject gameEvent, PlayerState player, ServerClock clock)
 		{
+			var phases = JsonData.Arr(gameEvent, "phases") ?? new JsonArray();
+			int was = JsonData.Int(gameEvent, "opened_phase");
+			int opened = was;
+			for (; opened < phases.Count - 1 && phases[opened]["seconds_to_end"] != null && JsonData.SecondsLeft((JsonObject)phases[opened], "seconds_to_end", clock) <= 0; opened++)
+			{
+				var content = JsonData.Obj(gameEvent, "content");
+				var completed = JsonData.Arr(content, "completed_phases");
+				var future = JsonData.Arr(content, "future_phases");
+				if (JsonData.Str(content, "content_type") != "expedition" || completed == null || future == null)
+				{
+					continue;
+				}
+				int stars = JsonData.Int(content, "total_stars");
+				foreach (var node in completed)
+				{
+					stars -= JsonData.Int((JsonObject)node, "stars");
+				}
+				var mission = player.Store.Get("mission", JsonData.Long(content, "mission_id"));
+				completed.Add(JsonData.Object("phase", opened, "stars", stars, "total_stars", JsonData.Int(mission, "total_stars")));
+				if (future.Count > 0 && JsonData.Int((JsonObject)future[0], "phase") == opened + 1)
+				{
+					future.RemoveAt(0);
+				}
+			}
+			gameEvent["opened_phase"] = opened;
+			return opened != was;
+		}
+
+		// The event as the client reads it (without the board, loot and rules the server keeps), with its status.
+		public static JsonObject Shown(JsonObject gameEvent, PlayerState player, ServerClock clock)
+		{
+			OpenPhase(gameEvent, player, clock);
 			UpdateThresholds(gameEvent);
 			var shown = (JsonObject)gameEvent.DeepClone();
 			shown["status"] = Status(gameEvent, clock);
@@ -168,19 +201,30 @@ namespace Stubs.Server.Handlers
 		// leaves them shorter).
 		static Actions EventUpdate(Actions actions, Request request, JsonObject gameEvent, bool replace = false)
 		{
-			var shown = Shown(gameEvent, request.Clock);
+			var shown = Shown(gameEvent, request.Player, request.Clock);
 			return replace ? actions.Replace("event", shown) : actions.Update("event", shown);
 		}
 
-		// All the player's events, as the Character lists them (the client orders them by status again).
+		// All the player's events, as the Character lists them (the client orders them by status again); an event whose
+		// phase moved on is replaced as well, its lists shorter.
 		static Actions AllEvents(Actions actions, Request request)
 		{
 			var events = new List<JsonObject>();
+			var moved = new List<JsonObject>();
 			foreach (var gameEvent in request.Player.Store.All("event"))
 			{
-				events.Add(Shown(gameEvent, request.Clock));
+				if (OpenPhase(gameEvent, request.Player, request.Clock))
+				{
+					moved.Add(gameEvent);
+				}
+				events.Add(Shown(gameEvent, request.Player, request.Clock));
 			}
-			return actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "events", JsonData.Array(events)));
+			actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "events", JsonData.Array(events)));
+			foreach (var gameEvent in moved)
+			{
+				EventUpdate(actions, request, gameEvent, true);
+			}
+			return actions;
 		}
 
 		static Reply Refresh(Request request)
@@ -192,7 +236,7 @@ namespace Stubs.Server.Handlers
 		{
 			Reply refusal;
 			var gameEvent = FindEvent(request, out refusal);
-			return gameEvent == null ? refusal : EventUpdate(new Actions(), request, gameEvent).Reply();
+			return gameEvent == null ? refusal : EventUpdate(new Actions(), request, gameEvent, OpenPhase(gameEvent, request.Player, request.Clock)).Reply();
 		}
 
 		static Reply RefreshVictoryPoints(Request request)
@@ -433,6 +477,7 @@ namespace Stubs.Server.Handlers
 				refusal = Reply.Error(400, "instance_id", "This event is not running.");
 				return null;
 			}
+			OpenPhase(gameEvent, request.Player, request.Clock);
 			if (request.Has("phase") && request.Int("phase") != JsonData.Int(gameEvent, "opened_phase"))
 			{
 				refusal = Reply.Error(400, "phase", "That phase is not open.");
@@ -669,7 +714,7 @@ namespace Stubs.Server.Handlers
 				return EventUpdate(holdings.Actions(), request, gameEvent).Ephemeral("rewards", JsonData.Object("loot", new JsonArray())).Reply();
 			}
 			long points = JsonData.Long(battle, "vp");
-			AddVictoryPoints(gameEvent, -1, points);
+			AddVictoryPoints(request, gameEvent, -1, points);
 			holdings.Loot.Add(JsonData.Object("type", EventPoints, "symbol", "event_vp", "name", "Victory Points", "quantity", points));
 			content["hull"] = Math.Max(1, Math.Min(JsonData.Int(content, "max_hull"), JsonData.Int(content, "hull") - HullLost(request.File("log"))));
 			var loot = JsonData.Arr(battle, "loot") ?? new JsonArray();
@@ -840,7 +885,7 @@ namespace Stubs.Server.Handlers
 				{
 					if (JsonData.Int((JsonObject)node, "type") == EventPoints)
 					{
-						AddVictoryPoints(gameEvent, -1, JsonData.Long((JsonObject)node, "quantity"));
+						AddVictoryPoints(request, gameEvent, -1, JsonData.Long((JsonObject)node, "quantity"));
 					}
 				}
 				EventUpdate(actions, request, gameEvent);
@@ -942,7 +987,7 @@ namespace Stubs.Server.Handlers
 				var reward = (JsonObject)node;
 				if (JsonData.Int(reward, "type") == EventPoints)
 				{
-					AddVictoryPoints(gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
+					AddVictoryPoints(request, gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
 					holdings.Loot.Add(reward.DeepClone());
 				}
 				else
@@ -967,8 +1012,9 @@ namespace Stubs.Server.Handlers
 		}
 
 		// Victory points count for the event and for that goal of its open phase.
-		static void AddVictoryPoints(JsonObject gameEvent, int goalIndex, long points)
+		static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points)
 		{
+			OpenPhase(gameEvent, request.Player, request.Clock);
 			gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + points;
 			var phases = JsonData.Arr(gameEvent, "phases");
 			int opened = JsonData.Int(gameEvent, "opened_phase");
@@ -1065,7 +1111,7 @@ namespace Stubs.Server.Handlers
 
 		static Reply GiveEventVictoryPoints(Request request)
 		{
-			return ChangeEvent(request, e => AddVictoryPoints(e, -1, request.Long("points")));
+			return ChangeEvent(request, e => AddVictoryPoints(request, e, -1, request.Long("points")));
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace Stubs.Server.Handlers
 				var objects = player.Store.All(list.Key);
 				if (list.Key == "event")
 				{
-					objects = objects.ConvertAll(e => EventsArea.Shown(e, clock));
+					objects = objects.ConvertAll(e => EventsArea.Shown(e, player, clock));
 				}
 				if (objects.Count > 0 || !character.ContainsKey(list.Value))
 				{
