@@ -58,6 +58,9 @@ namespace Stubs.Player
 					item.transform.SetParent(gather.factionItemsGroup.transform, false);
 				}
 			});
+			// the events hub's community goals: a goal's progress for each of up to three factions, shown in its root
+			SceneTable.ListLength(typeof(EventGoalProgressPoller), "goals", 3);
+			SceneTable.Under(typeof(EventGoalProgressPoller.GoalUI), "root", "currentVPAmount", "totalVPAmount", "vpProgressBar", "nextRewardItem");
 			// a narrative quest's screen offers up to three answers
 			SceneTable.ListLength(typeof(MissionResponsePanel.UIElements), "optionButtons", 3);
 			SceneTable.Under(typeof(MissionResponsePanel.UIElements), "optionBtnGroup", "optionButtons");

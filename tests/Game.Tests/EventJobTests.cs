@@ -292,6 +292,13 @@ namespace Game.Tests
 				Assert.Null(host.Click("GatherQuestPanel/backBtn"));
 				host.Wait(1);
 				Assert.Contains("factionVPText \"50\"", host.Screen());
+
+				// the hub's community goals: the goal's points towards its next reward
+				Assert.Null(host.Click("GatherQuestPanel/backBtn"));
+				host.Wait(1);
+				string hub = host.Screen();
+				Assert.Contains("currentVPAmount/text \"50\"", hub);
+				Assert.Contains("totalVPAmount \"/500\"", hub);
 			}
 		}
 
