@@ -154,6 +154,16 @@ namespace Game.Tests
 					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
 					host.Wait(1);
 					Assert.Contains("eventHeaderTxt \"Dominion Skirmish\"", host.Screen());
+
+					// the skirmish, never played, ends with the player off its board: no rank rewards
+					host.Wait(259300);
+					Assert.Null(host.Click("EventsPanel/btnClose"));
+					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+					host.Wait(1);
+					Assert.Contains("endRankTxt \"0\"", host.Screen());
+					Assert.Null(host.Click("EventResolutionPanel/claimBtn"));
+					host.Wait(1);
+					Assert.Equal(160, JsonData.Int(Game(host).Player, "premium_purchasable"));
 				}));
 			}
 		}

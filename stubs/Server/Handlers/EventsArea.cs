@@ -260,7 +260,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// The board: the event's other entries (public players by dbid: their name, level, face and player id) and the
-		// player (its victory points), best score first, ranked 1..n.
+		// player once it has victory points, best score first, ranked 1..n.
 		static List<JsonObject> SoloBoard(Request request, JsonObject gameEvent)
 		{
 			var board = new List<JsonObject>();
@@ -280,13 +280,18 @@ namespace Stubs.Server.Handlers
 				board.Add(entry);
 			}
 			var character = request.Player.Character;
+			if (JsonData.Long(gameEvent, "victory_points") == 0)
+			{
+				return Ranked(board);
+			}
 			board.Add(JsonData.Object("dbid", request.Player.Dbid, "pid", JsonData.Long(request.Player.Player, "id"), "display_name", JsonData.Str(character, "display_name"),
 				"level", JsonData.Int(character, "level"), "score", JsonData.Long(gameEvent, "victory_points"),
 				"squad_id", JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id")));
 			return Ranked(board);
 		}
 
-		// The squadrons' board: the event's squadron entries and the player's squadron (its members' points: the player's).
+		// The squadrons' board: the event's squadron entries and the player's squadron (its members' points: the player's,
+		// once it has some).
 		static List<JsonObject> SquadronBoard(Request request, JsonObject gameEvent)
 		{
 			var board = new List<JsonObject>();
@@ -296,7 +301,7 @@ namespace Stubs.Server.Handlers
 			}
 			var squad = JsonData.Obj(request.Player.Player, "squad");
 			long squadId = JsonData.Long(squad, "id");
-			if (squadId != 0 && !board.Exists(e => JsonData.Long(e, "squad_id") == squadId))
+			if (squadId != 0 && JsonData.Long(gameEvent, "victory_points") > 0 && !board.Exists(e => JsonData.Long(e, "squad_id") == squadId))
 			{
 				board.Add(JsonData.Object("squad_id", squadId, "name", JsonData.Str(squad, "name") ?? "Squadron " + squadId, "score", JsonData.Long(gameEvent, "victory_points")));
 			}
