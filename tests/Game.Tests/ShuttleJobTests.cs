@@ -46,6 +46,7 @@ namespace Game.Tests
 				Assert.Contains("rewardName \"Victory Points\"", screen);
 				Assert.Equal(220, JsonData.Long(Game(host).Store.Get("event", 1), "victory_points"));
 				Assert.Equal(220, global::Account.Instance.character.events[0].victory_points);
+				Assert.Equal(100, global::Account.Instance.character.events[0].CurrentPhase().victory_points);
 				Assert.Equal(1225, JsonData.Long(Game(host).Store.Get("faction", 1), "reputation"));
 			}
 		}

@@ -11,7 +11,7 @@ namespace Stubs.Server.Handlers
 	public sealed class EventsArea : IArea
 	{
 		// Reward.Type.Event: victory points of the event
-		const int EventPoints = 11;
+		public const int EventPoints = 11;
 		const int StatusOver = 0;
 		const int StatusComing = 1;
 		const int StatusRunning = 2;
@@ -199,7 +199,7 @@ namespace Stubs.Server.Handlers
 
 		// The event merges into the client's; replace: it replaces the client's lists (a claim or a done adventure
 		// leaves them shorter).
-		static Actions EventUpdate(Actions actions, Request request, JsonObject gameEvent, bool replace = false)
+		public static Actions EventUpdate(Actions actions, Request request, JsonObject gameEvent, bool replace = false)
 		{
 			var shown = Shown(gameEvent, request.Player, request.Clock);
 			return replace ? actions.Replace("event", shown) : actions.Update("event", shown);
@@ -1017,7 +1017,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// Victory points count for the event and for that goal of its open phase.
-		static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points)
+		public static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points)
 		{
 			OpenPhase(gameEvent, request.Player, request.Clock);
 			gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + points;
@@ -1067,13 +1067,19 @@ namespace Stubs.Server.Handlers
 			return new Actions().Ephemeral("borrowable_crew", JsonData.Array(SharedCrew(request))).Reply();
 		}
 
+		// The player's event of that content type under way, if any.
+		public static JsonObject RunningEvent(Request request, string contentType)
+		{
+			return request.Player.Store.Find("event", e => Status(e, request.Clock) == StatusRunning && JsonData.Str(JsonData.Obj(e, "content"), "content_type") == contentType);
+		}
+
 		// Of the crew ids sent on a shuttle of that faction, those the player borrows: shared by its squadron mates, while a
 		// running shuttle event lets that faction's shuttles borrow (allow_borrow). They leave the ids.
 		public static List<JsonObject> Borrowed(Request request, long factionId, List<long> ids)
 		{
 			var borrowed = new List<JsonObject>();
 			long token = JsonData.Long(request.Player.Store.Get("faction", factionId), "shuttle_token_id");
-			var running = request.Player.Store.Find("event", e => Status(e, request.Clock) == StatusRunning && JsonData.Str(JsonData.Obj(e, "content"), "content_type") == "shuttles");
+			var running = RunningEvent(request, "shuttles");
 			foreach (var node in JsonData.Arr(JsonData.Obj(running, "content"), "shuttles") ?? new JsonArray())
 			{
 				if (JsonData.Long((JsonObject)node, "token") != token || !JsonData.Bool((JsonObject)node, "allow_borrow"))

@@ -15,7 +15,6 @@ namespace Stubs.Server.Handlers
 		public const int ItemReward = 2;
 		public const int CurrencyReward = 3;
 		public const int FactionReward = 4;
-		public const int VictoryPointsReward = 11;
 
 		// the Account's currencies; pvp tickets ({current}) and chronitons ("energy") are the Character's
 		static readonly string[] sWallet = { "money", "premium_earnable", "premium_purchasable", "honor", "shuttle_rental_tokens" };

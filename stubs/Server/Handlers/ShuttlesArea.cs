@@ -209,19 +209,18 @@ namespace Stubs.Server.Handlers
 					}
 				}
 			}
-			var gameEvent = success ? RunningShuttleEvent(request) : null;
+			var gameEvent = success ? EventsArea.RunningEvent(request, "shuttles") : null;
 			foreach (var node in success ? JsonData.Arr(shuttle, "rewards") ?? new JsonArray() : new JsonArray())
 			{
 				var reward = (JsonObject)node;
-				if (JsonData.Int(reward, "type") != Holdings.VictoryPointsReward)
+				if (JsonData.Int(reward, "type") != EventsArea.EventPoints)
 				{
 					holdings.Give(reward);
 				}
 				else if (gameEvent != null)
 				{
 					// victory points count while the shuttle event runs
-					gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + JsonData.Long(reward, "quantity");
-					EventsArea.UpdateThresholds(gameEvent);
+					EventsArea.AddVictoryPoints(request, gameEvent, -1, JsonData.Long(reward, "quantity"));
 					holdings.Loot.Add(reward.DeepClone());
 				}
 			}
@@ -229,22 +228,13 @@ namespace Stubs.Server.Handlers
 			holdings.AddTo(actions);
 			if (gameEvent != null)
 			{
-				actions.Update("event", JsonData.Object("id", JsonData.Long(gameEvent, "id"), "victory_points", JsonData.Long(gameEvent, "victory_points"),
-					"last_threshold_points", gameEvent["last_threshold_points"], "next_threshold_points", gameEvent["next_threshold_points"],
-					"unclaimed_threshold_rewards", gameEvent["unclaimed_threshold_rewards"], "next_threshold_rewards", gameEvent["next_threshold_rewards"]));
+				EventsArea.EventUpdate(actions, request, gameEvent);
 			}
 			ShuttleUpdates(actions, adventure, shuttle);
 			holdings.AddLoot(actions);
 			var message = success ? "The away team of " + JsonData.Str(shuttle, "name") + " succeeded." : "The away team of " + JsonData.Str(shuttle, "name") + " failed.";
 			actions.Ephemeral("shuttle_results", JsonData.Object("success", success, "message", message, "crew", crewIds.DeepClone()));
 			return actions.Reply();
-		}
-
-		// The player's shuttle event under way (content_type shuttles), if any.
-		static JsonObject RunningShuttleEvent(Request request)
-		{
-			return request.Player.Store.Find("event", e => JsonData.Str(JsonData.Obj(e, "content"), "content_type") == "shuttles"
-				&& JsonData.SecondsLeft(e, "seconds_to_start", request.Clock) <= 0 && JsonData.SecondsLeft(e, "seconds_to_end", request.Clock) > 0);
 		}
 
 		// The shuttle is open for its next mission, a day from now.
