@@ -280,13 +280,12 @@ namespace Stubs.Server.Handlers
 				board.Add(entry);
 			}
 			var character = request.Player.Character;
-			if (JsonData.Long(gameEvent, "victory_points") == 0)
+			if (JsonData.Long(gameEvent, "victory_points") > 0)
 			{
-				return Ranked(board);
+				board.Add(JsonData.Object("dbid", request.Player.Dbid, "pid", JsonData.Long(request.Player.Player, "id"), "display_name", JsonData.Str(character, "display_name"),
+					"level", JsonData.Int(character, "level"), "score", JsonData.Long(gameEvent, "victory_points"),
+					"squad_id", JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id")));
 			}
-			board.Add(JsonData.Object("dbid", request.Player.Dbid, "pid", JsonData.Long(request.Player.Player, "id"), "display_name", JsonData.Str(character, "display_name"),
-				"level", JsonData.Int(character, "level"), "score", JsonData.Long(gameEvent, "victory_points"),
-				"squad_id", JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id")));
 			return Ranked(board);
 		}
 
