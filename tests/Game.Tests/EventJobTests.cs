@@ -156,6 +156,16 @@ namespace Game.Tests
 					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
 					host.Wait(1);
 					Assert.Contains("eventHeaderTxt \"Dominion Skirmish\"", host.Screen());
+
+					// the skirmish, never played, ends with the player off its board: no rank rewards
+					host.Wait(259300);
+					Assert.Null(host.Click("EventsPanel/btnClose"));
+					Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+					host.Wait(1);
+					Assert.Contains("endRankTxt \"0\"", host.Screen());
+					Assert.Null(host.Click("EventResolutionPanel/claimBtn"));
+					host.Wait(1);
+					Assert.Equal(160, JsonData.Int(Game(host).Player, "premium_purchasable"));
 				}));
 			}
 		}
@@ -202,7 +212,7 @@ namespace Game.Tests
 					host.Wait(1);
 					Assert.Contains("_battleNumber \"1/2\"", host.Screen());
 					Assert.Null(host.Click("_battleStationsDisplay/_actionSlotPrefab(Clone)#1/button"));
-					Assert.Null(host.Click("_selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+					Assert.Null(host.Click("_selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Picard]/button"));
 					Assert.Null(host.Click("_selectCrewPanel/closeBtn"));
 					Assert.Null(host.Click("engageBtn/button"));
 					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
@@ -215,6 +225,10 @@ namespace Game.Tests
 					Assert.Equal(100, JsonData.Long(game.Store.Get("event", 2), "victory_points"));
 					Assert.Equal(26500, JsonData.Int(game.Player, "money"));
 					Assert.Contains("intelTxt \"2\"", host.Screen());
+					Assert.Null(host.Click("EventRewardsPanel/_rerollButton/button"));
+					host.Wait(1);
+					Assert.Contains("rewardName \"Isolinear Chip\"", host.Screen());
+					Assert.Equal(150, JsonData.Int(Game(host).Player, "premium_purchasable"));
 					Assert.Null(host.Click("EventRewardsPanel/closeBtn"));
 					host.Wait(1);
 					Assert.Contains("_battleNumber \"2/2\"", host.Screen());
@@ -241,6 +255,7 @@ namespace Game.Tests
 				Assert.Null(host.Click("engageBtn/button"));
 				host.Wait(1);
 				Assert.Contains("disputeTxt \"Into the Gamma Quadrant\"", host.Screen());
+				Assert.Contains("expeditionTimer/timerText \"59m 59s\"", host.Screen());
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
 				Assert.Null(host.Click("QuestPopup/actionBtn"));
 				host.Wait(10);
@@ -259,6 +274,16 @@ namespace Game.Tests
 				Assert.Equal(80, JsonData.Long(expedition, "victory_points"));
 				// the tickets were back up to ten at their reset, a day after the start
 				Assert.Equal(9, JsonData.Int(JsonData.Obj(game.Character, "event_tickets"), "current"));
+
+				// the first phase ends halfway; the app back from the background shows the second open
+				host.Wait(200000);
+				host.Background(1);
+				Assert.Null(host.Click("HUD/eventsBtn/eventBtn"));
+				host.Wait(1);
+				string hub = host.Screen();
+				Assert.Contains("timerTitleTxt \"Phase 2 of 2 ends in\"", hub);
+				Assert.Contains("starsText \"1/3\"", hub);
+				Assert.DoesNotContain("futurePhasePrefab", hub);
 			}
 		}
 
@@ -284,6 +309,13 @@ namespace Game.Tests
 				Assert.Null(host.Click("GatherQuestPanel/backBtn"));
 				host.Wait(1);
 				Assert.Contains("factionVPText \"50\"", host.Screen());
+
+				// the hub's community goals: the goal's points towards its next reward
+				Assert.Null(host.Click("GatherQuestPanel/backBtn"));
+				host.Wait(1);
+				string hub = host.Screen();
+				Assert.Contains("currentVPAmount/text \"50\"", hub);
+				Assert.Contains("totalVPAmount \"/500\"", hub);
 			}
 		}
 

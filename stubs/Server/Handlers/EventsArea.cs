@@ -11,7 +11,7 @@ namespace Stubs.Server.Handlers
 	public sealed class EventsArea : IArea
 	{
 		// Reward.Type.Event: victory points of the event
-		const int EventPoints = 11;
+		public const int EventPoints = 11;
 		const int StatusOver = 0;
 		const int StatusComing = 1;
 		const int StatusRunning = 2;
@@ -131,9 +131,42 @@ namespace Stubs.Server.Handlers
 			return JsonData.Long(gameEvent, "victory_points") > 0 && !JsonData.Bool(gameEvent, "rank_rewards_claimed") ? StatusToClaim : StatusOver;
 		}
 
-		// The event as the client reads it (without the board, loot and rules the server keeps), with its status.
-		public static JsonObject Shown(JsonObject gameEvent, ServerClock clock)
+		// The phase open now: once the open one's seconds_to_end has passed, the next. An expedition's phase left behind
+		// moves from its future_phases to its completed_phases (the stars earned in it, of its mission's total_stars).
+		static bool OpenPhase(JsonObject gameEvent, PlayerState player, ServerClock clock)
 		{
+			var phases = JsonData.Arr(gameEvent, "phases") ?? new JsonArray();
+			int was = JsonData.Int(gameEvent, "opened_phase");
+			int opened = was;
+			for (; opened < phases.Count - 1 && phases[opened]["seconds_to_end"] != null && JsonData.SecondsLeft((JsonObject)phases[opened], "seconds_to_end", clock) <= 0; opened++)
+			{
+				var content = JsonData.Obj(gameEvent, "content");
+				var completed = JsonData.Arr(content, "completed_phases");
+				var future = JsonData.Arr(content, "future_phases");
+				if (JsonData.Str(content, "content_type") != "expedition" || completed == null || future == null)
+				{
+					continue;
+				}
+				int stars = JsonData.Int(content, "total_stars");
+				foreach (var node in completed)
+				{
+					stars -= JsonData.Int((JsonObject)node, "stars");
+				}
+				var mission = player.Store.Get("mission", JsonData.Long(content, "mission_id"));
+				completed.Add(JsonData.Object("phase", opened, "stars", stars, "total_stars", JsonData.Int(mission, "total_stars")));
+				if (future.Count > 0 && JsonData.Int((JsonObject)future[0], "phase") == opened + 1)
+				{
+					future.RemoveAt(0);
+				}
+			}
+			gameEvent["opened_phase"] = opened;
+			return opened != was;
+		}
+
+		// The event as the client reads it (without the board, loot and rules the server keeps), with its status.
+		public static JsonObject Shown(JsonObject gameEvent, PlayerState player, ServerClock clock)
+		{
+			OpenPhase(gameEvent, player, clock);
 			UpdateThresholds(gameEvent);
 			var shown = (JsonObject)gameEvent.DeepClone();
 			shown["status"] = Status(gameEvent, clock);
@@ -145,6 +178,7 @@ namespace Stubs.Server.Handlers
 			{
 				content.Remove("loot");
 				content.Remove("loot_options");
+				content.Remove("loot_taken");
 				content.Remove("completed_adventures");
 				var intel = JsonData.Obj(content, "currency");
 				if (intel != null)
@@ -165,21 +199,32 @@ namespace Stubs.Server.Handlers
 
 		// The event merges into the client's; replace: it replaces the client's lists (a claim or a done adventure
 		// leaves them shorter).
-		static Actions EventUpdate(Actions actions, Request request, JsonObject gameEvent, bool replace = false)
+		public static Actions EventUpdate(Actions actions, Request request, JsonObject gameEvent, bool replace = false)
 		{
-			var shown = Shown(gameEvent, request.Clock);
+			var shown = Shown(gameEvent, request.Player, request.Clock);
 			return replace ? actions.Replace("event", shown) : actions.Update("event", shown);
 		}
 
-		// All the player's events, as the Character lists them (the client orders them by status again).
+		// All the player's events, as the Character lists them (the client orders them by status again); an event whose
+		// phase moved on is replaced as well, its lists shorter.
 		static Actions AllEvents(Actions actions, Request request)
 		{
 			var events = new List<JsonObject>();
+			var moved = new List<JsonObject>();
 			foreach (var gameEvent in request.Player.Store.All("event"))
 			{
-				events.Add(Shown(gameEvent, request.Clock));
+				if (OpenPhase(gameEvent, request.Player, request.Clock))
+				{
+					moved.Add(gameEvent);
+				}
+				events.Add(Shown(gameEvent, request.Player, request.Clock));
 			}
-			return actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "events", JsonData.Array(events)));
+			actions.Update("character", JsonData.Object("id", JsonData.Long(request.Player.Character, "id"), "events", JsonData.Array(events)));
+			foreach (var gameEvent in moved)
+			{
+				EventUpdate(actions, request, gameEvent, true);
+			}
+			return actions;
 		}
 
 		static Reply Refresh(Request request)
@@ -191,7 +236,7 @@ namespace Stubs.Server.Handlers
 		{
 			Reply refusal;
 			var gameEvent = FindEvent(request, out refusal);
-			return gameEvent == null ? refusal : EventUpdate(new Actions(), request, gameEvent).Reply();
+			return gameEvent == null ? refusal : EventUpdate(new Actions(), request, gameEvent, OpenPhase(gameEvent, request.Player, request.Clock)).Reply();
 		}
 
 		static Reply RefreshVictoryPoints(Request request)
@@ -215,7 +260,7 @@ namespace Stubs.Server.Handlers
 		}
 
 		// The board: the event's other entries (public players by dbid: their name, level, face and player id) and the
-		// player (its victory points), best score first, ranked 1..n.
+		// player once it has victory points, best score first, ranked 1..n.
 		static List<JsonObject> SoloBoard(Request request, JsonObject gameEvent)
 		{
 			var board = new List<JsonObject>();
@@ -235,13 +280,17 @@ namespace Stubs.Server.Handlers
 				board.Add(entry);
 			}
 			var character = request.Player.Character;
-			board.Add(JsonData.Object("dbid", request.Player.Dbid, "pid", JsonData.Long(request.Player.Player, "id"), "display_name", JsonData.Str(character, "display_name"),
-				"level", JsonData.Int(character, "level"), "score", JsonData.Long(gameEvent, "victory_points"),
-				"squad_id", JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id")));
+			if (JsonData.Long(gameEvent, "victory_points") > 0)
+			{
+				board.Add(JsonData.Object("dbid", request.Player.Dbid, "pid", JsonData.Long(request.Player.Player, "id"), "display_name", JsonData.Str(character, "display_name"),
+					"level", JsonData.Int(character, "level"), "score", JsonData.Long(gameEvent, "victory_points"),
+					"squad_id", JsonData.Long(JsonData.Obj(request.Player.Player, "squad"), "id")));
+			}
 			return Ranked(board);
 		}
 
-		// The squadrons' board: the event's squadron entries and the player's squadron (its members' points: the player's).
+		// The squadrons' board: the event's squadron entries and the player's squadron (its members' points: the player's,
+		// once it has some).
 		static List<JsonObject> SquadronBoard(Request request, JsonObject gameEvent)
 		{
 			var board = new List<JsonObject>();
@@ -251,7 +300,7 @@ namespace Stubs.Server.Handlers
 			}
 			var squad = JsonData.Obj(request.Player.Player, "squad");
 			long squadId = JsonData.Long(squad, "id");
-			if (squadId != 0 && !board.Exists(e => JsonData.Long(e, "squad_id") == squadId))
+			if (squadId != 0 && JsonData.Long(gameEvent, "victory_points") > 0 && !board.Exists(e => JsonData.Long(e, "squad_id") == squadId))
 			{
 				board.Add(JsonData.Object("squad_id", squadId, "name", JsonData.Str(squad, "name") ?? "Squadron " + squadId, "score", JsonData.Long(gameEvent, "victory_points")));
 			}
@@ -432,6 +481,7 @@ namespace Stubs.Server.Handlers
 				refusal = Reply.Error(400, "instance_id", "This event is not running.");
 				return null;
 			}
+			OpenPhase(gameEvent, request.Player, request.Clock);
 			if (request.Has("phase") && request.Int("phase") != JsonData.Int(gameEvent, "opened_phase"))
 			{
 				refusal = Reply.Error(400, "phase", "That phase is not open.");
@@ -578,6 +628,7 @@ namespace Stubs.Server.Handlers
 			content["hull"] = JsonData.Int(content, "max_hull");
 			content.Remove("loot");
 			content.Remove("loot_options");
+			content.Remove("loot_taken");
 		}
 
 		// The battle's loot is dealt with: the run moves on to the next battle.
@@ -618,10 +669,13 @@ namespace Stubs.Server.Handlers
 			var battle = CurrentBattle(content);
 			var config = JsonData.Obj(JsonData.Obj(content, "configs"), JsonData.Str(content, "current_difficulty") ?? "");
 			var ship = request.Player.Store.Get("ship", JsonData.Long(config, "current_ship_id"));
-			if (JsonData.Str(content, "progress") != "battling" || battle == null || ship == null)
+			if ((JsonData.Str(content, "progress") != "battling" && !JsonData.Bool(content, "loot_taken")) || battle == null || ship == null)
 			{
 				return Reply.Error(400, "instance_id", "No skirmish battle is waiting.");
 			}
+			content["progress"] = "battling";
+			content.Remove("loot_taken");
+			content.Remove("loot_options");
 			var roster = new List<JsonObject>();
 			if (request.Has("roster_ids") && request.Longs("roster_ids").Count > 0)
 			{
@@ -670,7 +724,7 @@ namespace Stubs.Server.Handlers
 				return EventUpdate(holdings.Actions(), request, gameEvent).Ephemeral("rewards", JsonData.Object("loot", new JsonArray())).Reply();
 			}
 			long points = JsonData.Long(battle, "vp");
-			AddVictoryPoints(gameEvent, -1, points);
+			AddVictoryPoints(request, gameEvent, -1, points);
 			holdings.Loot.Add(JsonData.Object("type", EventPoints, "symbol", "event_vp", "name", "Victory Points", "quantity", points));
 			content["hull"] = Math.Max(1, Math.Min(JsonData.Int(content, "max_hull"), JsonData.Int(content, "hull") - HullLost(request.File("log"))));
 			var loot = JsonData.Arr(battle, "loot") ?? new JsonArray();
@@ -747,7 +801,8 @@ namespace Stubs.Server.Handlers
 			return refusal == null ? loot : null;
 		}
 
-		// After a won battle: its loot is handed out and the run moves on to the next battle.
+		// After a won battle: its loot is handed out (loot_taken: a reroll may follow until the next battle starts)
+		// and the run moves on to the next battle, still in progress success.
 		static Reply SkirmishClaimLoot(Request request)
 		{
 			JsonObject gameEvent;
@@ -760,23 +815,25 @@ namespace Stubs.Server.Handlers
 			}
 			var holdings = new Holdings(request);
 			holdings.GiveAll(loot);
-			NextBattle(content);
+			content.Remove("loot");
+			content["loot_taken"] = true;
+			content["battle_index"] = JsonData.Int(content, "battle_index") + 1;
 			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), request, gameEvent)).Reply();
 		}
 
-		// The battle's loot is swapped for the next of its loot_options (reroll_cost dilithium, one of rerolls_available).
+		// After the loot is taken: the next of its loot_options is handed out as well (reroll_cost dilithium, one of
+		// rerolls_available).
 		static Reply SkirmishRerollLoot(Request request)
 		{
 			JsonObject gameEvent;
-			JsonObject content;
 			Reply refusal;
-			var loot = BattleLoot(request, out gameEvent, out content, out refusal);
-			if (loot == null)
+			var content = Content(request, "skirmish", out gameEvent, out refusal);
+			if (content == null)
 			{
 				return refusal;
 			}
 			var options = JsonData.Arr(content, "loot_options");
-			if (JsonData.Int(content, "rerolls_available") <= 0 || options == null || options.Count == 0)
+			if (!JsonData.Bool(content, "loot_taken") || JsonData.Int(content, "rerolls_available") <= 0 || options == null || options.Count == 0)
 			{
 				return Reply.Error(400, "instance_id", "No reroll is left.");
 			}
@@ -785,14 +842,11 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.NotEnoughCurrency();
 			}
-			var next = options[0].DeepClone();
+			var next = (JsonArray)options[0];
 			options.RemoveAt(0);
-			options.Add(loot.DeepClone());
-			content["loot"] = next;
 			content["rerolls_available"] = JsonData.Int(content, "rerolls_available") - 1;
-			var actions = holdings.AddTo(new Actions());
-			actions.Ephemeral("rewards", JsonData.Object("loot", next.DeepClone()));
-			return EventUpdate(actions, request, gameEvent).Reply();
+			holdings.GiveAll(next);
+			return holdings.AddLoot(EventUpdate(holdings.AddTo(new Actions()), request, gameEvent)).Reply();
 		}
 
 		// After a won battle, instead of its loot: the hull gets back exp_hull_repair, and the run moves on.
@@ -841,7 +895,7 @@ namespace Stubs.Server.Handlers
 				{
 					if (JsonData.Int((JsonObject)node, "type") == EventPoints)
 					{
-						AddVictoryPoints(gameEvent, -1, JsonData.Long((JsonObject)node, "quantity"));
+						AddVictoryPoints(request, gameEvent, -1, JsonData.Long((JsonObject)node, "quantity"));
 					}
 				}
 				EventUpdate(actions, request, gameEvent);
@@ -943,7 +997,7 @@ namespace Stubs.Server.Handlers
 				var reward = (JsonObject)node;
 				if (JsonData.Int(reward, "type") == EventPoints)
 				{
-					AddVictoryPoints(gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
+					AddVictoryPoints(request, gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
 					holdings.Loot.Add(reward.DeepClone());
 				}
 				else
@@ -968,8 +1022,9 @@ namespace Stubs.Server.Handlers
 		}
 
 		// Victory points count for the event and for that goal of its open phase.
-		static void AddVictoryPoints(JsonObject gameEvent, int goalIndex, long points)
+		public static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points)
 		{
+			OpenPhase(gameEvent, request.Player, request.Clock);
 			gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + points;
 			var phases = JsonData.Arr(gameEvent, "phases");
 			int opened = JsonData.Int(gameEvent, "opened_phase");
@@ -1017,13 +1072,19 @@ namespace Stubs.Server.Handlers
 			return new Actions().Ephemeral("borrowable_crew", JsonData.Array(SharedCrew(request))).Reply();
 		}
 
+		// The player's event of that content type under way, if any.
+		public static JsonObject RunningEvent(Request request, string contentType)
+		{
+			return request.Player.Store.Find("event", e => Status(e, request.Clock) == StatusRunning && JsonData.Str(JsonData.Obj(e, "content"), "content_type") == contentType);
+		}
+
 		// Of the crew ids sent on a shuttle of that faction, those the player borrows: shared by its squadron mates, while a
 		// running shuttle event lets that faction's shuttles borrow (allow_borrow). They leave the ids.
 		public static List<JsonObject> Borrowed(Request request, long factionId, List<long> ids)
 		{
 			var borrowed = new List<JsonObject>();
 			long token = JsonData.Long(request.Player.Store.Get("faction", factionId), "shuttle_token_id");
-			var running = request.Player.Store.Find("event", e => Status(e, request.Clock) == StatusRunning && JsonData.Str(JsonData.Obj(e, "content"), "content_type") == "shuttles");
+			var running = RunningEvent(request, "shuttles");
 			foreach (var node in JsonData.Arr(JsonData.Obj(running, "content"), "shuttles") ?? new JsonArray())
 			{
 				if (JsonData.Long((JsonObject)node, "token") != token || !JsonData.Bool((JsonObject)node, "allow_borrow"))
@@ -1066,7 +1127,7 @@ namespace Stubs.Server.Handlers
 
 		static Reply GiveEventVictoryPoints(Request request)
 		{
-			return ChangeEvent(request, e => AddVictoryPoints(e, -1, request.Long("points")));
+			return ChangeEvent(request, e => AddVictoryPoints(request, e, -1, request.Long("points")));
 		}
 	}
 }
