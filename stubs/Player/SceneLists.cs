@@ -150,7 +150,8 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(TutorialTooltipPanel), "characterGroup", "characterContinueBtn", "characterTxt", "characterNameTxt", "characterImage");
 			SceneTable.Under(typeof(TutorialTooltipPanel), "tooltipGroup", "tooltipRect");
 			SceneTable.Under(typeof(TutorialTooltipPanel), "tooltipRect", "tooltipTxt", "tooltipIntructionTxt");
-			// toggles the file puts in one toggle group: the settings' languages, the timeline's difficulties
+			// toggles the file puts in one toggle group: the settings' languages, the timeline's difficulties; the timeline's
+			// quest, line and lock items that it clones come from prefab files
 			SceneTable.Sets(typeof(SettingsPanel), panel =>
 			{
 				var settings = (SettingsPanel)panel;
@@ -160,6 +161,10 @@ namespace Stubs.Player
 			{
 				var timeline = (TimelineDisplay)display;
 				OneGroup(timeline.diffLowBtn, timeline.diffMedBtn, timeline.diffHighBtn);
+				foreach (var field in new[] { "questItemPrefab", "questLinePrefab", "questLockPrefab" })
+				{
+					SceneTable.PrefabField(display, field);
+				}
 			});
 			SceneTable.Sets(typeof(ShipBattleAttackTextManager), texts => ((ShipBattleAttackTextManager)texts).DamageTextPoolSize = 10);
 			// the HUD's offers stand in the groups that show and hide them
@@ -295,6 +300,15 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(VoyageDilemmaPanel), "dilemmaPanel", "dilemmaHeaderTxt", "dilemmaSynopsisTxt");
 			SceneTable.Under(typeof(VoyageDilemmaPanel), "resolutionPanel", "resolutionHeaderTxt", "resolutionSynopsisTxt", "okButton");
 			SceneTable.Under(typeof(VoyageDilemmaPanel), "notifyPanel", "notifyCloseButton");
+			// more templates the code clones: an item's sources' row and a training item's tile are prefab files, the training
+			// tile's progress ring and the Dabo wheel's prizes wait hidden in the scene (the code shows their clones); the crew's
+			// dismiss moment stands in the actor it fades
+			SceneTable.Sets(typeof(ItemGetPanel), panel => SceneTable.PrefabField(panel, "getListPrefab"));
+			SceneTable.Sets(typeof(TrainingPopUpPanel), panel => SceneTable.PrefabField(panel, "displayPrefab"));
+			SceneTable.StartsHidden(typeof(TrainingPopUpPanel), "circularProgressControl");
+			SceneTable.StartsHidden(typeof(DaboWheelPanel), "jackpotRewardItem");
+			SceneTable.StartsHidden(typeof(DaboWheelPanel), "otherRewardItem");
+			SceneTable.Under(typeof(CrewDetailSFX), "dismissCrewActor", "dismissCrewImg", "momentTxt");
 			// the space camera is its scene's main camera (Camera.main), as its tag says in the scene file
 			SceneTable.Sets(typeof(SpaceCamera), camera => camera.gameObject.tag = "MainCamera");
 			// the events hub's modules under their root; the squadron module's sections hold their parts

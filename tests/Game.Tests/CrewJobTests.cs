@@ -43,7 +43,10 @@ namespace Game.Tests
 				Assert.Contains("confirmTxt \"Dismiss\"", host.Screen());
 				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
 				host.Wait(3);
-				Assert.Contains("honorTxt \"840\"", host.Screen());
+				// the dismiss moment's text is gone with its fade
+				string dismissed = host.Screen();
+				Assert.Contains("honorTxt \"840\"", dismissed);
+				Assert.DoesNotContain("momentTxt", dismissed);
 				Assert.True(JsonData.Bool(Game(host).Store.Get("crew", 4), "in_buy_back_state"));
 
 				Assert.Null(host.Click("CrewDetailsPanel/buybackToggle"));
@@ -87,6 +90,8 @@ namespace Game.Tests
 				// one skill: the second's holder, shown for Spock before her, is hidden
 				Assert.DoesNotContain("SkillDisplays1", host.Screen());
 				Assert.Null(host.Click("CrewDetailsPanel/xpBtn"));
+				Assert.Null(host.Find("applyExpTrainingsPanel/displayPrefab"));
+				Assert.Null(host.Find("applyExpTrainingsPanel/circularProgressControl"));
 				Assert.Null(host.Click("itemsRoot/displayPrefab(Clone)/btn"));
 				host.Wait(1);
 

@@ -228,6 +228,9 @@ namespace Game.Tests
 				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
 				host.Wait(2f);
 				Assert.Contains("disputeTxt \"The Bajoran Border\"", host.Screen());
+				// the timeline's templates are not among its items
+				Assert.Null(host.Find("tl/questItemPrefab"));
+				Assert.Null(host.Find("tl/questLockPrefab"));
 				Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
 				Assert.Contains("messageTxt \"The resolution is open: side with a faction to end the episode.\"", host.Screen());
 				Assert.Null(host.Click("ConfirmationPopupPanel/cancelBtn"));

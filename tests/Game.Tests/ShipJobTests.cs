@@ -17,13 +17,14 @@ namespace Game.Tests
 			return host;
 		}
 
-		// The battle start panel, as a user reaches it: a crew member's empty slot, "Get", the ship battle quest that
-		// gives the item, Engage.
+		// The battle start panel, as a user reaches it: a crew member's empty slot, "Get" (the item's sources, with no
+		// template row among them), the ship battle quest that gives the item, Engage.
 		internal static Host AtBattleStart(ServerDataCopy data = null)
 		{
 			var host = CrewJobTests.AtCrew("Picard", data);
 			Assert.Null(host.Click("detailCrewCard/eqpSlots3/button"));
 			Assert.Null(host.Click("equipItemPanel/actionBtn"));
+			Assert.Null(host.Find("itemGetPanel/getListPrefab"));
 			Assert.Null(host.Click("getListPrefab(Clone)[Boarding Party]/actionBtn"));
 			Assert.Null(host.Click("questDetailContainer/goButton"));
 			Assert.Null(host.Click("QuestPopup/actionBtn"));

@@ -208,6 +208,8 @@ namespace Game.Tests
 				string wheel = host.Screen();
 				Assert.Contains("featureName \"Leeta\"", wheel);
 				Assert.Contains("costTxt \"1000 Credits\"", wheel);
+				Assert.Null(host.Find("DaboWheelPanel/jackpotRewardItem"));
+				Assert.Null(host.Find("DaboWheelPanel/otherRewardItem"));
 
 				Assert.Null(host.Click("spinAgainGroup/spinBtn/button"));
 				host.Wait(10);
