@@ -232,7 +232,7 @@ namespace Game.Tests
 				Assert.Null(host.Find("tl/questItemPrefab"));
 				Assert.Null(host.Find("tl/questLockPrefab"));
 				Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
-				Assert.Contains("messageTxt \"The resolution is open: side with a faction to end the episode.\"", host.Screen());
+				Assert.Contains("messageTxt \"Once the episode's missions are complete, side with a faction to end it.\"", host.Screen());
 				Assert.Null(host.Click("ConfirmationPopupPanel/cancelBtn"));
 
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
@@ -302,6 +302,19 @@ namespace Game.Tests
 					Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
 					host.Wait(10f);
 					Assert.Contains("titleTxt \"Peace Talks\"", host.Screen());
+					// meanwhile the timeline's resolution tells of the side taken
+					Assert.Null(host.Click("ConflictCrewSelectPanel/EscapeButton"));
+					host.Wait(2f);
+					Assert.Null(host.Click("HUD/btnSectorMap"));
+					host.Wait(2f);
+					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
+					host.Wait(3f);
+					Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
+					Assert.Contains("messageTxt \"A side is taken: the episode ends with its resolution mission.\"", host.Screen());
+					Assert.Null(host.Click("ConfirmationPopupPanel/cancelBtn"));
+					Assert.Null(host.Click("questItemPrefab(Clone)#3/btn"));
+					Assert.Null(host.Click("QuestPopup/actionBtn"));
+					host.Wait(10f);
 					Assert.Null(host.Click("startButton/button"));
 					host.Wait(2f);
 					TakeOnChallenge(host, 1);

@@ -56,7 +56,8 @@ namespace Game.Tests
 			}
 		}
 
-		// The bays all busy, a shuttle bay is bought for its dilithium, and the next one costs more.
+		// The bays all busy, a rental is offered (its confirmation under its title), a shuttle bay is bought for its
+		// dilithium, and the next one costs more.
 		[Fact]
 		public void AShuttleBayIsBoughtForDilithiumAndTheNextCostsMore()
 		{
@@ -66,6 +67,13 @@ namespace Game.Tests
 				string rental = host.Screen();
 				Assert.Contains("costTxt \"1 Rental shuttle tokens\"", rental);
 				Assert.DoesNotContain("progressText", rental);
+				Assert.Null(host.Click("crewSlots0/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Picard]/button"));
+				Assert.Null(host.Click("crewSlots1/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+				Assert.Null(host.Click("rentShuttleBtn/button"));
+				Assert.Contains("titleTxt \"Rent a shuttle\"", host.Screen());
+				Assert.Null(host.Click("PurchasePopupPanel/cancelBtn"));
 				Assert.Null(host.Click("ShuttlePanel/purchaseShuttleBtn"));
 				Assert.Contains("initialTxt \"Shuttle bay purchase prompt\\n\\nSpend 100 Dilithium?\"", host.Screen());
 				Assert.Null(host.Click("PurchasePopupPanel/confirmObj/confirmBtn/button"));
