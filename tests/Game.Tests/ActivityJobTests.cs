@@ -106,10 +106,12 @@ namespace Game.Tests
 					Assert.Null(host.Click("energyBoostWindow(Clone)/actionBtnAd"));
 					host.Wait(VideoAdProvider.AdSeconds + 1);
 
-					Assert.Contains("SpecialRewardPopup [panel", host.Screen());
+					string popup = host.Screen();
+					Assert.Contains("SpecialRewardPopup [panel", popup);
+					Assert.Contains("bigText \"Chronitons\"\n  btn [button]\n  amountObj/txtAmount \"30\"", popup);
 					Assert.Equal(90, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
 
-					// claimed for today: once the ad's period is over it is not offered again
+					// claimed for today: the ad is not offered again for its period, a day
 					Assert.Null(host.Click("ActivitiesPanel/_closeButton"));
 					host.Wait(1900);
 					Assert.Null(host.Click("HUD/btnActivities"));

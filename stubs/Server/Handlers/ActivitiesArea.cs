@@ -41,12 +41,7 @@ namespace Stubs.Server.Handlers
 				return;
 			}
 			character["next_daily_activity_reset"] = JsonData.Timer(request.Clock, Day);
-			var claimedBoost = JsonData.Obj(character, "claimed_boost_reward");
-			if (claimedBoost != null)
-			{
-				character["video_ad_chroniton_boost_reward"] = claimedBoost.DeepClone();
-				character.Remove("claimed_boost_reward");
-			}
+			character.Remove("claimed_boost_reward");
 			foreach (var activity in request.Player.Store.All("daily_activity"))
 			{
 				if (JsonData.Str(activity, "lifetime") != "daily")
@@ -64,7 +59,7 @@ namespace Stubs.Server.Handlers
 			}
 		}
 
-		// upd character: its daily activities, the time of the next reset and what is left of the chroniton ad boost.
+		// upd character: its daily activities, the time of the next reset and the chroniton ad boost's reward.
 		static Reply ActivityRefresh(Request request)
 		{
 			ResetIfDue(request);
@@ -160,8 +155,8 @@ namespace Stubs.Server.Handlers
 			return shown;
 		}
 
-		// After a watched ad: the chroniton boost reward the Character names, once a day (what is left of it is none
-		// until the daily reset), and the claim's time (now).
+		// After a watched ad: the chroniton boost reward the Character names, once until the daily reset, and the claim's
+		// time (now).
 		static Reply BoostChronitonsWithAd(Request request)
 		{
 			var character = request.Player.Character;
@@ -182,7 +177,6 @@ namespace Stubs.Server.Handlers
 			var holdings = new Holdings(request);
 			holdings.Give(reward);
 			character["claimed_boost_reward"] = reward.DeepClone();
-			reward["quantity"] = 0;
 			var actions = holdings.AddTo(new Actions());
 			actions.Update("character", CharacterUpdate(request.Player,
 				"replay_energy_overflow", JsonData.Long(character, "replay_energy_overflow"),
