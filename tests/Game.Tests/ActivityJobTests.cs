@@ -17,6 +17,12 @@ namespace Game.Tests
 			using (var data = new ServerDataCopy())
 			{
 				data.Change("player.json", root => JsonData.Obj(JsonData.Obj(root, "player"), "environment")["use_v2_activities_panel"] = false);
+				data.Change("activities.json", root =>
+				{
+					var shuttles = ServerDataCopy.Record(root, "daily_activity", 2);
+					shuttles["progress"] = 2;
+					shuttles["status"] = "Completed";
+				});
 				using (var host = Started(data))
 				{
 					Assert.Null(host.Click("HUD/btnActivities"));
@@ -57,7 +63,21 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
+				// one of two shuttles sent: a shuttle sent completes it
 				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Null(host.Find("basic(Clone)[Send out 2 shuttles.]/_claimButton"));
+				Assert.Null(host.Click("ActivitiesPanel/_closeButton"));
+				Assert.Null(host.Click("locationInfoPanel/shuttleBtn"));
+				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Tribble Census]/actionButton"));
+				Assert.Null(host.Click("crewSlots0/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Picard]/button"));
+				Assert.Null(host.Click("crewSlots1/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+				Assert.Null(host.Click("sendOwnedShuttleBtn/button"));
+				Assert.Null(host.Click("ShuttlePanel/closeBtn"));
+				Assert.Null(host.Click("ShuttleBayPanel/btnClose"));
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Contains("description \"Send out 2 shuttles.\"\n        status \"Completed\"", host.Screen());
 				Assert.Equal(0, ExceptionsDuring(() =>
 				{
 					Assert.Null(host.Click("basic(Clone)[Send out 2 shuttles.]/_claimButton"));
