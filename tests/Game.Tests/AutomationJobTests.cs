@@ -38,7 +38,7 @@ namespace Game.Tests
 				Assert.True(results.EndsWith("1 passed, 0 failed, 0 skipped, 0 ignored"), results);
 				var dabo = Game(host).Store.First("dabo");
 				Assert.Null(dabo["next_spin_cost"]);
-				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "leeta_crew");
+				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "leeta_crew" && c.action != null);
 			}
 		}
 

@@ -117,7 +117,7 @@ namespace Game.Tests
 				Assert.Contains("nameTxt \"Odo\"", host.Screen());
 				var crew = Game(host).Store.All("crew");
 				Assert.DoesNotContain(crew, c => JsonData.Str(c, "symbol") == "yar_crew" || JsonData.Long(c, "id") == 4);
-				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "odo_crew");
+				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "odo_crew" && c.action != null);
 			}
 		}
 

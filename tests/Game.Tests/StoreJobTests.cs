@@ -31,7 +31,7 @@ namespace Game.Tests
 				Assert.Contains("PurchaseResultsPanel [panel Store]", host.Screen());
 				Assert.Equal(30, Wallet(host, "premium_purchasable"));
 				Assert.NotNull(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "riker_crew"));
-				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "riker_crew");
+				Assert.Contains(Account.Instance.character.crew, c => c.symbol == "riker_crew" && c.action != null);
 
 				Assert.Null(host.Click("PurchaseResultsPanel/displayPurchaseBtn/continueBtn"));
 				Assert.Null(host.Click("crew_primary(Clone)/primary_button"));
@@ -67,6 +67,8 @@ namespace Game.Tests
 				Assert.Equal(60, Wallet(host, "premium_purchasable"));
 				Assert.Empty(JsonData.Arr(Game(host).Character, "open_packs"));
 				Assert.NotNull(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "odo_crew"));
+				// with his ship action, for a battle station
+				Assert.Equal("Shapeshift", Account.Instance.character.crew.Find(c => c.symbol == "odo_crew").action.name);
 				Assert.Null(Game(host).Store.Find("crew", c => JsonData.Str(c, "symbol") == "kira_crew"));
 
 				// the new officer's tutorial: Odo introduces himself and shows the store's special offer
