@@ -17,6 +17,12 @@ namespace Game.Tests
 			using (var data = new ServerDataCopy())
 			{
 				data.Change("player.json", root => JsonData.Obj(JsonData.Obj(root, "player"), "environment")["use_v2_activities_panel"] = false);
+				data.Change("activities.json", root =>
+				{
+					var shuttles = ServerDataCopy.Record(root, "daily_activity", 2);
+					shuttles["progress"] = 2;
+					shuttles["status"] = "Completed";
+				});
 				using (var host = Started(data))
 				{
 					Assert.Null(host.Click("HUD/btnActivities"));
@@ -57,7 +63,21 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
+				// one of two shuttles sent: a shuttle sent completes it
 				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Null(host.Find("basic(Clone)[Send out 2 shuttles.]/_claimButton"));
+				Assert.Null(host.Click("ActivitiesPanel/_closeButton"));
+				Assert.Null(host.Click("locationInfoPanel/shuttleBtn"));
+				Assert.Null(host.Click("shuttleItemPrefab(Clone)[Tribble Census]/actionButton"));
+				Assert.Null(host.Click("crewSlots0/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Picard]/button"));
+				Assert.Null(host.Click("crewSlots1/btn"));
+				Assert.Null(host.Click("selectCrewPanel/scrollRect/m_Content/prefab(Clone)[Sulu]/button"));
+				Assert.Null(host.Click("sendOwnedShuttleBtn/button"));
+				Assert.Null(host.Click("ShuttlePanel/closeBtn"));
+				Assert.Null(host.Click("ShuttleBayPanel/btnClose"));
+				Assert.Null(host.Click("HUD/btnActivities"));
+				Assert.Contains("description \"Send out 2 shuttles.\"\n        status \"Completed\"", host.Screen());
 				Assert.Equal(0, ExceptionsDuring(() =>
 				{
 					Assert.Null(host.Click("basic(Clone)[Send out 2 shuttles.]/_claimButton"));
@@ -106,10 +126,12 @@ namespace Game.Tests
 					Assert.Null(host.Click("energyBoostWindow(Clone)/actionBtnAd"));
 					host.Wait(VideoAdProvider.AdSeconds + 1);
 
-					Assert.Contains("SpecialRewardPopup [panel", host.Screen());
+					string popup = host.Screen();
+					Assert.Contains("SpecialRewardPopup [panel", popup);
+					Assert.Contains("bigText \"Chronitons\"\n  btn [button]\n  amountObj/txtAmount \"30\"", popup);
 					Assert.Equal(90, JsonData.Long(Game(host).Character, "replay_energy_overflow"));
 
-					// claimed for today: once the ad's period is over it is not offered again
+					// claimed for today: the ad is not offered again for its period, a day
 					Assert.Null(host.Click("ActivitiesPanel/_closeButton"));
 					host.Wait(1900);
 					Assert.Null(host.Click("HUD/btnActivities"));
