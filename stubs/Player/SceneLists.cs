@@ -241,15 +241,15 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(DisputePanel), "factionItems", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "resolveBtns", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
-			// the fleet hub: the fleet's view (its left panel, the starbase) and the leave button's label; the popups wait hidden
+			// the fleet hub: the fleet's view (its left panel, the starbase) and the leave button's label; the popups wait hidden;
+			// the search and its list stand beside them, for fleets to join and players to invite
 			SceneTable.Under(typeof(FleetHubPanel), "leaveFleetBtn", "leaveFleetBtnText");
 			SceneTable.Under(typeof(FleetHubPanel), "starbaseGroup", "starbaseBtn", "starbaseLevelTxt");
 			SceneTable.Under(typeof(FleetHubPanel), "fleetHubActivityContainer", "fleetName", "fleetRank", "writeMOTDBtn", "motdText", "fleetInfoBtn", "fleetMgmtBtn", "fleetSplashImg", "admiralAvatar", "starbaseGroup");
-			// out of a fleet: the promo, or the search and creation of a fleet, under the intro
+			// out of a fleet: the promo, or the creation of a fleet, under the intro
 			SceneTable.Under(typeof(FleetHubPanel), "fleetPromoContainer", "promoSprite", "autoJoinBtn", "showFleetJoinStateBtn");
-			SceneTable.Under(typeof(FleetHubPanel), "createAndJoinContainer", "filterAllBtn", "filterOpenBtn", "searchBtn", "createFleetBtn", "fleetListRoot", "fleetSearchInput",
-				"fleetSearchInputPlaceholder", "fleetCreateNameInput", "fleetCreateNameInputPlaceholder", "fleetCreateNameInputComp", "fleetNameAvail", "fleetHubSearchableList",
-				"fleetEnrollmentFlipper", "fleetLevelRestrictionFlipper", "fleetIconFlipper");
+			SceneTable.Under(typeof(FleetHubPanel), "createAndJoinContainer", "filterAllBtn", "filterOpenBtn", "createFleetBtn", "fleetListRoot", "fleetCreateNameInput",
+				"fleetCreateNameInputPlaceholder", "fleetCreateNameInputComp", "fleetNameAvail", "fleetEnrollmentFlipper", "fleetLevelRestrictionFlipper", "fleetIconFlipper");
 			SceneTable.Under(typeof(FleetHubPanel), "fleetHubIntroContainer", "fleetPromoContainer", "createAndJoinContainer", "openPromoBtn", "closeIntroBtn");
 			foreach (var popup in new[] { "motdPopup", "fleetInfoPopup", "fleetInviteMemberPopup", "fleetManagePopup", "squadAddMemberPopup", "squadronCreatePopup", "squadronSettingsPopup" })
 			{

@@ -88,6 +88,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheLeaderFindsAPlayerByNameAndInvitesThem()
+		{
+			using (var host = InTheFleetHub())
+			{
+				Assert.Null(host.Click("inviteToFleetBtn"));
+				Assert.Null(host.Type("fleetSearchInput", "Tovan"));
+				Assert.Null(host.Click("searchBtn"));
+				Assert.Null(host.Click("playerListPrefab(Clone)[Commander Tovan]/inviteBtn"));
+				Assert.Null(host.Click("confirmBtn"));
+
+				Assert.NotNull(host.Server.World.Find("fleet_invitation", i => JsonData.Long(i, "dbid") == 2004 && JsonData.Long(i, "fleet_id") == 77));
+			}
+		}
+
+		[Fact]
 		public void TheLeaderInspectsAnOfficerAndDemotesThem()
 		{
 			using (var host = InTheFleetHub())
