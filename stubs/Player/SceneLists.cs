@@ -241,11 +241,14 @@ namespace Stubs.Player
 			SceneTable.ListLength(typeof(DisputePanel), "factionItems", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "resolveBtns", 2);
 			SceneTable.ListLength(typeof(DisputePanel), "factionRewards", 2);
-			// the fleet hub: the fleet's view (its left panel, the starbase) and the leave button's label; the popups wait hidden;
-			// the search and its list stand beside them, for fleets to join and players to invite
+			// the fleet hub: the fleet's view (its left panel, the starbase, its modules) and the leave button's label; the popups
+			// wait hidden; the search and its list stand beside them, for fleets to join and players to invite
 			SceneTable.Under(typeof(FleetHubPanel), "leaveFleetBtn", "leaveFleetBtnText");
 			SceneTable.Under(typeof(FleetHubPanel), "starbaseGroup", "starbaseBtn", "starbaseLevelTxt");
-			SceneTable.Under(typeof(FleetHubPanel), "fleetHubActivityContainer", "fleetName", "fleetRank", "writeMOTDBtn", "motdText", "fleetInfoBtn", "fleetMgmtBtn", "fleetSplashImg", "admiralAvatar", "starbaseGroup");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetHubActivityContainer", "fleetName", "fleetRank", "writeMOTDBtn", "motdText", "fleetInfoBtn", "fleetMgmtBtn", "fleetSplashImg", "admiralAvatar", "starbaseGroup",
+				"fleetHubActivitySubContainer");
+			SceneTable.Under(typeof(FleetHubPanel), "fleetHubActivitySubContainer", "fleetActivitiesModule", "fleetMemberActivityModule", "fleetSettingsModule", "fleetLeaderboardModule",
+				"_fleetLeaderboardModuleV2", "squadModuleInfoBtn");
 			// out of a fleet: the promo, or the creation of a fleet, under the intro
 			SceneTable.Under(typeof(FleetHubPanel), "fleetPromoContainer", "promoSprite", "autoJoinBtn", "showFleetJoinStateBtn");
 			SceneTable.Under(typeof(FleetHubPanel), "createAndJoinContainer", "filterAllBtn", "filterOpenBtn", "createFleetBtn", "fleetListRoot", "fleetCreateNameInput",
@@ -398,7 +401,8 @@ namespace Stubs.Player
 		}
 
 		// The fleet hub reads what is typed from the texts its input fields write it into (the search and invite fields'
-		// input fields stand on their texts' objects, as the file names none); its list box template is a prefab file.
+		// input fields stand on their texts' objects, as the file names none); its list box template is a prefab file. Its
+		// reaction shows the fleet's view again as it exits, so that the next opening's OnEnter finds the modules in it.
 		static void FleetHub(UnityEngine.Component panel)
 		{
 			var hub = (FleetHubPanel)panel;
@@ -406,6 +410,10 @@ namespace Stubs.Player
 			TypedInto(null, hub.fleetSearchInput, hub.fleetSearchInputPlaceholder);
 			TypedInto(null, hub.fleetInviteMemberInput, hub.fleetInviteMemberInputPlaceholder);
 			SceneTable.PrefabField(hub, "fleetListBoxPrefab");
+			var reaction = hub.gameObject.AddComponent<UIReaction>();
+			reaction.reactionSet = UnityEngine.ScriptableObject.CreateInstance<UITransitionSet>();
+			reaction.actions.exit = new UnityEngine.Events.UnityEvent();
+			reaction.actions.exit.AddListener(() => hub.fleetHubActivityContainer.SetActive(true));
 		}
 
 		// An atlas of the game's icons: a sprite for each icon it holds.

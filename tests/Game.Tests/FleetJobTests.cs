@@ -50,6 +50,13 @@ namespace Game.Tests
 				Assert.Null(host.Click("leaveFleetBtn"));
 				Assert.Null(host.Click("confirmBtn"));
 				Assert.Null(host.Click("confirmBtn"));
+				// reopened out of a fleet: no error, nothing of the old fleet
+				Assert.Null(host.Click("closeIntroBtn"));
+				Assert.Null(host.Click("btnFleet"));
+				string reopened = host.Screen();
+				Assert.DoesNotContain("ErrorPanel", reopened);
+				Assert.DoesNotContain("memberNameTxt", reopened);
+				Assert.DoesNotContain("fleetSettingsModule", reopened);
 				Assert.Null(host.Type("fleetSearchInput", "Borg"));
 				Assert.Null(host.Click("searchBtn"));
 				Assert.Contains("fleetNameTxt \"BORG HUNTERS\"", host.Screen());

@@ -756,12 +756,16 @@ namespace Stubs.Server.Handlers
 
 		// ---- events
 
-		// eph: the fleet's ranks in the event at that index (0: the newest), and how many there are.
+		// eph: the fleet's ranks in the event at that index (0: the newest), and how many there are (none out of a fleet).
 		static Reply LeaderboardOfEvent(Request request)
 		{
 			var results = request.Server.World.All("fleet_event_result");
 			int index = request.Int("index");
-			if (FleetId(request.Player) == 0 || index < 0 || index >= results.Count)
+			if (FleetId(request.Player) == 0)
+			{
+				return new Actions().Ephemeral("index", 0).Ephemeral("event_count", 0).Reply();
+			}
+			if (index < 0 || index >= results.Count)
 			{
 				return Reply.Error(400, "index", "There is no such event.");
 			}
