@@ -50,6 +50,13 @@ namespace Game.Tests
 				Assert.Null(host.Click("leaveFleetBtn"));
 				Assert.Null(host.Click("confirmBtn"));
 				Assert.Null(host.Click("confirmBtn"));
+				// reopened out of a fleet: no error, nothing of the old fleet
+				Assert.Null(host.Click("closeIntroBtn"));
+				Assert.Null(host.Click("btnFleet"));
+				string reopened = host.Screen();
+				Assert.DoesNotContain("ErrorPanel", reopened);
+				Assert.DoesNotContain("memberNameTxt", reopened);
+				Assert.DoesNotContain("fleetSettingsModule", reopened);
 				Assert.Null(host.Type("fleetSearchInput", "Borg"));
 				Assert.Null(host.Click("searchBtn"));
 				Assert.Contains("fleetNameTxt \"BORG HUNTERS\"", host.Screen());
@@ -83,6 +90,21 @@ namespace Game.Tests
 				Assert.Null(host.Click("fleetInviteMemberInviteBtn"));
 
 				Assert.Contains("fleetInviteMemberNote \"Fleet player invited\"", host.Screen());
+				Assert.NotNull(host.Server.World.Find("fleet_invitation", i => JsonData.Long(i, "dbid") == 2004 && JsonData.Long(i, "fleet_id") == 77));
+			}
+		}
+
+		[Fact]
+		public void TheLeaderFindsAPlayerByNameAndInvitesThem()
+		{
+			using (var host = InTheFleetHub())
+			{
+				Assert.Null(host.Click("inviteToFleetBtn"));
+				Assert.Null(host.Type("fleetSearchInput", "Tovan"));
+				Assert.Null(host.Click("searchBtn"));
+				Assert.Null(host.Click("playerListPrefab(Clone)[Commander Tovan]/inviteBtn"));
+				Assert.Null(host.Click("confirmBtn"));
+
 				Assert.NotNull(host.Server.World.Find("fleet_invitation", i => JsonData.Long(i, "dbid") == 2004 && JsonData.Long(i, "fleet_id") == 77));
 			}
 		}
