@@ -185,6 +185,8 @@ namespace Stubs.Player
 			SceneTable.StartsHidden(typeof(ItemDisplay), "amountObjBonus");
 			SceneTable.Under(typeof(ItemDisplay), "amountObjBonus", "txtAmountBonus");
 			SceneTable.Under(typeof(ItemDisplay), "amountObj", "txtAmount");
+			// a training item's progress ring is the one the training popup hands its tile (TrainingPopUpPanel.cs:77)
+			SceneTable.LeftEmpty(typeof(ItemDisplay), "progressControl");
 			// a special reward's amount stands in the group it fades out for a crew member or a ship
 			SceneTable.Under(typeof(SpecialRewardPopup), "amountObj", "txtAmount");
 			// a squadron list row: a group for each kind of row, which the row's kind shows
@@ -303,11 +305,18 @@ namespace Stubs.Player
 			SceneTable.Under(typeof(VoyageDilemmaPanel), "dilemmaPanel", "dilemmaHeaderTxt", "dilemmaSynopsisTxt");
 			SceneTable.Under(typeof(VoyageDilemmaPanel), "resolutionPanel", "resolutionHeaderTxt", "resolutionSynopsisTxt", "okButton");
 			SceneTable.Under(typeof(VoyageDilemmaPanel), "notifyPanel", "notifyCloseButton");
-			// more templates the code clones: an item's sources' row and a training item's tile are prefab files, the training
-			// tile's progress ring and the Dabo wheel's prizes wait hidden in the scene (the code shows their clones); the crew's
-			// dismiss moment stands in the actor it fades
+			// more templates the code clones: an item's sources' row, a training item's tile and the crafting panel's rows are
+			// prefab files, the training tile's progress ring and the Dabo wheel's prizes wait hidden in the scene (the code shows
+			// their clones); the crew's dismiss moment stands in the actor it fades
 			SceneTable.Sets(typeof(ItemGetPanel), panel => SceneTable.PrefabField(panel, "getListPrefab"));
 			SceneTable.Sets(typeof(TrainingPopUpPanel), panel => SceneTable.PrefabField(panel, "displayPrefab"));
+			SceneTable.Sets(typeof(CraftingPanel), panel =>
+			{
+				foreach (var field in new[] { "getListPrefab", "itemComponentPrefab", "breadCrumbPrefab" })
+				{
+					SceneTable.PrefabField(panel, field);
+				}
+			});
 			SceneTable.StartsHidden(typeof(TrainingPopUpPanel), "circularProgressControl");
 			SceneTable.StartsHidden(typeof(DaboWheelPanel), "jackpotRewardItem");
 			SceneTable.StartsHidden(typeof(DaboWheelPanel), "otherRewardItem");

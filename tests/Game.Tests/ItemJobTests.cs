@@ -41,7 +41,11 @@ namespace Game.Tests
 			{
 				Assert.Null(host.Click("detailCrewCard/eqpSlots0/button"));
 				Assert.Null(host.Click("equipItemPanel/actionBtn"));
-				Assert.Contains("costTxt \"100 Credits\"", host.Screen());
+				string recipe = host.Screen();
+				Assert.Contains("costTxt \"100 Credits\"", recipe);
+				// the rows it clones are no rows of their own, nor is a training item's progress ring
+				Assert.DoesNotContain("getListPrefab/", recipe);
+				Assert.DoesNotContain("progressControl", recipe);
 
 				Assert.Null(host.Click("craftBtn/button"));
 				host.Wait(3);
