@@ -284,6 +284,15 @@ namespace Game.Tests
 				Assert.Contains("timerTitleTxt \"Phase 2 of 2 ends in\"", hub);
 				Assert.Contains("starsText \"1/3\"", hub);
 				Assert.DoesNotContain("futurePhasePrefab", hub);
+
+				// its attempt plays the quest the second phase brings
+				Assert.Null(host.Click("mainEventScreen/continueEventBtn"));
+				host.Wait(1);
+				Assert.Null(host.Click("engageBtn/button"));
+				host.Wait(1);
+				Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
+				host.Wait(1);
+				Assert.Contains("questName \"The Dominion Outpost\"", host.Screen());
 			}
 		}
 

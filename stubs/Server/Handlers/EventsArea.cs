@@ -156,6 +156,7 @@ namespace Stubs.Server.Handlers
 				completed.Add(JsonData.Object("phase", opened, "stars", stars, "total_stars", JsonData.Int(mission, "total_stars")));
 				if (future.Count > 0 && JsonData.Int((JsonObject)future[0], "phase") == opened + 1)
 				{
+					MissionsArea.AddQuests(mission, JsonData.Arr((JsonObject)future[0], "quests"));
 					future.RemoveAt(0);
 				}
 			}
@@ -180,6 +181,10 @@ namespace Stubs.Server.Handlers
 				content.Remove("loot_options");
 				content.Remove("loot_taken");
 				content.Remove("completed_adventures");
+				foreach (var node in JsonData.Arr(content, "future_phases") ?? new JsonArray())
+				{
+					((JsonObject)node).Remove("quests");
+				}
 				var intel = JsonData.Obj(content, "currency");
 				if (intel != null)
 				{
@@ -490,7 +495,8 @@ namespace Stubs.Server.Handlers
 			return content;
 		}
 
-		// An attempt of the expedition starts (one event ticket): it runs for the content's attempt_seconds.
+		// An attempt of the expedition starts (one event ticket): it runs for the content's attempt_seconds, on its mission
+		// as the phases opened so far left it.
 		static Reply StartExpedition(Request request)
 		{
 			JsonObject gameEvent;
@@ -514,7 +520,8 @@ namespace Stubs.Server.Handlers
 			}
 			tickets["current"] = JsonData.Int(tickets, "current") - 1;
 			content["attempt_ends_in"] = JsonData.Timer(request.Clock, Math.Max(1, JsonData.Double(content, "attempt_seconds")));
-			var actions = new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "event_tickets", tickets));
+			var mission = request.Player.Store.Get("mission", JsonData.Long(content, "mission_id"));
+			var actions = new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "event_tickets", tickets, "accepted_missions", JsonData.Array(new[] { mission })));
 			return EventUpdate(actions, request, gameEvent).Reply();
 		}
 

@@ -370,6 +370,22 @@ namespace Stubs.Server.Handlers
 			}
 		}
 
+		// Quests that join the mission (an expedition's phase opens): the first is its current quest once it has none.
+		public static void AddQuests(JsonObject mission, JsonArray quests)
+		{
+			foreach (var node in quests ?? new JsonArray())
+			{
+				var quest = (JsonObject)node;
+				JsonData.Arr(mission, "quests").Add(quest.DeepClone());
+				if (JsonData.Obj(mission, "current_quest") == null)
+				{
+					mission["current_quest"] = JsonData.Object("id", JsonData.Long(quest, "id"), "quest_type", JsonData.Str(quest, "quest_type"),
+						"symbol", JsonData.Str(quest, "symbol"), "name", JsonData.Str(quest, "name"), "action", JsonData.Str(quest, "action"), "status", QuestUnstarted);
+					mission["state"] = MissionStarted;
+				}
+			}
+		}
+
 		// ---- away-team conflicts ----
 
 		static JsonObject ActiveConflict(PlayerState player, long conflictId)
