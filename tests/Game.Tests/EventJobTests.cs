@@ -285,7 +285,7 @@ namespace Game.Tests
 				Assert.Contains("starsText \"1/3\"", hub);
 				Assert.DoesNotContain("futurePhasePrefab", hub);
 
-				// its attempt plays the quest the second phase brings
+				// its attempt plays the quest the second phase brings; ending it costs nothing
 				Assert.Null(host.Click("mainEventScreen/continueEventBtn"));
 				host.Wait(1);
 				Assert.Null(host.Click("engageBtn/button"));
@@ -293,6 +293,13 @@ namespace Game.Tests
 				Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
 				host.Wait(1);
 				Assert.Contains("questName \"The Dominion Outpost\"", host.Screen());
+				Assert.Null(host.Click("QuestPopup/closeBtn"));
+				int dilithium = JsonData.Int(game.Player, "premium_purchasable");
+				Assert.Null(host.Click("btnCancelAttempt"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(1);
+				Assert.Contains("ExpeditionPanel", host.Screen());
+				Assert.Equal(dilithium, JsonData.Int(game.Player, "premium_purchasable"));
 			}
 		}
 

@@ -525,7 +525,7 @@ namespace Stubs.Server.Handlers
 			return EventUpdate(actions, request, gameEvent).Reply();
 		}
 
-		// The running attempt ends now, for the content's speedup cost.
+		// The running attempt ends now.
 		static Reply SpeedupExpeditionAttempt(Request request)
 		{
 			JsonObject gameEvent;
@@ -539,13 +539,8 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "instance_id", "No attempt is running.");
 			}
-			var holdings = new Holdings(request);
-			if (!holdings.Pay(JsonData.Obj(content, "speedup_cost")))
-			{
-				return Reply.NotEnoughCurrency();
-			}
 			content["attempt_ends_in"] = 0;
-			return EventUpdate(holdings.AddTo(new Actions()), request, gameEvent).Reply();
+			return EventUpdate(new Actions(), request, gameEvent).Reply();
 		}
 
 		// The event's intel (a Chargeable): one more every rate seconds up to max, and an overflow above max. The server
