@@ -331,7 +331,16 @@ namespace Game.Tests
 				host.Wait(1);
 				string hub = host.Screen();
 				Assert.Contains("currentVPAmount/text \"50\"", hub);
-				Assert.Contains("totalVPAmount \"/500\"", hub);
+				Assert.Contains("totalVPAmount \"/100\"", hub);
+
+				// the pool's other adventure takes the goal past its first reward's points: that reward is given
+				Assert.Null(host.Click("mainEventScreen/continueEventBtn"));
+				host.Wait(1);
+				Assert.Null(host.Click("gatherFactionItems0/openQuestListButton"));
+				host.Wait(1);
+				Assert.Null(host.Click("prefab(Clone)[Quadrotriticale Run]/completeButton"));
+				host.Wait(1);
+				Assert.Contains("creditsTxt \"28400\"", host.Screen());
 			}
 		}
 

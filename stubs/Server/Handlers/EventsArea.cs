@@ -999,7 +999,7 @@ namespace Stubs.Server.Handlers
 				var reward = (JsonObject)node;
 				if (JsonData.Int(reward, "type") == EventPoints)
 				{
-					AddVictoryPoints(request, gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
+					AddVictoryPoints(request, gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"), holdings);
 					holdings.Loot.Add(reward.DeepClone());
 				}
 				else
@@ -1023,8 +1023,9 @@ namespace Stubs.Server.Handlers
 			return holdings.AddLoot(EventUpdate(actions, request, gameEvent, true)).Reply();
 		}
 
-		// Victory points count for the event and for that goal of its open phase.
-		public static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points)
+		// Victory points count for the event and for that goal of its open phase, whose rewards go to the holdings as its
+		// points pass each of their thresholds.
+		public static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points, Holdings holdings = null)
 		{
 			OpenPhase(gameEvent, request.Player, request.Clock);
 			gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + points;
@@ -1040,7 +1041,16 @@ namespace Stubs.Server.Handlers
 			if (goals != null && goalIndex >= 0 && goalIndex < goals.Count)
 			{
 				var goal = (JsonObject)goals[goalIndex];
-				goal["victory_points"] = JsonData.Long(goal, "victory_points") + points;
+				long before = JsonData.Long(goal, "victory_points");
+				goal["victory_points"] = before + points;
+				foreach (var node in JsonData.Arr(goal, "rewards") ?? new JsonArray())
+				{
+					long at = JsonData.Long((JsonObject)node, "points");
+					if (at > before && at <= before + points)
+					{
+						holdings.GiveAll(JsonData.Arr((JsonObject)node, "rewards"));
+					}
+				}
 			}
 		}
 
