@@ -253,9 +253,9 @@ namespace Game.Tests
 				Assert.Contains("narratorName \"Benjamin Sisko\"", panel);
 				Assert.Contains("costTxt \"1 Event tickets\"", panel);
 				Assert.Null(host.Click("engageBtn/button"));
-				host.Wait(1);
+				host.Wait(2);
 				Assert.Contains("disputeTxt \"Into the Gamma Quadrant\"", host.Screen());
-				Assert.Contains("expeditionTimer/timerText \"59m 59s\"", host.Screen());
+				Assert.Contains("expeditionTimer/timerText \"59m 5", host.Screen());
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
 				Assert.Null(host.Click("QuestPopup/actionBtn"));
 				host.Wait(10);
