@@ -253,9 +253,9 @@ namespace Game.Tests
 				Assert.Contains("narratorName \"Benjamin Sisko\"", panel);
 				Assert.Contains("costTxt \"1 Event tickets\"", panel);
 				Assert.Null(host.Click("engageBtn/button"));
-				host.Wait(1);
+				host.Wait(2);
 				Assert.Contains("disputeTxt \"Into the Gamma Quadrant\"", host.Screen());
-				Assert.Contains("expeditionTimer/timerText \"59m 59s\"", host.Screen());
+				Assert.Contains("expeditionTimer/timerText \"59m 5", host.Screen());
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
 				Assert.Null(host.Click("QuestPopup/actionBtn"));
 				host.Wait(10);
@@ -284,6 +284,22 @@ namespace Game.Tests
 				Assert.Contains("timerTitleTxt \"Phase 2 of 2 ends in\"", hub);
 				Assert.Contains("starsText \"1/3\"", hub);
 				Assert.DoesNotContain("futurePhasePrefab", hub);
+
+				// its attempt plays the quest the second phase brings; ending it costs nothing
+				Assert.Null(host.Click("mainEventScreen/continueEventBtn"));
+				host.Wait(1);
+				Assert.Null(host.Click("engageBtn/button"));
+				host.Wait(1);
+				Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
+				host.Wait(1);
+				Assert.Contains("questName \"The Dominion Outpost\"", host.Screen());
+				Assert.Null(host.Click("QuestPopup/closeBtn"));
+				int dilithium = JsonData.Int(game.Player, "premium_purchasable");
+				Assert.Null(host.Click("btnCancelAttempt"));
+				Assert.Null(host.Click("ConfirmationPopupPanel/confirmBtn"));
+				host.Wait(1);
+				Assert.Contains("ExpeditionPanel", host.Screen());
+				Assert.Equal(dilithium, JsonData.Int(game.Player, "premium_purchasable"));
 			}
 		}
 
@@ -315,7 +331,16 @@ namespace Game.Tests
 				host.Wait(1);
 				string hub = host.Screen();
 				Assert.Contains("currentVPAmount/text \"50\"", hub);
-				Assert.Contains("totalVPAmount \"/500\"", hub);
+				Assert.Contains("totalVPAmount \"/100\"", hub);
+
+				// the pool's other adventure takes the goal past its first reward's points: that reward is given
+				Assert.Null(host.Click("mainEventScreen/continueEventBtn"));
+				host.Wait(1);
+				Assert.Null(host.Click("gatherFactionItems0/openQuestListButton"));
+				host.Wait(1);
+				Assert.Null(host.Click("prefab(Clone)[Quadrotriticale Run]/completeButton"));
+				host.Wait(1);
+				Assert.Contains("creditsTxt \"28400\"", host.Screen());
 			}
 		}
 

@@ -156,6 +156,7 @@ namespace Stubs.Server.Handlers
 				completed.Add(JsonData.Object("phase", opened, "stars", stars, "total_stars", JsonData.Int(mission, "total_stars")));
 				if (future.Count > 0 && JsonData.Int((JsonObject)future[0], "phase") == opened + 1)
 				{
+					MissionsArea.AddQuests(mission, JsonData.Arr((JsonObject)future[0], "quests"));
 					future.RemoveAt(0);
 				}
 			}
@@ -180,6 +181,10 @@ namespace Stubs.Server.Handlers
 				content.Remove("loot_options");
 				content.Remove("loot_taken");
 				content.Remove("completed_adventures");
+				foreach (var node in JsonData.Arr(content, "future_phases") ?? new JsonArray())
+				{
+					((JsonObject)node).Remove("quests");
+				}
 				var intel = JsonData.Obj(content, "currency");
 				if (intel != null)
 				{
@@ -490,7 +495,8 @@ namespace Stubs.Server.Handlers
 			return content;
 		}
 
-		// An attempt of the expedition starts (one event ticket): it runs for the content's attempt_seconds.
+		// An attempt of the expedition starts (one event ticket): it runs for the content's attempt_seconds, on its mission
+		// as the phases opened so far left it.
 		static Reply StartExpedition(Request request)
 		{
 			JsonObject gameEvent;
@@ -514,11 +520,12 @@ namespace Stubs.Server.Handlers
 			}
 			tickets["current"] = JsonData.Int(tickets, "current") - 1;
 			content["attempt_ends_in"] = JsonData.Timer(request.Clock, Math.Max(1, JsonData.Double(content, "attempt_seconds")));
-			var actions = new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "event_tickets", tickets));
+			var mission = request.Player.Store.Get("mission", JsonData.Long(content, "mission_id"));
+			var actions = new Actions().Update("character", JsonData.Object("id", JsonData.Long(character, "id"), "event_tickets", tickets, "accepted_missions", JsonData.Array(new[] { mission })));
 			return EventUpdate(actions, request, gameEvent).Reply();
 		}
 
-		// The running attempt ends now, for the content's speedup cost.
+		// The running attempt ends now.
 		static Reply SpeedupExpeditionAttempt(Request request)
 		{
 			JsonObject gameEvent;
@@ -532,13 +539,8 @@ namespace Stubs.Server.Handlers
 			{
 				return Reply.Error(400, "instance_id", "No attempt is running.");
 			}
-			var holdings = new Holdings(request);
-			if (!holdings.Pay(JsonData.Obj(content, "speedup_cost")))
-			{
-				return Reply.NotEnoughCurrency();
-			}
 			content["attempt_ends_in"] = 0;
-			return EventUpdate(holdings.AddTo(new Actions()), request, gameEvent).Reply();
+			return EventUpdate(new Actions(), request, gameEvent).Reply();
 		}
 
 		// The event's intel (a Chargeable): one more every rate seconds up to max, and an overflow above max. The server
@@ -997,7 +999,7 @@ namespace Stubs.Server.Handlers
 				var reward = (JsonObject)node;
 				if (JsonData.Int(reward, "type") == EventPoints)
 				{
-					AddVictoryPoints(request, gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"));
+					AddVictoryPoints(request, gameEvent, JsonData.Int(pool, "goal_index"), JsonData.Long(reward, "quantity"), holdings);
 					holdings.Loot.Add(reward.DeepClone());
 				}
 				else
@@ -1021,8 +1023,9 @@ namespace Stubs.Server.Handlers
 			return holdings.AddLoot(EventUpdate(actions, request, gameEvent, true)).Reply();
 		}
 
-		// Victory points count for the event and for that goal of its open phase.
-		public static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points)
+		// Victory points count for the event and for that goal of its open phase, whose rewards go to the holdings as its
+		// points pass each of their thresholds.
+		public static void AddVictoryPoints(Request request, JsonObject gameEvent, int goalIndex, long points, Holdings holdings = null)
 		{
 			OpenPhase(gameEvent, request.Player, request.Clock);
 			gameEvent["victory_points"] = JsonData.Long(gameEvent, "victory_points") + points;
@@ -1038,7 +1041,16 @@ namespace Stubs.Server.Handlers
 			if (goals != null && goalIndex >= 0 && goalIndex < goals.Count)
 			{
 				var goal = (JsonObject)goals[goalIndex];
-				goal["victory_points"] = JsonData.Long(goal, "victory_points") + points;
+				long before = JsonData.Long(goal, "victory_points");
+				goal["victory_points"] = before + points;
+				foreach (var node in JsonData.Arr(goal, "rewards") ?? new JsonArray())
+				{
+					long at = JsonData.Long((JsonObject)node, "points");
+					if (at > before && at <= before + points)
+					{
+						holdings.GiveAll(JsonData.Arr((JsonObject)node, "rewards"));
+					}
+				}
 			}
 		}
 
