@@ -24,6 +24,15 @@ namespace Game.Tests
 			Assert.Null(host.Click("mainStoryMissionPrefab(Clone)/button"));
 		}
 
+		// The dispute's marker on the map opens it (its intro, until it is accepted).
+		static void OpenDispute(Host host)
+		{
+			Assert.Null(host.Click("HUD/btnSectorMap"));
+			host.Wait(2f);
+			Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
+			host.Wait(3f);
+		}
+
 		// The current quest of the episode, The Cure at Vulcan Orbit: the ship travels there and the quest starts.
 		static void StartTheCure(Host host)
 		{
@@ -220,10 +229,7 @@ namespace Game.Tests
 		{
 			using (var host = Started())
 			{
-				Assert.Null(host.Click("HUD/btnSectorMap"));
-				host.Wait(2f);
-				Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
-				host.Wait(3f);
+				OpenDispute(host);
 				Assert.Contains("speakerNameTxt \"Major Kira\"", host.Screen());
 				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
 				host.Wait(2f);
@@ -247,10 +253,7 @@ namespace Game.Tests
 				// the map's dispute is under way now: its marker opens the dispute, not its intro again
 				Assert.Null(host.Click("ConflictCrewSelectPanel/EscapeButton"));
 				host.Wait(2f);
-				Assert.Null(host.Click("HUD/btnSectorMap"));
-				host.Wait(2f);
-				Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
-				host.Wait(3f);
+				OpenDispute(host);
 				string screen = host.Screen();
 				Assert.Contains("DisputePanel [panel", screen);
 				Assert.DoesNotContain("Major Kira", screen);
@@ -274,10 +277,7 @@ namespace Game.Tests
 				});
 				using (var host = Started(data))
 				{
-					Assert.Null(host.Click("HUD/btnSectorMap"));
-					host.Wait(2f);
-					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
-					host.Wait(3f);
+					OpenDispute(host);
 					Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
 					host.Wait(2f);
 					string accepted = host.Screen();
@@ -292,10 +292,7 @@ namespace Game.Tests
 					TakeOnChallenge(host, 1);
 					Assert.Null(host.Click("RewardsPanel/actionBtn"));
 					host.Wait(3f);
-					Assert.Null(host.Click("HUD/btnSectorMap"));
-					host.Wait(2f);
-					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
-					host.Wait(3f);
+					OpenDispute(host);
 
 					Assert.Contains("factionTitle \"Side with Federation\"", host.Screen());
 					Assert.Null(host.Click("resolveBtns0/btn"));
@@ -305,10 +302,7 @@ namespace Game.Tests
 					// meanwhile the timeline's resolution tells of the side taken
 					Assert.Null(host.Click("ConflictCrewSelectPanel/EscapeButton"));
 					host.Wait(2f);
-					Assert.Null(host.Click("HUD/btnSectorMap"));
-					host.Wait(2f);
-					Assert.Null(host.Click("disputeInfoPrefab(Clone)/button"));
-					host.Wait(3f);
+					OpenDispute(host);
 					Assert.Null(host.Click("questItemPrefab(Clone)#2/btn"));
 					Assert.Contains("messageTxt \"A side is taken: the episode ends with its resolution mission.\"", host.Screen());
 					Assert.Null(host.Click("ConfirmationPopupPanel/cancelBtn"));

@@ -356,14 +356,13 @@ namespace Stubs.Server.Handlers
 				return;
 			}
 			var definition = Definition(request, JsonData.Long(next, "id")) ?? request.Server.World.Get("narrative_quest", JsonData.Long(next, "id"));
-			mission["current_quest"] = JsonData.Object("id", JsonData.Long(next, "id"), "quest_type", JsonData.Str(next, "quest_type"),
-				"symbol", JsonData.Str(next, "symbol"), "name", JsonData.Str(next, "name"), "action", JsonData.Str(next, "action"),
-				"place", JsonData.Str(definition, "place"), "status", QuestUnstarted);
+			var current = CurrentQuest(next);
+			current["place"] = JsonData.Str(definition, "place");
+			mission["current_quest"] = current;
 			var ways = JsonData.Arr(definition, "compiled_paths");
 			if (ways != null && ways.Count > 0)
 			{
 				// a narrative opens before the server answers its start: it comes with its screens, on its first one
-				var current = JsonData.Obj(mission, "current_quest");
 				current["screens"] = definition["screens"].DeepClone();
 				current["compiled_paths"] = ways.DeepClone();
 				current["current_quest_path"] = ((string)ways[0]).Split(',')[0];
@@ -379,11 +378,17 @@ namespace Stubs.Server.Handlers
 				JsonData.Arr(mission, "quests").Add(quest.DeepClone());
 				if (JsonData.Obj(mission, "current_quest") == null)
 				{
-					mission["current_quest"] = JsonData.Object("id", JsonData.Long(quest, "id"), "quest_type", JsonData.Str(quest, "quest_type"),
-						"symbol", JsonData.Str(quest, "symbol"), "name", JsonData.Str(quest, "name"), "action", JsonData.Str(quest, "action"), "status", QuestUnstarted);
+					mission["current_quest"] = CurrentQuest(quest);
 					mission["state"] = MissionStarted;
 				}
 			}
+		}
+
+		// A mission's quest as its current quest, not started yet.
+		static JsonObject CurrentQuest(JsonObject quest)
+		{
+			return JsonData.Object("id", JsonData.Long(quest, "id"), "quest_type", JsonData.Str(quest, "quest_type"), "symbol", JsonData.Str(quest, "symbol"),
+				"name", JsonData.Str(quest, "name"), "action", JsonData.Str(quest, "action"), "status", QuestUnstarted);
 		}
 
 		// ---- away-team conflicts ----
