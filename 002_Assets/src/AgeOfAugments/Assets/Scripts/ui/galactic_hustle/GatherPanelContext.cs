@@ -26,7 +26,8 @@ public sealed class GatherPanelContext : QuestContext
         {
             if (poolId != 0)
             {
-                GameEvent.GatherEventContent content = GameEvent.content as GameEvent.GatherEventContent;
+                GameEvent gameEvent = GameEvent;
+                GameEvent.GatherEventContent content = gameEvent != null ? gameEvent.content as GameEvent.GatherEventContent : null;
                 if (content != null)
                 {
                     for (int i = 0; i < content.gather_pools.Count; ++i)
