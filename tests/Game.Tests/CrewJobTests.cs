@@ -83,6 +83,34 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void FusingWithCitationsAsksTheCitationsOfTheCrewMemberChosenFirst()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("crew_quarters.json", root =>
+				{
+					var third = (JsonObject)ServerDataCopy.Record(root, "crew", 703).DeepClone();
+					third["id"] = 704;
+					third["rarity"] = 2;
+					third["fuse_item_cost"] = 3;
+					((JsonArray)root["crew"]).Add(third);
+				});
+				using (var host = AtCrew("Yar", data))
+				{
+					Assert.Null(host.Click("CrewDetailsPanel/fuseBtn"));
+					Assert.Null(host.Click("FusionPanel/rightBtn#2"));
+					Assert.Null(host.Click("FusionPanel/rightBtn#2"));
+					Assert.Null(host.Click("FusionPanel/rightBtn#1"));
+					Assert.Null(host.Click("FusionPanel/rightBtn#1"));
+					// the first is the rarer Yar, whose rarity up takes three citations: two are held
+					string screen = host.Screen();
+					Assert.Contains("txtAmount \"2/3\"", screen);
+					Assert.Contains("fusionBtn\n    actionTxt \"Fuse action\"\n    button [button, off]", screen);
+				}
+			}
+		}
+
+		[Fact]
 		public void TrainingPastTheNextLevelsExperienceLevelsTheCrewMemberUp()
 		{
 			using (var host = AtCrew("Yar"))

@@ -125,13 +125,13 @@ public class FusionPanel : UIPanel {
                     _contextCrew.maxRarity,
                     _contextCrew.maxRarity,
                     0, //ownedQuantity
-                    string.Format("0/{0}", _contextCrew.FuseItemCost)
+                    string.Format("0/{0}", first.card.crew.FuseItemCost)
                     ); //displayText
                 itemDisplay.txtAmount.color = UIConfig.UIColor.RedIncomplete;
             }
             else
             {
-                if (honorableCitation.Quantity < _contextCrew.FuseItemCost)
+                if (honorableCitation.Quantity < first.card.crew.FuseItemCost)
                 {
                     itemDisplay.txtAmount.color = UIConfig.UIColor.RedIncomplete;
                 }
@@ -140,7 +140,7 @@ public class FusionPanel : UIPanel {
                     itemDisplay.txtAmount.color = UIConfig.UIColor.White;
                 }
                 itemDisplay.Set(honorableCitation, true);
-                itemDisplay.SetQuantity(string.Format("{0}/{1}", honorableCitation.Quantity, _contextCrew.FuseItemCost));
+                itemDisplay.SetQuantity(string.Format("{0}/{1}", honorableCitation.Quantity, first.card.crew.FuseItemCost));
             }
 
             itemDisplay.gameObject.SetActive(true);
@@ -296,7 +296,7 @@ public class FusionPanel : UIPanel {
         else
         {
             ConfirmationPopupPanel.Build()
-                .TMessage("FuseCrewWithItemMessage", first.card.crew.name, ExpectedRarity(), first.card.crew.maxRarity, ExpectedLevel(), "Honorable Citation", _contextCrew.FuseItemCost)
+                .TMessage("FuseCrewWithItemMessage", first.card.crew.name, ExpectedRarity(), first.card.crew.maxRarity, ExpectedLevel(), "Honorable Citation", first.card.crew.FuseItemCost)
                 .TTitle("FuseCrewTitle")
                 .ConfirmText(LanguageManager.Get("FuseAction"))
                 .UseBigConfirm()
@@ -507,9 +507,9 @@ public class FusionPanel : UIPanel {
         else
         {
             fusionBtn.Set(LanguageManager.Get("FuseAction"));
-            Item honorableCitation = _contextCrew.FindCompatibleFuseItem();
+            Item honorableCitation = first.card.crew.FindCompatibleFuseItem();
             int currentQuantity = honorableCitation == null ? 0 : honorableCitation.Quantity;
-            fusionBtn.button.interactable = IsCrewFusable(_contextCrew) && (currentQuantity >= _contextCrew.FuseItemCost);
+            fusionBtn.button.interactable = IsCrewFusable(first.card.crew) && (currentQuantity >= first.card.crew.FuseItemCost);
         }
     }
 
@@ -529,6 +529,7 @@ public class FusionPanel : UIPanel {
         }
         else
         {
+            UpdateItemUI();
             resultRarityDisplay.SetRarity(ExpectedRarity(), _contextCrew.maxRarity);
         }
         UpdateFuseButton();
