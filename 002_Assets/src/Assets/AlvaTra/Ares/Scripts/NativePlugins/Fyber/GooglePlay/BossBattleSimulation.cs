@@ -65,6 +65,7 @@ public class BossBattleSimulation {
 
     foreach (ShipState a in ships) {
       a.currentForce = new Vector3(0.0f, 0.0f, 0.0f);
+      a.collisionFlag = false;
       foreach (ShipState b in ships) {
         if (a == b) continue;
         Vector3 delta = a.position - b.position;
