@@ -140,6 +140,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASquadronsLeaderHeadsItsMembers()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("social.json", root => ((JsonArray)root["public_player"]).Add(JsonData.Object("id", 2001, "dbid", 2001, "display_name", "Ensign Ro",
+					"level", 20, "lang", "en", "last_active_ago", 7200, "fleet_id", 77, "fleet_rank", "MEMBER", "squad_id", 5, "squad_rank", "MEMBER")));
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("btnFleet"));
+					string screen = host.Screen();
+					Assert.True(screen.IndexOf("memberNameTxt \"Captain Sato\"") < screen.IndexOf("memberNameTxt \"Ensign Ro\""), screen);
+				}
+			}
+		}
+
+		[Fact]
 		public void TheFleetLeaderboardPagesBackToAnEarlierEvent()
 		{
 			using (var host = InTheFleetHub())

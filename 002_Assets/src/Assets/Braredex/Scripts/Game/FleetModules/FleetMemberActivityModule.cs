@@ -260,9 +260,9 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
 
     int _sortMembersByScoreSmallTopLeaderOnTop( MeberActivityObject c1, MeberActivityObject c2 )
     {
-        if( c1.member.IsSquadLeader() )
+        if( c1.member.IsSquadLeader() != c2.member.IsSquadLeader() )
         {
-            return -1;
+            return c1.member.IsSquadLeader() ? -1 : 1;
         }
 
         if( c1.score > c2.score )
@@ -276,8 +276,8 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
 	
     int _sortMembersByScoreZeroBottom( MeberActivityObject c1, MeberActivityObject c2 )
     {
-	    if( c1.score == 0 ) return 1;
-	    if( c2.score == 0 ) return -1;
+	    if( c1.score == 0 && c2.score != 0 ) return 1;
+	    if( c2.score == 0 && c1.score != 0 ) return -1;
 	    if( c1.score > c2.score )
             return 1;
         
