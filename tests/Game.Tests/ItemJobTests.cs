@@ -35,6 +35,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASourceQuestItsMissionDoesNotListIsLeftOutAndTheOtherSourcesShow()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("armory.json", root => JsonData.Arr(ServerDataCopy.Record(root, "item_archetype", 204), "item_sources").Insert(0,
+					JsonData.Parse("{ \"type\": 0, \"id\": 19, \"name\": \"Lost Patrol\", \"mission\": 1, \"place\": \"vulcan_shikahr\" }")));
+				using (var host = CrewJobTests.AtCrew("Picard", data))
+				{
+					Assert.Null(host.Click("detailCrewCard/eqpSlots3/button"));
+					Assert.Null(host.Click("equipItemPanel/actionBtn"));
+					string sources = host.Screen();
+					Assert.Contains("Boarding Party", sources);
+					Assert.DoesNotContain("Lost Patrol", sources);
+				}
+			}
+		}
+
+		[Fact]
 		public void AMissingItemIsBuiltFromItsRecipeAndOfferedToEquip()
 		{
 			using (var host = CrewJobTests.AtCrew("Worf"))

@@ -131,7 +131,7 @@ public class EquipQuestListItem : MonoBehaviour {
     void UpdateStars(ItemSource.DisplayRec display) {
         starsObj.SetActive(true);
         var source = display.source as ItemSource.QuestSource;
-        int starsToDisplay = _displayRec.questOverview.Stars(source.mastery, starDisplay.Length);
+        int starsToDisplay = _displayRec.questOverview != null ? _displayRec.questOverview.Stars(source.mastery, starDisplay.Length) : 0;
 
         for (int i = 0; i < starDisplay.Length; i++) {
             starDisplay[i].SetActive(i < starsToDisplay);
