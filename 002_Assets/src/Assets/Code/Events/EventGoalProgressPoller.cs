@@ -108,7 +108,10 @@ public class EventGoalProgressPoller : MonoBehaviour
                     Dictionary<Reward, int> countMap = new Dictionary<Reward, int>();
                     nextRewards = Reward.FlattenAndSort(nextRewards, ref countMap);
                     nextRewardItem.Set(nextRewards[0], true);
-                    claimedGroup.SetVisible(false);
+                    if (claimedGroup != null)
+                    {
+                        claimedGroup.SetVisible(false);
+                    }
                 }
                 // if there are no next reward items, hide the root visibility and show the claimed group
                 else
@@ -143,7 +146,7 @@ public class EventGoalProgressPoller : MonoBehaviour
             for (int i = 0; i < _goal.rewards.Length; ++i)
             {
 
-                if (_goal.victory_points > _goal.rewards[i].points
+                if (_goal.victory_points >= _goal.rewards[i].points
                     && lastVP < _goal.rewards[i].points)
                 {
                     if (_parentPanel != null)
