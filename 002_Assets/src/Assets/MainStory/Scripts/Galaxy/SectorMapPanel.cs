@@ -1135,7 +1135,10 @@ public class SectorMapPanel : MonoBehaviour
 
 		setup = FeatureSetup.currentSetup;
 		while ( setup == null )
+		{
 			yield return null;
+			setup = FeatureSetup.currentSetup;
+		}
 
 		// Get us to the closest anchor point to our position
 		setup.GetFirstShipParent( true );
