@@ -450,7 +450,7 @@ public class CrewDetailsPanel : UIPanel {
         var modifiedSkillEntries = _selectedCrew.GetSkillEntries(true);
         for (int i = 0; i < modifiedSkillEntries.Length; i++) {
             var display = _buffedSkillDisplays[i];
-            var skillEntry = baseSkillEntries[i];
+            var skillEntry = i < baseSkillEntries.Length ? baseSkillEntries[i] : modifiedSkillEntries[i];
 
             display.gameObject.SetActive(true);
             _skillDisplayHolders[i].SetActive(true);
