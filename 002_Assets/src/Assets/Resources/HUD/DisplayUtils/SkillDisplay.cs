@@ -187,7 +187,11 @@ public class SkillDisplay : MonoBehaviour {
         seq.Append(DOTween.To(get, set, value, time));
         seq.Append(valueTxt.DOColor(UIConfig.UIColor.Orange, 0.3f).SetLoops(2, LoopType.Yoyo));
 
-        seq.Join(label.transform.DOScale(2, 0.3f).SetLoops(2, LoopType.Yoyo)).OnStart(() =>
+        if (label != null)
+        {
+            seq.Join(label.transform.DOScale(2, 0.3f).SetLoops(2, LoopType.Yoyo));
+        }
+        seq.OnStart(() =>
         {
             SetParticlePlay();
         });
