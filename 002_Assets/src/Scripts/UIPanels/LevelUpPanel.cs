@@ -111,7 +111,7 @@ public class LevelUpPanel : UIPanel
 
     private void ShowLevelUpEffects(bool show)
     {
-        ShowSuccessEffects(true);
+        ShowSuccessEffects(show);
         if (levelUpParticles != null)
         {
             if (show)

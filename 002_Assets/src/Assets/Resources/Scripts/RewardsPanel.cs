@@ -459,7 +459,7 @@ public class RewardsPanel : UIPanel
 
     void ShowLevelUpEffects(bool show)
     {
-		ShowSuccessEffects (true);
+		ShowSuccessEffects (show);
 		if (levelUpParticles != null) {
 			if (show) {
 				levelUpParticles.Play ();
@@ -663,8 +663,8 @@ public class RewardsPanel : UIPanel
 
 		long totalValue = playerSlider.longValue + enemySlider.longValue;
 
-		float playerPercent = (float)playerSlider.longValue / (float)totalValue;
-		float enemyPercent = (float)enemySlider.longValue / (float)totalValue;
+		float playerPercent = totalValue != 0 ? (float)playerSlider.longValue / (float)totalValue : 0f;
+		float enemyPercent = totalValue != 0 ? (float)enemySlider.longValue / (float)totalValue : 0f;
 
 		playerSlider.slider.DOValue (playerPercent, 0.5f);
 		enemySlider.slider.DOValue (enemyPercent, 0.5f);
@@ -689,8 +689,8 @@ public class RewardsPanel : UIPanel
 
 		totalValue = playerSlider.longValue + enemySlider.longValue;
 
-		playerPercent = (float)playerSlider.longValue / (float)totalValue;
-		enemyPercent = (float)enemySlider.longValue / (float)totalValue;
+		playerPercent = totalValue != 0 ? (float)playerSlider.longValue / (float)totalValue : 0f;
+		enemyPercent = totalValue != 0 ? (float)enemySlider.longValue / (float)totalValue : 0f;
 
 		playerSlider.slider.DOValue (playerPercent, 0.5f);
 		enemySlider.slider.DOValue (enemyPercent, 0.5f);
