@@ -80,10 +80,10 @@ public class AlertAnimation : MonoBehaviour
 
         resolvedSequence = DOTween.Sequence();
         resolvedSequence.SetId("resolvedSeqID");
-        resolvedSequence.Join(triMaterial.DOColor(new Vector4(0, 255, 23, triMaterial.color.a), 5));
+        resolvedSequence.Join(triMaterial.DOColor(new Vector4(0, 255 / 255f, 23 / 255f, triMaterial.color.a), 5));
         foreach (Image stroke in strokes)
         {
-            resolvedSequence.Append(stroke.DOColor(new Vector4(0, 255, 23, stroke.color.a), 5));
+            resolvedSequence.Append(stroke.DOColor(new Vector4(0, 255 / 255f, 23 / 255f, stroke.color.a), 5));
         }
     }
 
