@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-[RequireComponent (typeof(Text))]
+[RequireComponent (typeof(TextMeshProUGUI))]
 public class UITextMinimumSize : MonoBehaviour
 {
 	[Tooltip("The screen size of the monitor you are using a reference for the size of this element")]
