@@ -97,7 +97,7 @@ public class PvpMarkerPrefab : MonoBehaviour {
 
         timeGroup.SetVisible(showTime);
         iconObj.SetActive(showTime);
-        animatingObj.SetActive(!showTime);
+        animatingObj.SetActive(!showTime && _character.level >= _requiredLevel);
 
         if (notification != null) {
             notification.SetCount(showNotification ? 1 : 0);
