@@ -51,6 +51,15 @@ public class FactionItem : MonoBehaviour {
     {
         spendTransmissionBtn.button.onClick.AddListener(OnBuyClicked);
     }
+
+    void OnDestroy()
+    {
+        if (_faction != null)
+            _faction.FactionChanged -= OnFactionChanged;
+
+        Account.Instance.character.EventsChanged -= ApplyEventHightlight;
+        Notification.instance.EverySecond -= UpdateWinnerRewardsExpirationTime;
+    }
     #endregion Unity Callbacks
 
     #region Public Functions
@@ -219,12 +228,15 @@ public class FactionItem : MonoBehaviour {
 	public void OnShown()
 	{
 		_shown = true;
+		if (_faction != null)
+			UpdateEventWinnerInfo ();
 		UpdateRefreshCoroutine ();
 	}
 
 	public void OnHidden()
 	{
 		_shown = false;
+		Notification.instance.EverySecond -= UpdateWinnerRewardsExpirationTime;
 		CancelRefreshCoroutine ();
 	}
 
@@ -436,7 +448,8 @@ public class FactionShuttleListItem : MonoBehaviour
         if (_faction != null) 
 			factionIcon.ImageRef = _faction.icon;
 
-        _updateTime = false;
+        if (_timeRemainingCoroutine == null)
+            _updateTime = false;
     }
 
 	void OnDisable()
