@@ -630,7 +630,7 @@ public class ItemInfoPopup : UIPanel
             var array = panel.shipUI.actionDisplays;
             for (int i = 0; i < array.Length; i++)
             {
-                if (opponent.actions != null && i < opponent.actions.Length)
+                if (opponent != null && opponent.actions != null && i < opponent.actions.Length)
                 {
                     array[i].gameObject.SetActive(true);
 
