@@ -292,6 +292,7 @@ public class FleetHubPanel : UIPanel
         writeMOTDBtn.onClick.RemoveAllListeners();
         closeMotdBtn.onClick.RemoveAllListeners();
         submitMotdBtn.onClick.RemoveAllListeners();
+        autoJoinBtn.onClick.RemoveAllListeners();
         createFleetBtn.onClick.RemoveAllListeners();
         fleetCreateNameInputComp.onValueChanged.RemoveAllListeners();
         fleetMgmtBtn.onClick.RemoveAllListeners();
