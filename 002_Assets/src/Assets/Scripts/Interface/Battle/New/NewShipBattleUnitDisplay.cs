@@ -160,7 +160,7 @@ public class NewShipBattleUnitDisplay : MonoBehaviour {
             .DOKill(false);
 
         display.transform
-            .localScale = new Vector3(-1, 1, 1);
+            .localScale = Vector3.one;
         display.transform
             .DOPunchScale(new Vector3(1.5f, 1.5f, 1), 0.5f, 0, 1f)
             .SetEase(Ease.OutSine);
