@@ -1229,7 +1229,7 @@ public static class JsonSerializable
 		}
 		if (a is string || b is string || a is bool || b is bool)
 		{
-			return a.Equals(b) || string.Equals(Convert.ToString(a, CultureInfo.InvariantCulture), Convert.ToString(b, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
+			return a.Equals(b) || (!(a is string && b is string) && string.Equals(Convert.ToString(a, CultureInfo.InvariantCulture), Convert.ToString(b, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase));
 		}
 		if (a is IConvertible && b is IConvertible)
 		{
