@@ -30,6 +30,7 @@ public class LayoutInsert : MonoBehaviour
 	bool _open;
 	int _request;
 	readonly List<StoreContentPrefab> _items = new List<StoreContentPrefab>();
+	static readonly Dictionary<string, StoreContentPrefab> _cells = new Dictionary<string, StoreContentPrefab>();
 
 	public void Set(string layoutName, Vector2 gridSize, int gutterSize, Action<CurrencyAmount, Timestamp> onRestock = null, Action reopen = null)
 	{
@@ -138,6 +139,11 @@ public class LayoutInsert : MonoBehaviour
 	// of that name), with the two buy buttons the prefab holds (the Dabo cell's first one spins the wheel).
 	static StoreContentPrefab CellPrefab(string format)
 	{
+		StoreContentPrefab cached;
+		if (_cells.TryGetValue(format, out cached) && cached != null)
+		{
+			return cached;
+		}
 		Type kind = typeof(StoreContentPrefab);
 		foreach (Type type in kind.Assembly.GetTypes())
 		{
@@ -147,8 +153,13 @@ public class LayoutInsert : MonoBehaviour
 			}
 		}
 		StoreContentPrefab cell = (StoreContentPrefab)Resources.Load("Store/" + format, kind);
-		if (cell.storeButtons == null || cell.storeButtons.Length == 0)
+		if (cell != null && (cell.storeButtons == null || cell.storeButtons.Length == 0))
 		{
+			cell = Instantiate(cell);
+			cell.name = format;
+			cell.gameObject.SetActive(false);
+			DontDestroyOnLoad(cell.gameObject);
+			_cells[format] = cell;
 			cell.titleTxt.name = "title_text";
 			string[] names = { kind == typeof(DaboStorePrefab) ? "spin_button" : "primary_button", "secondary_button" };
 			cell.storeButtons = new StoreContentPrefab.StoreButton[names.Length];
