@@ -213,6 +213,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AWarpTheServerRefusesLeavesTheUiUsable()
+		{
+			using (var host = Started())
+			{
+				OpenTheFirstQuest(host);
+				// the chronitons were spent on another device meanwhile
+				Game(host).Character["replay_energy_overflow"] = 0;
+				Game(host).Character["seconds_from_replay_energy_basis"] = 0;
+				Assert.Null(host.Click("QuestPopup/warpButtons/warpBtn/button"));
+				Assert.Contains("Not enough chronitons.", host.Screen());
+				Assert.Null(host.Click("ErrorPanel(Clone)/CloseButton"));
+				Assert.Null(host.Click("QuestPopup/closeBtn"));
+			}
+		}
+
+		[Fact]
 		public void AWarpThatFillsTheChronitonsLeavesThemFull()
 		{
 			using (var data = new ServerDataCopy())

@@ -195,7 +195,7 @@ public class WarpButtons : MonoBehaviour
     {
         UIMgr.Instance.IsUILocked = true;
 
-        MissionMessages.Warp(_quest.id, (int)_masteryLevel, factor, (response) => { WarpCallback(response, factor ); }, ErrorPanel.DoStandardError);
+        MissionMessages.Warp(_quest.id, (int)_masteryLevel, factor, (response) => { WarpCallback(response, factor ); }, ErrorPanel.DoStandardErrorUnlockUI);
     }
 
     void WarpCallback(NetMsg.Response response, int factor = -1)
