@@ -113,7 +113,7 @@ public class ConflictCrewSlot : MonoBehaviour
 	public void OnSlotClick()
 	{
 		SelectCrewPanel.Builder builder = SelectCrewPanel.Build(this.selectCrewPanel).CurrentCrew(this.crewCard.crew).OnSelected(new Action<Crew>(this.SetCrew)).ShowActiveStatus(true).ShowCloseButton().CrewSorter(new SelectCrewPanel.CrewSorter(Crew.CompareByRarity)).CardDecorator(new Action<CrewCard>(this.ExpeditionDecorator)).CrewSkillEvaluator(new SelectCrewPanel.CrewSkillEvaluator(this.EvaluateSkill));
-		if (this._quest.crew_requirements != null)
+		if (this._quest != null && this._quest.crew_requirements != null)
 		{
 			builder.CrewFilter(new SelectCrewPanel.CrewFilter(this._quest.crew_requirements.MeetsRequirements));
 		}
