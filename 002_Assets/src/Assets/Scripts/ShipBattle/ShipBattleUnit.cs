@@ -509,12 +509,14 @@ public class ShipBattleUnit : IStatBase
         if (oldBase != _currentBaseCondensed)
             OnBaseStatsChanged();
 
-        _model.SetStatusFX(_status);
+        if (_model != null)
+            _model.SetStatusFX(_status);
 
         if (_enemy != null)
         {
             _enemy.SetBoardingDamage(OutgoingBoardingDamage());
-            _enemy._model.SetBoarded(HasStatus(UnitStatus.Boarding));
+            if (_enemy._model != null)
+                _enemy._model.SetBoarded(HasStatus(UnitStatus.Boarding));
         }
     }
 
@@ -533,7 +535,8 @@ public class ShipBattleUnit : IStatBase
         int amount = MultiplyByPercent(_spec.maxHull, AbilityAmountFor(index));
         AddToHull(amount);
         _log.LogHullRepair(index, amount);
-        _model.RepairHullFor(1.5f);
+        if (_model != null)
+            _model.RepairHullFor(1.5f);
     }
 
     private void RepairShield(int index)
@@ -543,7 +546,7 @@ public class ShipBattleUnit : IStatBase
         AddToShields(amount);
         _log.LogShieldRepair(index, amount);
 
-        if (amount > 0)
+        if (amount > 0 && _model != null)
             _model.RepairShieldsFor(1.5f);
     }
 
