@@ -65,6 +65,7 @@ namespace Excursion
 		private List<Location> _locations;
 		private int _locationIndex;
 		private bool ShouldTravel { get; set; }
+		private Coroutine _travelRoutine;
 
 		private SpaceShip Ship
 		{
@@ -127,7 +128,10 @@ namespace Excursion
 			Ship.ShouldAutoRotateCamera = true;
 
 			ShouldTravel = true;
-			StartCoroutine(Travel());
+			if (_travelRoutine == null)
+			{
+				_travelRoutine = StartCoroutine(Travel());
+			}
 		}
 
 		public void EndTravel()
@@ -151,6 +155,7 @@ namespace Excursion
 				float nextWaitTime = Random.Range(_minTimeInSystem, _maxTimeInSystem);
 				yield return new WaitForSeconds(nextWaitTime);
 			}
+			_travelRoutine = null;
 		}
 
 		private IEnumerator WarpToLocation(Location location, float warpTime)
