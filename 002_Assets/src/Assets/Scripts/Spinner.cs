@@ -16,6 +16,7 @@ public class Spinner : MonoBehaviour {
 	
 	public void StartSpin(Vector3 targetRate,float time) {
 
+		DOTween.Kill(this);
 		Xrate = 0;
 		Yrate = 0;
 		Zrate = 0;
@@ -26,9 +27,9 @@ public class Spinner : MonoBehaviour {
 	}
 	
 	public void StopSpin(float time) {
-		DOTween.To(()=>Xrate, x=> Xrate = x, 0, time).SetEase(Ease.OutSine);
-		DOTween.To(()=>Yrate, y=> Yrate = y, 0, time).SetEase(Ease.OutSine);
-		DOTween.To(()=>Zrate, z=> Zrate = z, 0, time).SetEase(Ease.OutSine).OnComplete(() => {	
+		DOTween.To(()=>Xrate, x=> Xrate = x, 0, time).SetEase(Ease.OutSine).SetId(this);
+		DOTween.To(()=>Yrate, y=> Yrate = y, 0, time).SetEase(Ease.OutSine).SetId(this);
+		DOTween.To(()=>Zrate, z=> Zrate = z, 0, time).SetEase(Ease.OutSine).SetId(this).OnComplete(() => {	
 			Xrate = 0;
 			Yrate = 0;
 			Zrate = 0;			
