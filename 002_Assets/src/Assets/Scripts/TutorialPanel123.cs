@@ -86,6 +86,8 @@ public class TutorialPanel123 : UIPanel
 
 		StartCoroutine(OneTwoThreeSequence());
 
+		confirmButton.onClick.RemoveAllListeners();
+
 		if (infoButtonLocation)
 		{
 			confirmButton.onClick.AddListener(MinimizeAndStartDoober);
@@ -111,6 +113,7 @@ public class TutorialPanel123 : UIPanel
 	void MinimizePanel()
 	{
 		_panelAnalytic.Closed();
+		scaleSequence = DOTween.Sequence();
 		scaleSequence.Append(window.transform.DOScale(0.5f, 0.25f).OnComplete(EnableDoober));
 		scaleSequence.Join(panelFader.DOFade(0f, 0.25f).OnComplete(ResetTutorial));
 		scaleSequence.Append(bloomFade.DOFade(0f, 0.5f).OnComplete(KillAnim)).SetEase(Ease.InCirc);
@@ -138,6 +141,10 @@ public class TutorialPanel123 : UIPanel
 
 		window.transform.GetComponent<Animation>().Play();
 		scaleSequence.Insert(1f, doober.DOMove(infoButtonLocation.position, 1.5f)).SetEase(Ease.InOutSine).OnComplete(FinishAnim);
+		if (_onContinue != null)
+		{
+			_onContinue();
+		}
 	}
 
 	public void EnableDoober()
