@@ -131,6 +131,7 @@ namespace UnityEngine.UI
 		[SerializeField] Color m_NormalColor;
 		[SerializeField] Color m_HighlightedColor;
 		[SerializeField] Color m_PressedColor;
+		[SerializeField] Color m_SelectedColor;
 		[SerializeField] Color m_DisabledColor;
 		[SerializeField] float m_ColorMultiplier;
 		[SerializeField] float m_FadeDuration;
@@ -151,6 +152,12 @@ namespace UnityEngine.UI
 		{
 			get { return m_PressedColor; }
 			set { m_PressedColor = value; }
+		}
+
+		public Color selectedColor
+		{
+			get { return m_SelectedColor; }
+			set { m_SelectedColor = value; }
 		}
 
 		public Color disabledColor

@@ -60,7 +60,8 @@ public class BuyButton : MonoBehaviour {
               fadeDuration = m.fadeDuration,
               highlightedColor = !buttonHighlightedColor.HasValue ? m.highlightedColor : buttonHighlightedColor.Value,
               normalColor = buttonNormalColor,
-              pressedColor = m.pressedColor
+              pressedColor = m.pressedColor,
+              selectedColor = m.selectedColor
         }; 
     }
 
