@@ -29,8 +29,11 @@ namespace Game.Tests
 					Assert.Contains("DailyActivityPanel [panel Panel]", host.Screen());
 					Assert.Null(host.Find("DailyActivityPanel/activityItemPrefab"));
 
-					Assert.Null(host.Click("activityItemPrefab(Clone)[Send out 2 shuttles.]/actionBtn"));
-					host.Wait(2);
+					Assert.Equal(0, ExceptionsDuring(() =>
+					{
+						Assert.Null(host.Click("activityItemPrefab(Clone)[Send out 2 shuttles.]/actionBtn"));
+						host.Wait(2);
+					}));
 
 					string screen = host.Screen();
 					Assert.Contains("creditsTxt \"25500\"", screen);

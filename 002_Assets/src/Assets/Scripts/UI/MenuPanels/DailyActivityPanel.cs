@@ -675,7 +675,7 @@ public class DailyActivityPrefab :  MonoBehaviour {
 		s2.Append(reward.itemCanvas.DOVisible(false, 0.5f)
 				  .OnComplete(() =>
 				  {
-					  reward.Set(activityData.rewards[0]);
+					  if(activityData.rewards.Length > 0) reward.Set(activityData.rewards[0]);
 				  })
 		         );
 
