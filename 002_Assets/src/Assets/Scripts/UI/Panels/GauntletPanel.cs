@@ -606,6 +606,10 @@ public class GauntletPanel : UIPanel, VirtualList.IListSource, VirtualList.IPref
         btnGoToOpponents.onClick.RemoveAllListeners();
         btnCloseJoinMoment.onClick.RemoveAllListeners();
         dInfo.dButton.onClick.RemoveAllListeners();
+        streakRewardPreview.btn.onClick.RemoveAllListeners();
+        btnInfo.onClick.RemoveAllListeners();
+        btnInfoBack.onClick.RemoveAllListeners();
+        ShowTop10.onValueChanged.RemoveAllListeners();
         for (var i = 0; i < gauntletCrew.Length; i++)
         {
             gauntletCrew[i].GetComponent<Button>().onClick.RemoveAllListeners();
