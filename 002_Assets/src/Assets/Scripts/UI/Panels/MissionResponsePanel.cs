@@ -511,7 +511,7 @@ public class MissionResponsePanel : UIPanel
 
         Quest.NarrativeText text = quest.GetQuestScreenById(screenId);
 
-        SetNarrator(text.responses[index].text, text.speaker_name, text.speaker_image, text.voice_over_bundle);
+        SetNarrator(text.responses[quest.GetScreenResponseIds(screenId)[index]].text, text.speaker_name, text.speaker_image, text.voice_over_bundle);
 
         this.showingParaphraseFullTextIndex = index;
         this.UI.speakerNameTxt.text = LanguageManager.Get("YourResponse");
