@@ -334,6 +334,7 @@ public class PVPMatchPanel : UIPanel
     private void OnOpponentsError(NetMsg.Response response)
     {
         ErrorPanel.DoStandardError(response);
+        _fetchingOpponents = false;
         if (Entered)
         {
             refreshBtn.interactable = true;
@@ -500,6 +501,7 @@ public class PVPMatchPanel : UIPanel
             ship_icon.ImageRef = ship.icon;
             shipName.text = ship.name;
 
+            infoBtn.onClick.RemoveAllListeners();
             infoBtn.onClick.AddListener(() => {
                 ItemInfoPopup.ShowShip(ship, 0);
             });
