@@ -472,7 +472,7 @@ public class ShuttlePanel : UIPanel
         //animate if necessary
         if (percent > 0)
         {
-            Item selectedItem = itemSlotControl.GetSelectedItem();
+            Item selectedItem = itemSlotControl != null ? itemSlotControl.GetSelectedItem() : null;
 
             if(selectedItem != null)
             {
