@@ -114,6 +114,28 @@ namespace Game.Tests
 			}
 		}
 
+		// a reward found of none of its item shows no popup: the log's updates after it still show
+		[Fact]
+		public void ARewardFoundOfNoneDoesNotHoldUpTheLog()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("voyages.json", root => ((JsonObject)JsonData.Arr(ServerDataCopy.Record(root, "voyage_description", 1), "potential_rewards")[0])["quantity"] = 0);
+				using (var host = OnTheMap(data))
+				{
+					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
+					host.Wait(4);
+					Assert.Null(host.Click("button1/option1Button"));
+					host.Wait(3);
+					Assert.Null(host.Click("resolutionPanel/okButton"));
+					host.Wait(300);
+					string log = host.Screen();
+					Assert.Contains("narrativeText \"The crew salvages 0 Isolinear Chip.\"", log);
+					Assert.Contains("narrativeText \"A spatial anomaly bends the ship's course.\"", log);
+				}
+			}
+		}
+
 		[Fact]
 		public void AVoyageHomeShowsItsSummaryAndClaimingItFreesTheCrew()
 		{

@@ -46,6 +46,9 @@ public class UpdateRewardsCommand : UICommand {
 				rewardPopup.ShowReward (r, new Vector3 (0.5f, 0.5f, 0.5f), panel.transform.position, 1f, "JackpotReward", jackpot);
 			}
 			rewards.RemoveAt (0);
+			if (r.quantity <= 0) {
+				ShowReward (rewards);
+			}
 		} else {
 			rewardPopup.PopupAnimationsComplete -= showNextReward;
 			popupsRunning = false;

@@ -198,6 +198,9 @@ public class VoyageDilemmaPanel : UIPanel {
                 rewPopup.ShowReward(r, new Vector3(0.5f,0.5f,0.5f),this.transform.position,1f,"JackpotReward", tooltipSticky);
             }
             rewards.RemoveAt(0);
+            if (r.quantity <= 0) {
+                ShowReward(rewards);
+            }
         }
         else {
             //if no more rewards, cleanup
