@@ -13,7 +13,11 @@ namespace Game.Tests
 		{
 			var host = Started(data);
 			Assert.Null(host.Click("HUD/btnCrew"));
-			Assert.Null(host.Click("prefab(Clone)[" + shortName + "]/button"));
+			// the panel opens on the first of its list, the favourite Picard, whose button is off while he is shown
+			if (shortName != "Picard")
+			{
+				Assert.Null(host.Click("prefab(Clone)[" + shortName + "]/button"));
+			}
 			return host;
 		}
 
@@ -25,10 +29,10 @@ namespace Game.Tests
 				Assert.Null(host.Click("HUD/btnCrew"));
 				Assert.DoesNotContain("galleryObj", host.Screen());
 				Assert.Null(host.Click("CrewDetailsPanel/galleryBtn"));
-				Assert.Contains("galleryObj\n    crewName \"Spock\"", host.Screen());
+				Assert.Contains("galleryObj\n    crewName \"Jean-Luc Picard\"", host.Screen());
 
 				Assert.Null(host.Click("galleryObj/rightBtn"));
-				Assert.Contains("crewName \"Jean-Luc Picard\"", host.Screen());
+				Assert.Contains("crewName \"Tasha Yar\"", host.Screen());
 				Assert.Null(host.Click("galleryObj/backBtn"));
 				Assert.DoesNotContain("galleryObj", host.Screen());
 			}

@@ -358,6 +358,7 @@ public class SelectCrewPanel : UIReactionRoot, VirtualList.IListSource, VirtualL
 	public void Open(Crew initialCrew, bool autoSelectInitialCrew)
 	{
 		_lastToggledSkill = _toggledSkill;
+		_toggledSkill = Skill.none;
 		_createSortingDropDown();
 		if (buttonContainer != null)
 		{
@@ -486,7 +487,7 @@ public class SelectCrewPanel : UIReactionRoot, VirtualList.IListSource, VirtualL
     {
         int cnt = _candidateCrew.Count;
         
-        if( cnt == 0)
+        if( cnt == 0 || _lastSelectedIndex < 0)
             return;
         
             if (cnt <= _lastSelectedIndex)
