@@ -116,10 +116,12 @@ namespace TrilleonAutomation
                     emailAccount = string.Format("{0}@fakeemail.com", Q.help.RandomTitleString(8, false));
 
                     yield return StartCoroutine(Q.driver.Click(ErrorPanelTestObject.button_close, "Could not close error popup encountered when attempting to create an account."));
-                }
-                else if (tries == 0)
-                {
-                    Q.assert.Fail("Account creation attempt failed too many times.");
+
+                    if (tries == 0)
+                    {
+                        Q.assert.Fail("Account creation attempt failed too many times.");
+                        yield break;
+                    }
                 }
                 else
                 {
