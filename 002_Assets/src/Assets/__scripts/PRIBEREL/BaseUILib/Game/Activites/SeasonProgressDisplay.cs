@@ -36,7 +36,10 @@ namespace Game.Activities
                 _season.Claim(() =>
                 {
                     ActivitiesBadger.UpdateCounts();
-                    SetUI();
+                    if (_season != null)
+                    {
+                        SetUI();
+                    }
                 });
             });
 
