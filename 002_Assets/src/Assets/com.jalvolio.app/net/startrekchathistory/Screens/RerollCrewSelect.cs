@@ -84,8 +84,6 @@ public class RerollCrewSelect : MonoBehaviour, VirtualList.IListSource, VirtualL
 		//initially set _lastToggledSkill the same as toggled skill
 		_lastToggledSkill = _toggledSkill;
 
-		_createSortingDropDown();
-
 		if (buttonContainer != null)
 		{
 			buttonContainer.SetActive(showButtons);
@@ -130,6 +128,7 @@ public class RerollCrewSelect : MonoBehaviour, VirtualList.IListSource, VirtualL
 		}
 
 		_toggledSkill = Skill.none;
+		_createSortingDropDown();
 		_crewStartIndex = _useDeselect && deselectBtnPrefab != null ? 1 : 0;
 		AddOnDeleteListener();
 		ClearSelectedCrew();
@@ -183,7 +182,7 @@ public class RerollCrewSelect : MonoBehaviour, VirtualList.IListSource, VirtualL
 	public void ReselectLastIndex()
 	{
 		int count = _candidateCrew.Count;
-		if (count == 0) { return; }
+		if (count == 0 || _lastSelectedIndex < 0) { return; }
 		if (count <= _lastSelectedIndex)
 		{
 			SelectCrew(_candidateCrew[count - 1], false);
