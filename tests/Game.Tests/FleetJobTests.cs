@@ -207,6 +207,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARoomShowsEveryBuffItsNextUpgradeGives()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("starbase.json", root => ((JsonObject)JsonData.Arr(ServerDataCopy.Record(root, "starbase_room", 1), "upgrades")[1])["buffs"] = new JsonArray(
+					JsonData.Object("id", 1, "type", 5, "symbol", "shuttle_boost", "name", "Shuttle success +5%", "quantity", 1, "rarity", 1),
+					JsonData.Object("id", 2, "type", 5, "symbol", "crew_boost", "name", "Crew experience +5%", "quantity", 1, "rarity", 1)));
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("btnFleet"));
+					Assert.Null(host.Click("starbaseBtn"));
+					string screen = host.Screen();
+					Assert.Contains("bonusTxt \"Shuttle success +5%\"", screen);
+					Assert.Contains("bonusTxt \"Crew experience +5%\"", screen);
+				}
+			}
+		}
+
+		[Fact]
 		public void ARoomsUpgradeIsSpedUpByWhatItsButtonOffersForItsPrice()
 		{
 			using (var host = InTheFleetHub())

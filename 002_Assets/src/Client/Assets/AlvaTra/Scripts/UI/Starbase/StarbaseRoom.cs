@@ -267,13 +267,13 @@ public class StarbaseRoom : MonoBehaviour, VirtualList.IViewFor<StarbaseRoomData
 
         for (int i = 0; i < nextLevelRewards.Count; i++)
         {
-            currentBonusRoot.transform.ClearChildren();
+            if (i == 0) currentBonusRoot.transform.ClearChildren();
             InstantiateBonusDisplay(nextLevelRewards[i], currentBonusRoot.transform, false);
         }
 
         for (int i = 0; i < currentBuffsToShow.Count; i++)
         {
-            if (nextLevelRewards.Count == 0)
+            if (nextLevelRewards.Count == 0 && i == 0)
             {
                 currentBonusRoot.transform.ClearChildren();
             }
@@ -282,7 +282,7 @@ public class StarbaseRoom : MonoBehaviour, VirtualList.IViewFor<StarbaseRoomData
 
         for (int i = 0; i < nextBuffsToShow.Count; i++)
         {
-            nextBonusRoot.transform.ClearChildren();
+            if (i == 0) nextBonusRoot.transform.ClearChildren();
             InstantiateBonusDisplay(nextBuffsToShow[i], nextBonusRoot.transform, false);
         }
     }
