@@ -94,7 +94,7 @@ public class ShuttleBayPanel : UIPanel, VirtualList.IListSource, VirtualList.IPr
         get
         {
             int count = _sortedFactions.Count;
-            count += _sortedEventFactions.Count == 0 ? 0 : 1;
+            count += GetGameEventForVoting() == null ? 0 : 1;
             count += _sortedShuttles.Count;
             return count;
         }
