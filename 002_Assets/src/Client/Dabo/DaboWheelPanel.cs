@@ -204,6 +204,7 @@ public class DaboWheelPanel : UIPanel
 			SetSpinButton();
 			ToggleAdButtons();
 
+			Notification.instance.EverySecond -= UpdateTimer;
 			Notification.instance.EverySecond += UpdateTimer;
 		}, forceRefresh);
 	}
