@@ -87,7 +87,7 @@ namespace TrilleonAutomation
 		{
 			get
 			{
-				return divisions.First().opponentsButton;
+				return divisions[1].opponentsButton;
 			}
 		}
 
@@ -95,7 +95,7 @@ namespace TrilleonAutomation
 		{
 			get
 			{
-				return divisions.First().opponentsButton;
+				return divisions.Last().opponentsButton;
 			}
 		}
 		#endregion
@@ -153,7 +153,7 @@ namespace TrilleonAutomation
 		{
 			get
 			{
-				return divisions.First().rankText;
+				return divisions[1].rankText;
 			}
 		}
 
@@ -161,7 +161,7 @@ namespace TrilleonAutomation
 		{
 			get
 			{
-				return divisions.First().rankText;
+				return divisions.Last().rankText;
 			}
 		}
 		#endregion
@@ -179,7 +179,7 @@ namespace TrilleonAutomation
 		{
 			get
 			{
-				return divisions.First().reward.gameObject;
+				return divisions[1].reward.gameObject;
 			}
 		}
 
@@ -187,7 +187,7 @@ namespace TrilleonAutomation
 		{
 			get
 			{
-				return divisions.First().reward.gameObject;
+				return divisions.Last().reward.gameObject;
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace TrilleonAutomation
 			GameObject imgObj = Q.driver.FindIn(leaderboardRankedPlayer, By.Name, "portrait", true);
 			if (imgObj != null && imgObj.GetComponent<Image>() != null)
 			{
-				return imgObj.GetComponent<Image>().name;
+				return imgObj.GetComponent<Image>().sprite != null ? imgObj.GetComponent<Image>().sprite.name : string.Empty;
 			}
 			return string.Empty;
 		}
