@@ -63,8 +63,6 @@ public class SkirmishBattleStartPanel : UIPanel
 
     protected override void OnEnter()
     {
-        _playerShipDisplay.Set(Skirmish.Ship, Skirmish.BonusHull, Skirmish.HullDamage, Skirmish.BattleStations);
-        _opponentShipDisplay.Set(Skirmish.CurrentOpponent, 0, 0, null);
         SectorMapPanel.instance.open = false;
         _statsCanvas.SetVisible(true);
 
@@ -75,6 +73,8 @@ public class SkirmishBattleStartPanel : UIPanel
             return;
         }
 
+        _playerShipDisplay.Set(Skirmish.Ship, Skirmish.BonusHull, Skirmish.HullDamage, Skirmish.BattleStations);
+        _opponentShipDisplay.Set(Skirmish.CurrentOpponent, 0, 0, null);
         SetBattleNumber();
         SetTraits(Skirmish.CurrentBattleTraits[0], Skirmish.CurrentBattleTraits[1]);
         ResetAnimation();
@@ -122,6 +122,7 @@ public class SkirmishBattleStartPanel : UIPanel
                 .Category("skirmish").Subcategory("phase_change_error").Value("resign").Send();
 
             Close();
+            return;
         }
 
         UIMgr.Instance.IsUILocked = true;
