@@ -85,7 +85,7 @@ public class DisputeInfoPrefab : MonoBehaviour
                     completionGroup.SetVisible(false);
                     tagTxt.text = LanguageManager.Get("NewBang");
                     button.image.color = currentColor;
-                    partSystemRenderer.material = particleCurrentMaterial;
+                    if (partSystemRenderer != null) partSystemRenderer.material = particleCurrentMaterial;
                     portrait.gameObject.SetActive(true);
                     portrait.ImageRef = dispute.marker_icon;
                     factionIcon.gameObject.SetActive(false);
@@ -95,7 +95,7 @@ public class DisputeInfoPrefab : MonoBehaviour
                     tagGroup.alpha = 1;
                     completionGroup.SetVisible(false);
                     button.image.color = currentColor;
-                    partSystemRenderer.material = particleCurrentMaterial;
+                    if (partSystemRenderer != null) partSystemRenderer.material = particleCurrentMaterial;
                     portrait.gameObject.SetActive(true);
                     portrait.ImageRef = dispute.marker_icon;
 
@@ -116,7 +116,7 @@ public class DisputeInfoPrefab : MonoBehaviour
                     button.image.color = currentColor;
                     portrait.gameObject.SetActive(true);
                     portrait.ImageRef = dispute.marker_icon;
-                    partSystemRenderer.material = particleCurrentMaterial;
+                    if (partSystemRenderer != null) partSystemRenderer.material = particleCurrentMaterial;
                     factionIcon.gameObject.SetActive(false);
                     break;
             }

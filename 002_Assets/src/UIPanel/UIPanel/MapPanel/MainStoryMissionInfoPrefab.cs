@@ -67,7 +67,7 @@ public class MainStoryMissionInfoPrefab : MonoBehaviour
                 completedIcon.SetVisible(false);
                 tagTxt.text = LanguageManager.Get("NewBang");
                 button.image.color = currentColor;
-                partSystemRenderer.material = particleCurrentMaterial;
+                if (partSystemRenderer != null) partSystemRenderer.material = particleCurrentMaterial;
                 break;
 
             case Mission.State.Started:
@@ -75,7 +75,7 @@ public class MainStoryMissionInfoPrefab : MonoBehaviour
                 completionGroup.alpha = 0;
                 completedIcon.SetVisible(false);
                 button.image.color = currentColor;
-                partSystemRenderer.material = particleCurrentMaterial;
+                if (partSystemRenderer != null) partSystemRenderer.material = particleCurrentMaterial;
                 break;
 
             case Mission.State.Completed:
@@ -83,7 +83,7 @@ public class MainStoryMissionInfoPrefab : MonoBehaviour
                 completionGroup.alpha = 1;
                 completedIcon.SetVisible(true);
                 button.image.color = completedColor;
-                partSystemRenderer.material = particleCompletedMaterial;
+                if (partSystemRenderer != null) partSystemRenderer.material = particleCompletedMaterial;
                 break;
         }
     }
