@@ -359,7 +359,7 @@ public class FactionSlotItem : MonoBehaviour
 		}
 
 		// if we still don't have a first reward, use the first available (faction or training)
-		if (rewardFirst == null && rewards.Length > 0)
+		if (rewardFirst == null && rewards != null && rewards.Length > 0)
         {
 			rewardFirst = rewards[0];
 		}
@@ -432,6 +432,12 @@ public class FactionSlotItem : MonoBehaviour
 	{
 		spendTransmissionBtn.button.onClick.RemoveListener(OnBuyClicked);
 		_visitHomeWorld.onClick.RemoveListener(VisitFactionHome);
+		if(_faction != null)
+		{
+			_faction.FactionChanged -= OnFactionChanged;
+		}
+		Account.Instance.character.EventsChanged -= ApplyEventHightlight;
+		Notification.instance.EverySecond -= UpdateWinnerRewardsExpirationTime;
 	}
 
 }
