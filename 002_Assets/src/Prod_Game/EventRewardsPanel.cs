@@ -155,6 +155,7 @@ public class EventRewardsPanel : UIPanel
 	{
 		resetAnimations();
 
+		closeBtn.onClick.RemoveListener(OnClose);
 		closeBtn.onClick.AddListener(OnClose);
 
 		_chooseOptionGroup.SetActive(false);
@@ -372,6 +373,7 @@ public class EventRewardsPanel : UIPanel
 
 		_contentHeaderText.text = LanguageManager.Get("SkirmishYourEventRwards");
 
+        closeBtn.onClick.RemoveListener(OnClose);
         closeBtn.onClick.AddListener(OnClose);
 		_anim.Play("RewardFlare");
 		_anim.Sample();
@@ -388,6 +390,7 @@ public class EventRewardsPanel : UIPanel
 
 		_contentHeaderText.text = LanguageManager.Get("SkirmishYourEventRwards");
 
+		closeBtn.onClick.RemoveListener(OnClose);
 		closeBtn.onClick.AddListener(OnClose);
 		_anim.Play("FailureFlare");
 		_anim.PlayQueued("FailureFlareLoop");
