@@ -175,6 +175,8 @@ namespace Game.Tests
 			{
 				OpenEpisode(host);
 				Assert.Null(host.Click("questItemPrefab(Clone)#1/btn"));
+				// the ship is at the quest's place
+				Assert.Contains("actionTxt \"Engage\"", host.Screen());
 				Assert.Null(host.Click("QuestPopup/actionBtn"));
 				host.Wait(2f);
 

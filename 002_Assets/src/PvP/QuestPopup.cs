@@ -87,6 +87,7 @@ public class QuestPopup : UIPanel
 						_fullQuest = conflictQuestInfo;
 
 						place = conflictQuestInfo.placeSymbol;
+						actionTxt.text = (place == Account.Instance.character.location.place) ? LanguageManager.Get("Engage") : LanguageManager.Get("Travel");
 					},
 					ErrorPanel.DoStandardErrorUnlockUI);
 					break;
@@ -102,6 +103,7 @@ public class QuestPopup : UIPanel
 						_fullQuest = shipBattleQuestInfo;
 
 						place = shipBattleQuestInfo.placeSymbol;
+						actionTxt.text = (place == Account.Instance.character.location.place) ? LanguageManager.Get("Engage") : LanguageManager.Get("Travel");
 					},
 					ErrorPanel.DoStandardErrorUnlockUI);
 					break;
