@@ -125,7 +125,7 @@ namespace TrilleonAutomation
             foreach (Transform child in listOfChildTransforms)
             {
                 if ((child.GetComponent<Image>()) && ( child.gameObject.name != "portrait_mask" && child.gameObject.name != "crew_card_btn" && child.gameObject.name != "dismiss_bg" && child.gameObject.name != "info_group")
-                    && child.gameObject.GetComponent<Image>().sprite.name.Contains(imageName)
+                    && child.gameObject.GetComponent<Image>().sprite != null && child.gameObject.GetComponent<Image>().sprite.name.Contains(imageName)
                     && !child.gameObject.GetComponent<Image>().sprite.name.Contains("cm_picardcaptain_sm")
                     && !child.gameObject.GetComponent<Image>().sprite.name.Contains("cm_datas1_sm")
                     && !child.gameObject.GetComponent<Image>().sprite.name.Contains("cm_dsc_saru_lieutenant_sm")
@@ -135,6 +135,11 @@ namespace TrilleonAutomation
                     Debug.Log("Found an image with a matching name: " + child.gameObject.GetComponent<Image>().sprite.name + " on object " + child.name);
                     testObjectReward = child.gameObject;
                 }
+            }
+
+            if (testObjectReward == null)
+            {
+                return null;
             }
 
             cardRewardEventObject = testObjectReward.transform.parent.transform.parent.gameObject;
@@ -194,7 +199,7 @@ namespace TrilleonAutomation
             foreach (Transform child in listOfChildTransforms)
             {
                 if ((child.GetComponent<Image>()) && (child.gameObject.name != "portrait_mask" && child.gameObject.name != "crew_card_btn" && child.gameObject.name != "dismiss_bg" && child.gameObject.name != "info_group")
-                    && child.gameObject.GetComponent<Image>().sprite.name.Contains("cm")
+                    && child.gameObject.GetComponent<Image>().sprite != null && child.gameObject.GetComponent<Image>().sprite.name.Contains("cm")
                     && !child.gameObject.GetComponent<Image>().sprite.name.Contains("cm_picardcaptain_sm")
                     && !child.gameObject.GetComponent<Image>().sprite.name.Contains("cm_datas1_sm")
                     && !child.gameObject.GetComponent<Image>().sprite.name.Contains("cm_dsc_saru_lieutenant_sm")
@@ -206,6 +211,11 @@ namespace TrilleonAutomation
                     Debug.Log("Found an image with a unique name " + child.gameObject.GetComponent<Image>().sprite.name + " on object " + child.name);
                     testObjectReward = child.gameObject;
                 }
+            }
+
+            if (testObjectReward == null)
+            {
+                return null;
             }
 
             cardRewardEventObject = testObjectReward.transform.parent.transform.parent.gameObject;
@@ -232,7 +242,7 @@ namespace TrilleonAutomation
         public IEnumerator VerifyPurchasesOrRewards(List<string> crew = null, List<KeyValuePair<string, int>> items = null)
         {
             //Check for crew in the crew quarters panel
-            if (crew.Any())
+            if (crew != null && crew.Any())
             {
                 yield return StartCoroutine(Q.driver.Click(HUDTestObject.button_crew, "Select Crew HUD icon."));
                 yield return StartCoroutine(Q.game.WaitForPanel(typeof(CrewDetailsPanel), 30));
@@ -258,7 +268,7 @@ namespace TrilleonAutomation
             }
 
             //Check for items in the item inventory
-            if (items.Any())
+            if (items != null && items.Any())
             {
                 //Make sure any items to be rewarded also appear in the item inventory menu.
                 yield return StartCoroutine(Q.driver.Click(HUDTestObject.button_menu, "Select Menu HUD icon."));
