@@ -262,6 +262,7 @@ public class UIReaction : MonoBehaviour
 		{
 			for (int i = 0; i < backgroundAudio.backgroundTracks.Length; ++i)
 			{
+				mBackgroundAudioSources[i].DOKill();
 				mBackgroundAudioSources[i].outputAudioMixerGroup = backgroundAudio.backgroundGroup;
 				mBackgroundAudioSources[i].clip = backgroundAudio.backgroundTracks[i].clip;
 				if (entering)
@@ -279,6 +280,7 @@ public class UIReaction : MonoBehaviour
 		if (t.fade != UITransition.FadeType.NoFade)
 		{
 			KillTween(fadeTween);
+			fadeTween = null;
 			mCanvasGroup.alpha = entering ? 1 : 0;
 			SetVisibility(entering, t.doScale);
             if (type == UIEventType.Enter || type == UIEventType.Exit)
@@ -288,16 +290,19 @@ public class UIReaction : MonoBehaviour
 		if (t.position != Vector3.zero)
 		{
 			KillTween(positionTween);
+			positionTween = null;
 			mRectTransform.position = t.position;
 		}
 		if (t.doPivot)
 		{
 			KillTween(pivotTween);
+			pivotTween = null;
 			mRectTransform.pivot = t.pivot;
 		}
 		if (t.doScale)
 		{
 			KillTween(scaleTween);
+			scaleTween = null;
 			float x = Mathf.Max(0.01f, t.scale.x);
 			float y = Mathf.Max(0.01f, t.scale.y);
 			float z = Mathf.Max(0.01f, t.scale.z);
@@ -372,6 +377,7 @@ public class UIReaction : MonoBehaviour
 			for (int i = 0; i < backgroundAudio.backgroundTracks.Length; ++i)
 			{
 				AudioSource as_ = mBackgroundAudioSources[i];
+				as_.DOKill();
 				as_.outputAudioMixerGroup = backgroundAudio.backgroundGroup;
 				as_.clip = backgroundAudio.backgroundTracks[i].clip;
 				if (entering)
@@ -392,6 +398,7 @@ public class UIReaction : MonoBehaviour
 		if (t.fade != UITransition.FadeType.NoFade)
 		{
 			KillTween(fadeTween);
+			fadeTween = null;
 			if (entering)
 			{
                 SetVisibility(true, t.doScale);
