@@ -84,6 +84,7 @@ public class AntiMacroPopup : UIPanel {
     }
 
     void OnAnswerDropped(NetMsg.Response response) {
+        this.isAnswerButtonLocked = false;
         ErrorPanel.DoStandardErrorUnlockUI(response);
     }
 
