@@ -64,6 +64,8 @@ public class QuestMastery : ISerializable
 	
 	public bool UnclaimedJackpot(int nodeId)
 	{
+		if (jackpots == null)
+			return false;
 		for (int i = 0; i < jackpots.Count; ++i)
 		{
 			if (nodeId == jackpots[i].id)
