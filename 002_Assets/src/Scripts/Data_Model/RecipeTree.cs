@@ -115,6 +115,7 @@ public sealed class RecipeTree : ISerializable
 			craftabilityInventoryOffsetWorkBuffer.TryGetValue(archetype.recipe[i].archetypeId, out inventoryOffset);
 			int itemCount = character.GetItemCount(archetype.recipe[i].archetypeId) - inventoryOffset;
 			if (itemCount < requiredVolume) { // Atomic volume of component in inventory < required, attempt recursion.
+				craftabilityInventoryOffsetWorkBuffer[archetype.recipe[i].archetypeId] = inventoryOffset + itemCount;
 				ArchetypeRecipe recipe = FindArchetypeRecipe(archetype.recipe[i].archetypeId);
 				if (recipe == null) {
 					return false;
