@@ -108,10 +108,11 @@ public class GatherQuestItem : MonoBehaviour {
         _adventure.Complete(delegate (NetMsg.Response response) {
             UIMgr.Instance.IsUILocked = false;
 
-            if (_sequence == null) {
-                _sequence = DOTween.Sequence();
-                _sequence.OnComplete(OnSequenceComplete);
+            if (_sequence != null) {
+                TweenExtensions.Complete(_sequence);
             }
+            _sequence = DOTween.Sequence();
+            _sequence.OnComplete(OnSequenceComplete);
             _sequence.Append(questItemAnimator.transform.DOScale(1f, 1f));
 
             Rewards.EphemeralResponse eph = new Rewards.EphemeralResponse();
