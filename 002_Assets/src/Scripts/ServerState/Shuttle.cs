@@ -80,6 +80,7 @@ public class Shuttle : NetMsg.RootObject, IComparable, JsonSerializable.ISeriali
         float consumableBonus = 0;
         for (int i = 0; i < skills.Count; i++) { //array (one or more skills)
           float cumulative = 0;
+          consumableBonus = 0;
           float[] skillValues = new float[skills[i].Length];
           for (int j = 0; j < skills[i].Length; j++) { //skill
             Skill skill = (Skill)Enum.Parse(typeof(Skill), skills[i][j]);
