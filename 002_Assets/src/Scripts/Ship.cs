@@ -271,7 +271,9 @@ namespace Royale {
         }
 
         private void AttackTarget (Ship target, bool withDamage) {
-            attackCooldown = stats.attack.attackDelay + statModifiers.attackDelay;
+            if (withDamage) {
+                attackCooldown = stats.attack.attackDelay + statModifiers.attackDelay;
+            }
             recentTarget = target;
 
             if (stats.attackStopMove) {
