@@ -81,7 +81,7 @@ namespace Royale {
             TryCache();
 
             if (!selected && !isPlaying) {
-                if (lastKnownMana > card.manaCost) {
+                if (lastKnownMana >= card.manaCost) {
                     if (!readySequence.IsPlaying()) {
                         readySequence.Restart(true);
                     }
@@ -112,6 +112,7 @@ namespace Royale {
             if (!isPlaying) {
                 readySequence.Pause();
                 readySequence.Kill();
+                readySequence = null;
                 myTrans.localPosition = startPosition;
 
                 isPlaying = true;
@@ -139,6 +140,7 @@ namespace Royale {
 
             playSequence.Pause();
             playSequence.Kill();
+            playSequence = null;
             myTrans.localPosition = new Vector3(0.0f, startPosition.y - 150, 0.0f);
 
             drawSequence.Restart(true);
