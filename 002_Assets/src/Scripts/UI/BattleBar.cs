@@ -167,7 +167,8 @@ public class BattleBar : MonoBehaviour
     {
         if (_previous != _current)
         {
-            SetPrevious((int) Mathf.Lerp(_previous, _current, Time.deltaTime * 2));
+            float next = Mathf.Lerp(_previous, _current, Time.deltaTime * 2);
+            SetPrevious(_current > _previous ? Mathf.CeilToInt(next) : Mathf.FloorToInt(next));
         }
     }
 }
