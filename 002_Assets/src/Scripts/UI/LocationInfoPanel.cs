@@ -86,6 +86,7 @@ public class LocationInfoPanel : MonoBehaviour {
 		c.DestinationChanged -= OnTravelBegin;
 		Account.Instance.character.ShuttlesChanged -= RefreshShuttlesNotifications;
 		Account.Instance.character.ItemsChanged -= RefreshShuttlesNotifications;
+		Notification.instance.EverySecond -= UpdateShuttleTimer;
 	}
 
 	public void ShowScan() {
