@@ -244,17 +244,19 @@ public class MenuPanel : UIPanel {
 		ReplayKit.RecordingStopped -= OnRecordingStarted;
 
 		closePanelButton.onClick.RemoveAllListeners();
-		shipButton.onClick.RemoveAllListeners();
-		mailButton.onClick.RemoveAllListeners();
-		friendsButton.onClick.RemoveAllListeners();
-		inventoryButton.onClick.RemoveAllListeners();
-		settingsButton.onClick.RemoveAllListeners();
-		recordVideoButton.onClick.RemoveAllListeners();
+		if (shipButton != null) shipButton.onClick.RemoveAllListeners();
+		if (mailButton != null) mailButton.onClick.RemoveAllListeners();
+		if (friendsButton != null) friendsButton.onClick.RemoveAllListeners();
+		if (inventoryButton != null) inventoryButton.onClick.RemoveAllListeners();
+		if (settingsButton != null) settingsButton.onClick.RemoveAllListeners();
+		if (recordVideoButton != null) recordVideoButton.onClick.RemoveAllListeners();
+		if (supportButton != null) supportButton.onClick.RemoveAllListeners();
+		if (buildChangeShipButton != null) buildChangeShipButton.onClick.RemoveAllListeners();
 		
-		googlePlayButton.onClick.RemoveAllListeners();
-		quitButton.onClick.RemoveAllListeners();
+		if (googlePlayButton != null) googlePlayButton.onClick.RemoveAllListeners();
+		if (quitButton != null) quitButton.onClick.RemoveAllListeners();
 		if (helpCenterButton != null) helpCenterButton.onClick.RemoveAllListeners();
-		vaultButton.onClick.RemoveAllListeners();
+		if (vaultButton != null) vaultButton.onClick.RemoveAllListeners();
 	}
 
 }
