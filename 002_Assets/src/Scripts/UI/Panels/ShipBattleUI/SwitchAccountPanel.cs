@@ -228,10 +228,9 @@ public class SwitchAccountPanel : UIPanel
         if (AccessToken.IsTokenLoaded)
         {
             oauth2Client.PerformTokenRequest(new UserInfoRequest(), AccessToken.TokenInstance, delegate(Dictionary<string, object> userData) {
-                if (userData.ContainsKey("email"))
                 {
                     // if the email address contains our dbid, we're probably signing in with a guest.
-                    string email = userData["email"].ToString();
+                    string email = userData.ContainsKey("email") ? userData["email"].ToString() : string.Empty;
                     long dbid = Account.Instance.dbid;
                     if (email == dbid.ToString() + "@guest.example")
                     {
@@ -256,9 +255,8 @@ public class SwitchAccountPanel : UIPanel
         if (AccessToken.IsTokenLoaded)
         {
             oauth2Client.PerformTokenRequest(new UserInfoRequest(), AccessToken.TokenInstance, delegate(Dictionary<string, object> userData) {
-                if (userData.ContainsKey("email"))
                 {
-                    string email = userData["email"].ToString();
+                    string email = userData.ContainsKey("email") ? userData["email"].ToString() : string.Empty;
                     long dbid = Account.Instance.dbid;
                     if (email == dbid.ToString() + "@guest.example")
                     {
