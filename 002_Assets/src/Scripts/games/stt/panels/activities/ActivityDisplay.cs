@@ -122,6 +122,7 @@ namespace Game.Activities {
 
     protected virtual void SetRewards() {
       if (_activity.HasRewards) {
+        reward.gameObject.SetActive(true);
         reward.Set(_activity.rewards[0], true, null);
       } else {
         reward.gameObject.SetActive(false);
