@@ -115,6 +115,22 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void WhenTheNextLoginRewardIsDueTheOpenPanelOffersItsClaim()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("player.json", root => JsonData.Obj(JsonData.Obj(root, "character"), "daily_rewards_state")["seconds_until_next_reward"] = new JsonObject { ["$in"] = 60 });
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("HUD/btnActivities"));
+					Assert.Null(host.Find("dailyReward(Clone)/_claimButton"));
+					host.Wait(70);
+					Assert.NotNull(host.Find("dailyReward(Clone)/_claimButton"));
+				}
+			}
+		}
+
 		// Before today's boost window (the last second of the day: the window is read from the device's clock) a
 		// watched video claims the boost's chronitons, once a day.
 		[Fact]

@@ -35,6 +35,8 @@ namespace Game.Activities {
       }
 
       Account.Instance.character.DailyRewardsStateChanged -= Redraw;
+      Account.Instance.character.DailyRewardsStateChanged += Redraw;
+      CancelRefreshCoroutine();
       int secondsUntilNextReward = (int)Account.Instance.character.dailyRewardsState.timeUntilNextReward.SecondsFromNow;
       if (secondsUntilNextReward > 0) {
         _refreshCoroutine = StartCoroutine(WaitAndRefreshRewards(secondsUntilNextReward));
