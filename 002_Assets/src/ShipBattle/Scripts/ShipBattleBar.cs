@@ -100,7 +100,8 @@ public class ShipBattleBar : MonoBehaviour {
             }
         }
 		if (_previous != _current) {
-			SetPrevious((int) Mathf.Lerp(_previous, _current, Time.deltaTime * 2));
+			float next = Mathf.Lerp(_previous, _current, Time.deltaTime * 2);
+			SetPrevious(_previous < _current ? Mathf.CeilToInt(next) : Mathf.FloorToInt(next));
 		}
 	}
 }
