@@ -208,6 +208,7 @@ public class ShipBattleActionButton : MonoBehaviour
             }
             else if (visible)
             {
+                limitGrp.SetVisible(visible);
                 for (int i = 0; i < limitObj.Length; i++)
                 {
                     var isVisible = i < count;
