@@ -91,7 +91,8 @@ public class ConflictChallengeRoll : MonoBehaviour {
     public void Skip() {
         blipIndex = numberOfBlips + 1;
         if (finalValueSequence != null) {
-            finalValueSequence.Complete();
+            finalValueSequence.Kill();
+            finalValueSequence = null;
         }
         slider.SkipAnimation();
         slider.SetValue(slider.value + sliderValueToAdd);
