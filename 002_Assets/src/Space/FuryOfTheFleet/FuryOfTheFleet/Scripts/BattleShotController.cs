@@ -413,7 +413,7 @@ namespace TelveVia
 			//need at least two availables
 			if (available.Count > 1 && parent1 != null && parent2 != null)
 			{
-				int random = UnityEngine.Random.Range(0, available.Count);
+				int random = UnityEngine.Random.Range(0, available.Count - 1);
 				//force even index
 				random = (random / 2) * 2;
 
