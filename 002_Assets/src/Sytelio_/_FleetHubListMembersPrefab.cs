@@ -430,6 +430,7 @@ public class FleetHubListMembersPrefab : MonoBehaviour
             },
               (NetMsg.Response error) =>
               {
+                  ErrorPanel.DoStandardErrorUnlockUI(error);
                   return;
               });
         }
