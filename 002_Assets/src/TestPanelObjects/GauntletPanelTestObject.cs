@@ -277,7 +277,7 @@ namespace TrilleonAutomation
 				{
 					yield return base.StartCoroutine(Q.driver.Click(crew_slots[index], "Could not select first crew slot for engagement.", 20f));
 					yield return base.StartCoroutine(Q.driver.WaitRealTime(0.25f));
-					Crew crewObj = GauntletPanelTestObject.crew_all.FindAll((Crew x) => !crew.FindAll((KeyValuePair<string, KeyValuePair<string, string>> y) => y.Value.Key == x.name).Any<KeyValuePair<string, KeyValuePair<string, string>>>()).Random<Crew>();
+					Crew crewObj = GauntletPanelTestObject.crew_all.FindAll((Crew x) => !crew.FindAll((KeyValuePair<string, KeyValuePair<string, string>> y) => y.Value.Key == x.name).Any<KeyValuePair<string, KeyValuePair<string, string>>>() && !chosenCrew.Exists((string c) => x.name.Contains(c))).Random<Crew>();
 					indexNext = GauntletPanelTestObject.crew_all.FindIndexOf(crewObj);
 					yield return base.StartCoroutine(this.ScrollToIndex(indexNext));
 					yield return base.StartCoroutine(Q.driver.WaitRealTime(0.25f));
