@@ -97,7 +97,8 @@ public class EventsIntroPanel : UIPanel
         splashParticle.Play();
         taskTxt.text = gameEvent.rewards_teaser;
         var currentPhase = gameEvent.CurrentPhase();
-        backgroundImage.ImageRef = currentPhase.splash_image;
+        if (currentPhase != null)
+            backgroundImage.ImageRef = currentPhase.splash_image;
         if (gameEvent.featured_crew.Length > 0)
         {
             topRankRewardName.text = gameEvent.featured_crew[0].fullName;
