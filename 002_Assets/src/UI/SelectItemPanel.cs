@@ -43,6 +43,7 @@ public class SelectItemPanel : UIReactionRoot, VirtualList.IListSource, VirtualL
 
 	public void Open(Item initialItem, bool autoSelectInitialItem)
 	{
+		consumableShopButton.onClick.RemoveAllListeners();
 		consumableShopButton.onClick.AddListener(() => UIMgr.Instance.GotoPanel(typeof(ConsumableStorePanel)));
 
 		if (buttonContainer != null)
