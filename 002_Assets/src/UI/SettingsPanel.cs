@@ -147,6 +147,8 @@ public class SettingsPanel : UIPanel
 		switchAcctText.gameObject.SetActive(false);
 		switchAccountBtn.gameObject.SetActive(false);
 		createAcctText.gameObject.SetActive(false);
+		switchAccountBtn.onClick.RemoveAllListeners();
+		createAccountBtn.onClick.RemoveAllListeners();
 		
 		// we're checking it twice here that way
 		//   - user doesn't have to sit on the screen if they don't have an account set up
