@@ -382,6 +382,7 @@ public class QualityManager : SingletonMonoBehaviour<QualityManager, CreateOnReq
 	{
 		base.Awake ();
 
+		SetScreenScale(_screenScale, false);
 		deviceInfo = new DeviceInfo();
 	}
 	
