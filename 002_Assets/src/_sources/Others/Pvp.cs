@@ -137,6 +137,8 @@ namespace Pvp
 		/// </summary>
 		public void ClearRewardTiers()
 		{
+			if (rewardTiersByMonth == null)
+				return;
 			foreach (var month in rewardTiersByMonth)
 			{
 				for (int i = 0; i < month.tiers.Length; i++)
