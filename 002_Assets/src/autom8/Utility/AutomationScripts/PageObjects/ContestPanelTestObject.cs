@@ -83,7 +83,7 @@ namespace TrilleonAutomation
                 if (x.skillOne != null)
                 {
                     List<SkillDisplay> items1 = skillsCurrent.FindAll(y => y.skill == x.skillOne.skill);
-                    TextMeshProUGUI skill1 = items1.Any() ? primary.opponentDisplay.skillOne.minProfTxt : null;
+                    TextMeshProUGUI skill1 = items1.Any() ? (x.skillOne.skill == primary.primarySkill.skill ? primary.opponentDisplay.skillOne : primary.opponentDisplay.skillTwo).minProfTxt : null;
                     if (skill1 != null && x.skillOne.minProfTxt.text.ToInt() >= skill1.text.ToInt())
                     {
                         return true;
@@ -93,7 +93,7 @@ namespace TrilleonAutomation
                 if (x.skillTwo != null)
                 {
                     List<SkillDisplay> items2 = skillsCurrent.FindAll(y => y.skill == x.skillTwo.skill);
-                    TextMeshProUGUI skill2 = items2.Any() ? primary.opponentDisplay.skillOne.minProfTxt : null;
+                    TextMeshProUGUI skill2 = items2.Any() ? (x.skillTwo.skill == primary.primarySkill.skill ? primary.opponentDisplay.skillOne : primary.opponentDisplay.skillTwo).minProfTxt : null;
                     if (skill2 != null && x.skillTwo.minProfTxt.text.ToInt() >= skill2.text.ToInt())
                     {
                         return true;
@@ -103,7 +103,7 @@ namespace TrilleonAutomation
                 if (x.skillThree != null)
                 {
                     List<SkillDisplay> items3 = skillsCurrent.FindAll(y => y.skill == x.skillThree.skill);
-                    TextMeshProUGUI skill3 = items3.Any() ? primary.opponentDisplay.skillOne.minProfTxt : null;
+                    TextMeshProUGUI skill3 = items3.Any() ? (x.skillThree.skill == primary.primarySkill.skill ? primary.opponentDisplay.skillOne : primary.opponentDisplay.skillTwo).minProfTxt : null;
                     if (skill3 != null && x.skillThree.minProfTxt.text.ToInt() >= skill3.text.ToInt())
                     {
                         return true;
