@@ -104,7 +104,7 @@ namespace TrilleonAutomation
                 {
                     yield return StartCoroutine(Q.driver.Click(crew_slots[index], "Could not select first crew slot for engagement."));
                     yield return StartCoroutine(Q.driver.WaitRealTime(0.25f));
-                    Crew crewObj = ConflictCrewSelectPanelTestObject.crew_all.FindAll(x => !crew.FindAll(y => y.Value.Key == x.name).Any()).Random();
+                    Crew crewObj = ConflictCrewSelectPanelTestObject.crew_all.FindAll(x => !crew.FindAll(y => y.Value.Key == x.name).Any() && !chosenCrew.Any(c => c == x.name || x.name.Contains(c))).Random();
                     indexNext = ConflictCrewSelectPanelTestObject.crew_all.FindIndexOf(crewObj);
                     yield return StartCoroutine(ScrollToIndex(indexNext));
                     yield return StartCoroutine(Q.driver.WaitRealTime(0.25f));
