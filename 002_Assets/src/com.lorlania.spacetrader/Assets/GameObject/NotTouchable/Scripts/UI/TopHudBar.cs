@@ -241,8 +241,10 @@ public class TopHudBar : MonoBehaviour
         if (honorTxt != null)
             honorTxt.text = account.honor.ToString();
 
-        energyBtn.UpdateEnergyUI();
-        ticketBtn.UpdateUI();
+        if (energyBtn != null)
+            energyBtn.UpdateEnergyUI();
+        if (ticketBtn != null)
+            ticketBtn.UpdateUI();
 
         UpdateIntel();
     }
