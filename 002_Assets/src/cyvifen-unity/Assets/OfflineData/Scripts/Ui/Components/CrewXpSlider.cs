@@ -144,7 +144,7 @@ public class CrewXpSlider : MonoBehaviour {
         var bonusValue = crew.NormalizedXpRelative(bonusXpGained);
         var finalValue = crew.NormalizedXp();
         var baseEndValue = System.Math.Max(0, (finalValue-bonusValue));
-        bonusGroup.alpha = 0;
+        if(bonusGroup != null) { bonusGroup.alpha = 0; }
 
         yield return StartCoroutine(AnimateIncrease(startValue, baseEndValue, startLevel, baseLevelsGained));
         // if the crew is at max xp _from the start_, there will be no magic boost
