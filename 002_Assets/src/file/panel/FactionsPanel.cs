@@ -81,6 +81,7 @@ public class FactionsPanel : UIPanel, VirtualList.IListSource, VirtualList.IPref
 		Account.Instance.character.ShuttlesChanged += OnShuttlesChanged;
 
 		topHudBar.Open(true);
+		activePanel = 0;
         _displayControl.TransitionPanels(0, true);
 
 
@@ -90,6 +91,7 @@ public class FactionsPanel : UIPanel, VirtualList.IListSource, VirtualList.IPref
 		if (GetGameEventForVoting() != null)
 		{
 			_displayControl.TransitionPanels(2, true);
+			activePanel = 2;
             _eventToggle.toggle.onValueChanged.AddListener(EventToggleOn);
 			_eventToggle.gameObject.SetActive(true);
 			_eventToggle.toggle.isOn = true;
@@ -389,10 +391,11 @@ public class FactionsPanel : UIPanel, VirtualList.IListSource, VirtualList.IPref
 		{
 			var faction = _sortedFactions[i];
 
-			gameEvent = faction.FindGameEventForShuttleTokens();
+			var factionEvent = faction.FindGameEventForShuttleTokens();
 
-			if (gameEvent != null)
+			if (factionEvent != null)
 			{
+				gameEvent = factionEvent;
 				_sortedEventFactions.Add(faction);
 
 				_sortedFactions.Remove(faction);
