@@ -402,6 +402,8 @@ public class SpecialRewardPopup : UIPanel
 		_ship = null;
 		_reward = null;
 		_image = null;
+		_isUpgrade = false;
+		_playJackpot = false;
 
 		supplykitPopup.SetActive(false);
 
