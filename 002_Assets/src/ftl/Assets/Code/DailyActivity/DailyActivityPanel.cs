@@ -112,6 +112,7 @@ public class DailyActivityPanel : UIPanel
 
     void EnableTimerUpdate()
     {
+        GameNotification.instance.EverySecond -= UpdateRefreshTimerWithDataRefresh;
         GameNotification.instance.EverySecond += UpdateRefreshTimerWithDataRefresh;
     }
 
