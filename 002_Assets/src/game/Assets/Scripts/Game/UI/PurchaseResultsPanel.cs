@@ -317,7 +317,14 @@ public class PurchaseResultsPanel : UIPanel
 			Rewards rewards = new Rewards();
 			response.DeserializeInto("rewards", rewards);
 			OnSelectedCrewChoice(TrilleonAutomation.AutomationExtensions.First(rewards.loot), index);
-		}, ErrorPanel.DoStandardError);
+		}, delegate(NetMsg.Response response)
+		{
+			for (int k = 0; k < crewChoices.Length; k++)
+			{
+				crewChoices[k].selectionBtn.interactable = true;
+			}
+			ErrorPanel.DoStandardError(response);
+		});
 	}
 
 	private void OnSelectedCrewChoice(Reward reward, int selectedIndex)
