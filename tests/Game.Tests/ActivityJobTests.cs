@@ -184,6 +184,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASeasonWithNoTiersYetShowsItsCrewAndOffer()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("seasons.json", root => ServerDataCopy.Record(root, "season", 1)["tiers"] = new JsonArray());
+				using (var host = Started(data))
+				{
+					Assert.Null(host.Click("HUD/btnActivities"));
+					Assert.Equal(0, ExceptionsDuring(() => Assert.Null(host.Click("ActivitiesPanel/_seasonTab"))));
+					Assert.Contains("_exclusiveCrewName \"Seven of Nine\"", host.Screen());
+				}
+			}
+		}
+
+		[Fact]
 		public void TodaysLoginRewardIsTheDayAtTheIndexUntilTheDaysRunOut()
 		{
 			var state = new DailyRewardsState();

@@ -207,6 +207,8 @@ namespace Game.Season
 
 		public Tier ActiveThreshold()
 		{
+			if (!HasTierRewards)
+				return null;
 			foreach (var threshold in tiers)
 			{
 				if (!threshold.thresholdMet)
@@ -218,6 +220,8 @@ namespace Game.Season
 
 		public Tier ActionableThreshold()
 		{
+			if (!HasTierRewards)
+				return null;
 			foreach (var threshold in tiers)
 			{
 				if (!threshold.thresholdMet || threshold.HasClaimableStandardRewards)

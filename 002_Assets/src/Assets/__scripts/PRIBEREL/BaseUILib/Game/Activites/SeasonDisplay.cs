@@ -53,7 +53,8 @@ namespace Game.Activities
             gameObject.SetActive(true);
             _seasonProgressDisplay.Show(parent, season);
             _listSource = new TierListSource(season, _seasonProgressDisplay);
-            _tierRoot.SetSourceAndCenterOn(_listSource, season.ActionableThreshold().Index);
+            var actionable = season.ActionableThreshold();
+            _tierRoot.SetSourceAndCenterOn(_listSource, actionable != null ? actionable.Index : 0);
             _artIndex = 0;
             _cycleCounter = 0;
             _frontSpriteIndex = 0;
