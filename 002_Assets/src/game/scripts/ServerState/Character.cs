@@ -144,7 +144,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 	{
 		get
 		{
-			if (starbase == null)
+			if (starbase == null || starbase.Count == 0)
 			{
 				return null;
 			}
