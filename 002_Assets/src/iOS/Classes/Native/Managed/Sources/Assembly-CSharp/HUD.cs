@@ -406,6 +406,10 @@ public class HUD : UIPanel
         Account.Instance.character.FleetActivitiesChanged -= OnFleetActivitiesChanged;
         ShipSchematicManager.instance.BuildableShipsChanged -= OnShipSchematicsCountChanged;
         Account.Instance.character.DestinationChanged -= OnTravelBegin;
+        if (sectorMapListenerInitialized && SectorMapPanel.instance != null)
+        {
+            SectorMapPanel.instance.OnDestinationReached -= OnDestinationReached;
+        }
         CallToActionManager.instance.NotificationCountChanged -= OnNavMapNotificationsChanged;
         Account.Instance.character.ShuttlesChanged -= OnNavMapNotificationsChanged;
         Account.Instance.character.ItemsChanged -= OnNavMapNotificationsChanged;
