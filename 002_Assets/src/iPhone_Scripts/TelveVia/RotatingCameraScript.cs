@@ -23,8 +23,8 @@ public class RotatingCameraScript : MonoBehaviour
 	{
 	    var angles = transform.eulerAngles;
 	
-	    x = angles.x;
-		y = angles.y;
+	    x = angles.y;
+		y = angles.x;
 	}
 
 	public void Toggle()
