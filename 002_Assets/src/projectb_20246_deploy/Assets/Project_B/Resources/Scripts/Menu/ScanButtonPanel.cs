@@ -40,6 +40,11 @@ public class ScanButtonPanel : MonoBehaviour
         UpdateScanVideoButton();
     }
 
+    void OnDestroy()
+    {
+        AdContext.Default.Unsubscribe(VideoAds.stt_rewarded_scan, OnAdChanged);
+    }
+
     static void OnWatchVideo()
     {
         if (AdContext.Default.TryWatch(VideoAds.stt_rewarded_scan, HandleVideoResult))
