@@ -86,14 +86,15 @@ public class QuestDetailContainer : MonoBehaviour
             buyButton.button.onClick.RemoveAllListeners();
             buyButton.button.onClick.AddListener(_goClicked);
             Token token = ConfigFromServer.Instance.GetTokenInfo(display.source.id);
-            Faction faction = Account.Instance.character.FindFactionById( token.factionId);
+            Faction faction = token != null ? Account.Instance.character.FindFactionById( token.factionId) : null;
 
             //cost setting
-            if(token != null)
+            if(token != null && faction != null)
             {	
 				buyButton.SetManual(LanguageManager.Get("GetFactionMission"), 1, faction.shuttle_token_preview_item.icon, LanguageManager.Get("TransmissionCost"));
             }
-			SetTransmissionCost( faction.shuttle_token_preview_item.icon );
+			if (faction != null)
+				SetTransmissionCost( faction.shuttle_token_preview_item.icon );
         }		
         else
         {
