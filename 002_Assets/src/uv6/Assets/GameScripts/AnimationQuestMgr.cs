@@ -30,7 +30,10 @@ namespace TelveVia
 				float length = 0;
 				if(animCtrl != null)
 				{
-					SpaceShip.instance.transform.SetParent(SpaceShip.instance.shipParent, true);
+					if(SpaceShip.instance != null)
+					{
+						SpaceShip.instance.transform.SetParent(SpaceShip.instance.shipParent, true);
+					}
 					length = animCtrl.PlayClip(designation, names[idx], 1, WrapMode.ClampForever, false);
 				}
 				for(int i=0; i < setup.myPrefabs.Length; i++)
@@ -41,7 +44,10 @@ namespace TelveVia
 				yield return new WaitForSeconds(length);
 				++idx;
 			}
-			SpaceShip.instance.transform.SetParent(null, true);
+			if(SpaceShip.instance != null)
+			{
+				SpaceShip.instance.transform.SetParent(null, true);
+			}
 			if(onFinish != null)
 			{
 				onFinish();
