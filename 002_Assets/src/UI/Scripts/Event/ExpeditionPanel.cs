@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.WeltaVia;
 using UnityEngine.UI;
 
 public class ExpeditionPanel : UIPanel
