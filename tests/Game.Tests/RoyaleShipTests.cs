@@ -10,7 +10,7 @@ namespace Game.Tests
 {
 	using Ship = Royale.Ship;
 
-	// The Royale card battler's ships, through the first commit's Player and Ship on the lockstep simulation.
+	// The Royale card battler's ships, through the game's Player and Ship on the lockstep simulation.
 	public class RoyaleShipTests : EngineTest
 	{
 		// A prefab file leaves a ship's and a player's references to other objects empty; the stand-in's prefab fills them.

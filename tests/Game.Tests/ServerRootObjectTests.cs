@@ -4,10 +4,10 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// The server data classes that are NetMsg root objects or lean on Account join the build with the cycle.
-	public class ServerDataCycleTests : EngineTest
+	// The server data classes that are NetMsg root objects or lean on Account.
+	public class ServerRootObjectTests : EngineTest
 	{
-		public ServerDataCycleTests()
+		public ServerRootObjectTests()
 		{
 			NetMsg.Reset();
 			ConfigFromServer.Reset();
