@@ -42,17 +42,17 @@ public static class BuildVersion {
 	private static void Load() {
 		sRevision = "(Local Build)";
         sClientVersion = sLocalBuildNumber;
-        TextAsset versionFilne = Resources.Load<TextAsset>("REVISION");
-		if( versionFilne != null && versionFilne.text.Contains( "P4_REVISION:" ) ) {
-			string revision = versionFilne.text.Substring( versionFilne.text.IndexOf( "P4_REVISION:" ) + "P4_REVISION:".Length );
+        TextAsset versionFile = Resources.Load<TextAsset>("REVISION");
+		if( versionFile != null && versionFile.text.Contains( "P4_REVISION:" ) ) {
+			string revision = versionFile.text.Substring( versionFile.text.IndexOf( "P4_REVISION:" ) + "P4_REVISION:".Length );
 			int firstReturn = revision.IndexOf( "\n" );
 			if( firstReturn > 0 ) {
 				revision = revision.Substring( 0, firstReturn );
 			}
 			sRevision = revision.TrimEnd( '\r', '\n' );
 		}
-		if( versionFilne != null && versionFilne.text.Contains( "CLIENT_VERSION:" ) ) {
-			string clientVersion = versionFilne.text.Substring( versionFilne.text.IndexOf( "CLIENT_VERSION:" ) + "CLIENT_VERSION:".Length );
+		if( versionFile != null && versionFile.text.Contains( "CLIENT_VERSION:" ) ) {
+			string clientVersion = versionFile.text.Substring( versionFile.text.IndexOf( "CLIENT_VERSION:" ) + "CLIENT_VERSION:".Length );
 			int firstReturn = clientVersion.IndexOf( "\n" );
 			if( firstReturn > 0 ) {
 				clientVersion = clientVersion.Substring( 0, firstReturn );
@@ -60,8 +60,8 @@ public static class BuildVersion {
 			sClientVersion = clientVersion.Trim( '\r', '\n', ' ' );
 		}
 		sBuildNumber = 1;
-		if( versionFilne != null && versionFilne.text.Contains( "BUILD_NUMBER:" ) ) {
-			string buildNumber = versionFilne.text.Substring( versionFilne.text.IndexOf( "BUILD_NUMBER:" ) + "BUILD_NUMBER:".Length );
+		if( versionFile != null && versionFile.text.Contains( "BUILD_NUMBER:" ) ) {
+			string buildNumber = versionFile.text.Substring( versionFile.text.IndexOf( "BUILD_NUMBER:" ) + "BUILD_NUMBER:".Length );
 			int firstReturn = buildNumber.IndexOf( "\n" );
 			if( firstReturn > 0 ) {
 				buildNumber = buildNumber.Substring( 0, firstReturn );

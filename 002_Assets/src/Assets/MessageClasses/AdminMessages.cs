@@ -469,7 +469,7 @@ public static class AdminMessages
 		NetMsg.Get("admin/expire_faction_winners", success, error, "seconds", seconds.ToString());
 	}
 	
-	public static void CalculateShulttleSpeedupCost(float seconds, string version, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error) {
+	public static void CalculateShuttleSpeedupCost(float seconds, string version, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error) {
 		NetMsg.Get("admin/calculate_shuttle_speedup_cost", success, error, new string[]{"seconds", seconds.ToString(), "version", version});
 	}
 

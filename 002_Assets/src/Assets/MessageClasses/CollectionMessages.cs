@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Assets.AlvaTra.Scripts.UI.Messages {
     public static class CollectionMessages{
-        public static void CalculateColletions(NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error) {
+        public static void CalculateCollections(NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error) {
             NetMsg.Post("cryo_collections/calculate_collections", success, error);
         }
 

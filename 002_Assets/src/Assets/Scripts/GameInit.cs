@@ -431,7 +431,7 @@ public class GameInit : SingletonMonoBehaviour<GameInit, DontCreateOnRequest>
 		Other
 	}
 
-	public void DisplayEnvironentInfo(string text)
+	public void DisplayEnvironmentInfo(string text)
 	{
 		if (environmentCanvas != null)
 		{

@@ -60,7 +60,7 @@ public class SingletonMonoBehaviour<T, TPolicy> : MonoBehaviour where T : MonoBe
 			return;
 		}
 		sInstance = this as T;
-		if (IsOrganizedInHeriarchy())
+		if (IsOrganizedInHierarchy())
 		{
 			if (sSingletonsRoot == null)
 			{
@@ -83,7 +83,7 @@ public class SingletonMonoBehaviour<T, TPolicy> : MonoBehaviour where T : MonoBe
 		}
 	}
 
-	protected virtual bool IsOrganizedInHeriarchy()
+	protected virtual bool IsOrganizedInHierarchy()
 	{
 		return true;
 	}

@@ -25,7 +25,7 @@ public class SpaceCamera : SectorMapCamera
 		}
 	}
 
-	protected override bool IsOrganizedInHeriarchy()
+	protected override bool IsOrganizedInHierarchy()
 	{
 		return false;
 	}

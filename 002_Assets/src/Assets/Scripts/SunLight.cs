@@ -13,7 +13,7 @@ public class SunLight : SingletonMonoBehaviour<SunLight, DontCreateOnRequest>
 		mLight = GetComponent<Light>();
 	}
 
-	protected override bool IsOrganizedInHeriarchy()
+	protected override bool IsOrganizedInHierarchy()
 	{
 		return false;
 	}

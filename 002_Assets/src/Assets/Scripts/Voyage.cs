@@ -57,7 +57,7 @@ public class Voyage : NetMsg.RootObject, ISerializable
 	public float secondsSinceLastDilemma;
 	public float secondsBetweenDilemmas = 1f;
 	public Orders orderSkills = new Orders();
-	public SkillAggregates skillAgggregates = new SkillAggregates();
+	public SkillAggregates skillAggregates = new SkillAggregates();
 	public List<VoyageCrewSlot> crewSlots = new List<VoyageCrewSlot>();
 	public Dilemma dilemma;
 	public Rewards pendingRewards = new Rewards();
@@ -93,7 +93,7 @@ public class Voyage : NetMsg.RootObject, ISerializable
 		s.Serialize("seconds_since_last_dilemma", ref secondsSinceLastDilemma);
 		s.Serialize("seconds_between_dilemmas", ref secondsBetweenDilemmas);
 		s.Serialize("skills", ref orderSkills);
-		s.Serialize("skill_aggregates", ref skillAgggregates);
+		s.Serialize("skill_aggregates", ref skillAggregates);
 		s.SerializeList("crew_slots", ref crewSlots);
 		s.Serialize("dilemma", ref dilemma);
 		s.Serialize("pending_rewards", ref pendingRewards);

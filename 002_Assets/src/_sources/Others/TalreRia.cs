@@ -225,7 +225,7 @@ namespace TalreRia
 			BuildVersion.ClientVersion,
 			BuildVersion.Revision
 			});
-				SingletonMonoBehaviour<GameInit, DontCreateOnRequest>.instance.DisplayEnvironentInfo(serverDebug);
+				SingletonMonoBehaviour<GameInit, DontCreateOnRequest>.instance.DisplayEnvironmentInfo(serverDebug);
 			}
 			s.SerializeDictionary<TalreRia.PlayerEnvironment.VideoAdRate>("video_ad_campaign_limit", ref this.videoAdCampaignLimit);
 			s.Serialize("faction_event_order_randomized", ref this.factionEventOrderRandom);

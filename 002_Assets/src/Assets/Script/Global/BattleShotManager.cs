@@ -131,7 +131,7 @@ namespace TelveVia
 
         private static int fileCount = 0;
 
-        protected override bool IsOrganizedInHeriarchy()
+        protected override bool IsOrganizedInHierarchy()
         {
             return false;
         }

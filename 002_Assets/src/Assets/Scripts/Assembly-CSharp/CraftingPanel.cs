@@ -395,7 +395,7 @@ public class CraftingPanel : UIReactionRoot
 			newBreadcrumb.transform.SetParent(tiersCanvas);
 			newBreadcrumb.transform.localScale = Vector3.one;
 
-			AttatchBackCallback(newBreadcrumb, ea, level);
+			AttachBackCallback(newBreadcrumb, ea, level);
 
 			newBreadcrumb.transform.Reset();
 			level++;
@@ -490,7 +490,7 @@ public class CraftingPanel : UIReactionRoot
 		Populate(true);
 	}
 
-	private void AttatchBackCallback(ItemDisplay newBreadcrumb, EquipmentArchetype ea, int level)
+	private void AttachBackCallback(ItemDisplay newBreadcrumb, EquipmentArchetype ea, int level)
 	{
 
 		// In reverse order, display a button to return to each earlier breadcrumb & remove items after

@@ -34,7 +34,7 @@ namespace TelveVia
 			}
 		}
 
-		protected override bool IsOrganizedInHeriarchy()
+		protected override bool IsOrganizedInHierarchy()
 		{
 			return false;
 		}

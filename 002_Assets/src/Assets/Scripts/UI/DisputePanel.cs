@@ -226,7 +226,7 @@ public class DisputePanel : UIPanel
         this.progressBg.SetActive(completed == null || _disputeResolutionMission == null);
         if (completed != null && _disputeResolutionMission != null)
         {
-            UpdateFactionVictoy(completed);
+            UpdateFactionVictory(completed);
         }
 
         this.disputeTxt.text = _dispute.name;
@@ -243,7 +243,7 @@ public class DisputePanel : UIPanel
         }
     }
     
-    void UpdateFactionVictoy(Faction faction)
+    void UpdateFactionVictory(Faction faction)
     {
         completionFactionImg.ImageRef = faction.icon;
         completionTxt.text = LanguageManager.Get("DisputeFactionVictory", faction.name);
@@ -255,7 +255,7 @@ public class DisputePanel : UIPanel
         this.storyQuestBg.SetActive(false);
         this.progressBg.SetActive(false);
         var faction = Account.Instance.character.FindFactionById(_history.faction_id);
-        UpdateFactionVictoy(faction);
+        UpdateFactionVictory(faction);
 
         this.disputeTxt.text = _history.name;
 

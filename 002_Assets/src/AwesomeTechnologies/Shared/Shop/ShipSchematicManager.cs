@@ -29,7 +29,7 @@ public class ShipSchematicManager
 		_schematics = null;
 		_shipPreviewEntries = null;
 		readyToBuildCount = 0;
-		RequestSchematicsAndRefreshPreviewEntires();
+		RequestSchematicsAndRefreshPreviewEntries();
 		Account.Instance.character.CurrentShipChanged += OnCurrentShipChanged;
 	}
 	
@@ -40,7 +40,7 @@ public class ShipSchematicManager
 	
 	public List<ShipPreviewEntry> GetShipPreviewEntries() { return _shipPreviewEntries; }
 	
-	public void RequestSchematicsAndRefreshPreviewEntires()
+	public void RequestSchematicsAndRefreshPreviewEntries()
 	{
 		ShipSchematicMessages.List(HandleSchematicsResponse, ErrorPanel.DoStandardError);
 	}

@@ -101,7 +101,7 @@ public class FleetHubActivitiesPrefab : MonoBehaviour
         }
 
         //setting the locations of the green boxes
-        float xValueTouse = (progressSliderBackground.transform.position.x - box_1.rectTransform.rect.width);
+        float xValueToUse = (progressSliderBackground.transform.position.x - box_1.rectTransform.rect.width);
         float sliderLength = progressSliderBackground.rect.width;
 
         int count = activity.milestones.Count;
@@ -111,7 +111,7 @@ public class FleetHubActivitiesPrefab : MonoBehaviour
         {
             milestone_1.gameObject.SetActive(true);
             FleetActivityMilestone milestone = activity.milestones[0];
-            SetMilestone(milestone, xValueTouse, sliderLength, activity.totalPoints, milestone_1, goal_1, color1,
+            SetMilestone(milestone, xValueToUse, sliderLength, activity.totalPoints, milestone_1, goal_1, color1,
                 checkmark1, btn1, prevMilestone, pulse1, currencyImg1.gameObject);
 
             prevMilestone = milestone;
@@ -125,7 +125,7 @@ public class FleetHubActivitiesPrefab : MonoBehaviour
         {
             milestone_2.gameObject.SetActive(true);
             FleetActivityMilestone milestone = activity.milestones[1];
-            SetMilestone(milestone, xValueTouse, sliderLength, activity.totalPoints, milestone_2, goal_2, color2,
+            SetMilestone(milestone, xValueToUse, sliderLength, activity.totalPoints, milestone_2, goal_2, color2,
                 checkmark2, btn2, prevMilestone, pulse2, currencyImg2.gameObject);
 
             prevMilestone = milestone;
@@ -139,7 +139,7 @@ public class FleetHubActivitiesPrefab : MonoBehaviour
         {
             milestone_3.gameObject.SetActive(true);
             FleetActivityMilestone milestone = activity.milestones[2];
-            SetMilestone(milestone, xValueTouse, sliderLength, activity.totalPoints, milestone_3, goal_3, color3,
+            SetMilestone(milestone, xValueToUse, sliderLength, activity.totalPoints, milestone_3, goal_3, color3,
                 checkmark3, btn3, prevMilestone, pulse3, currencyImg3.gameObject);
 
             prevMilestone = milestone;

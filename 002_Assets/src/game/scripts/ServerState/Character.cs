@@ -135,7 +135,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 	public event System.Action CrewAvatarChanged;
 	public event System.Action DailyRewardsStateChanged;
 	public event System.Action EventsChanged;
-	public event System.Action BoostBoundryCrossed;
+	public event System.Action BoostBoundaryCrossed;
 	public event System.Action GauntletDataChanged;
 	public event System.Action StimPackChanged;
 	public event System.Action OnMilestoneChanged;
@@ -359,7 +359,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 			}
 
 			DispatchEvent(EventsChanged);
-			SetupEventBoundryTrigger();
+			SetupEventBoundaryTrigger();
 		}
 
 		s.SerializeList("factions", ref factions);
@@ -1619,33 +1619,33 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 		}
 	}
 
-	public void SetupBoostBoundryTrigger(bool dispatchImmediately = false)
+	public void SetupBoostBoundaryTrigger(bool dispatchImmediately = false)
 	{
 		if (dispatchImmediately)
 		{
-			DispatchEvent(BoostBoundryCrossed);
+			DispatchEvent(BoostBoundaryCrossed);
 		}
 
-		int boundry = energy.NextBoostBoundary() + 1;
-		if (boundry <= 0)
+		int boundary = energy.NextBoostBoundary() + 1;
+		if (boundary <= 0)
 		{
 			return;
 		}
 
-		TimeSpan ts = TimeSpan.FromSeconds(boundry);
+		TimeSpan ts = TimeSpan.FromSeconds(boundary);
 		Notification notification = SingletonMonoBehaviour<Notification, CreateOnRequest>.instance;
 		notification.ScheduleInGameNotification(
-			BoostWindow.BoundryNoteKey,
+			BoostWindow.BoundaryNoteKey,
 			string.Empty,
 			ts,
 			(string key, string msg) =>
 			{
-				DispatchEvent(BoostBoundryCrossed);
-				SetupBoostBoundryTrigger();
+				DispatchEvent(BoostBoundaryCrossed);
+				SetupBoostBoundaryTrigger();
 			});
 	}
 
-	private float NextGameEventBoundry()
+	private float NextGameEventBoundary()
 	{
 		float ret = -1;
 
@@ -1671,9 +1671,9 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 		return ret;
 	}
 
-	public void SetupEventBoundryTrigger()
+	public void SetupEventBoundaryTrigger()
 	{
-		float time = NextGameEventBoundry() + 1;
+		float time = NextGameEventBoundary() + 1;
 		if (time <= 0)
 		{
 			return;
@@ -1688,7 +1688,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 			(string key, string msg) =>
 			{
 				DispatchEvent(EventsChanged);
-				SetupEventBoundryTrigger();
+				SetupEventBoundaryTrigger();
 			});
 	}
 	
@@ -1952,7 +1952,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 		return true;
 	}
 
-	public void PerformChainStateCheckForPopops()
+	public void PerformChainStateCheckForPopups()
 	{
 		if (shipChangeEventHappened)
 		{
@@ -2001,7 +2001,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 			.Title(title)
 			.Message(message)
 			.OnConfirm(() => { SwapToLatestShip(); })
-			.OnCancel(() => { PerformChainStateCheckForPopops(); })
+			.OnCancel(() => { PerformChainStateCheckForPopups(); })
 			.Show();
 	}
 
@@ -2010,7 +2010,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 		Ship shipToSwitchTo = GetNewestShip();
 
 		ShipMessages.Switch(shipToSwitchTo.id,
-		                    response => { PerformChainStateCheckForPopops(); },
+		                    response => { PerformChainStateCheckForPopups(); },
 		                    ErrorPanel.DoStandardError);
 	}
 
@@ -2117,7 +2117,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 
 	public class BoostWindow : JsonSerializable.ISerializable
 	{
-		public static readonly string BoundryNoteKey = "STT_INTERNAL.ENERGY.BOOST_WINDOW_BOUNDRY";
+		public static readonly string BoundaryNoteKey = "STT_INTERNAL.ENERGY.BOOST_WINDOW_BOUNDRY";
 		public int[] window;
 		public Reward reward;
 
@@ -2311,7 +2311,7 @@ public class Character : NetMsg.RootObject, JsonSerializable.ISerializable
 
 			if (didChangeWindows)
 			{
-				Account.Instance.character.SetupBoostBoundryTrigger(true);
+				Account.Instance.character.SetupBoostBoundaryTrigger(true);
 			}
 
 			return didChangeData || didChangeWindows;

@@ -35,7 +35,7 @@ namespace Utility.Cheats
 
 		private string CollectionCheats(string[] args)
 		{
-			Assets.AlvaTra.Scripts.UI.Messages.CollectionMessages.CalculateColletions(StandardSuccess, StandardFailure);
+			Assets.AlvaTra.Scripts.UI.Messages.CollectionMessages.CalculateCollections(StandardSuccess, StandardFailure);
 			return Help("CRYOSTASIS");
 		}
 

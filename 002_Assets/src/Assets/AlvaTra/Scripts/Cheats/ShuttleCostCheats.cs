@@ -82,7 +82,7 @@ namespace Utility.Cheats
         {
             AlvaTraCommands.AsynchCommandInProcess = true;
 
-            AdminMessages.CalculateShulttleSpeedupCost(timeRemaining, version, success =>
+            AdminMessages.CalculateShuttleSpeedupCost(timeRemaining, version, success =>
             {
                 object cost = success.GetObjectByKey("cost");
 

@@ -269,7 +269,7 @@ public class ShipSelectPanel : UIPanel
 		this.closeBtn.onClick.AddListener(this.OnClose);
 		this.detailsBack.onClick.AddListener(this.HideDetails);
 
-		ShipSchematicManager.instance.RequestSchematicsAndRefreshPreviewEntires();
+		ShipSchematicManager.instance.RequestSchematicsAndRefreshPreviewEntries();
 		ShipSchematicManager.instance.BuildableShipsChanged += this.OnBuildableShipsChanged;
 
 		if (!this._isEvent)
@@ -420,9 +420,9 @@ public class ShipSelectPanel : UIPanel
 		this.listGroup.SetVisible(true);
 	}
 
-	public void OnShowDetails(ShipPreviewModel previewConfit)
+	public void OnShowDetails(ShipPreviewModel previewModel)
 	{
-		this.detailsPreview.Set(previewConfit);
+		this.detailsPreview.Set(previewModel);
 		this.shipInfo.SetActive(true);
 		this.listGroup.SetVisible(false);
 	}
@@ -501,7 +501,7 @@ public class ShipSelectPanel : UIPanel
 	public void CheckAskToChangeShipUponBuilding()
 	{
 		var character = Account.Instance.character;
-		character.PerformChainStateCheckForPopops();
+		character.PerformChainStateCheckForPopups();
 	}
 
 	private void OnClose()

@@ -30,7 +30,7 @@ public class MultiCrewExperienceItemHelper : MonoBehaviour, IPointerClickHandler
         RectTransform = GetComponent<RectTransform>();
     }
 
-    public void Initalize(Item item, Button button, ConsumeMultipleCrewItems onConsumeMultipleItemDelegate,
+    public void Initialize(Item item, Button button, ConsumeMultipleCrewItems onConsumeMultipleItemDelegate,
         IncrementProgressControl newProgressControl) {
         this.crewXpItem = item;
         crewXpItemButton = button;

@@ -14,12 +14,12 @@ public class VoyageInfoPrefab : MonoBehaviour
 
     public void SetVoyageInfo(Voyage voyage)
     {
-        comSkill.Set(Skill.command_skill, voyage.skillAgggregates.commandSkill.core + (voyage.skillAgggregates.commandSkill.range_min + voyage.skillAgggregates.commandSkill.range_max) / 2);
-        dipSkill.   Set(Skill.diplomacy_skill, voyage.skillAgggregates.diplomacySkill.core + (voyage.skillAgggregates.diplomacySkill.range_min + voyage.skillAgggregates.diplomacySkill.range_max) / 2);
-        engSkill.   Set(Skill.engineering_skill, voyage.skillAgggregates.engineeringSkill.core + (voyage.skillAgggregates.engineeringSkill.range_min + voyage.skillAgggregates.engineeringSkill.range_max) / 2);
-        secSkill.   Set(Skill.security_skill, voyage.skillAgggregates.securitySkill.core + (voyage.skillAgggregates.securitySkill.range_min + voyage.skillAgggregates.securitySkill.range_max) / 2);
-        medSkill.   Set(Skill.medicine_skill, voyage.skillAgggregates.medicineSkill.core + (voyage.skillAgggregates.medicineSkill.range_min + voyage.skillAgggregates.medicineSkill.range_max) / 2);
-        sciSkill.	Set(Skill.science_skill, voyage.skillAgggregates.scienceSkill.core + (voyage.skillAgggregates.scienceSkill.range_min + voyage.skillAgggregates.scienceSkill.range_max) / 2);
+        comSkill.Set(Skill.command_skill, voyage.skillAggregates.commandSkill.core + (voyage.skillAggregates.commandSkill.range_min + voyage.skillAggregates.commandSkill.range_max) / 2);
+        dipSkill.   Set(Skill.diplomacy_skill, voyage.skillAggregates.diplomacySkill.core + (voyage.skillAggregates.diplomacySkill.range_min + voyage.skillAggregates.diplomacySkill.range_max) / 2);
+        engSkill.   Set(Skill.engineering_skill, voyage.skillAggregates.engineeringSkill.core + (voyage.skillAggregates.engineeringSkill.range_min + voyage.skillAggregates.engineeringSkill.range_max) / 2);
+        secSkill.   Set(Skill.security_skill, voyage.skillAggregates.securitySkill.core + (voyage.skillAggregates.securitySkill.range_min + voyage.skillAggregates.securitySkill.range_max) / 2);
+        medSkill.   Set(Skill.medicine_skill, voyage.skillAggregates.medicineSkill.core + (voyage.skillAggregates.medicineSkill.range_min + voyage.skillAggregates.medicineSkill.range_max) / 2);
+        sciSkill.	Set(Skill.science_skill, voyage.skillAggregates.scienceSkill.core + (voyage.skillAggregates.scienceSkill.range_min + voyage.skillAggregates.scienceSkill.range_max) / 2);
         
 		Skill primarySkill = voyage.orderSkills.primarySkill;
 		Skill secondarySkill = voyage.orderSkills.secondarySkill;

@@ -213,7 +213,7 @@ public class ItemDisplay : MonoBehaviour {
 
 			var buttonChild = btn.transform.GetChild(0);
 			MultiCrewExperienceItemHelper btnHelper = buttonChild.gameObject.AddComponent<MultiCrewExperienceItemHelper>();
-			btnHelper.Initalize(item, btn, new ConsumeMultipleCrewItems(item.UseExperienceTraining), testOne);
+			btnHelper.Initialize(item, btn, new ConsumeMultipleCrewItems(item.UseExperienceTraining), testOne);
 			testOne.RectTransform.anchoredPosition = btnHelper.RectTransform.anchoredPosition + new Vector2(0, 165.0f);
 		}
 	}
