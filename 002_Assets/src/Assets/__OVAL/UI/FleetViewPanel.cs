@@ -478,12 +478,12 @@ public enum SquadType
     {
         confirmEnrollBtn.interactable = true;
 
-        if ((int)_fleetType == 0)
+        if (_fleetType == FleetType.RESTRICTED)
         {
             _fleetType = FleetType.CLOSED;
         }
         else
-            _fleetType = (FleetType)(int)_fleetType - 1;
+            _fleetType = _fleetType - 1;
 
         SetFleetOptions();
 	}
@@ -497,7 +497,7 @@ public enum SquadType
             _fleetType = FleetType.RESTRICTED;
         }   
         else
-            _fleetType = (FleetType)(int)_fleetType + 1;
+            _fleetType = _fleetType + 1;
 
         SetFleetOptions();
 	}
@@ -527,12 +527,12 @@ public enum SquadType
     {
         squadConfirmEnrollBtn.interactable = true;
 
-        if ((int)currentSquadType == 0)
+        if (currentSquadType == SquadType.RESTRICTED)
         {
             currentSquadType = SquadType.CLOSED;
         }
         else
-            currentSquadType = (SquadType)(int)currentSquadType - 1;
+            currentSquadType = currentSquadType - 1;
 
         SetSquadOptions();
     }
@@ -546,7 +546,7 @@ public enum SquadType
             currentSquadType = SquadType.RESTRICTED;
         }
         else
-            currentSquadType = (SquadType)(int)currentSquadType + 1;
+            currentSquadType = currentSquadType + 1;
 
         SetSquadOptions();
     }

@@ -16,14 +16,14 @@ public class ContestPanel : UIPanel
 		public RollResults(CrewContestResults data_)
 		{
 			this.data = data_;
-			int num = 0;
-			int num2 = 0;
+			int playerTotal = 0;
+			int opponentTotal = 0;
 			for (int i = 0; i < 6; i++)
 			{
-				num += this.data.playerRolls[i];
-				num2 += this.data.opponentRolls[i];
+				playerTotal += this.data.playerRolls[i];
+				opponentTotal += this.data.opponentRolls[i];
 			}
-			this.maxTotal = ((num <= num2) ? num2 : num);
+			this.maxTotal = Math.Max(playerTotal, opponentTotal);
 			if (this.maxTotal == 0)
 			{
 				this.maxTotal = 1;
@@ -32,19 +32,19 @@ public class ContestPanel : UIPanel
 
 		public float[] getVerticalBarSizes(int stage)
 		{
-			int num = 0;
-			int num2 = 0;
+			int playerTotal = 0;
+			int opponentTotal = 0;
 			for (int i = 0; i < stage; i++)
 			{
-				num += this.data.playerRolls[i];
-				num2 += this.data.opponentRolls[i];
+				playerTotal += this.data.playerRolls[i];
+				opponentTotal += this.data.opponentRolls[i];
 			}
 			return new float[]
 			{
-				(float)num,
-				(float)num2,
-				(float)num / (float)this.maxTotal,
-				(float)num2 / (float)this.maxTotal
+				playerTotal,
+				opponentTotal,
+				(float)playerTotal / this.maxTotal,
+				(float)opponentTotal / this.maxTotal
 			};
 		}
 	}

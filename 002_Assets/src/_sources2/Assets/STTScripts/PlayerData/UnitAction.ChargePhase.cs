@@ -4,12 +4,12 @@ namespace ShipBattle
 	{
 		private const int SENTINEL = -2147483648;
 		private int _value;
-		public static readonly OptionalInt NONE = new OptionalInt(-2147483648);
+		public static readonly OptionalInt NONE = new OptionalInt(SENTINEL);
 		public bool HasValue
 		{
 			get
 			{
-				return this._value != -2147483648;
+				return this._value != SENTINEL;
 			}
 		}
 		public OptionalInt(int value)
@@ -22,14 +22,14 @@ namespace ShipBattle
 		}
 		public int GetOr(int defaultValue)
 		{
-			return (this._value == -2147483648) ? defaultValue : this._value;
+			return (this._value == SENTINEL) ? defaultValue : this._value;
 		}
 	}
 	internal struct OptionalFloat
 	{
 		private const float SENTINEL = float.NaN;
 		private float _value;
-		public static readonly OptionalFloat NONE = new OptionalFloat(float.NaN);
+		public static readonly OptionalFloat NONE = new OptionalFloat(SENTINEL);
 		public bool HasValue
 		{
 			get
