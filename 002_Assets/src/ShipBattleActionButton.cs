@@ -88,7 +88,7 @@ public class ShipBattleActionButton : MonoBehaviour
 
         if (popup != null)
         {
-            popup.Set(_action.Action, GetComponent<RectTransform>(), StatPartcleType(_action.BonusType).color, null, false, Skill.none);
+            popup.Set(_action.Action, GetComponent<RectTransform>(), StatParticleType(_action.BonusType).color, null, false, Skill.none);
             popup.Open();
         }
     }
@@ -116,7 +116,7 @@ public class ShipBattleActionButton : MonoBehaviour
         return particleObj.GetComponent<ParticleSystem>();
     }
 
-    private StatParticles StatPartcleType(ShipBattle.CondensedStatType bonusType)
+    private StatParticles StatParticleType(ShipBattle.CondensedStatType bonusType)
     {
         switch (bonusType)
         {
@@ -133,7 +133,7 @@ public class ShipBattleActionButton : MonoBehaviour
 
     private void LoadActiveParticles(ShipBattle.CondensedStatType bonusType)
     {
-        var particle = StatPartcleType(bonusType).prefab;
+        var particle = StatParticleType(bonusType).prefab;
         if (particle != null && _activeParticleType != bonusType)
         {
             if (_activeAnimation != null)
@@ -302,10 +302,10 @@ public class ShipBattleActionButton : MonoBehaviour
                 chargeTxt.text = _action.ChargePhase.ToString();
             }
 
-            Color bonusColor = StatPartcleType(bonusType).color;
+            Color bonusColor = StatParticleType(bonusType).color;
            
             SetColor(bonusColor);
-            frameImg.material = StatPartcleType(bonusType).material;
+            frameImg.material = StatParticleType(bonusType).material;
 
             actionImg.gameObject.SetActive(!action.Action.isCrew);
             crewImg.gameObject.SetActive(action.Action.isCrew);
@@ -502,8 +502,8 @@ public class ShipBattleActionButton : MonoBehaviour
             case ShipBattle.ActionMode.AbilityActive:
                 crewImg.ImageCom.color = Color.white;
                 actionImg.ImageCom.color = Color.white;
-                SetColor(StatPartcleType(_action.BonusType).color);
-                frameImg.material = StatPartcleType(_action.BonusType).material;
+                SetColor(StatParticleType(_action.BonusType).color);
+                frameImg.material = StatParticleType(_action.BonusType).material;
                 SetInteractable(false);
                 overlayGroup.SetVisible();
                 overlayImg.fillAmount = 1;
@@ -521,8 +521,8 @@ public class ShipBattleActionButton : MonoBehaviour
                     .SetId(gameObject.name);
                 crewImg.ImageCom.color = Color.white;
                 actionImg.ImageCom.color = Color.white;
-                SetColor(StatPartcleType(_action.BonusType).color);
-                frameImg.material = StatPartcleType(_action.BonusType).material;
+                SetColor(StatParticleType(_action.BonusType).color);
+                frameImg.material = StatParticleType(_action.BonusType).material;
                 SetInteractable(true);
                 overlayGroup.SetVisible(false);
                 statCanvas.SetVisible();
@@ -534,8 +534,8 @@ public class ShipBattleActionButton : MonoBehaviour
             case ShipBattle.ActionMode.Charging:
                 crewImg.ImageCom.color = Color.white;
                 actionImg.ImageCom.color = Color.white;
-                SetColor(StatPartcleType(_action.BonusType).color);
-                frameImg.material = StatPartcleType(_action.BonusType).material;
+                SetColor(StatParticleType(_action.BonusType).color);
+                frameImg.material = StatParticleType(_action.BonusType).material;
                 SetInteractable(true);
                 overlayGroup.SetVisible(false);
                 statCanvas.SetVisible();

@@ -137,7 +137,7 @@ public class FactionSlotItem : MonoBehaviour
 		string text = string.Format("{0}", currentTransmissions);
 		currentTransmissionAmountText.text = text;
 
-		ApplyEventHightlight();
+		ApplyEventHighlight();
 
 		UpdateEventWinnerInfo();
 		
@@ -147,9 +147,9 @@ public class FactionSlotItem : MonoBehaviour
 		}
 	}
 
-	public void ApplyEventHightlight()
+	public void ApplyEventHighlight()
     {
-		Account.Instance.character.EventsChanged -= ApplyEventHightlight;
+		Account.Instance.character.EventsChanged -= ApplyEventHighlight;
 
 		GameEvent activeEvent = _faction.FindGameEventForShuttleTokens();
 		if (activeEvent != null && activeEvent.IsRunning())
@@ -160,7 +160,7 @@ public class FactionSlotItem : MonoBehaviour
 			_backgroundHeader.color = eventHighlightColor;
 			eventHighlightImage.gameObject.SetActive(true);
 			eventGroup.gameObject.SetActive(true);
-			Account.Instance.character.EventsChanged += ApplyEventHightlight;
+			Account.Instance.character.EventsChanged += ApplyEventHighlight;
 		}
 		else
         {
@@ -172,7 +172,7 @@ public class FactionSlotItem : MonoBehaviour
 		}
 	}
 
-	public void ApplyDisputeHightlight()
+	public void ApplyDisputeHighlight()
     {
 		disputeHighlightImage.sprite = disputeHighlightBg;
 	}
@@ -436,7 +436,7 @@ public class FactionSlotItem : MonoBehaviour
 		{
 			_faction.FactionChanged -= OnFactionChanged;
 		}
-		Account.Instance.character.EventsChanged -= ApplyEventHightlight;
+		Account.Instance.character.EventsChanged -= ApplyEventHighlight;
 		Notification.instance.EverySecond -= UpdateWinnerRewardsExpirationTime;
 	}
 

@@ -82,13 +82,13 @@ public class EventRewardsPanel : UIPanel
     [SerializeField]
     private Animation _FailAnim;
 
-	private List<Reward> _skimishRewards;
+	private List<Reward> _skirmishRewards;
 
 	public static void Open(Reward[] rewards, Action resumer, bool fromSeason = false)
 	{
 		UIMgr.Instance.EnsurePanel<EventRewardsPanel>((EventRewardsPanel panel) => {
 			panel._rewards = rewards;
-			panel._skimishRewards = null;
+			panel._skirmishRewards = null;
 			panel._isSkirmish = false;
 			panel._resumer = resumer;
 
@@ -126,7 +126,7 @@ public class EventRewardsPanel : UIPanel
 		UIMgr.Instance.EnsurePanel<EventRewardsPanel>((EventRewardsPanel panel) => {
 			panel.CurrentEvent = Account.Instance.character.GetCurrentEvent();
 			panel.IsBattleSuccess = isSuccess;
-			panel._skimishRewards = rewards;
+			panel._skirmishRewards = rewards;
 			panel._isSkirmish = true;
 			panel._rewards = arrayRewards;
 
@@ -172,7 +172,7 @@ public class EventRewardsPanel : UIPanel
 		rewardItems.Set(_rewards);
 		StartCoroutine(AnimateSpecialRewards());
 
-		if (_skimishRewards != null)
+		if (_skirmishRewards != null)
 			ShowSkirmishReward();
 		else if (_isSkirmish)
 			_contentHeaderText.text = LanguageManager.Get("SkirmishYourEventRwards");
@@ -578,7 +578,7 @@ public class EventRewardsPanel : UIPanel
 		
 		yield return Yielders.Seconds(1f);
 
-		ToggleCloseButonOn();
+		ToggleCloseButtonOn();
 	}
 
 	IEnumerator AnimateReward() 
@@ -588,10 +588,10 @@ public class EventRewardsPanel : UIPanel
 
 		yield return Yielders.Seconds(1f);
 		
-		ToggleCloseButonOn();
+		ToggleCloseButtonOn();
 	}
 
-	void ToggleCloseButonOn()
+	void ToggleCloseButtonOn()
 	{
 		closeBtn.interactable = true;
 	}
@@ -601,17 +601,17 @@ public class EventRewardsPanel : UIPanel
 		var popup = SpecialRewardPopup.Get();
 		popup.PopupAnimationsComplete -= ShowSkirmishReward;
 
-		if(_skimishRewards.Count > 0)
+		if(_skirmishRewards.Count > 0)
 		{
-			var reward = _skimishRewards[0];
-			_skimishRewards.RemoveAt(0);
+			var reward = _skirmishRewards[0];
+			_skirmishRewards.RemoveAt(0);
 
 			popup.PopupAnimationsComplete += ShowSkirmishReward;
 			popup.ShowReward(reward, new Vector3(.5f, .5f, .5f), this.transform.position, 2f);
 		}
 		else
 		{
-			_skimishRewards = null;
+			_skirmishRewards = null;
 			if (IsBattleSuccess)
 			{
 				TutorialStateMachineManager.Instance.FireEvent(new Dictionary<string, string>() { { "event", "win_skirmish_battle" } });

@@ -91,7 +91,7 @@ public class FleetHubListMembersPrefab : MonoBehaviour
 	private void SetMemberRank(string memberRank)
 	{
 		bool isLeader = IsLeader();
-		bool isOficer = IsOfficer();
+		bool isOfficer = IsOfficer();
 
 		rankIcon.gameObject.SetActive(true);
 		
@@ -151,7 +151,7 @@ public class FleetHubListMembersPrefab : MonoBehaviour
 				rankTxt.text = LanguageManager.Get("SquadTitleMember");
 			}
 			EnableDemote( false);
-			if( isLeader || isOficer )
+			if( isLeader || isOfficer )
 			{
 				EnableDismiss( true );
 				EnablePromote( true );

@@ -57,7 +57,7 @@ public class FactionItem : MonoBehaviour {
         if (_faction != null)
             _faction.FactionChanged -= OnFactionChanged;
 
-        Account.Instance.character.EventsChanged -= ApplyEventHightlight;
+        Account.Instance.character.EventsChanged -= ApplyEventHighlight;
         Notification.instance.EverySecond -= UpdateWinnerRewardsExpirationTime;
     }
     #endregion Unity Callbacks
@@ -120,7 +120,7 @@ public class FactionItem : MonoBehaviour {
 		string missionTransmissionAmount = string.Format("{0}", tokenAmount);
 		currentTransmissionAmountText.text = missionTransmissionAmount;
 
-		ApplyEventHightlight ();	
+		ApplyEventHighlight ();	
 
 		UpdateEventWinnerInfo ();
 
@@ -128,9 +128,9 @@ public class FactionItem : MonoBehaviour {
 			UpdateRefreshCoroutine();
 	}
 
-    public void ApplyEventHightlight()
+    public void ApplyEventHighlight()
     {
-		Account.Instance.character.EventsChanged -= ApplyEventHightlight;
+		Account.Instance.character.EventsChanged -= ApplyEventHighlight;
 
 		GameEvent gameEvent = _faction.FindGameEventForShuttleTokens();
 
@@ -143,7 +143,7 @@ public class FactionItem : MonoBehaviour {
 			eventHighlightImage.gameObject.SetActive(true);
 			eventGroup.gameObject.SetActive(true);
 
-			Account.Instance.character.EventsChanged += ApplyEventHightlight;
+			Account.Instance.character.EventsChanged += ApplyEventHighlight;
 		} 
 		else 
 		{
@@ -153,7 +153,7 @@ public class FactionItem : MonoBehaviour {
 		}
     }
 
-    public void ApplyDisputeHightlight()
+    public void ApplyDisputeHighlight()
     {
         disputeHighlightImage.sprite = disputeHighlightBg;
     }
@@ -477,7 +477,7 @@ public class FactionShuttleListItem : MonoBehaviour
 		UpdateTimerDisplay ();
 	}
 
-	public void ApplyEventHightlight()
+	public void ApplyEventHighlight()
     {
 		if (_shuttle.gameEventData != null) 
 		{
@@ -538,7 +538,7 @@ public class FactionShuttleListItem : MonoBehaviour
                         bgBorder.color = shuttleAvailableColor;
                         titleBar.color = shuttleAvailableColor;
                        
-                        ApplyEventHightlight();
+                        ApplyEventHighlight();
 
                         if (isActiveAndEnabled)
                             StartTimeRemainingCoroutine();
@@ -564,7 +564,7 @@ public class FactionShuttleListItem : MonoBehaviour
 
 					completedGroup.gameObject.SetActive(false);
 
-					ApplyEventHightlight();
+					ApplyEventHighlight();
 
                     if (isActiveAndEnabled)
                         StartTimeRemainingCoroutine();
@@ -586,7 +586,7 @@ public class FactionShuttleListItem : MonoBehaviour
 					shuttleParticle.Stop();
 					completedGroup.gameObject.SetActive(true);
                   
-                    ApplyEventHightlight();
+                    ApplyEventHighlight();
                     break;
             }
 

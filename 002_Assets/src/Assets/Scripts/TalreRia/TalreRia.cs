@@ -159,7 +159,7 @@ namespace TalreRia
 		public bool shuttleReworkEnabled;
 		public bool allowWebGLLoopingAudio;
 		public bool dismissCrewFromItemInfoPanel;
-		public bool dismissAllCrewFromPurchaceResultsPanel;
+		public bool dismissAllCrewFromPurchaseResultsPanel;
 		public int shuttle_rental_dil_cost;
 		public int LevelRequirement123s;
 		public bool useUpdatedShuttleSpeedCost;
@@ -209,7 +209,7 @@ namespace TalreRia
 			s.Serialize("shuttle_rework_enabled", ref this.shuttleReworkEnabled);
 			s.Serialize("allow_webgl_looping_audio", ref this.allowWebGLLoopingAudio);
 			s.Serialize("dismiss_crew_from_iteminfopanel", ref this.dismissCrewFromItemInfoPanel);
-			s.Serialize("dismiss_all_crew_from_purchaseresultspanel", ref this.dismissAllCrewFromPurchaceResultsPanel);
+			s.Serialize("dismiss_all_crew_from_purchaseresultspanel", ref this.dismissAllCrewFromPurchaseResultsPanel);
 			s.Serialize("level_requirement_123s", ref this.LevelRequirement123s);
 			s.Serialize("use_updated_speed_up_cost", ref this.useUpdatedShuttleSpeedCost);
 			if (s.Serialize("display_server_environment", ref this.displayServerEnvironment) && this.displayServerEnvironment)

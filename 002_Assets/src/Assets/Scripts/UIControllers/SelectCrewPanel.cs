@@ -741,31 +741,31 @@ public class SelectCrewPanel : UIReactionRoot, VirtualList.IListSource, VirtualL
 
 	private int SortBySelectedSkillAndProficiency(Crew c1, Crew c2)
 	{
-		int num = 0;
-		int num2 = 0;
+		int c1Value = 0;
+		int c2Value = 0;
 		if (!c1.Available || c1.ActiveStatus == CrewActiveStatus.PendingOnVoyage)
 		{
-			num = 0;
+			c1Value = 0;
 		}
 		else
 		{
 			SkillValue skill = c1.GetSkill(_lastToggledSkill);
-			num += skill.core + (skill.range_max + skill.range_min) / 2;
+			c1Value += skill.core + (skill.range_max + skill.range_min) / 2;
 		}
 		if (!c2.Available || c2.ActiveStatus == CrewActiveStatus.PendingOnVoyage)
 		{
-			num2 = 0;
+			c2Value = 0;
 		}
 		else
 		{
 			SkillValue skill2 = c2.GetSkill(_lastToggledSkill);
-			num2 += skill2.core + (skill2.range_min + skill2.range_max) / 2;
+			c2Value += skill2.core + (skill2.range_min + skill2.range_max) / 2;
 		}
-		if (num > num2)
+		if (c1Value > c2Value)
 		{
 			return -1;
 		}
-		if (num < num2)
+		if (c1Value < c2Value)
 		{
 			return 1;
 		}

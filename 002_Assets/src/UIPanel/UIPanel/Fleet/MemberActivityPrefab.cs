@@ -5,12 +5,12 @@ using MiniJSON;
 using System;
 using System.Collections.Generic;
 
-public class MeberActivityObject
+public class MemberActivityObject
 {
     public const int MEMBER = 0;
-    public const int CREATE_SQAUD = 1;
-    public const int JOIN_SQAUD = 2;
-    public const int SQAUD = 3;
+    public const int CREATE_SQUAD = 1;
+    public const int JOIN_SQUAD = 2;
+    public const int SQUAD = 3;
 
     public int rowType;
     public int score;
@@ -49,10 +49,10 @@ public class MemberActivityPrefab : MonoBehaviour
     public GameObject createGrp;
     public Button createSquadronBtn;
 
-    private MeberActivityObject _data;
+    private MemberActivityObject _data;
     private static List<long> InvitedList = new List<long>();
 
-    public void SetData(MeberActivityObject obj)
+    public void SetData(MemberActivityObject obj)
     {
         _data = obj;
 
@@ -61,19 +61,19 @@ public class MemberActivityPrefab : MonoBehaviour
         joinGrp.SetActive(false);
         squadronGrp.SetActive(false);
 
-        if (obj.rowType == MeberActivityObject.MEMBER)
+        if (obj.rowType == MemberActivityObject.MEMBER)
         {
             _showMember();
         }
-        else if (obj.rowType == MeberActivityObject.CREATE_SQAUD)
+        else if (obj.rowType == MemberActivityObject.CREATE_SQUAD)
         {
             _showCreate();
         }
-        else if (obj.rowType == MeberActivityObject.JOIN_SQAUD)
+        else if (obj.rowType == MemberActivityObject.JOIN_SQUAD)
         {
             _showJoin();
         }
-        else if (obj.rowType == MeberActivityObject.SQAUD)
+        else if (obj.rowType == MemberActivityObject.SQUAD)
         {
             _showSquad();
         }

@@ -35,7 +35,7 @@ public class FusionPanel : UIPanel {
     public AudioClip fuseSound;
     public AudioClip fuseCompleteSound;
 
-    List<Crew> _elligibleCrew;
+    List<Crew> _eligibleCrew;
 
     Crew _contextCrew;
 
@@ -49,9 +49,9 @@ public class FusionPanel : UIPanel {
     public RectTransform resultsBox;
     Vector3 resultsBoxStartPos;
 
-    public List<Crew> ElligibleCrew
+    public List<Crew> EligibleCrew
     {
-        get { return _elligibleCrew; }
+        get { return _eligibleCrew; }
     }
 
     public TextMeshProUGUI honor_instruction;
@@ -85,15 +85,15 @@ public class FusionPanel : UIPanel {
         // Get a copy of the crew list.
         if (sourceCrew == null)
         {
-            _elligibleCrew = new List<Crew>();
+            _eligibleCrew = new List<Crew>();
         }
         else
         {
-            _elligibleCrew = new List<Crew>(sourceCrew);
+            _eligibleCrew = new List<Crew>(sourceCrew);
         }
 
         // Note that the context crew is always first.
-        _elligibleCrew.Insert(0, _contextCrew);
+        _eligibleCrew.Insert(0, _contextCrew);
 
         first.listIndex = 0;
         first.card.crew = _contextCrew;
@@ -114,7 +114,7 @@ public class FusionPanel : UIPanel {
     void SetSecondListIndex(int index)
     {
         second.listIndex = index;
-        if (second.listIndex >= _elligibleCrew.Count && Account.Instance.environment.honorEnabled)
+        if (second.listIndex >= _eligibleCrew.Count && Account.Instance.environment.honorEnabled)
         {
             Item honorableCitation = _contextCrew.FindCompatibleFuseItem();
             if (honorableCitation == null)
@@ -159,7 +159,7 @@ public class FusionPanel : UIPanel {
             second.statusText.gameObject.SetActive(true);
 
             second.card.gameObject.SetActive(true);
-            second.card.crew = _elligibleCrew[index];
+            second.card.crew = _eligibleCrew[index];
             itemDisplay.gameObject.SetActive(false);
             honorBtn.gameObject.SetActive(false);
         }
@@ -179,10 +179,10 @@ public class FusionPanel : UIPanel {
 
         UpdateFuseButton();
 
-        first.leftBtn.interactable = _elligibleCrew.Count > 2;
-        first.rightBtn.interactable = _elligibleCrew.Count > 2;
-        second.leftBtn.interactable = _elligibleCrew.Count > 1;
-        second.rightBtn.interactable = _elligibleCrew.Count > 1;
+        first.leftBtn.interactable = _eligibleCrew.Count > 2;
+        first.rightBtn.interactable = _eligibleCrew.Count > 2;
+        second.leftBtn.interactable = _eligibleCrew.Count > 1;
+        second.rightBtn.interactable = _eligibleCrew.Count > 1;
 
         first.leftBtn.onClick.AddListener(delegate() { OnCrewChange(first, second, -1); });
         first.rightBtn.onClick.AddListener(delegate() { OnCrewChange(first, second, 1); });
@@ -226,7 +226,7 @@ public class FusionPanel : UIPanel {
 
         itemDisplay.gameObject.SetActive(false);
 
-        _elligibleCrew = null;
+        _eligibleCrew = null;
 
         fusionParticle.Stop();
         sparkleParticle.Stop();
@@ -377,7 +377,7 @@ public class FusionPanel : UIPanel {
     {
         int changedIndex = crew.listIndex + direction;
 
-        int rawCrewSequenceCount = _elligibleCrew.Count;
+        int rawCrewSequenceCount = _eligibleCrew.Count;
         int validHonorableCitationCrewSequenceCount;
         if(crew.listIndex == second.listIndex && Account.Instance.environment.honorEnabled)
         {
@@ -414,9 +414,9 @@ public class FusionPanel : UIPanel {
             rightGrpAnim.Play("fadeIn_right");
         }
 
-        if (crew.listIndex < _elligibleCrew.Count)
+        if (crew.listIndex < _eligibleCrew.Count)
         {
-            Crew changedCrew = _elligibleCrew[crew.listIndex];
+            Crew changedCrew = _eligibleCrew[crew.listIndex];
             crew.card.crew = changedCrew;
 
             bool showAction = false;

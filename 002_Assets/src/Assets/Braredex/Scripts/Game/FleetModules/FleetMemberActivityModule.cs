@@ -26,7 +26,7 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
 	
     GetFleetAllMembersAllSquadsResponse _membersData;
 
-    List<MeberActivityObject> _dataset = new List<MeberActivityObject>();
+    List<MemberActivityObject> _dataset = new List<MemberActivityObject>();
 
     
     const int SORT_DEFAULT = 0;
@@ -134,9 +134,9 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
         for( int i = 0; i < _membersData.members.Count; i++ )
         {
             FleetMember member = _membersData.members[i];
-            MeberActivityObject mao = new MeberActivityObject();
+            MemberActivityObject mao = new MemberActivityObject();
 
-            mao.rowType = 0;
+            mao.rowType = MemberActivityObject.MEMBER;
             mao.member = member;
             mao.isMe = member.dbid == playerDbId;
             if( mao.member.IsFleetLeader() )
@@ -178,8 +178,8 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
             if( squadObj.members.Count == 0 ) continue;
             
             
-            var squadHeader = new MeberActivityObject();
-            squadHeader.rowType = 3;
+            var squadHeader = new MemberActivityObject();
+            squadHeader.rowType = MemberActivityObject.SQUAD;
             squadHeader.squad = squadObj;
 
             if( sortKey != SORT_ONLINE ) _dataset.Add( squadHeader );
@@ -203,8 +203,8 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
                 bool openSquad = squadHeader.squad.squadDetails.IsOpen() || squadHeader.squad.squadDetails.IsRestricted();
                 if( openSquad )
                 {
-                    var squadCTA = new MeberActivityObject();
-                    squadCTA.rowType = 2;
+                    var squadCTA = new MemberActivityObject();
+                    squadCTA.rowType = MemberActivityObject.JOIN_SQUAD;
                     squadCTA.squad = squadObj;
                     _dataset.Add( squadCTA );
                 }
@@ -213,8 +213,8 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
 
         if( !inSquad && sortKey != SORT_ONLINE )
         {
-            MeberActivityObject formSquad = new MeberActivityObject();
-            formSquad.rowType = 1;
+            MemberActivityObject formSquad = new MemberActivityObject();
+            formSquad.rowType = MemberActivityObject.CREATE_SQUAD;
             _dataset.Add( formSquad );
         }
 
@@ -226,7 +226,7 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
         virtualGridList.SetSource( this );
 	}
 	
-	int _sortMembersByScoreSquadLeaderOnTop( MeberActivityObject c1, MeberActivityObject c2 )
+	int _sortMembersByScoreSquadLeaderOnTop( MemberActivityObject c1, MemberActivityObject c2 )
 	{
 		if( c1.score < c2.score )
 			return -1;
@@ -238,7 +238,7 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
 		return 0;
 	}
 
-	int _sortMembersByScore( MeberActivityObject c1, MeberActivityObject c2 )
+	int _sortMembersByScore( MemberActivityObject c1, MemberActivityObject c2 )
 	{
 		if( c1.score > c2.score )
 			return 1;
@@ -247,7 +247,7 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
 		return 0;
 	}
     
-    int _sortMembersByScoreSmallTop( MeberActivityObject c1, MeberActivityObject c2 )
+    int _sortMembersByScoreSmallTop( MemberActivityObject c1, MemberActivityObject c2 )
     {
         if( c1.score > c2.score )
             return -1;
@@ -258,7 +258,7 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
         return 0;
     }
 
-    int _sortMembersByScoreSmallTopLeaderOnTop( MeberActivityObject c1, MeberActivityObject c2 )
+    int _sortMembersByScoreSmallTopLeaderOnTop( MemberActivityObject c1, MemberActivityObject c2 )
     {
         if( c1.member.IsSquadLeader() != c2.member.IsSquadLeader() )
         {
@@ -274,7 +274,7 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
         return 0;
     }
 	
-    int _sortMembersByScoreZeroBottom( MeberActivityObject c1, MeberActivityObject c2 )
+    int _sortMembersByScoreZeroBottom( MemberActivityObject c1, MemberActivityObject c2 )
     {
 	    if( c1.score == 0 && c2.score != 0 ) return 1;
 	    if( c2.score == 0 && c1.score != 0 ) return -1;
@@ -342,7 +342,7 @@ public class FleetMemberActivityModule : MonoBehaviour, VirtualList.IListSource
 public class SquadActivityObject
 {
     public FleetDetails squadDetails;
-    public List<MeberActivityObject> members = new List<MeberActivityObject>();
+    public List<MemberActivityObject> members = new List<MemberActivityObject>();
     public bool mySquad;
     
     public SquadActivityObject( FleetDetails data )

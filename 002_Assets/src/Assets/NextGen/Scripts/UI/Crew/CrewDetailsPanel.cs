@@ -253,7 +253,7 @@ public class CrewDetailsPanel : UIPanel {
         this.normalGroup.GetComponent<CanvasGroup>().interactable = !isOn;
         this.buybackBarObj.SetActive(isOn);
         actionBtn.gameObject.SetActive(!isOn && !Account.Instance.environment.collectionsEnabled) ;
-        _updateVisibiliyOfNoneObjectForBuyBack();
+        _updateVisibilityOfNoneObjectForBuyBack();
         sortAndFilterObj.SetActive(!isOn);
 
         if (isOn) {
@@ -277,7 +277,7 @@ public class CrewDetailsPanel : UIPanel {
         cryoPip.SetCount(_character.ClaimableMilestones());
     }
 
-    private void _updateVisibiliyOfNoneObjectForBuyBack() {
+    private void _updateVisibilityOfNoneObjectForBuyBack() {
         var c = Account.Instance.character;
         var isDisplayBuyBackObject = buybackToggle.isOn;
         var hasEmptySlot = c.CrewCountWithOverFlow() < c.crewLimit;
@@ -604,7 +604,7 @@ public class CrewDetailsPanel : UIPanel {
     private void OnCrewLimitChanged() {
         UpdateCrewCount();
         UpdateActionButtonStates();
-        _updateVisibiliyOfNoneObjectForBuyBack();
+        _updateVisibilityOfNoneObjectForBuyBack();
     }
 
     private void OnNextCostCrewLimitIncreaseChanged() {
@@ -634,7 +634,7 @@ public class CrewDetailsPanel : UIPanel {
     }
 
     public void OnCrewSelected(Crew selectedCrew) {
-        _updateVisibiliyOfNoneObjectForBuyBack();
+        _updateVisibilityOfNoneObjectForBuyBack();
         if (_selectedCrew == selectedCrew) {
             return;
         }
@@ -989,7 +989,7 @@ public class CrewDetailsPanel : UIPanel {
         UIMgr.Instance.IsUILocked = false;
         SpecialRewardPopup.Get().ShowCrew(_selectedCrew, Vector3.zero, Vector3.zero, 2);
         selectCrewPanel.ReselectLastIndex();
-        _updateVisibiliyOfNoneObjectForBuyBack();
+        _updateVisibilityOfNoneObjectForBuyBack();
     }
 
     void OnMoreCrewClick() {

@@ -443,7 +443,7 @@ public class PurchaseResultsPanel : UIPanel
 
 	private void RecalculateBtnDismissCrewActive()
 	{
-		bool active = Account.Instance.environment.dismissAllCrewFromPurchaceResultsPanel && Account.Instance.character.IsNPETutorialComplete();
+		bool active = Account.Instance.environment.dismissAllCrewFromPurchaseResultsPanel && Account.Instance.character.IsNPETutorialComplete();
 		if (!active)
 		{
 			btnDismissAllCrew.gameObject.SetActive(value: false);

@@ -55,7 +55,7 @@ public class BossBattleSimulation {
   public void update(float time) {
     if(Random.value < 0.001) boss_ship.momentum+=(Random.onUnitSphere * boss_ship.maxSpeed);
     processForces(time);
-    constrian(time);
+    constrain(time);
     applyForces(time);
     moveShips(time);
     adjustCamera(time);
@@ -105,7 +105,7 @@ public class BossBattleSimulation {
     }
   }
 
-  public void constrian(float time) {
+  public void constrain(float time) {
     foreach (ShipState a in ships) {
       float distanceOut = a.position.magnitude;
       if(distanceOut > a.maxDistanceOut) {
