@@ -117,7 +117,7 @@ public class MainStoryMissionInfoPrefab : MonoBehaviour
         }
         else
         {
-            // Issue #1468 - use symbol instead of distress name
+            // use symbol instead of distress name
             new TalreRia.CustomEvent(
                     GameInit.instance,
                     mission.symbol)
