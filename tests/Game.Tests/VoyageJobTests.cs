@@ -19,6 +19,16 @@ namespace Game.Tests
 			return host;
 		}
 
+		// The voyage under way opened from the map, its dilemma's first option taken and its outcome closed.
+		static void PastTheDilemma(Host host)
+		{
+			Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
+			host.Wait(4);
+			Assert.Null(host.Click("button1/option1Button"));
+			host.Wait(3);
+			Assert.Null(host.Click("resolutionPanel/okButton"));
+		}
+
 		[Fact]
 		public void AVoyageIsCommissionedWithAShipAndACrewMemberForEachSlot()
 		{
@@ -123,11 +133,7 @@ namespace Game.Tests
 				data.Change("voyages.json", root => ((JsonObject)JsonData.Arr(ServerDataCopy.Record(root, "voyage_description", 1), "potential_rewards")[0])["quantity"] = 0);
 				using (var host = OnTheMap(data))
 				{
-					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
-					host.Wait(4);
-					Assert.Null(host.Click("button1/option1Button"));
-					host.Wait(3);
-					Assert.Null(host.Click("resolutionPanel/okButton"));
+					PastTheDilemma(host);
 					host.Wait(300);
 					string log = host.Screen();
 					Assert.Contains("narrativeText \"The crew salvages 0 Isolinear Chip.\"", log);
@@ -172,11 +178,7 @@ namespace Game.Tests
 				data.Change("items.json", root => ((JsonArray)root["item"]).RemoveAt(6));
 				using (var host = OnTheMap(data))
 				{
-					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
-					host.Wait(4);
-					Assert.Null(host.Click("button1/option1Button"));
-					host.Wait(3);
-					Assert.Null(host.Click("resolutionPanel/okButton"));
+					PastTheDilemma(host);
 					host.Wait(600);
 
 					string failed = host.Screen();
@@ -205,11 +207,7 @@ namespace Game.Tests
 				data.Change("voyages.json", root => ServerDataCopy.Record(root, "voyage", 1)["hp"] = 40);
 				using (var host = OnTheMap(data))
 				{
-					Assert.Null(host.Click("SectorMapUIPanel/voyageBtn"));
-					host.Wait(4);
-					Assert.Null(host.Click("button1/option1Button"));
-					host.Wait(3);
-					Assert.Null(host.Click("resolutionPanel/okButton"));
+					PastTheDilemma(host);
 					host.Wait(600);
 
 					Assert.Null(host.Click("VoyageDetailsPanel/buyButton/button"));
