@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine: UnityEngine.WWW and WWWForm over real HTTP. The request runs in the background;
-// its result is taken in at the start of a frame, so the frame loop never blocks and runs repeat in order.
+// its result is taken in at the start of a frame, so the frame loop never blocks and runs repeat in order. Requests to
+// one host go out one after another, in the order the game makes them, as over one connection: two saves sent in the
+// same frame reach the server in that order.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -11,6 +13,7 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction, IDisposable, EngineLoop.IPending
 	{
 		static readonly HttpClient sClient = new HttpClient();
+		static readonly Dictionary<string, Task> sLastToHost = new Dictionary<string, Task>();
 
 		readonly string m_Url;
 		readonly Task<HttpResponseMessage> m_Task;
@@ -57,7 +60,15 @@ namespace UnityEngine
 			}
 			try
 			{
-				m_Task = sClient.SendAsync(message);
+				string host = message.RequestUri.Authority;
+				lock (sLastToHost)
+				{
+					Task last;
+					m_Task = sLastToHost.TryGetValue(host, out last)
+						? last.ContinueWith(_ => sClient.SendAsync(message)).Unwrap()
+						: sClient.SendAsync(message);
+					sLastToHost[host] = m_Task;
+				}
 			}
 			catch (Exception e)
 			{
