@@ -129,18 +129,24 @@ namespace Game.Tests
 
 		// The episode goes on with its narrative: each answer is sent as it is chosen, with its rewards, and the last one
 		// completes the episode.
+		// The conflict won and its rewards dismissed, the episode's narrative opens.
+		static void ToTheNarrative(Host host)
+		{
+			StartTheCure(host);
+			Assert.Null(host.Click("startButton/button"));
+			host.Wait(2f);
+			TakeOnChallenge(host, 1);
+			TakeOnChallenge(host, 2);
+			Assert.Null(host.Click("RewardsPanel/actionBtn"));
+			host.Wait(2f);
+		}
+
 		[Fact]
 		public void TheEpisodesNarrativeAfterTheConflictTakesTheCaptainsAnswersAndCompletesTheMission()
 		{
 			using (var host = Started())
 			{
-				StartTheCure(host);
-				Assert.Null(host.Click("startButton/button"));
-				host.Wait(2f);
-				TakeOnChallenge(host, 1);
-				TakeOnChallenge(host, 2);
-				Assert.Null(host.Click("RewardsPanel/actionBtn"));
-				host.Wait(2f);
+				ToTheNarrative(host);
 
 				string first = host.Screen();
 				Assert.Contains("speakerNameTxt \"Dr. Crusher\"", first);
@@ -165,6 +171,28 @@ namespace Game.Tests
 				Assert.Null(mission["current_quest"]);
 				Assert.Equal(125, JsonData.Long(Game(host).Player, "premium_purchasable"));
 				Assert.Equal(15, JsonData.Int(Game(host).Store.Find("item", i => JsonData.Str(i, "symbol") == "isolinear_component"), "quantity"));
+			}
+		}
+
+		// An answer the server refuses shows its error; the narrative goes on, and the next answer is sent.
+		[Fact]
+		public void AfterAnAnswerTheServerRefusesTheNextAnswerIsSent()
+		{
+			using (var host = Started())
+			{
+				ToTheNarrative(host);
+				var current = JsonData.Obj(Mission(host, 1), "current_quest");
+				current["quest_type"] = "ConflictQuest";
+				Assert.Null(host.Click("optionBtnGroup/optionButtons1/Button"));
+				host.Wait(1f);
+				Assert.Contains("is not a narrative under way.", host.Screen());
+				Assert.Null(host.Click("ErrorPanel(Clone)/CloseButton"));
+				current["quest_type"] = "NarrativeQuest";
+
+				Assert.Null(host.Click("MissionResponsePanel/confirmBtnGroup/confirmBtn"));
+				host.Wait(2f);
+				Assert.DoesNotContain("MissionResponsePanel", host.Screen());
+				Assert.Equal(2, JsonData.Int(Mission(host, 1), "state"));
 			}
 		}
 

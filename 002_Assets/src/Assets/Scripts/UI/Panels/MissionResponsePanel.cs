@@ -411,7 +411,11 @@ public class MissionResponsePanel : UIPanel
         {
             OnNarrativeResponseReceived();
         },
-        ErrorPanel.DoStandardError
+        delegate (NetMsg.Response response)
+        {
+            OnNarrativeResponseReceived();
+            ErrorPanel.DoStandardError(response);
+        }
         );
 
         if (UI.optionButtons[index].showingParaphrase)
