@@ -56,6 +56,36 @@ namespace Game.Tests
 			}
 		}
 
+		// A shuttle back whose completion the server refuses completes when it is tried again.
+		[Fact]
+		public void AShuttleBackWhoseCompletionFailedCompletesOnTheNextTry()
+		{
+			using (var data = new ServerDataCopy())
+			{
+				data.Change("shuttles.json", root => Geological(root["shuttle_adventure"][0].AsObject())["state"] = 2);
+				using (var host = InTheShuttleBay(data))
+				{
+					var shuttle = Geological(Game(host).Store.Get("shuttle_adventure", 1));
+					shuttle["state"] = 0;
+					Assert.Null(host.Click("shuttleItemPrefab(Clone)[Geological Survey]/actionButton"));
+					host.Wait(1);
+					Assert.Contains("This shuttle is not on a mission.", host.Screen());
+					Assert.Null(host.Click("ErrorPanel(Clone)/CloseButton"));
+					shuttle["state"] = 2;
+
+					Assert.Null(host.Click("locationInfoPanel/shuttleBtn"));
+					Assert.Null(host.Click("shuttleItemPrefab(Clone)[Geological Survey]/actionButton"));
+					host.Wait(1);
+					Assert.Contains("storyTxt \"The away team of Geological Survey succeeded.\"", host.Screen());
+				}
+			}
+		}
+
+		static JsonObject Geological(JsonObject adventure)
+		{
+			return JsonData.Arr(adventure, "shuttles")[0].AsObject();
+		}
+
 		// The bays all busy, a rental is offered (its confirmation under its title), a shuttle bay is bought for its
 		// dilithium, and the next one costs more.
 		[Fact]

@@ -207,7 +207,10 @@ public class Shuttle : NetMsg.RootObject, IComparable, JsonSerializable.ISeriali
           var r = new CompleteResponse();
 					response.DeserializeInto(r);
 					callback(r);
-				}, ErrorPanel.DoStandardError);
+				}, (NetMsg.Response response) => {
+          this.completeMessageSent = false;
+          ErrorPanel.DoStandardError(response);
+        });
       }
     }
 
