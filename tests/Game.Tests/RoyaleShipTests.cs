@@ -151,6 +151,40 @@ namespace Game.Tests
 			Assert.True(target.IsSimDestroyed);
 		}
 
+		// A ship's area attack changes its enemies' stats for the effect's ticks, and again at a later hit once it has run out.
+		[Fact]
+		public void AnAreaEffectThatHasRunOutIsAppliedAgainAtTheNextHit()
+		{
+			var jammer = MakeCard("jammer", s =>
+			{
+				s.life.type = LifeType.HitPoints;
+				s.life.hitPoints = 100;
+				s.attack.type = DamageType.AreaOfEffect;
+				s.attack.attackPower = 1;
+				s.attack.attackDelay = 8;
+				s.attack.attackRange = 150000;
+				s.attack.aoeRadius = 50000;
+				s.ai_aggroRange = 150000;
+				s.ai_aggroPriority = 2;
+				s.modifyEnemyStats = true;
+				s.enemyStatModifiers = new Ship.StatModifiers { attackPower = -5 };
+				s.effectMoment = EffectMoment.OnDamage;
+				s.effectDuration = 3;
+			});
+			var battle = new Battle(jammer, Fighter(hitPoints: 500, power: 0));
+			var target = battle.Play<Ship>(battle.right, battle.cards[1], -1f, 0f);
+			target.stats.movement.type = MoveType.None;
+			var attacker = battle.Play<Ship>(battle.left, jammer, 0f, 0f);
+			attacker.stats.movement.type = MoveType.None;
+
+			battle.Ticks(1);
+			Assert.Equal(-5, target.statModifiers.attackPower);
+			battle.Ticks(5);
+			Assert.Equal(0, target.statModifiers.attackPower);
+			battle.Ticks(4);
+			Assert.Equal(-5, target.statModifiers.attackPower);
+		}
+
 		[Fact]
 		public void ALifespanEndsAShipAndTheStationsFallEndsTheGame()
 		{
