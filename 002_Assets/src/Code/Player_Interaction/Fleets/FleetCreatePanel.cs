@@ -97,7 +97,7 @@ public class FleetCreatePanel : MonoBehaviour
             fleetInputName.onEndEdit.AddListener((a)=>CheckFleetName());
             nextButton.onClick.AddListener(()=>
             {
-                ConfirmationPopupPanel.Build().ConfirmText(LanguageManager.Get("fleetCreateButton")).OnConfirm(()=>CreateFleet()).UseBigConfirm(true).TTitle("FleetCreation").TMessage("FleetNameMessage"+fleetNameTxt.text+"AreYouSure").Show();
+                ConfirmationPopupPanel.Build().ConfirmText(LanguageManager.Get("fleetCreateButton")).OnConfirm(()=>CreateFleet()).UseBigConfirm(true).TTitle("FleetCreation").Message(LanguageManager.Get("FleetNameMessage")+": "+fleetNameTxt.text+"\n"+LanguageManager.Get("AreYouSure")).Show();
             });
             leftOptionArrow.onClick.AddListener(()=>FleetOptionsLeft());
             rightOptionArrow.onClick.AddListener(()=>FleetOptionsRight()); 
