@@ -515,6 +515,11 @@ public class RerollCrewSelect : MonoBehaviour, VirtualList.IListSource, VirtualL
 
 	private bool CanShowCrew(Crew crew)
 	{
+		if (_crewFilter != null && !_crewFilter(crew))
+		{
+			return false;
+		}
+
 		if (_searchFieldActive)
 		{
 			return _crewMatchSearch(crew);
@@ -527,10 +532,6 @@ public class RerollCrewSelect : MonoBehaviour, VirtualList.IListSource, VirtualL
 
 		if (crew.inBuyBackState) { return false; }
 		if (!crew.Available && !_showOverflow && !_buyBackToggle)
-		{
-			return false;
-		}
-		if (_crewFilter != null && !_crewFilter(crew))
 		{
 			return false;
 		}
