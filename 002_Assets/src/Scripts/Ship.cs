@@ -354,7 +354,9 @@ namespace Royale {
 
         private void ApplyStats (Ship target, StatModifiers mods) {
             // a ship whose timed effect has run out may be affected again
-            effectedShips.RemoveAll(ship => ship == target && !StatManager.Instance.modifiedStatRecords.Exists(record => record.target == target && record.modifiers == mods));
+            if (!StatManager.Instance.modifiedStatRecords.Exists(record => record.target == target && record.modifiers == mods)) {
+                effectedShips.Remove(target);
+            }
             if (!effectedShips.Contains(target)) {
                 effectedShips.Add(target);
 
